@@ -1,0 +1,14 @@
+// Stand-in for the outside library BruTile: a store of loaded tiles.
+namespace BruTile.Cache
+{
+    /// <summary>
+    /// Keeps loaded tiles by their index.
+    /// </summary>
+    public interface ITileCache<T>
+    {
+        void Add(TileIndex index, T tile);
+        void Remove(TileIndex index);
+        /// <summary>The tile stored for the index, or default(T) when there is none.</summary>
+        T Find(TileIndex index);
+    }
+}

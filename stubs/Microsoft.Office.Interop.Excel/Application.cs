@@ -1,0 +1,49 @@
+// Stand-in for the Excel application that the program drives (a host program that is not available here). Workbooks are
+// opened from their files and their cells are read and written for real; what only Excel can do (running or listing
+// macros) throws NotSupportedException.
+using System;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// The Excel application: holds the open workbooks
+    /// </summary>
+    public class Application
+    {
+        /// <summary>
+        /// The open workbooks
+        /// </summary>
+        public Workbooks Workbooks { get; } = new Workbooks();
+
+        /// <summary>
+        /// Whether the application window is visible. The stand-in has no window.
+        /// </summary>
+        public bool Visible { get; set; }
+
+        /// <summary>
+        /// Whether the application asks the user before closing changed workbooks. The stand-in never asks.
+        /// </summary>
+        public bool DisplayAlerts { get; set; } = true;
+
+        /// <summary>
+        /// Runs a macro. Only Microsoft Excel can run macros.
+        /// </summary>
+        /// <param name="macro">Name of the macro</param>
+        /// <param name="arguments">Arguments of the macro</param>
+        /// <returns>Never returns</returns>
+        /// <exception cref="NotSupportedException">Always</exception>
+        public object Run(string macro, params object[] arguments)
+        {
+            throw new NotSupportedException(string.Format(
+                "The macro \"{0}\" cannot be run: running Excel macros needs Microsoft Excel, which is not available here.", macro));
+        }
+
+        /// <summary>
+        /// Closes all workbooks without saving and ends the application
+        /// </summary>
+        public void Quit()
+        {
+            this.Workbooks.Close();
+        }
+    }
+}

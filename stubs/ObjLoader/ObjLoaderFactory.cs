@@ -1,0 +1,39 @@
+// Stand-in for the outside library ObjLoader: reads Wavefront OBJ text (and the MTL files it names).
+namespace ObjLoader.Loader.Loaders
+{
+    /// <summary>
+    /// Opens the material (.mtl) files that an OBJ file names with mtllib.
+    /// </summary>
+    public interface IMaterialStreamProvider
+    {
+        /// <summary>
+        /// Opens the material file named in the OBJ file.
+        /// </summary>
+        System.IO.Stream Open(string materialFilePath);
+    }
+
+    /// <summary>
+    /// Reads one OBJ file.
+    /// </summary>
+    public interface IObjLoader
+    {
+        /// <summary>
+        /// Reads the OBJ text of the stream.
+        /// </summary>
+        LoadResult Load(System.IO.Stream lineStream);
+    }
+
+    /// <summary>
+    /// Creates OBJ loaders.
+    /// </summary>
+    public class ObjLoaderFactory
+    {
+        /// <summary>
+        /// Creates a loader that opens material files through the given provider.
+        /// </summary>
+        public IObjLoader Create(IMaterialStreamProvider materialStreamProvider)
+        {
+            return new ObjTextLoader(materialStreamProvider);
+        }
+    }
+}

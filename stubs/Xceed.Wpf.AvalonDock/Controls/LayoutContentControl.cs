@@ -1,0 +1,71 @@
+// Stand-in for the outside docking library Xceed.Wpf.AvalonDock: the controls that host the view of a document or
+// anchorable.
+using System.Windows.Controls;
+using System.Windows.Input;
+using Xceed.Wpf.AvalonDock.Layout;
+
+namespace Xceed.Wpf.AvalonDock.Controls
+{
+    /// <summary>
+    /// Hosts the view of a <see cref="LayoutContent"/>: shows its Content through the manager's LayoutItemTemplate
+    /// (or selector, or an implicit data template). A click or keyboard focus inside activates the content. The host
+    /// is made once per content, so the view survives tab switches.
+    /// </summary>
+    public abstract class LayoutContentControl : ContentControl
+    {
+        /// <summary>
+        /// Creates the host of a content
+        /// </summary>
+        protected LayoutContentControl(LayoutContent model)
+        {
+            this.Model = model;
+            this.Focusable = false;
+        }
+
+        /// <summary>The layout content hosted</summary>
+        public LayoutContent Model { get; private set; }
+
+        /// <summary>The item standing for the content</summary>
+        public LayoutItem LayoutItem { get; internal set; }
+
+        /// <summary>
+        /// Activates the content on a click inside
+        /// </summary>
+        protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
+        {
+            this.Model.IsActive = true;
+            base.OnPreviewMouseDown(e);
+        }
+
+        /// <summary>
+        /// Activates the content when the keyboard focus moves inside
+        /// </summary>
+        protected override void OnPreviewGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            this.Model.IsActive = true;
+            base.OnPreviewGotKeyboardFocus(e);
+        }
+    }
+
+    /// <summary>
+    /// Hosts the view of a <see cref="LayoutDocument"/>
+    /// </summary>
+    public class LayoutDocumentControl : LayoutContentControl
+    {
+        /// <summary>Creates the host of a document</summary>
+        public LayoutDocumentControl(LayoutContent model) : base(model)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Hosts the view of a <see cref="LayoutAnchorable"/>
+    /// </summary>
+    public class LayoutAnchorableControl : LayoutContentControl
+    {
+        /// <summary>Creates the host of an anchorable</summary>
+        public LayoutAnchorableControl(LayoutContent model) : base(model)
+        {
+        }
+    }
+}

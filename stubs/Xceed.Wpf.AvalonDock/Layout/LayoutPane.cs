@@ -1,0 +1,116 @@
+// Stand-in for the outside docking library Xceed.Wpf.AvalonDock: panes, which show their contents as tabs with one of
+// them selected.
+using System.Collections.Specialized;
+using System.Linq;
+
+namespace Xceed.Wpf.AvalonDock.Layout
+{
+    /// <summary>
+    /// Selection rules of a pane, for its contents
+    /// </summary>
+    internal interface ISelectionHost
+    {
+        void OnChildSelected(LayoutContent child);
+        void EnsureSelection();
+    }
+
+    /// <summary>
+    /// A pane: its contents are shown as tabs, one of them (the selected one) with its view.
+    /// </summary>
+    /// <typeparam name="T">Type of the contents</typeparam>
+    public abstract class LayoutPane<T> : LayoutGroup<T>, ILayoutPane, ISelectionHost where T : LayoutContent
+    {
+        private int lastSelectedIndex = -1;
+        private bool selecting;
+
+        /// <summary>The selected content, null if none</summary>
+        public LayoutContent SelectedContent
+        {
+            get { return this.Children.FirstOrDefault(x => x.IsSelected); }
+        }
+
+        /// <summary>Index of the selected content, -1 if none; setting it selects that content</summary>
+        public int SelectedContentIndex
+        {
+            get
+            {
+                var selected = this.Children.FirstOrDefault(x => x.IsSelected);
+                return selected == null ? -1 : this.Children.IndexOf(selected);
+            }
+            set
+            {
+                if (value >= 0 && value < this.Children.Count)
+                    this.Children[value].IsSelected = true;
+            }
+        }
+
+        void ISelectionHost.OnChildSelected(LayoutContent child)
+        {
+            if (this.selecting)
+                return;
+
+            this.selecting = true;
+            try
+            {
+                foreach (var other in this.Children.Where(x => x != child && x.IsSelected).ToList())
+                    other.IsSelected = false;
+                this.lastSelectedIndex = this.Children.IndexOf(child as T);
+            }
+            finally
+            {
+                this.selecting = false;
+            }
+            this.RaisePropertyChanged(nameof(SelectedContent));
+            this.RaisePropertyChanged(nameof(SelectedContentIndex));
+        }
+
+        /// <summary>
+        /// Selects a visible content when none is selected: the one nearest to the last selected place
+        /// </summary>
+        void ISelectionHost.EnsureSelection()
+        {
+            var visible = this.Children.Where(IsShown).ToList();
+            if (visible.Count == 0 || visible.Any(x => x.IsSelected))
+                return;
+
+            int index = System.Math.Min(System.Math.Max(this.lastSelectedIndex, 0), this.Children.Count - 1);
+            T candidate = this.Children.Skip(index).FirstOrDefault(IsShown) ?? visible.Last();
+            candidate.IsSelected = true;
+        }
+
+        private static bool IsShown(T content)
+        {
+            return !(content is LayoutAnchorable anchorable) || anchorable.IsVisible;
+        }
+
+        /// <summary>
+        /// Keeps a content selected when contents are added or removed
+        /// </summary>
+        protected override void OnChildrenChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null && e.OldStartingIndex >= 0)
+                this.lastSelectedIndex = e.OldStartingIndex;
+            foreach (var stray in this.Children.Where(x => x.IsSelected).Skip(1).ToList())
+                stray.IsSelected = false;
+            ((ISelectionHost)this).EnsureSelection();
+        }
+    }
+
+    /// <summary>
+    /// A pane of documents (tabs at the top); it stays in the layout when empty
+    /// </summary>
+    public class LayoutDocumentPane : LayoutPane<LayoutContent>
+    {
+        /// <summary>A document pane always takes its space</summary>
+        public override bool IsVisible { get { return true; } }
+    }
+
+    /// <summary>
+    /// A pane of anchorables (tool windows); it takes space while one of its anchorables is visible
+    /// </summary>
+    public class LayoutAnchorablePane : LayoutPane<LayoutAnchorable>
+    {
+        /// <summary>Whether one of the anchorables is visible</summary>
+        public override bool IsVisible { get { return this.Children.Any(x => x.IsVisible); } }
+    }
+}

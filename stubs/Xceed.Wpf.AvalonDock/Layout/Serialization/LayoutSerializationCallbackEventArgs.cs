@@ -1,0 +1,29 @@
+// Stand-in for the outside docking library Xceed.Wpf.AvalonDock: arguments of the callback that gives the contents of a
+// loaded layout their models.
+using System.ComponentModel;
+
+namespace Xceed.Wpf.AvalonDock.Layout.Serialization
+{
+    /// <summary>
+    /// Raised for every content of a layout being loaded: <see cref="Content"/> starts as the model of the content
+    /// with the same ContentId in the current layout (null if none) and may be replaced; Cancel (or a null Content)
+    /// leaves the content out of the loaded layout.
+    /// </summary>
+    public class LayoutSerializationCallbackEventArgs : CancelEventArgs
+    {
+        /// <summary>
+        /// Creates the arguments for a loaded content
+        /// </summary>
+        public LayoutSerializationCallbackEventArgs(LayoutContent model, object previousContent)
+        {
+            this.Model = model;
+            this.Content = previousContent;
+        }
+
+        /// <summary>The loaded content (with its ContentId and Title)</summary>
+        public LayoutContent Model { get; private set; }
+
+        /// <summary>The model to show in the content</summary>
+        public object Content { get; set; }
+    }
+}
