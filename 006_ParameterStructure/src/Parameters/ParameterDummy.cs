@@ -1,5 +1,6 @@
 using ParameterStructure.Component;
 using ParameterStructure.Values;
+using SimMultiValue = ParameterStructure.Values.MultiValue;
 using System;
 using System.ComponentModel;
 

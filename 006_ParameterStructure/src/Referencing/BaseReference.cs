@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using ParameterStructure.Components;
+using SimSlot = ParameterStructure.Referencing.Slot;
 
 namespace ParameterStructure.Referencing
 {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using ParameterStructure.Components;
+using SimSlot = ParameterStructure.Referencing.Slot;
+using SimComponent = ParameterStructure.Component.Component;
 using System.ComponentModel;
 
 namespace ParameterStructure.Referencing

@@ -1,9 +1,11 @@
 using SIMULTAN.Project;
+using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using ParameterStructure.Project;
 using ParameterStructure.Symbols;
 using ParameterStructure.Users;
-using ParameterStructure.Parameters;
+using ParameterStructure.Parameter;
 using ParameterStructure.Values;
 using System.Collections.Generic;
 
@@ -26,7 +28,7 @@ namespace SIMULTAN.Project.ProjectData {
 		/// <summary>
 		/// Gets the list of saved values for parameters
 		/// </summary>
-		public List<SimMultiValue> ValuesList { get; set; }
+		public List<MultiValue> ValuesList { get; set; }
 
 		/// <summary>
 		/// Gets the list of saved components in the project
@@ -41,7 +43,17 @@ namespace SIMULTAN.Project.ProjectData {
 		/// <summary>
 		/// Gets the list of saved parameters in the project
 		/// </summary>
-		public List<Parameter> ParameterList { get; set; }
+		public List<Parameter> ImportantParameterList { get; set; }
+
+		/// <summary>
+		/// Gets the parent components of each parameter in <see cref="ImportantParameterList"/>
+		/// </summary>
+		public List<List<Component>> ImportantParameterParentList { get; set; }
+
+		/// <summary>
+		/// Gets the display settings of each parameter in <see cref="ImportantParameterList"/>
+		/// </summary>
+		public List<ImportantParamVis> ImportantParameterVisualizationList { get; set; }
 
 		/// <summary>
 		/// Gets the list of saved symbols in the project
@@ -61,9 +73,9 @@ namespace SIMULTAN.Project.ProjectData {
 		/// <param name="_important_parameters"></param>
 		/// <param name="_values"></param>
 		public ProjectData(List<Component> _components, List<FlowNetwork> _networks, List<Parameter> _important_parameters,
-			List<List<Component>> _important_parameter_parents, List<SimMultiValue> _values) {
-			// Only components, networks and values are kept. The parameter and parent-list
-			// arguments are ignored, so ParameterList stays null.
+			List<List<Component>> _important_parameter_parents, List<ImportantParamVis> _important_parameter_vis, List<MultiValue> _values) {
+			// Only components, networks and values are kept. The parameter, parent-list and display
+			// arguments are ignored, so ImportantParameterList stays null.
 			ComponentList = _components;
 			NetworkList = _networks;
 			ValuesList = _values;

@@ -1,4 +1,4 @@
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 
 namespace SIMULTAN.Project.ProjectData
 {

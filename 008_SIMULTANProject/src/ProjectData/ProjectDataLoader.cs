@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ParameterStructure.Component;
 using ParameterStructure.Algorithms.ComponentFactory;
+using ParameterStructure.FlowNetworks;
 using ParameterStructure.Parameter;
 using ParameterStructure.Values;
 using ParameterStructure.Symbols;

@@ -1,0 +1,51 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Media.Media3D;
+
+namespace GeometryViewer.Model.Geometry
+{
+    /// <summary>
+    /// Ties a vertex of the model to a position on the earth (X = longitude, Y = latitude in degrees, Z = height in meters)
+    /// </summary>
+    public class GeoReference : INotifyPropertyChanged
+    {
+        private Point3D referencePoint;
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The referenced vertex
+        /// </summary>
+        public Vertex Vertex { get; }
+
+        /// <summary>
+        /// The position on the earth: longitude (X), latitude (Y), height (Z)
+        /// </summary>
+        public Point3D ReferencePoint
+        {
+            get { return referencePoint; }
+            set
+            {
+                if (referencePoint != value)
+                {
+                    referencePoint = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ReferencePoint)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Creates a new geo reference
+        /// </summary>
+        /// <param name="vertex">The vertex</param>
+        /// <param name="referencePoint">Longitude, latitude and height</param>
+        public GeoReference(Vertex vertex, Point3D referencePoint)
+        {
+            if (vertex == null)
+                throw new ArgumentNullException(nameof(vertex));
+            this.Vertex = vertex;
+            this.referencePoint = referencePoint;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace GeometryViewer.Model.Geometry
+{
+    /// <summary>
+    /// An open chain of edges
+    /// </summary>
+    public class Polyline : BaseEdgeContainer
+    {
+        /// <summary>
+        /// Creates a new polyline with a new id and adds it to the model
+        /// </summary>
+        /// <param name="layer">The layer</param>
+        /// <param name="edges">The edges in chain order</param>
+        public Polyline(Layer layer, IEnumerable<Edge> edges) : this(layer.Model.GetFreeId(), layer, null, edges) { }
+
+        /// <summary>
+        /// Creates a new polyline with the given id and adds it to the model
+        /// </summary>
+        /// <param name="id">The id</param>
+        /// <param name="layer">The layer</param>
+        /// <param name="name">The name (null for a default name)</param>
+        /// <param name="edges">The edges in chain order</param>
+        public Polyline(ulong id, Layer layer, string name, IEnumerable<Edge> edges) : base(id, layer, name, edges)
+        {
+            UpdateOrientations();
+            AddToModel();
+        }
+    }
+}

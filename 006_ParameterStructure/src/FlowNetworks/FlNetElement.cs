@@ -1,0 +1,240 @@
+using ParameterStructure.Geometry;
+using ParameterStructure.Component;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+
+namespace ParameterStructure.FlowNetworks
+{
+    /// <summary>
+    /// Handler for the element events of a <see cref="FlowNetwork"/>.
+    /// </summary>
+    /// <param name="sender">The network that raised the event</param>
+    /// <param name="element">The element that was added or deleted</param>
+    public delegate void NetworkElementEventHandler(object sender, FlNetElement element);
+
+    /// <summary>
+    /// Base class of all parts of a flow network: nodes, edges and the networks themselves.
+    /// Each element can hold one component as its content; the component describes what the element is
+    /// (a pipe, a valve, a room, ...), the element describes where it sits in the network.
+    /// </summary>
+    public abstract class FlNetElement : INotifyPropertyChanged
+    {
+        #region Ids
+
+        private static long lastLocalId = 0;
+
+        /// <summary>
+        /// Returns a new local id that is unique among all network elements of this process.
+        /// </summary>
+        public static long NextLocalId()
+        {
+            return Interlocked.Increment(ref lastLocalId);
+        }
+
+        /// <summary>
+        /// Makes sure that ids handed out by <see cref="NextLocalId"/> are larger than the given id.
+        /// Loaders call this for every id they read.
+        /// </summary>
+        /// <param name="usedLocalId">An id that is in use</param>
+        public static void ReserveLocalId(long usedLocalId)
+        {
+            long current = Interlocked.Read(ref lastLocalId);
+            while (usedLocalId > current)
+            {
+                long seen = Interlocked.CompareExchange(ref lastLocalId, usedLocalId, current);
+                if (seen == current)
+                    break;
+                current = seen;
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// The id of the element. Geometric relationships of components point to network elements by this id.
+        /// </summary>
+        public SimObjectId ID { get; }
+
+        /// <summary>
+        /// The name of the element
+        /// </summary>
+        public string Name
+        {
+            get { return this.name; }
+            set
+            {
+                if (this.name != value)
+                {
+                    this.name = value;
+                    this.NotifyPropertyChanged(nameof(Name));
+                }
+            }
+        }
+        private string name;
+
+        /// <summary>
+        /// A free text description
+        /// </summary>
+        public string Description
+        {
+            get { return this.description; }
+            set
+            {
+                if (this.description != value)
+                {
+                    this.description = value;
+                    this.NotifyPropertyChanged(nameof(Description));
+                }
+            }
+        }
+        private string description;
+
+        /// <summary>
+        /// The component placed at this element, or null when the element is empty.
+        /// </summary>
+        public Component.Component Content
+        {
+            get { return this.content; }
+            set
+            {
+                if (this.content != value)
+                {
+                    this.content = value;
+                    this.NotifyPropertyChanged(nameof(Content));
+                    this.UpdateValidity();
+                }
+            }
+        }
+        private Component.Component content;
+
+        /// <summary>
+        /// The network that contains this element, or null for a top-level network.
+        /// </summary>
+        public FlNetElement Parent
+        {
+            get { return this.parent; }
+            internal set
+            {
+                if (this.parent != value)
+                {
+                    this.parent = value;
+                    this.NotifyPropertyChanged(nameof(Parent));
+                }
+            }
+        }
+        private FlNetElement parent;
+
+        /// <summary>
+        /// True when the element is complete: it holds a content and, for edges, is connected at both ends.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return this.isValid; }
+            protected set
+            {
+                if (this.isValid != value)
+                {
+                    this.isValid = value;
+                    this.NotifyPropertyChanged(nameof(IsValid));
+                }
+            }
+        }
+        private bool isValid;
+
+        /// <summary>
+        /// The kind of geometric relationship that places a component at this kind of element
+        /// </summary>
+        protected abstract GeometryRelationType InstanceRelationType { get; }
+
+        #endregion
+
+        #region Init
+
+        /// <summary>
+        /// Creates a new element
+        /// </summary>
+        /// <param name="globalId">The global id of the project the element belongs to</param>
+        /// <param name="localId">The local id. Use <see cref="NextLocalId"/> for new elements</param>
+        /// <param name="name">The name</param>
+        /// <param name="description">The description</param>
+        protected FlNetElement(Guid globalId, long localId, string name, string description)
+        {
+            ReserveLocalId(localId);
+            this.ID = new SimObjectId(globalId, localId);
+            this.name = name ?? string.Empty;
+            this.description = description ?? string.Empty;
+        }
+
+        #endregion
+
+        #region Instances
+
+        /// <summary>
+        /// Returns the geometric relationship of the content that places the content at this element,
+        /// or null when there is no content or the content has no such relationship.
+        /// </summary>
+        /// <param name="updateState">When True, a relationship whose type does not match the kind of this element
+        /// (node or segment) gets the matching type; its realized state is kept</param>
+        /// <returns>The geometric relationship, or null</returns>
+        public GeometricRelationship GetUpdatedInstance(bool updateState = true)
+        {
+            if (this.Content == null)
+                return null;
+
+            var instance = this.Content.GeometryInstances.FirstOrDefault(x => x.InstanceNWElementID == this.ID);
+            if (instance != null && updateState && instance.State.Type != this.InstanceRelationType)
+                instance.State = new GeometryRelationState(this.InstanceRelationType, instance.State.IsRealized);
+
+            return instance;
+        }
+
+        /// <summary>
+        /// True when the geometric relationship placing the content at this element is realized in a geometry.
+        /// </summary>
+        public bool GetBoundInstanceRealizedStatus()
+        {
+            var instance = this.GetUpdatedInstance();
+            return instance != null && instance.State.IsRealized;
+        }
+
+        #endregion
+
+        #region Validity
+
+        /// <summary>
+        /// Recomputes <see cref="IsValid"/>
+        /// </summary>
+        internal virtual void UpdateValidity()
+        {
+            this.IsValid = this.Content != null;
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return this.Name;
+        }
+
+        #region INotifyPropertyChanged
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raises the <see cref="PropertyChanged"/> event
+        /// </summary>
+        /// <param name="property">The name of the changed property</param>
+        protected void NotifyPropertyChanged(string property)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,90 @@
+using System.ComponentModel;
+using System.Windows.Media;
+
+namespace ParameterStructure.SitePlanner
+{
+    /// <summary>
+    /// A building of a site planner project: a geometry file placed on the site, optionally linked to a component
+    /// that provides its values for value mapping
+    /// </summary>
+    public class SitePlannerBuilding : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The id of the building, unique within its site planner manager
+        /// </summary>
+        public ulong ID { get; }
+
+        /// <summary>
+        /// The geometry file of the building
+        /// </summary>
+        public ResourceReference GeometryModelRes { get; }
+
+        /// <summary>
+        /// The name of the building: the name of its geometry file without extension
+        /// </summary>
+        public string Name => this.GeometryModelRes?.ResourceFile?.NameWithoutExtension ?? string.Empty;
+
+        /// <summary>
+        /// The colour of the building when it is not coloured by value mapping
+        /// </summary>
+        public Color CustomColor
+        {
+            get { return this.customColor; }
+            set
+            {
+                if (this.customColor != value)
+                {
+                    this.customColor = value;
+                    this.NotifyPropertyChanged(nameof(CustomColor));
+                }
+            }
+        }
+        private Color customColor = Colors.White;
+
+        /// <summary>
+        /// The local id of the linked component, -1 when no component is linked
+        /// (see <see cref="SIMULTAN.DataExchange.ComponentSitePlannerExchange"/>)
+        /// </summary>
+        public long AssociatedComponentId
+        {
+            get { return this.associatedComponentId; }
+            internal set
+            {
+                if (this.associatedComponentId != value)
+                {
+                    this.associatedComponentId = value;
+                    this.NotifyPropertyChanged(nameof(AssociatedComponentId));
+                }
+            }
+        }
+        private long associatedComponentId = -1;
+
+        /// <summary>
+        /// Creates a new building
+        /// </summary>
+        /// <param name="id">The id (see <see cref="SitePlannerManager.GenerateUniqueBuildingID"/>)</param>
+        /// <param name="geometryModelRes">The geometry file</param>
+        public SitePlannerBuilding(ulong id, ResourceReference geometryModelRes)
+        {
+            this.ID = id;
+            this.GeometryModelRes = geometryModelRes;
+        }
+
+        /// <summary>
+        /// Sets the id of the linked component (used when loading and by the component exchange)
+        /// </summary>
+        /// <param name="componentId">The local id of the component, -1 for none</param>
+        public void SetAssociatedComponentId(long componentId)
+        {
+            this.AssociatedComponentId = componentId;
+        }
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void NotifyPropertyChanged(string property)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
+        }
+    }
+}

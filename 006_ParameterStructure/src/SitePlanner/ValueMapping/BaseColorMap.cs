@@ -1,0 +1,45 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Media;
+
+namespace ParameterStructure.SitePlanner.ValueMapping
+{
+    /// <summary>
+    /// Base class of colour maps whose settings are held in a parameters object
+    /// </summary>
+    /// <typeparam name="TParameters">The type of the settings</typeparam>
+    public abstract class BaseColorMap<TParameters> : IValueToColorMap where TParameters : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The settings of the map
+        /// </summary>
+        public TParameters DerivedParameters { get; }
+
+        /// <inheritdoc />
+        public event EventHandler ColorMapParametersChanged;
+
+        /// <summary>
+        /// Initializes the map
+        /// </summary>
+        /// <param name="parameters">The settings</param>
+        protected BaseColorMap(TParameters parameters)
+        {
+            this.DerivedParameters = parameters;
+            this.DerivedParameters.PropertyChanged += (s, e) => this.ColorMapParametersChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <inheritdoc />
+        public Color Map(double value)
+        {
+            uint argb = this.MapArgb(value);
+            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+        }
+
+        /// <summary>
+        /// The colour of a value as 0xAARRGGBB
+        /// </summary>
+        /// <param name="value">The value</param>
+        /// <returns>The colour</returns>
+        public abstract uint MapArgb(double value);
+    }
+}

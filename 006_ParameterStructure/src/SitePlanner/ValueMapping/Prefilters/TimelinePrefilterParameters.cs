@@ -1,0 +1,50 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+
+namespace ParameterStructure.SitePlanner.ValueMapping.Prefilters
+{
+    /// <summary>
+    /// The settings of a <see cref="TimelinePrefilter"/>: the time steps and the current one
+    /// </summary>
+    public class TimelinePrefilterParameters : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The names of the time steps
+        /// </summary>
+        public ObservableCollection<string> Headers
+        {
+            get { return this.headers; }
+            internal set
+            {
+                this.headers = value;
+                this.NotifyPropertyChanged(nameof(Headers));
+            }
+        }
+        private ObservableCollection<string> headers = new ObservableCollection<string>();
+
+        /// <summary>
+        /// The index of the current time step in <see cref="Headers"/>
+        /// </summary>
+        public int Current
+        {
+            get { return this.current; }
+            set
+            {
+                if (this.current != value)
+                {
+                    this.current = value;
+                    this.NotifyPropertyChanged(nameof(Current));
+                }
+            }
+        }
+        private int current = 0;
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void NotifyPropertyChanged(string property)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel;
+
+namespace ParameterStructure.SitePlanner.ValueMapping
+{
+    /// <summary>
+    /// A named value mapping of a site planner project: a table with the settings that turn its values into colours
+    /// </summary>
+    public class ValueMappingAssociation : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The name
+        /// </summary>
+        public string Name
+        {
+            get { return this.name; }
+            set
+            {
+                if (this.name != value)
+                {
+                    this.name = value;
+                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name)));
+                }
+            }
+        }
+        private string name;
+
+        /// <summary>
+        /// The table and the mapping settings
+        /// </summary>
+        public ValueMappingParameters Parameters { get; }
+
+        /// <summary>
+        /// Creates a new association
+        /// </summary>
+        /// <param name="name">The name</param>
+        /// <param name="parameters">The table and the mapping settings</param>
+        public ValueMappingAssociation(string name, ValueMappingParameters parameters)
+        {
+            this.name = name;
+            this.Parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
+        }
+
+        /// <inheritdoc />
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}

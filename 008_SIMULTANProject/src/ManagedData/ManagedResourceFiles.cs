@@ -1,0 +1,77 @@
+using ParameterStructure.Assets;
+using ParameterStructure.SitePlanner;
+using SIMULTAN.DataExchange;
+using System.IO;
+
+namespace SIMULTAN.Project.ManagedData
+{
+    /// <summary>
+    /// A resource file of the project whose content a data manager of the project works with (geometry, site planner
+    /// and geo map files). The file is written by the tools that edit it; the project keeps track of where it is.
+    /// </summary>
+    /// <typeparam name="T">The type of the data manager</typeparam>
+    public abstract class ManagedResourceFile<T> : ManagedFile<T> where T : class
+    {
+        /// <summary>
+        /// The resource entry of the file
+        /// </summary>
+        public ResourceFileEntry Resource { get; }
+
+        /// <summary>
+        /// Creates a managed resource file
+        /// </summary>
+        protected ManagedResourceFile(ManagedFileCollection owner, ResourceFileEntry resource, T dataManager)
+            : base(owner, new FileInfo(resource.CurrentFullPath), dataManager)
+        {
+            this.Resource = resource;
+        }
+
+        /// <summary>
+        /// Updates <see cref="ManagedFile.File"/> after the resource was renamed or moved
+        /// </summary>
+        /// <returns>The file before the update</returns>
+        internal FileInfo UpdateFile()
+        {
+            var old = this.File;
+            this.File = new FileInfo(this.Resource.CurrentFullPath);
+            return old;
+        }
+    }
+
+    /// <summary>
+    /// A geometry file (extension simgeo) of the project. Its data manager is the communicator between the geometry and
+    /// the components of the project.
+    /// </summary>
+    public class ManagedGeometryFile : ManagedResourceFile<ComponentGeometryExchange>
+    {
+        /// <summary>
+        /// Creates a managed geometry file
+        /// </summary>
+        public ManagedGeometryFile(ManagedFileCollection owner, ResourceFileEntry resource, ComponentGeometryExchange dataManager)
+            : base(owner, resource, dataManager) { }
+    }
+
+    /// <summary>
+    /// A site planner file (extension spdxf) of the project
+    /// </summary>
+    public class ManagedSitePlannerFile : ManagedResourceFile<SitePlannerManager>
+    {
+        /// <summary>
+        /// Creates a managed site planner file
+        /// </summary>
+        public ManagedSitePlannerFile(ManagedFileCollection owner, ResourceFileEntry resource, SitePlannerManager dataManager)
+            : base(owner, resource, dataManager) { }
+    }
+
+    /// <summary>
+    /// A geo map file (extension gmdxf) of the project
+    /// </summary>
+    public class ManagedGeoMapFile : ManagedResourceFile<SitePlannerManager>
+    {
+        /// <summary>
+        /// Creates a managed geo map file
+        /// </summary>
+        public ManagedGeoMapFile(ManagedFileCollection owner, ResourceFileEntry resource, SitePlannerManager dataManager)
+            : base(owner, resource, dataManager) { }
+    }
+}

@@ -1,0 +1,50 @@
+using ParameterStructure.Component;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SIMULTAN.UI.Controls.TypeEditors
+{
+    /// <summary>
+    /// An <see cref="InfoFlow"/> together with the values the user may choose, for the editors of the property editor
+    /// </summary>
+    public class InfoFlowEditValue
+    {
+        /// <summary>
+        /// The value
+        /// </summary>
+        public InfoFlow Value { get; }
+
+        /// <summary>
+        /// The values the user may choose
+        /// </summary>
+        public IReadOnlyList<InfoFlow> AllowedValues { get; }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InfoFlowEditValue"/> class
+        /// </summary>
+        /// <param name="value">The value</param>
+        /// <param name="allowedValues">The values the user may choose; null allows all values</param>
+        public InfoFlowEditValue(InfoFlow value, IEnumerable<InfoFlow> allowedValues = null)
+        {
+            this.Value = value;
+            this.AllowedValues = (allowedValues ?? Enum.GetValues(typeof(InfoFlow)).Cast<InfoFlow>()).ToList();
+        }
+
+        /// <summary>
+        /// Returns a copy with another value and the same allowed values
+        /// </summary>
+        /// <param name="value">The new value</param>
+        /// <returns>The new edit value</returns>
+        public InfoFlowEditValue WithValue(InfoFlow value)
+        {
+            return new InfoFlowEditValue(value, this.AllowedValues);
+        }
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return this.Value.ToString();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Windows;
+
+namespace SIMULTAN.UI.Controls.Windows
+{
+    /// <summary>
+    /// Base class of the dialogs. Unlike <see cref="Window.DialogResult"/>, the <see cref="WindowDialogResult"/>
+    /// can be set before the window closes, so handlers of <see cref="Window.Closing"/> can read (and cancel) the
+    /// choice of the user.
+    /// </summary>
+    public class DTBaseDialog : DTWindow
+    {
+        static DTBaseDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DTBaseDialog), new FrameworkPropertyMetadata(typeof(DTBaseDialog)));
+        }
+
+        /// <summary>
+        /// The result of the dialog: true when accepted, false when cancelled, null when closed otherwise
+        /// </summary>
+        public bool? WindowDialogResult { get; set; } = null;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DTBaseDialog"/> class
+        /// </summary>
+        public DTBaseDialog()
+        {
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            this.ShowInTaskbar = false;
+        }
+
+        /// <summary>
+        /// Shows the window as a modal dialog
+        /// </summary>
+        /// <returns>The <see cref="WindowDialogResult"/> after the window has closed</returns>
+        public bool? ShowWindowDialog()
+        {
+            this.WindowDialogResult = null;
+            this.ShowDialog();
+            return this.WindowDialogResult;
+        }
+
+        /// <summary>
+        /// Sets <see cref="WindowDialogResult"/> and closes the window. When a handler of <see cref="Window.Closing"/>
+        /// cancels the closing, the window stays open.
+        /// </summary>
+        /// <param name="result">The result of the dialog</param>
+        public void CloseWithResult(bool? result)
+        {
+            this.WindowDialogResult = result;
+            this.Close();
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace SIMULTAN.UI.Controls.Windows
+{
+    /// <summary>
+    /// A dialog with an OK and a Cancel button below its content
+    /// </summary>
+    public class DTOkCancelDialog : DTBaseDialog
+    {
+        static DTOkCancelDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DTOkCancelDialog), new FrameworkPropertyMetadata(typeof(DTOkCancelDialog)));
+        }
+
+        /// <summary>
+        /// Accepts the dialog
+        /// </summary>
+        public static readonly RoutedCommand OkCommand = new RoutedCommand(nameof(OkCommand), typeof(DTOkCancelDialog));
+        /// <summary>
+        /// Cancels the dialog
+        /// </summary>
+        public static readonly RoutedCommand CancelCommand = new RoutedCommand(nameof(CancelCommand), typeof(DTOkCancelDialog));
+
+        /// <summary>
+        /// Gets or sets whether the OK button can be pressed
+        /// </summary>
+        public bool IsOkEnabled
+        {
+            get { return (bool)GetValue(IsOkEnabledProperty); }
+            set { SetValue(IsOkEnabledProperty, value); }
+        }
+        /// <summary>Dependency property of <see cref="IsOkEnabled"/></summary>
+        public static readonly DependencyProperty IsOkEnabledProperty =
+            DependencyProperty.Register(nameof(IsOkEnabled), typeof(bool), typeof(DTOkCancelDialog), new PropertyMetadata(true));
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DTOkCancelDialog"/> class
+        /// </summary>
+        public DTOkCancelDialog()
+        {
+            this.CommandBindings.Add(new CommandBinding(OkCommand, (s, e) => this.OK(), (s, e) => e.CanExecute = this.IsOkEnabled));
+            this.CommandBindings.Add(new CommandBinding(CancelCommand, (s, e) => this.Cancel()));
+        }
+
+        /// <summary>
+        /// Accepts the dialog: sets <see cref="DTBaseDialog.WindowDialogResult"/> to true and closes the window
+        /// </summary>
+        public void OK()
+        {
+            this.CloseWithResult(true);
+        }
+
+        /// <summary>
+        /// Cancels the dialog: sets <see cref="DTBaseDialog.WindowDialogResult"/> to false and closes the window
+        /// </summary>
+        public void Cancel()
+        {
+            this.CloseWithResult(false);
+        }
+    }
+
+    /// <summary>
+    /// An OK/Cancel dialog for entering data: Enter accepts and Escape cancels the dialog
+    /// </summary>
+    public class DTInputDialog : DTOkCancelDialog
+    {
+        static DTInputDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DTInputDialog), new FrameworkPropertyMetadata(typeof(DTInputDialog)));
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DTInputDialog"/> class
+        /// </summary>
+        public DTInputDialog()
+        {
+            this.InputBindings.Add(new KeyBinding(OkCommand, Key.Enter, ModifierKeys.None));
+            this.InputBindings.Add(new KeyBinding(CancelCommand, Key.Escape, ModifierKeys.None));
+        }
+    }
+
+    /// <summary>
+    /// An OK/Cancel dialog with a check box next to the buttons (e.g. "Do not show again")
+    /// </summary>
+    public class DTCheckBoxedOkCancelDialog : DTOkCancelDialog
+    {
+        static DTCheckBoxedOkCancelDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DTCheckBoxedOkCancelDialog), new FrameworkPropertyMetadata(typeof(DTCheckBoxedOkCancelDialog)));
+        }
+
+        /// <summary>
+        /// Gets or sets whether the check box is ticked
+        /// </summary>
+        public bool IsCheckBoxTicked
+        {
+            get { return (bool)GetValue(IsCheckBoxTickedProperty); }
+            set { SetValue(IsCheckBoxTickedProperty, value); }
+        }
+        /// <summary>Dependency property of <see cref="IsCheckBoxTicked"/></summary>
+        public static readonly DependencyProperty IsCheckBoxTickedProperty =
+            DependencyProperty.Register(nameof(IsCheckBoxTicked), typeof(bool), typeof(DTCheckBoxedOkCancelDialog),
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        /// <summary>
+        /// Gets or sets the text of the check box
+        /// </summary>
+        public object CheckBoxContent
+        {
+            get { return GetValue(CheckBoxContentProperty); }
+            set { SetValue(CheckBoxContentProperty, value); }
+        }
+        /// <summary>Dependency property of <see cref="CheckBoxContent"/></summary>
+        public static readonly DependencyProperty CheckBoxContentProperty =
+            DependencyProperty.Register(nameof(CheckBoxContent), typeof(object), typeof(DTCheckBoxedOkCancelDialog),
+                new PropertyMetadata("Do not show this again"));
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace SIMULTAN.UI.Filters
+{
+    /// <summary>
+    /// A filter whose rule is a predicate
+    /// </summary>
+    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
+    public class PredicateFilter<T> : BaseFilter<T>
+    {
+        private Predicate<T> predicate;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PredicateFilter{T}"/> class
+        /// </summary>
+        /// <param name="predicate">Returns true for the items that match</param>
+        public PredicateFilter(Predicate<T> predicate)
+        {
+            this.predicate = predicate ?? throw new ArgumentNullException(nameof(predicate));
+        }
+
+        /// <inheritdoc />
+        protected override bool IsMatchInternal(T item)
+        {
+            return this.predicate(item);
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
+using Xunit;
+
+namespace Tests.Models
+{
+    /// <summary>
+    /// Editing flow networks: nodes and edges added, joined and removed, networks nested in networks.
+    /// </summary>
+    public class FlowNetworkTests
+    {
+        private static FlowNetwork NewNetwork()
+        {
+            return new FlowNetwork(System.Guid.Empty, "Net", "", ComponentManagerType.Admin);
+        }
+
+        [Fact]
+        public void AddAndRemove_KeepsNodesEdgesAndEventsInStep()
+        {
+            var net = NewNetwork();
+            var added = new List<FlNetElement>();
+            var deleted = new List<FlNetElement>();
+            net.ElementAdded += (s, e) => added.Add(e);
+            net.ElementDeleted += (s, e) => deleted.Add(e);
+
+            var a = net.AddNode(0, 0);
+            var b = net.AddNode(10, 0);
+            var c = net.AddNode(20, 0);
+            var ab = net.AddEdge(a, b);
+            var bc = net.AddEdge(b, c);
+            net.SetStartNode(a);
+            net.SetEndNode(b);
+
+            Assert.Equal(new FlNetElement[] { a, b, c, ab, bc }, added);
+            Assert.Same(net, a.Parent);
+            Assert.Equal(new[] { ab }, a.Edges_Out);
+            Assert.Equal(new[] { ab }, b.Edges_In);
+            Assert.Equal(new[] { bc }, b.Edges_Out);
+            Assert.Same(b, net.ContainedNodes[net.NodeEnd_ID]);
+
+            // removing a node removes its edges first and clears its role as end node
+            bool wasConsistent = true;
+            net.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FlowNetwork.NodeEnd_ID)) wasConsistent = net.IsInConsistentState; };
+            Assert.True(net.RemoveNode(b));
+            Assert.False(wasConsistent);
+            Assert.True(net.IsInConsistentState);
+            Assert.Equal(new FlNetElement[] { ab, bc, b }, deleted);
+            Assert.Empty(net.ContainedEdges);
+            Assert.Empty(a.Edges_Out);
+            Assert.Empty(c.Edges_In);
+            Assert.Null(b.Parent);
+            Assert.Equal(-1, net.NodeEnd_ID);
+            Assert.Equal(a.ID.LocalId, net.NodeStart_ID);
+
+            Assert.False(net.RemoveNode(b));
+            Assert.Throws<ArgumentException>(() => net.AddEdge(a, b));
+        }
+
+        [Fact]
+        public void JoinNodes_MovesEdgesDropsLoopsAndTakesOverTheRole()
+        {
+            var net = NewNetwork();
+            var a = net.AddNode(0, 0);
+            var b = net.AddNode(1, 0);
+            var c = net.AddNode(2, 0);
+            var ab = net.AddEdge(a, b);
+            var bc = net.AddEdge(b, c);
+            net.SetEndNode(c);
+
+            // c is merged into b: b->c becomes a loop and goes, b takes over the end role
+            net.JoinNodes(b, c);
+
+            Assert.False(net.Contains(c));
+            Assert.False(net.Contains(bc));
+            Assert.True(net.Contains(ab));
+            Assert.Equal(b.ID.LocalId, net.NodeEnd_ID);
+            Assert.Empty(b.Edges_Out);
+
+            // a is merged into b as well: a->b becomes a loop, no edges are left
+            net.JoinNodes(b, a);
+            Assert.Empty(net.ContainedEdges);
+            Assert.Single(net.ContainedNodes);
+        }
+
+        [Fact]
+        public void JoinEdges_ExtendsTheFirstAndDropsAnUnusedMiddleNode()
+        {
+            var net = NewNetwork();
+            var a = net.AddNode(0, 0);
+            var m = net.AddNode(1, 0);
+            var c = net.AddNode(2, 0);
+            var d = net.AddNode(3, 0);
+            var am = net.AddEdge(a, m);
+            var mc = net.AddEdge(m, c);
+
+            net.JoinEdges(am, mc);
+            Assert.Same(c, am.End);
+            Assert.Equal(new[] { am }, c.Edges_In);
+            Assert.False(net.Contains(mc));
+            Assert.False(net.Contains(m));
+
+            // a middle node that still has other edges stays
+            var cd = net.AddEdge(c, d);
+            var cx = net.AddEdge(c, a);
+            net.JoinEdges(am, cd);
+            Assert.True(net.Contains(c));
+            Assert.Same(d, am.End);
+
+            Assert.Throws<ArgumentException>(() => net.JoinEdges(am, cx));
+        }
+
+        [Fact]
+        public void NestedNetworks_AreNodesOfTheParentAndShareTheirElements()
+        {
+            var net = NewNetwork();
+            var a = net.AddNode(0, 0);
+            var sub = net.AddFlowNetwork(5, 5, "Sub");
+            var s1 = sub.AddNode(0, 0);
+            var s2 = sub.AddNode(1, 0);
+            var inner = sub.AddEdge(s1, s2);
+            var outer = net.AddEdge(a, sub);
+
+            Assert.Same(net, sub.Parent);
+            Assert.Equal(new[] { sub }, net.ContainedFlowNetworks.Values);
+            Assert.Equal(new FlNetNode[] { a, s1, s2 }, net.GetNestedNodes());
+            Assert.Equal(new[] { outer, inner }, net.GetNestedEdges());
+            Assert.Throws<ArgumentException>(() => net.AddEdge(a, s1));
+
+            // removing the sub network removes the edge to it
+            Assert.True(net.RemoveNode(sub));
+            Assert.Empty(net.ContainedFlowNetworks);
+            Assert.Empty(net.ContainedEdges);
+            Assert.Equal(new FlNetNode[] { a }, net.GetNestedNodes());
+        }
+
+        [Fact]
+        public void Copy_DuplicatesTheStructureWithNewIds()
+        {
+            var net = NewNetwork();
+            var a = net.AddNode(0, 0);
+            var sub = net.AddFlowNetwork(1, 1);
+            sub.AddNode(0, 0);
+            net.AddEdge(a, sub);
+            net.SetStartNode(a);
+
+            var copy = new FlowNetwork(net);
+
+            Assert.NotEqual(net.ID, copy.ID);
+            Assert.Single(copy.ContainedNodes);
+            Assert.Single(copy.ContainedFlowNetworks);
+            var edge = copy.ContainedEdges.Values.Single();
+            Assert.Same(copy.ContainedNodes[copy.NodeStart_ID], edge.Start);
+            Assert.Same(copy.ContainedFlowNetworks.Values.Single(), edge.End);
+            Assert.Single(copy.ContainedFlowNetworks.Values.Single().ContainedNodes);
+            Assert.DoesNotContain(copy.GetNestedNodes(), x => net.GetNestedNodes().Contains(x));
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using ParameterStructure.SitePlanner.ValueMapping;
+using ParameterStructure.SitePlanner.ValueMapping.Maps;
+using ParameterStructure.SitePlanner.ValueMapping.Prefilters;
+using ParameterStructure.Values;
+using Xunit;
+
+namespace Tests.Models
+{
+    /// <summary>
+    /// Site planner value mapping: a table line picked by a building's component index, turned into one value by a
+    /// prefilter (timeline or aggregation) and into a colour by a marker based colour map.
+    /// </summary>
+    public class ValueMappingTests
+    {
+        /// <summary>
+        /// Rows = buildings 0 and 1, columns = time steps t0..t2
+        /// </summary>
+        private static MultiValueBigTable Table()
+        {
+            return new MultiValueBigTable("Demand", "-", "-",
+                new[] { new MultiValueBigTableHeader("t0", "h"), new MultiValueBigTableHeader("t1", "h"), new MultiValueBigTableHeader("t2", "h") },
+                new[] { new MultiValueBigTableHeader("b0", "-"), new MultiValueBigTableHeader("b1", "-") },
+                new[] { new[] { 10.0, 40.0, 25.0 }, new[] { 0.0, 100.0, double.NaN } });
+        }
+
+        [Fact]
+        public void ValuesToColours_ThroughTimelineAndAggregationPrefilters()
+        {
+            var parameters = new ValueMappingParameters(Table());
+            var timeline = parameters.RegisteredValuePrefilters.OfType<TimelinePrefilter>().Single();
+            var gradient = (MultiLinearGradientColorMap)parameters.RegisteredColorMaps.Single(x => x is MultiLinearGradientColorMap);
+            Assert.Same(timeline, parameters.ValuePreFilter);
+            Assert.Same(gradient, parameters.ValueToColorMap);
+            int changes = 0;
+            parameters.ParametersChanged += (s, e) => changes++;
+
+            // the timeline picks the value of the current time step of the building's row
+            timeline.SetRange(new List<string> { "t0", "t1", "t2" });
+            timeline.DerivedParameters.Current = 1;
+            Assert.Equal(40.0, parameters.GetValue(0));
+            Assert.Equal(100.0, parameters.GetValue(1));
+            Assert.True(double.IsNaN(parameters.GetValue(2)));
+            // default markers: blue at 0, yellow at 50, red at 100; 40 lies 80% of the way from blue to yellow
+            Assert.Equal(0xFFCCCC33u, gradient.MapArgb(parameters.GetValue(0)));
+            Assert.Equal(0xFFFF0000u, gradient.MapArgb(parameters.GetValue(1)));
+
+            // fewer time steps move the current step to the last one
+            timeline.SetRange(new List<string> { "t0" });
+            Assert.Equal(0, timeline.DerivedParameters.Current);
+            Assert.Equal(10.0, parameters.GetValue(0));
+
+            // aggregations skip missing values
+            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<MaximumPrefilter>().Single();
+            Assert.Equal(40.0, parameters.GetValue(0));
+            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<MinimumPrefilter>().Single();
+            Assert.Equal(0.0, parameters.GetValue(1));
+            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<AveragePrefilter>().Single();
+            Assert.Equal(50.0, parameters.GetValue(1));
+            Assert.True(changes >= 5);
+
+            // the component index picks a column when the rows are the time line
+            parameters.ComponentIndexUsage = ComponentIndexUsage.LinkedRow;
+            Assert.Equal(new[] { 40.0, 100.0 }, parameters.GetValues(1));
+            Assert.Equal(70.0, parameters.GetValue(1));
+            Assert.Empty(parameters.GetValues(3));
+
+            Assert.Throws<ArgumentException>(() => parameters.ValuePreFilter = new AveragePrefilter());
+        }
+
+        [Fact]
+        public void MarkerMaps_InterpolateOrHoldTheThresholdColour()
+        {
+            var markers = new MarkerColorMapParameters(new[] { new ColorMapMarker(10, 0xFF000000), new ColorMapMarker(0, 0xFF0000FF), new ColorMapMarker(20, 0x00FFFFFF) });
+            var gradient = new MultiLinearGradientColorMap(markers);
+            var threshold = new MultiThresholdColorMap(markers);
+
+            Assert.Equal(0xFF0000FFu, gradient.MapArgb(-5));
+            Assert.Equal(0xFF000080u, gradient.MapArgb(5));
+            Assert.Equal(0x80808080u, gradient.MapArgb(15));
+            Assert.Equal(0x00FFFFFFu, gradient.MapArgb(99));
+
+            Assert.Equal(0xFF0000FFu, threshold.MapArgb(-5));
+            Assert.Equal(0xFF0000FFu, threshold.MapArgb(9.9));
+            Assert.Equal(0xFF000000u, threshold.MapArgb(10));
+            Assert.Equal(0x00FFFFFFu, threshold.MapArgb(20));
+
+            // changing a marker is a change of the map
+            int changes = 0;
+            gradient.ColorMapParametersChanged += (s, e) => changes++;
+            markers.Markers[1].Value = -10;
+            Assert.Equal(1, changes);
+            Assert.Equal(0u, new MultiThresholdColorMap(new MarkerColorMapParameters(new ColorMapMarker[0])).MapArgb(1));
+        }
+
+        [Fact]
+        public void ValueMap_KeepsTheActiveAssociationInsideTheList()
+        {
+            var map = new ValueMap();
+            int changes = 0;
+            map.ValueMappingChanged += (s, e) => changes++;
+            var first = new ValueMappingAssociation("A", new ValueMappingParameters(Table()));
+            var second = new ValueMappingAssociation("B", new ValueMappingParameters(Table()));
+
+            map.ParametersAssociations.Add(first);
+            Assert.Same(first, map.ActiveParametersAssociation);
+            map.ParametersAssociations.Add(second);
+            map.ActiveParametersAssociationIndex = 1;
+
+            // only settings of the active association count as changes of the map
+            changes = 0;
+            first.Parameters.ComponentIndexUsage = ComponentIndexUsage.LinkedRow;
+            Assert.Equal(0, changes);
+            second.Parameters.ComponentIndexUsage = ComponentIndexUsage.LinkedRow;
+            Assert.Equal(1, changes);
+
+            map.ParametersAssociations.Remove(second);
+            Assert.Same(first, map.ActiveParametersAssociation);
+            map.ParametersAssociations.Remove(first);
+            Assert.Equal(-1, map.ActiveParametersAssociationIndex);
+            Assert.Null(map.ActiveParametersAssociation);
+        }
+    }
+}

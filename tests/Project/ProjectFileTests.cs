@@ -1,0 +1,236 @@
+using ParameterStructure.Assets;
+using ParameterStructure.Component;
+using ParameterStructure.Parameter;
+using ParameterStructure.Values;
+using SIMULTAN.Project.ProjectData;
+using SIMULTAN.Project.ProjectLoaders;
+using SIMULTAN.Project.ProjectUtils;
+using System.IO.Compression;
+using Xunit;
+using Component = ParameterStructure.Component.Component;
+
+namespace Tests.Project
+{
+    public class ProjectFileTests
+    {
+        [Fact]
+        public void NewProject_FilledSavedClosed_OpensAgainWithSameContent()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var projectId = project.GlobalID;
+                Assert.NotEqual(Guid.Empty, projectId);
+
+                // value field, components with parameters, a pointer, a calculation, a sub-component and a reference
+                var table = data.ValueManager.CreateValueTable(project, new List<double> { 0, 1 }, "m", new List<double> { 0 }, "-",
+                    new List<double> { 0 }, "-", new List<double> { 2.5, 3.5 }, true, "Thickness");
+                var wall = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                wall.Name = "Wall";
+                wall.Visibility = ComponentVisibility.Public;
+                var d = new Parameter("d", "m", 0.0, ParameterOperations.All);
+                wall.ContainedParameters.Add(d.ID, d);
+                d.MultiValuePointer = new MultiValueTable.MultiValueTablePointer(table, 1, 0, 0);
+                var twice = new Parameter("d2", "m", 0.0, ParameterOperations.All);
+                wall.ContainedParameters.Add(twice.ID, twice);
+                var calc = new Calculation("double", "x*2");
+                calc.InputParams["x"] = d;
+                calc.ReturnParams["out"] = twice;
+                wall.ContainedCalculations.Add(calc);
+                var layer = new Component { Name = "Layer" };
+                wall.ContainedComponents.Add("Layer_01", layer);
+                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                room.Name = "Room";
+                room.ReferencedComponents.Add(new ParameterStructure.Referencing.ComponentReference(room, wall, new ParameterStructure.Referencing.Slot("Wall_01")));
+
+                var network = data.ComponentAndNetworkManager.CreateEmptyNetwork(ComponentManagerType.Admin);
+                var a = network.AddNode(0, 0, "A");
+                var b = network.AddNode(10, 5, "B");
+                network.AddEdge(a, b, "AB").Content = room;
+
+                // resources: a folder with a copied file
+                var folder = (ResourceDirectoryEntry)project.CreateResourceDirIn("Docs", project.ProjectUnpackFolder);
+                var source = new FileInfo(Path.Combine(t.Folder.FullName, "note.txt"));
+                File.WriteAllText(source.FullName, "hello");
+                var note = project.CopyResourceAsContainedFileEntry(source, new DirectoryInfo(folder.CurrentFullPath));
+                data.AssetManager.CreateAsset(wall.ID.LocalId, note.Key, "page 1");
+
+                io.Save(project, false);
+                Assert.False(project.ContainsUnsavedChanges);
+                var unpackFolder = project.ProjectUnpackFolder;
+                ProjectTestData.Close(io, project);
+                Assert.False(unpackFolder.Exists);
+                Assert.False(project.IsLoaded);
+
+                var (again, data2) = t.Open(io);
+                Assert.Equal(projectId, again.GlobalID);
+                Assert.Equal("admin", Assert.Single(data2.UsersManager.Users).Name);
+
+                var field = Assert.Single(data2.ValueManager.ValueRecord);
+                Assert.Equal("Thickness", field.Name);
+                var wall2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Wall");
+                var room2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Room");
+                Assert.Equal(ComponentVisibility.Public, wall2.Visibility);
+                var d2 = wall2.ContainedParameters.Values.Single(x => x.Name == "d");
+                Assert.Same(field, d2.MultiValuePointer.ValueField);
+                Assert.Equal(3.5, d2.ValueCurrent);
+                var calc2 = Assert.Single(wall2.ContainedCalculations);
+                Assert.Same(d2, calc2.InputParams["x"]);
+                Assert.Same(wall2.ContainedParameters.Values.Single(x => x.Name == "d2"), calc2.ReturnParams["out"]);
+                Assert.Equal("Layer", wall2.ContainedComponents["Layer_01"].Name);
+                Assert.Same(wall2, Assert.Single(room2.ReferencedComponents).Reference);
+
+                var network2 = Assert.Single(data2.ComponentAndNetworkManager.NetworkRecord);
+                Assert.Equal(new[] { "A", "B" }, network2.ContainedNodes.Values.Select(x => x.Name).OrderBy(x => x));
+                var edge = Assert.Single(network2.ContainedEdges.Values);
+                Assert.Equal(("A", "B"), (edge.Start.Name, edge.End.Name));
+                Assert.Same(room2, edge.Content);
+
+                var folder2 = (ResourceDirectoryEntry)Assert.Single(data2.AssetManager.Resources);
+                var note2 = Assert.Single(folder2.Children);
+                Assert.Equal(note.Key, note2.Key);
+                Assert.Equal("hello", File.ReadAllText(note2.CurrentFullPath));
+                var asset = Assert.Single(wall2.ReferencedAssets);
+                Assert.Equal((note2.Key, "page 1"), (asset.ResourceKey, asset.ContainedObjectId));
+
+                ProjectTestData.Close(io, again);
+            }
+        }
+
+        [Fact]
+        public void Loading_ShowsOnlyPublicComponents_UntilAUserIsAuthenticated()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null).Name = "Hidden";
+                var shown = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                shown.Name = "Shown";
+                shown.Visibility = ComponentVisibility.Public;
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                var data2 = new ProjectDataManager(ComponentManagerType.Admin);
+                var loaded = io.Load(t.File, data2);
+                Assert.Equal(new[] { "Shown" }, data2.ComponentAndNetworkManager.ComponentRecord.Select(x => x.Name));
+
+                var wrong = new ParameterStructure.Users.User(t.Admin.Id, "admin", new byte[49], null, ComponentManagerType.Admin);
+                Assert.Null(io.AuthenticateUserAfterLoading(loaded, data2, wrong, t.AppKey));
+                Assert.Throws<InvalidOperationException>(() => io.OpenAfterAuthentication(loaded, data2, -1));
+
+                var service = new TestAuthentication("admin");
+                Assert.True(new ZipProjectIO(service).AuthenticateUserAfterLoading(loaded, data2, t.AppKey));
+                Assert.Equal(t.File.FullName, service.AskedFor.FullName);
+                io.OpenAfterAuthentication(loaded, data2, -1);
+                Assert.Equal(new[] { "Hidden", "Shown" }, data2.ComponentAndNetworkManager.ComponentRecord.Select(x => x.Name).OrderBy(x => x));
+                Assert.False(new ZipProjectIO(new TestAuthentication("nobody")).AuthenticateUserAfterLoading(loaded, data2, t.AppKey));
+
+                ProjectTestData.Close(io, loaded);
+            }
+        }
+
+        [Fact]
+        public void ChildProject_IsKeptByRelativePath_AndLoadedWhenTheParentOpens()
+        {
+            using (var parent = new ProjectTestData())
+            using (var child = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (childProject, childData) = child.Open(io);
+                var shared = childData.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                shared.Name = "Shared";
+                shared.Visibility = ComponentVisibility.Public;
+                io.Save(childProject, false);
+                var childId = childProject.GlobalID;
+                ProjectTestData.Close(io, childProject);
+
+                var moved = new FileInfo(Path.Combine(parent.Folder.FullName, "sub", "Child.simultan"));
+                Directory.CreateDirectory(moved.DirectoryName);
+                child.File.CopyTo(moved.FullName);
+
+                var (project, _) = parent.Open(io);
+                Assert.Null(project.CanAddChildProject(parent.File));
+                var candidate = project.CanAddChildProject(moved);
+                project.AddChildProject(candidate, true);
+                Assert.True(project.ContainsUnsavedChanges);
+                Assert.Null(project.CanAddChildProject(moved));
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+                Assert.False(candidate.IsLoaded);
+
+                var (again, _) = parent.Open(io);
+                var loadedChild = Assert.Single(again.Children);
+                Assert.Equal(childId, loadedChild.GlobalID);
+                Assert.Same(again, Assert.Single(loadedChild.ParentProjects));
+                Assert.Equal(new[] { "Shared" }, loadedChild.AllProjectDataManagers.ComponentAndNetworkManager.ComponentRecord.Select(x => x.Name));
+                Assert.False(loadedChild.IsOpened);
+
+                again.RemoveChildProject(loadedChild);
+                Assert.False(loadedChild.IsLoaded);
+                ProjectTestData.Close(io, again);
+            }
+        }
+
+        [Fact]
+        public void Load_MissingFile_FileThatIsNoProject_AndZipWithoutMetaData_ReportTheCallersCodes()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var data = new ProjectDataManager(ComponentManagerType.Admin);
+
+                var missing = Assert.Throws<ProjectIOException>(() => io.Load(new FileInfo(Path.Combine(t.Folder.FullName, "none.simultan")), data));
+                Assert.Equal(ProjectErrCode.ERR_FILE_NOT_FOUND_ON_OPEN, missing.Code);
+
+                var text = new FileInfo(Path.Combine(t.Folder.FullName, "text.simultan"));
+                File.WriteAllText(text.FullName, "no zip");
+                Assert.Equal(ProjectErrCode.ERR_ON_FILE_OPEN, Assert.Throws<ProjectIOException>(() => io.Load(text, data)).Code);
+
+                var zip = new FileInfo(Path.Combine(t.Folder.FullName, "other.simultan"));
+                using (var archive = ZipFile.Open(zip.FullName, ZipArchiveMode.Create))
+                    archive.CreateEntry("readme.txt");
+                Assert.Equal(ProjectErrCode.ERR_ON_FILE_OPEN, Assert.Throws<ProjectIOException>(() => io.Load(zip, data)).Code);
+
+                // no unpack folder is left behind
+                Assert.Empty(t.Folder.GetDirectories());
+            }
+        }
+
+        [Fact]
+        public void SaveAs_ToReadOnlyOrLockedTarget_ReportsOpenError_AndKeepsTheTarget()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var target = new FileInfo(Path.Combine(t.Folder.FullName, "Copy.simultan"));
+                File.WriteAllText(target.FullName, "old");
+
+                target.IsReadOnly = true;
+                var e = Assert.Throws<ProjectIOException>(() => io.SaveAs(project, target));
+                Assert.Equal(ProjectErrCode.ERR_ON_FILE_OPEN, e.Code);
+                Assert.Equal("old", File.ReadAllText(target.FullName));
+                target.IsReadOnly = false;
+
+                using (new FileStream(target.FullName, FileMode.Open, FileAccess.Read, FileShare.None))
+                    Assert.Equal(ProjectErrCode.ERR_ON_FILE_OPEN, Assert.Throws<ProjectIOException>(() => io.SaveAs(project, target)).Code);
+
+                io.SaveAs(project, target);
+                ProjectTestData.Close(io, project);
+                var (copy, _) = t.Open(io, target);
+                Assert.Equal(project.GlobalID, copy.GlobalID);
+                ProjectTestData.Close(io, copy);
+            }
+        }
+
+        [Fact]
+        public void ErrorCodes_TheCallersTranslate_AllHaveAText()
+        {
+            foreach (var code in new[] { ProjectErrCode.ERR_ON_FILE_DELETE, ProjectErrCode.ERR_ON_FILE_OPEN, ProjectErrCode.ERR_ON_DEVELOPER_MISTAKE,
+                ProjectErrCode.ERR_FILE_NOT_FOUND_ON_DELETE, ProjectErrCode.ERR_FILE_NOT_FOUND_ON_OPEN, ProjectErrCode.UnknownError })
+                Assert.False(string.IsNullOrEmpty(FileAccessErrCodeUtils.Translation[code]));
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using ParameterStructure.Assets;
+using SIMULTAN.Project.ProjectLoaders;
+using Xunit;
+
+namespace Tests.Project
+{
+    public class ProjectResourceTests
+    {
+        [Fact]
+        public void RenameMoveCopyDelete_ChangeTheResourcesAndTheirFiles()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var root = project.ProjectUnpackFolder;
+                var source = new FileInfo(Path.Combine(t.Folder.FullName, "plan.txt"));
+                File.WriteAllText(source.FullName, "x");
+
+                var a = (ResourceDirectoryEntry)project.CreateResourceDirIn("A", root);
+                var file = project.CopyResourceAsContainedFileEntry(source, root);
+                var second = project.CopyResourceAsContainedFileEntry(source, root);
+                Assert.Equal("plan (1).txt", second.Name);
+
+                // names of the project's own files are not free in the top folder
+                Assert.False(project.CanRenameResourceEntry(file, "Project.metadxf").canRename);
+                var (canRename, fullName) = project.CanRenameResourceEntry(file, "renamed.txt");
+                Assert.Equal((true, Path.Combine(root.FullName, "renamed.txt")), (canRename, fullName));
+                Assert.Equal((true, "renamed.txt"), project.CanRenameResourceEntry(file, "renamed.txt", false));
+                project.RenameResourceEntry(file, fullName);
+                Assert.True(File.Exists(Path.Combine(root.FullName, "renamed.txt")));
+
+                Assert.Equal((true, ""), project.CanMoveResourceEntry(file, a));
+                Assert.Equal((false, ""), project.CanMoveResourceEntry(a, a));
+                project.MoveResourceEntry(file, a);
+                Assert.True(File.Exists(Path.Combine(root.FullName, "A", "renamed.txt")));
+
+                var copy = project.CopyResource(file, a, null);
+                Assert.Equal("renamed (1).txt", copy.Name);
+                var clash = project.CopyResource(file, null, null);
+                Assert.Equal("renamed.txt", clash.Name);
+                Assert.Equal((false, "renamed (2).txt"), project.CanMoveResourceEntry(clash, a));
+                project.MoveResourceEntry(clash, a);
+                Assert.Equal(new[] { "renamed (1).txt", "renamed (2).txt", "renamed.txt" }, a.Children.Select(x => x.Name).OrderBy(x => x));
+
+                Assert.Equal((true, true), project.DeleteResource(a));
+                Assert.False(Directory.Exists(Path.Combine(root.FullName, "A")));
+                Assert.Equal((false, false), project.DeleteResource(file));
+
+                ProjectTestData.Close(io, project);
+            }
+        }
+
+        [Fact]
+        public void LinkedAndContained_ConvertIntoEachOther_KeepingKeyAndAssets()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var links = t.Folder.CreateSubdirectory("links");
+                var outside = new FileInfo(Path.Combine(links.FullName, "photo.jpg"));
+                File.WriteAllText(outside.FullName, "image");
+
+                Assert.True(project.CanLinkAsResource(outside).HasFlag(ResourceLocationError.NotUnderLinkedFolder));
+                data.AssetManager.PathsToResourceFiles.Add(links.FullName);
+                Assert.Equal(ResourceLocationError.None, project.CanLinkAsResource(outside));
+
+                var (linked, duplicate) = project.LinkResourceFile(outside, project.ProjectUnpackFolder, false);
+                Assert.False(duplicate);
+                Assert.Equal((null, true), project.LinkResourceFile(outside, project.ProjectUnpackFolder, false));
+                data.AssetManager.CreateAsset(7, linked.Key, "part");
+
+                var contained = project.LinkedToContained((LinkedResourceFileEntry)linked);
+                Assert.Equal(linked.Key, contained.Key);
+                Assert.Equal("image", File.ReadAllText(contained.CurrentFullPath));
+                Assert.Equal(new long[] { 7 }, Assert.Single(data.AssetManager.GetAssets(contained.Key)).ReferencingComponentIds);
+
+                var target = links.CreateSubdirectory("moved");
+                var back = project.ContainedToLinked(contained, target);
+                Assert.Equal(linked.Key, back.Key);
+                Assert.False(File.Exists(Path.Combine(project.ProjectUnpackFolder.FullName, "photo.jpg")));
+                Assert.Equal(Path.Combine(target.FullName, "photo.jpg"), back.CurrentFullPath);
+                Assert.Single(data.AssetManager.GetAssets(back.Key));
+
+                ProjectTestData.Close(io, project);
+            }
+        }
+    }
+}

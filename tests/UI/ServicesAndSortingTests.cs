@@ -1,0 +1,114 @@
+using SIMULTAN.UI.Controls;
+using SIMULTAN.UI.Controls.PropertyEditor;
+using SIMULTAN.UI.Services;
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Tests.UI
+{
+    public class ServicesAndSortingTests
+    {
+        private interface IGreeting { string Text { get; } }
+        private class Greeting : IGreeting { public string Text { get; set; } }
+
+        private class EditorService : IPropertyEditorService
+        {
+            public IReadOnlyCollection<PropertyItemsGroup> Items { get; private set; }
+            public bool LastDispose { get; private set; }
+            public int ClearCount { get; private set; }
+            public void ClearItems() { Items = null; ClearCount++; }
+            public void SetItems(IReadOnlyCollection<PropertyItemsGroup> items, bool dispose = true) { Items = items; LastDispose = dispose; }
+        }
+
+        private class Widget : BaseDockWidgetVM
+        {
+            public Widget(bool showProperties, IServicesProvider services) : base("widget", showProperties, services) { }
+        }
+
+        private class DisposableItem : IDisposable
+        {
+            public int DisposeCount { get; private set; }
+            public void Dispose() => DisposeCount++;
+        }
+
+        [Fact]
+        public void ServicesProvider_FindsServicesByRegisteredTypeAndAsksParent()
+        {
+            var parent = new ServicesProvider();
+            var greeting = new Greeting { Text = "parent" };
+            parent.AddService<IGreeting>(greeting);
+
+            var child = new ServicesProvider(parent);
+            Assert.Same(greeting, child.GetService<IGreeting>());
+            Assert.Same(greeting, ((IServiceProvider)child).GetService(typeof(IGreeting)));
+            Assert.Null(child.GetService<Greeting>()); // registered as the interface only
+
+            var own = new Greeting { Text = "child" };
+            child.AddService<IGreeting>(own);
+            Assert.Same(own, child.GetService<IGreeting>());
+            Assert.Same(greeting, parent.GetService<IGreeting>());
+
+            Assert.Null(new ServicesProvider().GetService<IGreeting>());
+            Assert.Throws<ArgumentNullException>(() => child.AddService<IGreeting>(null));
+        }
+
+        [Fact]
+        public void DockWidget_PropertyGroupsGoToThePropertyEditor()
+        {
+            var editor = new EditorService();
+            var services = new ServicesProvider();
+            services.AddService<IPropertyEditorService>(editor);
+
+            var widget = new Widget(true, services);
+            var groups = new List<PropertyItemsGroup> { new PropertyItemsGroup("g", "key", new object[] { 1 }) };
+            widget.DisposePropertyGroups = false;
+            widget.PropertyGroups = groups;
+            Assert.Same(groups, editor.Items);
+            Assert.False(editor.LastDispose);
+
+            widget.PropertyGroups = null;
+            Assert.Null(editor.Items);
+            Assert.Equal(1, editor.ClearCount);
+
+            new Widget(false, services).PropertyGroups = groups;
+            Assert.Null(editor.Items);
+        }
+
+        [Fact]
+        public void DockWidget_CloseAndOpenCommands()
+        {
+            var widget = new Widget(false, new ServicesProvider());
+            widget.CloseCommand.Execute(null);
+            Assert.True(widget.IsClosed);
+            widget.OpenCommand.Execute(null);
+            Assert.False(widget.IsClosed);
+            Assert.True(widget.IsFocused);
+        }
+
+        [Fact]
+        public void PropertyItemsGroup_DisposesDisposableItems()
+        {
+            var item = new DisposableItem();
+            var group = new PropertyItemsGroup("name", "key", new object[] { item, "text" });
+            group.Dispose();
+            Assert.Equal(1, item.DisposeCount);
+            Assert.Equal(2, group.Items.Count);
+        }
+
+        [Fact]
+        public void PropertySorting_ByKeysThenName_OrAlphabetic()
+        {
+            var a = new LogicalSortKeyAttribute("A", "B");
+            var b = new LogicalSortKeyAttribute("B", "A");
+            var sameKey = new LogicalSortKeyAttribute("A", "B");
+
+            Assert.True(PropertySorting.Compare(a, "Zeta", b, "Alpha", PropertyEditorSortMode.Key) < 0);
+            Assert.True(PropertySorting.Compare(a, "Zeta", b, "Alpha", PropertyEditorSortMode.Alphabetic) > 0);
+            // equal keys fall back to the name, properties without key come last
+            Assert.True(PropertySorting.Compare(a, "beta", sameKey, "Alpha", PropertyEditorSortMode.Key) > 0);
+            Assert.True(PropertySorting.Compare(null, "Alpha", b, "Zeta", PropertyEditorSortMode.Key) > 0);
+            Assert.Equal(0, PropertySorting.Compare(null, "name", null, "NAME", PropertyEditorSortMode.Alphabetic));
+        }
+    }
+}
