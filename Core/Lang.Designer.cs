@@ -142,7 +142,17 @@ namespace SIMULTAN
         public static string CM_EXCEL_TOOL_FAILED_TITLE => GetString(nameof(CM_EXCEL_TOOL_FAILED_TITLE));
         public static string CM_EXC_PROP_WRONG_TYPE => GetString(nameof(CM_EXC_PROP_WRONG_TYPE));
         public static string CM_EXC_RESOURCE_NOT_FOUND => GetString(nameof(CM_EXC_RESOURCE_NOT_FOUND));
+        public static string CM_EXPORTERS_COOLING_ERR_EMPTY => GetString(nameof(CM_EXPORTERS_COOLING_ERR_EMPTY));
+        public static string CM_EXPORTERS_COOLING_ERR_NOT_CONNECTED => GetString(nameof(CM_EXPORTERS_COOLING_ERR_NOT_CONNECTED));
+        public static string CM_EXPORTERS_COOLING_ERR_NO_COMPONENT => GetString(nameof(CM_EXPORTERS_COOLING_ERR_NO_COMPONENT));
+        public static string CM_EXPORTERS_COOLING_ERR_NO_CONTENT => GetString(nameof(CM_EXPORTERS_COOLING_ERR_NO_CONTENT));
+        public static string CM_EXPORTERS_COOLING_ERR_NO_NETWORK => GetString(nameof(CM_EXPORTERS_COOLING_ERR_NO_NETWORK));
+        public static string CM_EXPORTERS_COOLING_ERR_NO_START => GetString(nameof(CM_EXPORTERS_COOLING_ERR_NO_START));
         public static string CM_EXPORTERS_COOLING_EXPORTERSUCCESS => GetString(nameof(CM_EXPORTERS_COOLING_EXPORTERSUCCESS));
+        public static string CM_EXPORTERS_IDAICE_ERR_NOT_A_NUMBER => GetString(nameof(CM_EXPORTERS_IDAICE_ERR_NOT_A_NUMBER));
+        public static string CM_EXPORTERS_IDAICE_ERR_NO_TABLE => GetString(nameof(CM_EXPORTERS_IDAICE_ERR_NO_TABLE));
+        public static string CM_EXPORTERS_IDAICE_ERR_SHAPE => GetString(nameof(CM_EXPORTERS_IDAICE_ERR_SHAPE));
+        public static string CM_EXPORTERS_IDAICE_ERR_TIME_ORDER => GetString(nameof(CM_EXPORTERS_IDAICE_ERR_TIME_ORDER));
         public static string CM_EXPORTERS_SELECTFOLDERTITLE => GetString(nameof(CM_EXPORTERS_SELECTFOLDERTITLE));
         public static string CM_EXPORT_COMPONENT_TITLE => GetString(nameof(CM_EXPORT_COMPONENT_TITLE));
         public static string CM_EXPORT_LIB_DEFAULT_NAME => GetString(nameof(CM_EXPORT_LIB_DEFAULT_NAME));

@@ -1,4 +1,3 @@
-using GeometryViewer.Data;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Services;
@@ -15,7 +14,6 @@ using System.Windows.Input;
 using SitePlanner.ValueMapping;
 using SitePlanner.Viewport;
 using Microsoft.Win32;
-using ParameterStructure.Projects;
 using ParameterStructure.SitePlanner;
 using ParameterStructure.Assets;
 using System.Collections.Specialized;

@@ -1,5 +1,4 @@
 using GeometryViewer.Model;
-using GeometryViewer.ViewModel.Helpers;
 using HelixToolkit.Wpf.SharpDX;
 using HelixToolkit.Wpf.SharpDX.Model.Scene;
 using HelixToolkit.Wpf.SharpDX.Utilities;

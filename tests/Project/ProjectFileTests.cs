@@ -72,6 +72,8 @@ namespace Tests.Project
                 var wall2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Wall");
                 var room2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Room");
                 Assert.Equal(ComponentVisibility.Public, wall2.Visibility);
+                Assert.Same(again, wall2.ID.GlobalLocation);
+                Assert.True(again.IsInProject(wall2));
                 var d2 = wall2.ContainedParameters.Values.Single(x => x.Name == "d");
                 Assert.Same(field, d2.MultiValuePointer.ValueField);
                 Assert.Equal(3.5, d2.ValueCurrent);

@@ -86,5 +86,38 @@ namespace Tests.Project
                 ProjectTestData.Close(io, project);
             }
         }
+
+        [Fact]
+        public void GeometryCommunicator_AddsFilesAsResources_ContainedInsideTheProject_LinkedOutside()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var exchange = data.GeometryCommunicator;
+
+                var inside = new FileInfo(Path.Combine(project.ProjectUnpackFolder.FullName, "model.simgeo"));
+                File.WriteAllText(inside.FullName, "");
+                var outside = new FileInfo(Path.Combine(t.Folder.CreateSubdirectory("models").FullName, "site.simgeo"));
+                File.WriteAllText(outside.FullName, "");
+
+                int insideKey = exchange.AddResourceFile(inside);
+                int outsideKey = exchange.AddResourceFile(outside);
+                Assert.IsType<ContainedResourceFileEntry>(data.AssetManager.GetResource(insideKey));
+                Assert.IsType<LinkedResourceFileEntry>(data.AssetManager.GetResource(outsideKey));
+                Assert.Equal(insideKey, exchange.AddResourceFile(inside));
+
+                Assert.Equal(outside.FullName, exchange.GetFileFromResourceIndex(outsideKey).FullName);
+                Assert.Equal(insideKey, exchange.GetResourceFileIndex(inside));
+                Assert.False(exchange.ResourceFileExists(new FileInfo(Path.Combine(t.Folder.FullName, "none.simgeo"))));
+                Assert.Null(exchange.GetFileFromResourceIndex(999));
+
+                // the geometry files among the resources become managed geometry files
+                project.RenameResourceEntry(data.AssetManager.GetResource(insideKey), "renamed.simgeo");
+                Assert.Equal(new[] { "renamed.simgeo", "site.simgeo" }, project.ManagedFiles.GeometryEntries.Select(x => x.File.Name).OrderBy(x => x));
+
+                ProjectTestData.Close(io, project);
+            }
+        }
     }
 }

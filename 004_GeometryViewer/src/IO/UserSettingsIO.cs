@@ -1,5 +1,5 @@
 using GeometryViewer.Model;
-using SIMULTAN.Lang;
+using static SIMULTAN.Lang;
 using SIMULTAN.Util;
 using System;
 using System.Globalization;
@@ -172,7 +172,7 @@ namespace GeometryViewer.IO
                     // mismatch aborts the whole load with an IOException, leaving every setting at
                     // its prior value.
                     if (version.Substring(version.LastIndexOf('.')) != UserFileVersion.Substring(version.LastIndexOf('.')))
-                        throw new System.IO.IOException(string.Format(SIMULTAN.Lang.Resources.GEO_USERSETTINGS_WRONG_VERSION, version, UserFileVersion));
+                        throw new System.IO.IOException(string.Format(SIMULTAN.Lang.GEO_USERSETTINGS_WRONG_VERSION, version, UserFileVersion));
 
                     node.LoadInnerText(nameof(AppSettings.Tolerance), x =>
                     {

@@ -1,6 +1,5 @@
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.Plugins;
-using GeometryViewer.Util.Export;
 using SIMULTAN.Util.UndoRedo;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,5 +1,6 @@
 using GeometryViewer.IO;
 using GeometryViewer.Model;
+using SIMULTAN.DataExchange;
 using System;
 using System.Collections.Generic;
 using System.IO;

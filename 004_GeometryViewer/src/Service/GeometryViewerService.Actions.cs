@@ -3,7 +3,6 @@ using GeometryViewer.Algorithms.Importing;
 using GeometryViewer.IO;
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Model.History;
 using GeometryViewer.Model.OffsetSurface;
 using SIMULTAN;
 using SIMULTAN.DataExchange;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ParameterStructure.Assets;
-using GeometryViewer.Shared;
 using GeometryViewer.IO;
 using GeometryViewer.Model;
 using System.IO;

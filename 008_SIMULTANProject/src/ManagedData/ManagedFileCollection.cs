@@ -2,6 +2,7 @@ using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using ParameterStructure.DXF;
 using ParameterStructure.Project;
+using ParameterStructure.Referencing;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectUtils;
 using System;
@@ -98,6 +99,11 @@ namespace SIMULTAN.Project.ManagedData
         /// The geo map files among the resources (known while the project is open)
         /// </summary>
         public IEnumerable<ManagedGeoMapFile> GeoMapEntries => this.geoMapEntries;
+
+        /// <summary>
+        /// The project these files belong to (the location the ids of its components refer to)
+        /// </summary>
+        internal IReferenceLocation Project { get; set; }
 
         /// <summary>
         /// True when the folder is the permanent home of the project's files (a distributed project's repository) and is
@@ -218,7 +224,10 @@ namespace SIMULTAN.Project.ManagedData
             if (this.PublicPathsEntry.File.Exists)
                 this.PublicPathsEntry.Load();
             this.MetaDataEntry.Load();
-            this.DataManagers.ComponentAndNetworkManager.GlobalId = this.MetaDataEntry.DataManager.ProjectId;
+            if (this.Project != null)
+                this.DataManagers.ComponentAndNetworkManager.Location = this.Project;
+            else
+                this.DataManagers.ComponentAndNetworkManager.GlobalId = this.MetaDataEntry.DataManager.ProjectId;
             this.LoadPublicData();
 
             this.Displayables = ProjectDataLoader.ExtractPublicDisplayablesFrom(this.DataManagers.ComponentAndNetworkManager, this.DataManagers.ValueManager);
@@ -294,13 +303,21 @@ namespace SIMULTAN.Project.ManagedData
         }
 
         /// <summary>
-        /// Deletes the folder the project was unpacked to (unless it is kept, see <see cref="KeepFolderOnUnload"/>)
+        /// Removes all data of the project from the data managers (users and login included) and deletes the folder the
+        /// project was unpacked to (unless it is kept, see <see cref="KeepFolderOnUnload"/>)
         /// </summary>
         /// <exception cref="ProjectIOMultiException">Files could not be deleted (e.g. because another program holds them)</exception>
         /// <exception cref="ProjectIOException">The folder could not be deleted</exception>
         internal void OnDeletePostUnload(ProjectData.ProjectData displayables)
         {
             this.ClearResourceFiles();
+            this.ClearComponentData();
+            var users = this.DataManagers.UsersManager;
+            users.CurrentUser = null;
+            users.EncryptionKey = null;
+            users.Users.Clear();
+            if (this.DataManagers.ComponentAndNetworkManager.Location == this.Project)
+                this.DataManagers.ComponentAndNetworkManager.Location = null;
             this.DataManagers.AssetManager.Clear();
             this.DataManagers.AssetManager.WorkingDirectory = null;
             if (displayables != null)

@@ -1,5 +1,6 @@
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
+using ParameterStructure.Referencing;
 using SIMULTAN.Project.ManagedData;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
@@ -26,7 +27,7 @@ namespace SIMULTAN.Project
         /// logged in), opened (all data read) and back through closed and unloaded; see <see cref="ZipProjectIO"/>.
         /// The resource operations of the project are in the other part of this class.
         /// </summary>
-        public abstract partial class HierarchicalProject : INotifyPropertyChanged
+        public abstract partial class HierarchicalProject : INotifyPropertyChanged, IReferenceLocation
         {
             private bool isLoaded;
             private bool isAuthenticated;
@@ -128,6 +129,7 @@ namespace SIMULTAN.Project
                 this.ProjectUnpackFolder = unpackFolder ?? throw new ArgumentNullException(nameof(unpackFolder));
                 this.AllProjectDataManagers = dataManagers ?? throw new ArgumentNullException(nameof(dataManagers));
                 this.ManagedFiles = managedFiles ?? throw new ArgumentNullException(nameof(managedFiles));
+                this.ManagedFiles.Project = this;
             }
 
             /// <summary>

@@ -132,7 +132,16 @@ namespace SIMULTAN.Project.ProjectLoaders
                 throw new ProjectIOException(projectFile.FullName, "The project file does not exist", ProjectErrCode.ERR_FILE_NOT_FOUND_ON_OPEN, false, null);
             CheckIsProjectFile(projectFile);
 
-            var (folder, leftovers) = FileUtils.CreateUnpackingDirectoryWRecovery(projectFile);
+            DirectoryInfo folder;
+            List<DirectoryInfo> leftovers;
+            try
+            {
+                (folder, leftovers) = FileUtils.CreateUnpackingDirectoryWRecovery(projectFile);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                throw new ProjectIOException(projectFile.DirectoryName, e.Message, ProjectErrCode.ERR_ON_FILE_OPEN, false, e);
+            }
             if (leftovers.Count > 0)
                 this.Recover(leftovers);
 

@@ -1,4 +1,3 @@
-using GeometryViewer.SitePlanner;
 using ParameterStructure.SitePlanner;
 using SharpDX.Direct3D11;
 using SIMULTAN.UI;

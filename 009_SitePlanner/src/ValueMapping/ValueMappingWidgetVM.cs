@@ -17,6 +17,7 @@ using SIMULTAN.UI.Services;
 using SIMULTAN.UI.Services.GenericWPFService.ValueFieldFilters;
 using SIMULTAN.Util;
 using SitePlanner.ValueMapping.Prefilters;
+using SimMultiValueBigTable = ParameterStructure.Values.MultiValueBigTable;
 
 namespace SitePlanner.ValueMapping
 {
@@ -74,7 +75,7 @@ namespace SitePlanner.ValueMapping
                 {
                     // Moves the PropertyChanged subscription from the old association to the new
                     // one, so only the active one can refresh the timeline.
-                    if (activeParametersAssociation is not null)
+                    if (activeParametersAssociation != null)
                     {
                         activeParametersAssociation.PropertyChanged -= ActiveParametersAssociation_PropertyChanged;
                     }
@@ -84,7 +85,7 @@ namespace SitePlanner.ValueMapping
                     // association; a value not in the list stores -1.
                     ValueMap.ActiveParametersAssociationIndex = ParametersAssociations.IndexOf(value);
 
-                    if (activeParametersAssociation is not null)
+                    if (activeParametersAssociation != null)
                     {
                         activeParametersAssociation.PropertyChanged += ActiveParametersAssociation_PropertyChanged;
                     }
@@ -112,7 +113,7 @@ namespace SitePlanner.ValueMapping
                     // Writes the choice back to the model only when it differs, so assigning the
                     // VM that InitValueParameters built for the current map causes no model
                     // change.
-                    if (value is not null && ValueMap.ActiveParametersAssociation is not null
+                    if (value != null && ValueMap.ActiveParametersAssociation != null
                         && ValueMap.ActiveParametersAssociation.Parameters.ValueToColorMap != value.ValueToColorMap)
                     {
                         ValueMap.ActiveParametersAssociation.Parameters.ValueToColorMap = value.ValueToColorMap;
@@ -135,7 +136,7 @@ namespace SitePlanner.ValueMapping
 
                     // Same write-back rule as for the colour map: the model changes only on a real
                     // user choice.
-                    if (value is not null && ValueMap.ActiveParametersAssociation is not null
+                    if (value != null && ValueMap.ActiveParametersAssociation != null
                         && ValueMap.ActiveParametersAssociation.Parameters.ValuePreFilter != value.ValuePreFilter)
                     {
                         ValueMap.ActiveParametersAssociation.Parameters.ValuePreFilter = value.ValuePreFilter;
@@ -172,7 +173,7 @@ namespace SitePlanner.ValueMapping
             ColorMaps = new ObservableCollection<ValueToColorMapVM>();
             Prefilters = new ObservableCollection<ValuePrefilterVM>();
 
-            if (valueMap is not null)
+            if (valueMap != null)
             {
                 // Builds one VM per existing association, then mirrors later model changes through
                 // the CollectionChanged handler.
@@ -201,7 +202,7 @@ namespace SitePlanner.ValueMapping
         /// </summary>
         private void InitValueParameters()
         {
-            if (ActiveParametersAssociation is not null)
+            if (ActiveParametersAssociation != null)
             {
                 ValueMappingParameters parameters = ActiveParametersAssociation.ValueMappingAssociation.Parameters;
 
@@ -244,12 +245,12 @@ namespace SitePlanner.ValueMapping
             {
                 // Unhooks from the model so a disposed widget is not kept alive or updated by the
                 // value map.
-                if (ValueMap is not null)
+                if (ValueMap != null)
                 {
                     ValueMap.ParametersAssociations.CollectionChanged -= ParametersAssociations_CollectionChanged;
                 }
 
-                if (ActiveParametersAssociation is not null)
+                if (ActiveParametersAssociation != null)
                 {
                     ActiveParametersAssociation.PropertyChanged -= ActiveParametersAssociation_PropertyChanged;
                 }

@@ -49,7 +49,7 @@ namespace SitePlanner.Viewport
             {
                 // The empty start box would otherwise be merged in and drag the origin into the
                 // result, so the first box with nonzero size replaces it.
-                if (BoundingBoxWGS.Size.IsZero)
+                if ((BoundingBoxWGS.Maximum - BoundingBoxWGS.Minimum).IsZero)
                     BoundingBoxWGS = boundingBox;
                 else
                     BoundingBoxWGS = BoundingBox.Merge(BoundingBoxWGS, boundingBox);

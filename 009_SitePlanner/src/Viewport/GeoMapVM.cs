@@ -1,5 +1,4 @@
 using ParameterStructure.SitePlanner;
-using SIMULTAN.Data.Geometry;
 
 namespace SitePlanner.Viewport
 {

@@ -13,7 +13,7 @@ namespace SitePlanner.Viewport
                 if (y is HelixToolkit.Wpf.SharpDX.MeshGeometryModel3D meshY)
                 {
                     // Squared length keeps the same order as length without a square root.
-                    var comp = meshX.Geometry.Bound.Size.LengthSquared() - meshY.Geometry.Bound.Size.LengthSquared();
+                    var comp = (meshX.Geometry.Bound.Maximum - meshX.Geometry.Bound.Minimum).LengthSquared() - (meshY.Geometry.Bound.Maximum - meshY.Geometry.Bound.Minimum).LengthSquared();
 
                     if (comp > 0)
                         return -1; 

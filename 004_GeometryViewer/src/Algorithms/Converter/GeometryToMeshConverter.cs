@@ -1,6 +1,5 @@
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.Model.Rendering;
-using GeometryViewer.Model.Viewport;
 using GeometryViewer.View.Viewport;
 using HelixToolkit.Wpf.SharpDX;
 using SharpDX;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
+using MeshGeometry3D = HelixToolkit.Wpf.SharpDX.MeshGeometry3D;
 
 namespace GeometryViewer.Algorithms.Converter
 {
@@ -154,14 +155,14 @@ namespace GeometryViewer.Algorithms.Converter
                 if (offsetFace.Face.IsActuallyVisible && cache.TriangulationCache.ContainsKey(offsetFace))
                 {
                     var triangulationResult = cache.TriangulationCache[offsetFace];
-                    positions.AddRange(triangulationResult.positions);
+                    positions.AddRange(triangulationResult.vertices);
                     // Cached indices are local to their face and are shifted by the number of
                     // vertices already written; e.g. a second face after 6 vertices has index 0
                     // mapped to 6.
                     indices.AddRange(triangulationResult.indices.Select(x => x + indexStart));
                     // One copy of the face normal per vertex keeps Normals the same length as
                     // Positions.
-                    for (int i = 0; i < triangulationResult.positions.Count; i++) { normals.Add(triangulationResult.normal); }
+                    for (int i = 0; i < triangulationResult.vertices.Count; i++) { normals.Add(triangulationResult.normal); }
                     indexStart = positions.Count;
 
                     // Add a quad for the reference position

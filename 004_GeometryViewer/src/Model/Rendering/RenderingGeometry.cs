@@ -1,7 +1,5 @@
-using GeometryViewer.Logging;
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.Plugins;
-using GeometryViewer.Util.Export;
 using HelixToolkit.Wpf.SharpDX;
 using SharpDX;
 using System.Windows;

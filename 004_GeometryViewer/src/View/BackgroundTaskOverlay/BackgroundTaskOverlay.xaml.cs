@@ -1,4 +1,3 @@
-using GeometryViewer.Shared;
 using SIMULTAN.Util;
 using System.ComponentModel;
 using System.Windows;

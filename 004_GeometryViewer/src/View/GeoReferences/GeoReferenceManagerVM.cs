@@ -1,7 +1,6 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Model.Selection;
 using GeometryViewer.View.Controls;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;
@@ -23,7 +22,7 @@ namespace GeometryViewer.View.GeoReferences
     /// </summary>
     public class GeoReferenceManagerVM : BaseToolWidgetVM
     {
-        private GeometryViewer.MainWindowVM parentVM;
+        private GeometryViewer.View.MainWindowVM parentVM;
 
         private ObservableCollection<GeoReferenceVM> references;
         public ObservableCollection<GeoReferenceVM> References
@@ -42,7 +41,7 @@ namespace GeometryViewer.View.GeoReferences
 
         public ObservableCollection<GeoReferenceVM> SelectedObjects { get; private set; }
 
-        public GeoReferenceManagerVM(GeometryViewer.MainWindowVM parentVM) : base("GeoReferenceManager", parentVM.ServiceProvider)
+        public GeoReferenceManagerVM(GeometryViewer.View.MainWindowVM parentVM) : base("GeoReferenceManager", parentVM.ServiceProvider)
         {
             this.SelectedObjects = new ObservableCollection<GeoReferenceVM>();
 

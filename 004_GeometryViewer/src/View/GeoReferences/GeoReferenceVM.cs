@@ -1,6 +1,5 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Model.Selection;
 using SIMULTAN.Util;
 using SIMULTAN.Util.Localize;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using GeometryViewer.Algorithms.Geometric;
 using SIMULTAN;
-using SIMULTAN.UI.Data;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;
 using SIMULTAN.Util.ElevationProvider;

@@ -1,6 +1,5 @@
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Model.Layers;
 using SIMULTAN;
 using SIMULTAN.Util;
 using SIMULTAN.Util.UndoRedo;
@@ -12,9 +11,7 @@ using System.Windows;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Controls;
 using GeometryViewer.View.Filter;
-using GeometryViewer.View.ModelTracking;
 using System.ComponentModel;
-using GeometryViewer.View.GeometryManager.GeometryProperty;
 
 namespace GeometryViewer.View.GeometryManager
 {

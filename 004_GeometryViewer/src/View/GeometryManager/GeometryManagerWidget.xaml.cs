@@ -1,5 +1,4 @@
 using GeometryViewer.Model;
-using GeometryViewer.Model.Layers;
 using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;

@@ -11,9 +11,9 @@ namespace GeometryViewer.View.LinkNetwork
     public class UnusedNetworkFilter : SIMULTAN.UI.Filters.BaseFilter<FlowNetwork>
     {
         private SIMULTAN.DataExchange.Networks.INetworkGeometryExchange networkManager;
-        private GeometryViewer.MainWindowVM parentVM;
+        private GeometryViewer.View.MainWindowVM parentVM;
 
-        public UnusedNetworkFilter(SIMULTAN.DataExchange.Networks.INetworkGeometryExchange networkManager, GeometryViewer.MainWindowVM parentVM)
+        public UnusedNetworkFilter(SIMULTAN.DataExchange.Networks.INetworkGeometryExchange networkManager, GeometryViewer.View.MainWindowVM parentVM)
         {
             this.networkManager = networkManager;
             this.parentVM = parentVM;

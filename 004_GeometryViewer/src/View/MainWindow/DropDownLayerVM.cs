@@ -9,20 +9,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Data;
-using GeometryViewer.View.Controls.OperationControls;
 using System.Windows.Media.Media3D;
 using System.Collections;
 using System.Collections.Specialized;
 using SIMULTAN.Util;
-using GeometryViewer.Model.Geometry.SimGeo;
-using SIMULTAN.Serializer.SimGeo;
-using SIMULTAN.Utils;
-using SIMULTAN.Serializer.Utils;
-using GeometryViewer.Properties;
-using GeometryViewer.View.Manager;
 using SIMULTAN.Exceptions;
 using SIMULTAN.UI.Controls.FastTreeView;
-using SIMULTAN.UI.Helpers;
 
 namespace GeometryViewer.View.MainWindow
 {

@@ -1,10 +1,8 @@
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.View.GeometryView;
 using GeometryViewer.View.PropertyEditor;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.PropertyEditor;
-using SIMULTAN.UI.Helpers;
 using SIMULTAN.Util.UndoRedo;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -168,10 +166,10 @@ namespace GeometryViewer.View.PropertyEditor
         /// </summary>
         private static Dictionary<string, List<string>> propertyTranslation = new Dictionary<string, List<string>>()
         {
-            { nameof(Data.Name), new List<string>() {nameof(Data.Name) }},
-            { nameof(Data.Color), new List<string>() {nameof(Data.Color) }},
-            { nameof(Data.IsVisible), new List<string>() {nameof(Data.IsVisible) }},
-            { nameof(Data.Parent), new List<string>() {nameof(Data.Parent) }}
+            { nameof(BaseGeometry.Name), new List<string>() {nameof(BaseGeometry.Name) }},
+            { nameof(BaseGeometry.Color), new List<string>() {nameof(BaseGeometry.Color) }},
+            { nameof(BaseGeometry.IsVisible), new List<string>() {nameof(BaseGeometry.IsVisible) }},
+            { nameof(BaseGeometry.Parent), new List<string>() {nameof(BaseGeometry.Parent) }}
         };
 
         protected override void Dispose(bool disposing)

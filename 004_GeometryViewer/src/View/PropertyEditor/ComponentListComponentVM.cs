@@ -2,7 +2,7 @@ using GeometryViewer.Model.Geometry;
 using GeometryViewer.Util;
 using GeometryViewer.View.PropertyEditor.Editors;
 using ParameterStructure.Components;
-using SIMULTAN.GeometryModel.Constraints;
+using SimComponent = ParameterStructure.Component.Component;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;
 using SIMULTAN.Util.UndoRedo;

@@ -1,6 +1,8 @@
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.View.PropertyEditor.Editors;
+using ParameterStructure.Component;
 using ParameterStructure.Components;
+using SimComponent = ParameterStructure.Component.Component;
 using ParameterStructure.Instances;
 using SIMULTAN.DataExchange;
 using SIMULTAN.UI;
@@ -231,7 +233,7 @@ namespace GeometryViewer.View.PropertyEditor
             }
             else { return; } 
             // Only components the user is allowed to update are offered.
-            filter.Add(new HasAccessFilter(SimComponentAccessPrivilege.Update));
+            filter.Add(new HasAccessFilter(ComponentAccessType.Write));
 
             // If the selection service is not registered, the result is null and nothing is
             // assigned.

@@ -96,7 +96,7 @@ namespace GeometryViewer.View.Viewport
                 // All source models must allow adding sub-geometry, otherwise nothing is pasted.
                 if (!copyList.All(x => x.ModelGeometry.Model.Permissions.GeometryPermissions.HasFlag(GeometryOperationPermissions.AddRemoveSubGeometry)))
                 {
-                    CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_OPERATION_PERMITTED_PARTIAL, MessageType.WARNING);
+                    CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_OPERATION_PERMITTED_PARTIAL, MessageType.Warning);
                     return;
                 }
 
@@ -140,7 +140,7 @@ namespace GeometryViewer.View.Viewport
             {
                 if (!copyList.All(x => x.ModelGeometry.Model.Permissions.GeometryPermissions.HasFlag(GeometryOperationPermissions.AddRemoveSubGeometry)))
                 {
-                    CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_OPERATION_PERMITTED_PARTIAL, MessageType.WARNING);
+                    CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_OPERATION_PERMITTED_PARTIAL, MessageType.Warning);
                     return;
                 }
 

@@ -2,8 +2,6 @@ using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.Util.Communication;
 using GeometryViewer.Util.UndoRedo;
-using GeometryViewer.View.Viewport.ModelControl;
-using GeometryViewer.ViewModel.Viewport;
 using SIMULTAN.Util;
 using SIMULTAN.Util.UndoRedo;
 using System;

@@ -302,7 +302,7 @@ namespace GeometryViewer.View.Viewport
                     // whether they stay in it and in the undo item.
                     if (faceDetectionGeometry.Count > 0)
                     {
-                        CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_KEEP_DRAWFACE, MessageType.Info,
+                        CommunicationProvider.Instance.ShowMessage(SIMULTAN.Lang.GEO_KEEP_DRAWFACE, MessageType.Information,
                             new List<CommunicationAction>() { new CommunicationAction(SIMULTAN.Lang.GEO_ADD, () => HandleDetectFace(faceDetectionGeometry, undoItem, true), true),
                                 new CommunicationAction(SIMULTAN.Lang.GEO_REMOVE, () => HandleDetectFace(faceDetectionGeometry, undoItem, false)) });
                     }

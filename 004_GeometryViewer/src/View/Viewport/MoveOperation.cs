@@ -1,9 +1,6 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Serializing.Settings;
-using GeometryViewer.View.Viewport.Gizmos;
-using GeometryViewer.View.Viewport.Snapping;
 using HelixToolkit.Wpf.SharpDX;
 using SharpDX;
 using SIMULTAN.UI;

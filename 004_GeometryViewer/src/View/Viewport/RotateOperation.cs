@@ -1,7 +1,6 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.View.Viewport.VertexTransformations;
 using HelixToolkit.Wpf.SharpDX;
 using SharpDX;
 using SIMULTAN.UI.Controls.MouseFollowWindow;
@@ -86,11 +85,11 @@ namespace GeometryViewer.View.Viewport
         #region Start Transformation
 
         /// <summary>
-        /// Only starts from Idle, so a second command during a running rotation is ignored.
+        /// Only starts from None, so a second command during a running rotation is ignored.
         /// </summary>
         public void Start(Viewport3DX viewport)
         {
-            if (Mode == TransformInteractionModeEnum.Idle)
+            if (Mode == TransformInteractionModeEnum.None)
             {
                 var transformVertices = GetTransformVertices();
                 var geometry = transformVertices.Item1;
@@ -302,7 +301,7 @@ namespace GeometryViewer.View.Viewport
 
             // The follow window tracks the mouse in every active mode, including reference-point
             // picking.
-            if (Mode != TransformInteractionModeEnum.Idle)
+            if (Mode != TransformInteractionModeEnum.None)
                 rotateInputWindow.Move(screenPointDevice);
         }
 
@@ -360,7 +359,7 @@ namespace GeometryViewer.View.Viewport
 
         public override void KeyDown(KeyEventArgs args)
         {
-            if (Mode != TransformInteractionModeEnum.Idle)
+            if (Mode != TransformInteractionModeEnum.None)
             {
                 // Cancel and accept only act in Transform mode, but the key is handled in any
                 // active mode so it does not reach the viewport.
@@ -431,7 +430,7 @@ namespace GeometryViewer.View.Viewport
                                 var mousePosition = args.GetPosition(parentVM.ViewportControl);
                                 var mouseVectorFromCamera = parentVM.ViewportControl.UnProject(new Vector2((float)mousePosition.X, (float)mousePosition.Y));
                                 Plane p = new Plane(referencePoint.ToVector3(), parentVM.Camera.LookDirection.ToVector3());
-                                if (p.Intersects(ref mouseVectorFromCamera, out var pointOnPlane))
+                                if (p.Intersects(ref mouseVectorFromCamera, out Vector3 pointOnPlane))
                                     return pointOnPlane.ToPoint3D();
                                 // If the ray misses the plane, the origin is used.
                                 return new Point3D(0, 0, 0);
@@ -457,7 +456,7 @@ namespace GeometryViewer.View.Viewport
                     {
                         //End transform
                         this.Commit();
-                        // Set after Commit so the matching MouseUp, now in Idle, is still
+                        // Set after Commit so the matching MouseUp, now in None, is still
                         // consumed.
                         isEndingClick = true;
 
@@ -478,7 +477,7 @@ namespace GeometryViewer.View.Viewport
                 SetReferencePoint(args.GetPosition(viewport), viewport);
                 args.Handled = true;
             }
-            else if (Mode != TransformInteractionModeEnum.Idle)
+            else if (Mode != TransformInteractionModeEnum.None)
             {
                 args.Handled = true;
             }
@@ -645,7 +644,7 @@ namespace GeometryViewer.View.Viewport
                     // The plane goes through the current reference point facing the camera, so
                     // off-geometry picks keep the same depth.
                     Plane p = new Plane(this.referencePoint.ToVector3(), parentVM.Camera.LookDirection.ToVector3());
-                    if (p.Intersects(ref mouseVectorFromCamera, out var pointOnPlane))
+                    if (p.Intersects(ref mouseVectorFromCamera, out Vector3 pointOnPlane))
                         referencePoint = pointOnPlane.ToPoint3D();
                 }
                 parentVM.OverlayVM.TransformReferencePoint = referencePoint;

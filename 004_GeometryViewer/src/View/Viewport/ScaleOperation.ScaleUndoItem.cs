@@ -1,5 +1,4 @@
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.UndoItems;
 using SIMULTAN.Util.UndoRedo;
 using System.Collections.Generic;
 using System.Linq;

@@ -58,12 +58,12 @@ namespace GeometryViewer.View.Viewport
                 Edge edge = null;
                 Point3D p = new Point3D();
 
-                if (parentVM.OverlayVM.Mode == SplitSnapModeEnum.Geodesic)
+                if (parentVM.OverlayVM.Mode == SnapModeEnum.None)
                 {
                     Ray r = parentVM.ViewportControl.UnProject(new Vector2((float)mousePosition.X, (float)mousePosition.Y));
 
-                    // Geodesic mode ignores the snap result and picks the nearest line hit along
-                    // the ray across all line models.
+                    // Without a snap the nearest line hit along the ray across all line models is
+                    // taken.
                     double minDistance = double.PositiveInfinity;
                     Edge closestEdge = null;
                     HitTestResult closestResult = null;
@@ -98,9 +98,9 @@ namespace GeometryViewer.View.Viewport
                         p = closestResult.PointHit.ToPoint3D();
                     }
                 }
-                else //Planar
+                else
                 {
-                    // Planar mode splits whatever edge the snap overlay currently points at, at
+                    // With a snap, the split takes whatever edge the snap overlay currently points at, at
                     // its snapped position.
                     edge = parentVM.OverlayVM.SnapGeometry as Edge;
                     p = parentVM.OverlayVM.Position3D;

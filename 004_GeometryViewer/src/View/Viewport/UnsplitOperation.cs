@@ -50,7 +50,7 @@ namespace GeometryViewer.View.Viewport
             if (isInProgress)
             {
                 Vertex splitVertex = null;
-                if (parentVM.OverlayVM.Mode == SplitSnapModeEnum.Geodesic)
+                if (parentVM.OverlayVM.Mode == SnapModeEnum.None)
                 {
                     SharpDX.Ray r = parentVM.ViewportControl.UnProject(new SharpDX.Vector2((float)mousePosition.X, (float)mousePosition.Y));
 

@@ -1,4 +1,3 @@
-using SitePlanner.ViewModel;
 using SIMULTAN.UI.Controls.MouseFollowWindow;
 using System.Windows.Controls;
 using System.Windows.Markup;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 using BruTile;
-using GeometryViewer.Data;
+using SIMULTAN.Util.ElevationProvider;
 using SharpDX;
 
 namespace SitePlanner.Viewport.DynamicTiles

@@ -1,4 +1,3 @@
-using SIMULTAN.Projects;
 using System.Runtime.CompilerServices;
 
 namespace SitePlanner.Viewport.Operations

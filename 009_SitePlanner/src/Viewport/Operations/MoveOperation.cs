@@ -1,10 +1,8 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model;
 using GeometryViewer.Model.Geometry;
-using GeometryViewer.Viewport.Operations;
 using HelixToolkit.Wpf.SharpDX;
 using SIMULTAN.UI.Controls.MouseFollowWindow;
-using SIMULTAN.UI.Controls.MouseFollowWindow.Adorners;
 using SIMULTAN.Util;
 using SitePlanner.Viewport.DimensionInputWindow;
 using System;

@@ -1,0 +1,37 @@
+using GeometryViewer.Model;
+
+namespace GeometryViewer.View.PropertyEditor
+{
+    /// <summary>
+    /// A name together with a color, shown read-only in the property editor (e.g. the layer of a geometry)
+    /// </summary>
+    public class NameAndColorVM
+    {
+        /// <summary>
+        /// The name
+        /// </summary>
+        public string Name { get; }
+
+        /// <summary>
+        /// The color
+        /// </summary>
+        public DerivedColor Color { get; }
+
+        /// <summary>
+        /// Creates a new instance
+        /// </summary>
+        /// <param name="name">The name</param>
+        /// <param name="color">The color</param>
+        public NameAndColorVM(string name, DerivedColor color)
+        {
+            this.Name = name;
+            this.Color = color;
+        }
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return this.Name;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.MouseFollowWindow;
+
+namespace GeometryViewer.View.Viewport
+{
+    /// <summary>
+    /// The window that follows the mouse during a move operation; its DataContext is a <see cref="PositionInputWindowVM"/>
+    /// </summary>
+    public partial class PositionInputWindow : MouseFollowWindowBase
+    {
+        /// <summary>
+        /// Creates the window
+        /// </summary>
+        public PositionInputWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

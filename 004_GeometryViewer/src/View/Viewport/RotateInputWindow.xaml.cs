@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.MouseFollowWindow;
+
+namespace GeometryViewer.View.Viewport
+{
+    /// <summary>
+    /// The window that follows the mouse during a rotate operation; its DataContext is a <see cref="RotateInputWindowVM"/>
+    /// </summary>
+    public partial class RotateInputWindow : MouseFollowWindowBase
+    {
+        /// <summary>
+        /// Creates the window
+        /// </summary>
+        public RotateInputWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

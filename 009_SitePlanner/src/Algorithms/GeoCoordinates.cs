@@ -1,0 +1,127 @@
+using System;
+
+namespace SitePlanner.Algorithms
+{
+    /// <summary>
+    /// Conversions between WGS84 positions (longitude, latitude in degrees, height in meters) and earth-centered
+    /// cartesian coordinates (ECEF, meters).
+    /// </summary>
+    public static class GeoCoordinates
+    {
+        /// <summary>
+        /// Semi-major axis of the WGS84 ellipsoid in meters
+        /// </summary>
+        public const double SemiMajorAxis = 6378137.0;
+        /// <summary>
+        /// Flattening of the WGS84 ellipsoid
+        /// </summary>
+        public const double Flattening = 1.0 / 298.257223563;
+
+        private static readonly double EccentricitySquared = Flattening * (2 - Flattening);
+        private static readonly double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
+
+        /// <summary>
+        /// Converts a WGS84 position to earth-centered cartesian coordinates
+        /// </summary>
+        /// <param name="wgs">Longitude (degrees), latitude (degrees), height (meters)</param>
+        /// <returns>X towards longitude 0 on the equator, Y towards longitude 90 on the equator, Z towards the north pole</returns>
+        public static (double X, double Y, double Z) WGS84ToCartesian((double Lon, double Lat, double Height) wgs)
+        {
+            double lon = wgs.Lon * Math.PI / 180.0;
+            double lat = wgs.Lat * Math.PI / 180.0;
+            double sinLat = Math.Sin(lat);
+            double n = SemiMajorAxis / Math.Sqrt(1 - EccentricitySquared * sinLat * sinLat);
+
+            return ((n + wgs.Height) * Math.Cos(lat) * Math.Cos(lon),
+                    (n + wgs.Height) * Math.Cos(lat) * Math.Sin(lon),
+                    (n * (1 - EccentricitySquared) + wgs.Height) * sinLat);
+        }
+
+        /// <summary>
+        /// Converts earth-centered cartesian coordinates to a WGS84 position (inverse of <see cref="WGS84ToCartesian"/>)
+        /// </summary>
+        /// <param name="cart">Earth-centered cartesian coordinates</param>
+        /// <returns>Longitude (degrees), latitude (degrees), height (meters)</returns>
+        public static (double Lon, double Lat, double Height) CartesianToWGS84((double X, double Y, double Z) cart)
+        {
+            double p = Math.Sqrt(cart.X * cart.X + cart.Y * cart.Y);
+            double lon = Math.Atan2(cart.Y, cart.X);
+
+            // Bowring's start value, refined by fixed-point iteration on the latitude
+            double lat = Math.Atan2(cart.Z, p * (1 - EccentricitySquared));
+            double height = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                double sinLat = Math.Sin(lat);
+                double n = SemiMajorAxis / Math.Sqrt(1 - EccentricitySquared * sinLat * sinLat);
+                if (p > 1e-9)
+                    height = p / Math.Cos(lat) - n;
+                else
+                    height = Math.Abs(cart.Z) - SemiMinorAxis;
+                double newLat = Math.Atan2(cart.Z, p * (1 - EccentricitySquared * n / (n + height)));
+                bool converged = Math.Abs(newLat - lat) < 1e-14;
+                lat = newLat;
+                if (converged)
+                    break;
+            }
+
+            return (lon * 180.0 / Math.PI, lat * 180.0 / Math.PI, height);
+        }
+    }
+
+    /// <summary>
+    /// A local cartesian frame tangent to the earth at an origin: X points east, Y up and Z south (right-handed,
+    /// Y up as in the viewport). Keeps the numbers of a site small, so they can be rendered in single precision.
+    /// </summary>
+    public class LocalGeoFrame
+    {
+        /// <summary>
+        /// The origin in WGS84 (longitude, latitude, height)
+        /// </summary>
+        public (double Lon, double Lat, double Height) Origin { get; }
+
+        private readonly (double X, double Y, double Z) originCart;
+        private readonly double[] east, north, up;
+
+        /// <summary>
+        /// Creates a frame at an origin
+        /// </summary>
+        /// <param name="origin">Longitude (degrees), latitude (degrees), height (meters) of the origin</param>
+        public LocalGeoFrame((double Lon, double Lat, double Height) origin)
+        {
+            this.Origin = origin;
+            this.originCart = GeoCoordinates.WGS84ToCartesian(origin);
+
+            double lon = origin.Lon * Math.PI / 180.0, lat = origin.Lat * Math.PI / 180.0;
+            east = new double[] { -Math.Sin(lon), Math.Cos(lon), 0 };
+            north = new double[] { -Math.Sin(lat) * Math.Cos(lon), -Math.Sin(lat) * Math.Sin(lon), Math.Cos(lat) };
+            up = new double[] { Math.Cos(lat) * Math.Cos(lon), Math.Cos(lat) * Math.Sin(lon), Math.Sin(lat) };
+        }
+
+        /// <summary>
+        /// Converts a WGS84 position to frame coordinates
+        /// </summary>
+        public (double X, double Y, double Z) ToLocal((double Lon, double Lat, double Height) wgs)
+        {
+            var c = GeoCoordinates.WGS84ToCartesian(wgs);
+            double dx = c.X - originCart.X, dy = c.Y - originCart.Y, dz = c.Z - originCart.Z;
+
+            double e = dx * east[0] + dy * east[1] + dz * east[2];
+            double n = dx * north[0] + dy * north[1] + dz * north[2];
+            double u = dx * up[0] + dy * up[1] + dz * up[2];
+            return (e, u, -n);
+        }
+
+        /// <summary>
+        /// Converts frame coordinates to a WGS84 position (inverse of <see cref="ToLocal"/>)
+        /// </summary>
+        public (double Lon, double Lat, double Height) ToWGS84((double X, double Y, double Z) local)
+        {
+            double e = local.X, u = local.Y, n = -local.Z;
+            return GeoCoordinates.CartesianToWGS84((
+                originCart.X + e * east[0] + n * north[0] + u * up[0],
+                originCart.Y + e * east[1] + n * north[1] + u * up[1],
+                originCart.Z + e * east[2] + n * north[2] + u * up[2]));
+        }
+    }
+}
