@@ -1,6 +1,6 @@
 using Fluent;
 using ComponentBuilder.Settings;
-using SIMULTAN.Lang;
+using static SIMULTAN.Lang;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Services;

@@ -1,5 +1,5 @@
 using SIMULTAN.AutoUpdate.Client;
-using SIMULTAN.Lang;
+using SIMULTAN;
 using SIMULTAN.Plugins;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.Windows;
@@ -52,7 +52,7 @@ namespace ComponentBuilder.ViewNEW.AutoUpdate
         /// </summary>
         /// <param name="progress">A callback that allows the task to report progress and update the UI</param>
         /// <returns></returns>
-        public bool Run(IProgress<(double Progress, string Message, bool Override)> progress)
+        public bool Run(IProgress<(double, string, bool)> progress)
         {
             // Removal has a single phase, so renaming maps straight onto 0..100 percent.
             // Override=true replaces the last message line instead of appending a new one.
@@ -144,7 +144,7 @@ namespace ComponentBuilder.ViewNEW.AutoUpdate
         /// </summary>
         /// <param name="progress">A callback that the task should use to report back progress and update the UI</param>
         /// <returns></returns>
-        public bool Run(IProgress<(double Progress, string Message, bool Override)> progress)
+        public bool Run(IProgress<(double, string, bool)> progress)
         {
             // The three phases share the bar as 0-30 download, 30-60 rename and 60-90 unzip; e.g.
             // 50 of 200 files unzipped gives 60 + 0.25 * 30 = 67.5.

@@ -1,5 +1,4 @@
 using ComponentBuilder.ViewNEW.Components.Components;
-using ComponentBuilder.ViewNEW.Components.Dimensions;
 using ComponentBuilder.ViewNEW.Components.Parameters;
 using System;
 using System.Collections.Generic;

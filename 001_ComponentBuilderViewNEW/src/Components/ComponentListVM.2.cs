@@ -31,7 +31,7 @@ using ParameterStructure.Users;
 using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Project;
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 using System.Windows.Threading;
 using System.Globalization;
 using SIMULTAN.UI.Controls.Windows;
@@ -459,9 +459,7 @@ namespace ComponentBuilder.ViewNEW.Components
             // must be set again on every rebuild. Otherwise the sort and filter would still sit on
             // the discarded collection. Raising SlotsView tells the view to rebind.
             var defaultView = CollectionViewSource.GetDefaultView(this.Slots) as ListCollectionView;
-            // nameof only yields the string "Name" here; Slots.First() is never evaluated, so an
-            // empty Slots collection does not throw.
-            defaultView.SortDescriptions.Add(new SortDescription(nameof(Slots.First().Name), ListSortDirection.Ascending));
+            defaultView.SortDescriptions.Add(new SortDescription(nameof(ComponentListSlotVM.Name), ListSortDirection.Ascending));
             defaultView.Filter = ViewFilter;
             this.SlotsView = defaultView;
         }

@@ -232,7 +232,7 @@ namespace ComponentBuilder.ViewNEW.Components
                     // to the list itself.
                     if (target.Item1 != null)
                     {
-                        return (DragDropUtils.FindBestEffect(target.operations, e), target.Item1, target.insertText);
+                        return (DragDropUtils.FindBestEffect(target.Item2, e), target.Item1, target.Item3);
                     }
                 }
                 else
@@ -241,10 +241,10 @@ namespace ComponentBuilder.ViewNEW.Components
 
                     // Over empty space the list itself becomes the target, unless it accepts no
                     // operation at all.
-                    if (target.operations == DragDropEffects.None)
+                    if (target.Item1 == DragDropEffects.None)
                         return (DragDropEffects.None, null, null);
 
-                    return (DragDropUtils.FindBestEffect(target.operations, e), VM, target.insertText);
+                    return (DragDropUtils.FindBestEffect(target.Item1, e), VM, target.Item2);
                 }
             }
 

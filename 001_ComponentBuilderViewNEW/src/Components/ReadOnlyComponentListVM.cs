@@ -2,7 +2,7 @@ using ComponentBuilder.ViewNEW.MainWindowContent;
 using ParameterStructure.Component;
 using ParameterStructure.Users;
 using SIMULTAN;
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;

@@ -1,4 +1,3 @@
-using ParameterStructure.TaskManagement;
 using SIMULTAN.UI;
 
 namespace ComponentBuilder.ViewNEW.Errors

@@ -1,5 +1,5 @@
 using ParameterStructure.EXCEL;
-using SIMULTAN.Lang;
+using SIMULTAN;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,6 +3,7 @@ using ComponentBuilder.ViewNEW.MainWindowContent;
 using ComponentBuilder.ViewNEW.NetworkList;
 using ComponentBuilder.ViewNEW.ValueFields;
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using ParameterStructure.SpecializedExporters;
 using ParameterStructure.Values;
 using SIMULTAN;
@@ -290,7 +291,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                     // The edge instance must already have an "Anteil" entry. The value is only
                     // replaced; no new entry is added.
                     if (CompEnd != null && compStart != null && instance != null &&
-                        instance.InstanceParamValues.ContainsKey("Anteil"))
+                        instance.InstanceParameterValuesPersistent.ContainsKey("Anteil"))
                     {
                         // Find the O-Nr for the component
 

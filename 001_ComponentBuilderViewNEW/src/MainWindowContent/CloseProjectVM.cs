@@ -1,4 +1,5 @@
 using ComponentBuilder.Settings;
+using SIMULTAN;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
 using SIMULTAN.Project.ProjectUtils;

@@ -1,4 +1,5 @@
 using ComponentBuilder.ViewNEW.XamlImageViewer;
+using SIMULTAN;
 using SIMULTAN.Project.ProjectUtils;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;

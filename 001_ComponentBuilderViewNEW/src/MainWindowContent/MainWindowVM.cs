@@ -1,6 +1,5 @@
 using ComponentBuilder.Settings;
 using ComponentBuilder.ViewNEW.AutoUpdate;
-using ComponentBuilder.ViewNEW.ComponentEditor;
 using ComponentBuilder.ViewNEW.Components;
 using ComponentBuilder.ViewNEW.ExcelTools;
 using ComponentBuilder.ViewNEW.ExcelTools.Debugging;
@@ -14,6 +13,7 @@ using ComponentBuilder.ViewNEW.PropertyEditor;
 using ComponentBuilder.ViewNEW.Users;
 using ComponentBuilder.ViewNEW.ValueFields;
 using EXCELImportExport;
+using SIMULTAN;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
 using SIMULTAN.UI;

@@ -7,7 +7,7 @@ using ParameterStructure.Users;
 using SIMULTAN.Project;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 using SIMULTAN.Project.Services;
 using SIMULTAN.UI.Controls.Windows;
 using SIMULTAN.UI.Services;

@@ -4,7 +4,7 @@ using ParameterStructure.Component;
 using ParameterStructure.Users;
 using SIMULTAN;
 using SIMULTAN.Project;
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
 using SIMULTAN.UI.Controls.Windows;

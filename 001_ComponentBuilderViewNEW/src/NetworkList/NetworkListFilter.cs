@@ -10,9 +10,9 @@ namespace ComponentBuilder.ViewNEW.NetworkList
     /// </summary>
     public class NetworkListNetworkFilter : ChainableFilter<BaseNetworkListVM>
     {
-        private IFilter<ParameterStructure.Component.FlowNetwork> networkFilter;
+        private IFilter<ParameterStructure.FlowNetworks.FlowNetwork> networkFilter;
 
-        public NetworkListNetworkFilter(IFilter<ParameterStructure.Component.FlowNetwork> networkFilter, IFilter<BaseNetworkListVM> chainedFilter) : base(chainedFilter)
+        public NetworkListNetworkFilter(IFilter<ParameterStructure.FlowNetworks.FlowNetwork> networkFilter, IFilter<BaseNetworkListVM> chainedFilter) : base(chainedFilter)
         {
             if (networkFilter == null) throw new ArgumentNullException(nameof(networkFilter));
             this.networkFilter = networkFilter;

@@ -1,6 +1,7 @@
 using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using ParameterStructure.Geometry;
 using System;
 using System.Collections.Generic;
@@ -459,7 +460,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
                 var resourceFile = resourceEntry as ResourceFileEntry;
                 if (resourceEntry != null)
                 {
-                    var instance = vm.Open(resourceFile, GeometryViewer.OpenMode.SimPart, this.mainWindowVM.ComponentListVM.MainWindowVM.ProjectData.GeometryCommunicator, this.mainWindowVM.ComponentListVM.MainWindowVM.ProjectData.ComponentAndNetworkManager);
+                    var instance = vm.Open(resourceFile, GeometryViewer.OpenMode.PrimaryAndLinked, this.mainWindowVM.ComponentListVM.MainWindowVM.ProjectData.GeometryCommunicator);
 
                     if (instance != null)
                         instance.Focus();

@@ -4,6 +4,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
     using ComponentBuilder.ViewNEW.NetworkEditor;
     using GeometryViewer;
     using ParameterStructure.Component;
+    using ParameterStructure.FlowNetworks;
     using SIMULTAN.UI;
     using SIMULTAN.UI.Controls;
     using SIMULTAN.UI.Filters;
@@ -25,7 +26,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
         /// Static, but every constructor call replaces it with a new empty dictionary, so editors
         /// registered through an earlier instance are no longer reachable here.
         /// </summary>
-        public static Dictionary<ParameterStructure.Component.FlowNetwork, FlowNetworkGraphWindow> OpenEditors { get; private set; }
+        public static Dictionary<ParameterStructure.FlowNetworks.FlowNetwork, FlowNetworkGraphWindow> OpenEditors { get; private set; }
         public BulkObservableCollection<NetworkListNetworkVM> Networks { get; private set; }
         public ICollectionView NetworksView { get; private set; }
 
@@ -102,7 +103,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             // attached, so no network is added twice.
             this.InitializeChildren();
 
-            OpenEditors = new Dictionary<ParameterStructure.Component.FlowNetwork, FlowNetworkGraphWindow>();
+            OpenEditors = new Dictionary<ParameterStructure.FlowNetworks.FlowNetwork, FlowNetworkGraphWindow>();
 
             this.MainWindowVM.ProjectChanged += MainWindowVM_ProjectChanged;
 
@@ -111,13 +112,13 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             // The default view is shared by every binding to Networks, so the sort and filter set
             // here apply to all of them.
             this.NetworksView = CollectionViewSource.GetDefaultView(this.Networks);
-            this.NetworksView.SortDescriptions.Add(new SortDescription(nameof(BaseNetworkListVM.Name), ListSortDirection.Ascending));
+            this.NetworksView.SortDescriptions.Add(new SortDescription(nameof(NetworkListNetworkVM.Name), ListSortDirection.Ascending));
 
             var view = (ListCollectionView)NetworksView;
             // Live sorting moves an item when its Name changes, for example after a rename,
             // without a manual Refresh.
             view.IsLiveSorting = true;
-            view.LiveSortingProperties.Add(nameof(BaseNetworkListVM.Name));
+            view.LiveSortingProperties.Add(nameof(NetworkListNetworkVM.Name));
 
             this.NetworksView.Filter = ViewFilter;
 
@@ -259,7 +260,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
         /// Returns the view models from the root down to the target, for example [root, child,
         /// target] for a network two levels deep. It throws if any level has no view model.
         /// </summary>
-        public List<BaseNetworkListVM> GetVMHierarchy(ParameterStructure.Component.FlowNetwork target)
+        public List<BaseNetworkListVM> GetVMHierarchy(ParameterStructure.FlowNetworks.FlowNetwork target)
         {
             var hierarchyData = this.GetDataHierarchy(target);
             List<BaseNetworkListVM> res = new List<BaseNetworkListVM>();
@@ -279,7 +280,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             return res;
         }
 
-        private List<FlowNetwork> GetDataHierarchy(ParameterStructure.Component.FlowNetwork target)
+        private List<FlowNetwork> GetDataHierarchy(ParameterStructure.FlowNetworks.FlowNetwork target)
         {
             List<FlowNetwork> res = new List<FlowNetwork>();
             res.Add(target);
@@ -303,7 +304,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
         /// Depth-first search of one root's subtree; returns null if the target is not under this
         /// root.
         /// </summary>
-        private BaseNetworkListVM GetVM(ParameterStructure.Component.FlowNetwork target, NetworkListNetworkVM root)
+        private BaseNetworkListVM GetVM(ParameterStructure.FlowNetworks.FlowNetwork target, NetworkListNetworkVM root)
         {
             if (root.Network == target)
                 return root;
@@ -319,7 +320,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             return null;
         }
 
-        public BaseNetworkListVM GetVM(ParameterStructure.Component.FlowNetwork target)
+        public BaseNetworkListVM GetVM(ParameterStructure.FlowNetworks.FlowNetwork target)
         {
             foreach (var networkVM in this.Networks)
             {

@@ -1,6 +1,5 @@
 namespace ComponentBuilder.ViewNEW.NetworkList
 {
-    using ComponentBuilder.ViewNEW.ComponentList;
     using GeometryViewer;
     using SIMULTAN;
     using SIMULTAN.UI.Controls;

@@ -146,7 +146,7 @@ namespace ComponentBuilder.ViewNEW.Options
             if (selectedBranch != null && selectedBranch.Branch != AppSettings.Instance.UpdateServiceBranch)
             {
                 var msgService = ServiceProvider.GetService<IMessageService>();
-                var dialogResult = msgService?.ShowMessage(Lang.CM_OPT_VERSION_CONFORM_UPDATE, messageBoxButton: MessageBoxButton.YesNo, defaultResult: MessageBoxResult.No, messageBoxTitle: Lang.CM_OPT_VERSION_CONFORM_UPDATE_TITLE, messageType: MessageType.WARNING);
+                var dialogResult = msgService?.ShowMessage(Lang.CM_OPT_VERSION_CONFORM_UPDATE, buttons: MessageBoxButton.YesNo, defaultResult: MessageBoxResult.No, title: Lang.CM_OPT_VERSION_CONFORM_UPDATE_TITLE, type: MessageType.WARNING);
                 if (dialogResult == MessageBoxResult.No) return true;
             }
             return false;

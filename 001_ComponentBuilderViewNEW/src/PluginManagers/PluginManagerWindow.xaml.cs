@@ -1,5 +1,4 @@
 using SIMULTAN.UI.Controls.Windows;
-using SIMULTAN.UI.Theme;
 using System.Windows;
 
 namespace ComponentBuilder.ViewNEW.PluginManagers

@@ -1,6 +1,4 @@
 using ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM;
-using SIMULTAN.Data.ExcelImportExport;
-using SIMULTAN.Data.SimMath;
 using SIMULTAN.Exceptions;
 using SIMULTAN.UI.Filters;
 using System.Text.RegularExpressions;
@@ -20,7 +18,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
         /// First: True, if the resource matches the filter, else false
         /// Second: The regular expression that's been matched
         /// </returns>
-        (bool result, Regex matchedRegex) FilterResource(BaseResourceVM resource);
+        (bool match, Regex highlightRegex) FilterResource(BaseResourceVM resource);
 
         /// <summary>
         /// Gets the filter for the resource tree

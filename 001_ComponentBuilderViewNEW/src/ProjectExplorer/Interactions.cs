@@ -22,7 +22,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
         /// are checked in a fixed order: InOutputFolder ends the call, and NotUnderLinkedFolder
         /// offers to add a link folder first. Only a result of None lets the link go ahead.
         /// </summary>
-        internal static void TryDropLinkedResourceAndPath(IServicesProvider _services, Project.HierarchicalProject _project, DirectoryInfo _target, string _file_path, bool _allow_duplicates)
+        internal static void TryDropLinkedResourceAndPath(IServicesProvider _services, Project.HierarchicalProject _project, DirectoryInfo _target, string _file_path, bool _allow_duplicates = false)
         {
             var file = new FileInfo(_file_path);
 
@@ -290,7 +290,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
         /// Lets the user pick a new file for an existing linked entry. The checks run in this
         /// order: extension, InOutputFolder, NotUnderLinkedFolder.
         /// </summary>
-        internal static void TryReplaceLinkedResourceAndPath(LinkedResourceFileEntry _resource, IServicesProvider _services, Project.HierarchicalProject _project, bool _allow_duplicates)
+        internal static void TryReplaceLinkedResourceAndPath(LinkedResourceFileEntry _resource, IServicesProvider _services, Project.HierarchicalProject _project, bool _allow_duplicates = false)
         {
             bool retry = true;
 
@@ -414,7 +414,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
         /// Turns a linked entry into a contained one. Both the file and its destination folder must
         /// exist, otherwise this throws before anything changes.
         /// </summary>
-        internal static void TryMakeContained(IServicesProvider _services, Project.HierarchicalProject _project, LinkedResourceFileEntry _resource, bool _allow_duplicates)
+        internal static void TryMakeContained(IServicesProvider _services, Project.HierarchicalProject _project, LinkedResourceFileEntry _resource, bool _allow_duplicates = false)
         {
             var file = new FileInfo(_resource.CurrentFullPath);
             if (!file.Exists)

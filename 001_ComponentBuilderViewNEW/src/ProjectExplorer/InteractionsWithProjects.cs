@@ -1,5 +1,4 @@
 using System.Windows;
-using ComponentBuilder.ViewNEW.Windows;
 using SIMULTAN.Project;
 using SIMULTAN.UI.Services;
 

@@ -92,7 +92,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
             private set
             {
                 if (selectedFolder != null)
-                    selectedFolder.Resources.CollectionChanged -= SelectedFolder_Resource_CollectionChanged;
+                    ((INotifyCollectionChanged)selectedFolder.Resources).CollectionChanged -= SelectedFolder_Resource_CollectionChanged;
 
                 selectedFolder = value;
 
@@ -101,7 +101,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                 UpdateResources();
 
                 if (selectedFolder != null)
-                    selectedFolder.Resources.CollectionChanged += SelectedFolder_Resource_CollectionChanged;
+                    ((INotifyCollectionChanged)selectedFolder.Resources).CollectionChanged += SelectedFolder_Resource_CollectionChanged;
 
                 NotifyPropertyChanged("SelectedFolder");
             }
@@ -592,7 +592,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                 }
                 PropertyGroups = new List<PropertyItemsGroup>()
                 {
-                    new PropertyItemsGroup(groupHeader, "resourcegroup", SelectedResourceVMs.Select(x => new PropertyEditorTypeDescriptor<ResourcePropertyDescriptor>(new ResourcePropertyVM(x.Resource, x.Project, ServiceProvider),
+                    new PropertyItemsGroup(groupHeader, "resourcegroup", SelectedResourceVMs.Select(x => new PropertyEditorTypeDescriptor<ResourcePropertyVM>(new ResourcePropertyVM(x.Resource, x.Project, ServiceProvider),
                                               (prop, val) => new ResourcePropertyDescriptor(prop, x.Resource, mainWindowVM.ProjectData.UsersManager))))
                 };
 
@@ -850,9 +850,9 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
             return null;
         }
-        private SIMULTAN.UI.Controls.PropertyEditor.PropertyEditorTypeDescriptor<ResourcePropertyDescriptor> CreatePropertyDescriptor(BaseResourceVM x)
+        private SIMULTAN.UI.Controls.PropertyEditor.PropertyEditorTypeDescriptor<ResourcePropertyVM> CreatePropertyDescriptor(BaseResourceVM x)
         {
-            return new SIMULTAN.UI.Controls.PropertyEditor.PropertyEditorTypeDescriptor<ResourcePropertyDescriptor>(
+            return new SIMULTAN.UI.Controls.PropertyEditor.PropertyEditorTypeDescriptor<ResourcePropertyVM>(
                                                 new ResourcePropertyVM(x.Resource, x.Project, ServiceProvider),
                                                 (prop, val) => new ResourcePropertyDescriptor(prop, x.Resource, mainWindowVM.ProjectData.UsersManager));
         }

@@ -4,7 +4,6 @@ using ParameterStructure.Users;
 using SIMULTAN;
 using SIMULTAN.Project;
 using SIMULTAN.UI;
-using SIMULTAN.UI.Controls.Dialogs;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Services;
 using System;

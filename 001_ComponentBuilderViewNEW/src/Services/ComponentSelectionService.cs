@@ -4,7 +4,6 @@ using ComponentBuilder.ViewNEW.Components.Components;
 using ComponentBuilder.ViewNEW.Components.Filter;
 using ComponentBuilder.ViewNEW.Components.Parameters;
 using ComponentBuilder.ViewNEW.MainWindowContent;
-using ComponentBuilder.ViewNEW.Windows;
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using SIMULTAN.UI.Filters;

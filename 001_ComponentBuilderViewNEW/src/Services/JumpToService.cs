@@ -1,7 +1,7 @@
 using ComponentBuilder.ViewNEW.Components;
 using ComponentBuilder.ViewNEW.MainWindowContent;
 using ParameterStructure.Component;
-using SIMULTAN.Project.Project;
+using static SIMULTAN.Project.Project;
 using SIMULTAN.UI.Services;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using ComponentBuilder.ViewNEW.MainWindowContent;
 using ComponentBuilder.ViewNEW.NetworkList;
 using ComponentBuilder.ViewNEW.NetworkList.NetworkSelection;
-using ComponentBuilder.ViewNEW.Windows;
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
 

@@ -1,6 +1,5 @@
 using ComponentBuilder.ViewNEW.MainWindowContent;
 using ComponentBuilder.ViewNEW.ProjectExplorer.Dialogs;
-using ComponentBuilder.ViewNEW.Windows;
 using ParameterStructure.Assets;
 using SIMULTAN.UI.Services;
 using System;

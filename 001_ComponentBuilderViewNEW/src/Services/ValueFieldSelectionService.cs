@@ -1,6 +1,5 @@
 using ComponentBuilder.ViewNEW.MainWindowContent;
 using ComponentBuilder.ViewNEW.ValueFields;
-using ComponentBuilder.ViewNEW.Windows;
 using ParameterStructure.Values;
 using SIMULTAN.UI.Services;
 using System.Windows;

@@ -1,3 +1,4 @@
+using ParameterStructure.Component;
 using ParameterStructure.Users;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.Windows;

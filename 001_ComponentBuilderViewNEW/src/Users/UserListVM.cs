@@ -16,10 +16,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Data;
-using PropertyEditor = SIMULTAN.UI.Controls.PropertyEditor;
 
 namespace ComponentBuilder.ViewNEW.Users
 {
+    using PropertyEditor = SIMULTAN.UI.Controls.PropertyEditor;
+
     /// <summary>
     /// This view model handles the UI for displaying and editing users.
     /// </summary>

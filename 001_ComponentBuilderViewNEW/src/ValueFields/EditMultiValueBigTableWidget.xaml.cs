@@ -1,4 +1,3 @@
-using SIMULTAN.Data.SimNumbers;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using ComponentBuilder.ViewNEW.MainWindowContent;
-using ComponentBuilder.ViewNEW.MainWindowContent.DesignScope;
 using ParameterStructure.Component;
 using ParameterStructure.Values;
 using SIMULTAN;
@@ -168,13 +167,13 @@ namespace ComponentBuilder.ViewNEW.ValueFields
                     // The table's x unit is the export default, and its y unit takes the
                     // function's x unit, because function x values become the table's column
                     // headers.
-                    factory.CreateBigTable(mainWindowVM.CurrentProject, vm.NewTableName, Lang.CM_MVFEXPORT_DEFAULT_X_UNIT, this.Function.MVUnitX, rows, columns, data);
+                    factory.CreateBigTable(mainWindowVM.CurrentProject, vm.NewTableName, Lang.CM_MVFEXPORT_DEFAULT_X_UNIT, this.Function.MVUnitX, columns, rows, data);
                 }
                 else if (vm.UseExisting)
                 {
                     // Data is replaced before the units are set so the units describe the new
                     // contents.
-                    vm.ExistingTable.ReplaceData(rows, columns, data);
+                    vm.ExistingTable.ReplaceData(columns, rows, data);
 
                     vm.ExistingTable.MVUnitX = Lang.CM_MVFEXPORT_DEFAULT_X_UNIT;
                     vm.ExistingTable.MVUnitY = this.Function.MVUnitX;

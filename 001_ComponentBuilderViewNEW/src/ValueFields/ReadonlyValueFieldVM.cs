@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using ParameterStructure.Values;
 using ParameterStructure.Component;
-using SIMULTAN.UI.Common;
 
 namespace ComponentBuilder.ViewNEW.ValueFields
 {

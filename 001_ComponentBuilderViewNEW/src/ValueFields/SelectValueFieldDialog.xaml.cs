@@ -1,5 +1,4 @@
 using SIMULTAN.UI;
-using SIMULTAN.UI.Common;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Controls.Windows;
 using System.Windows;

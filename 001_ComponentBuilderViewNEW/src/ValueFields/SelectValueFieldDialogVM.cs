@@ -1,6 +1,5 @@
 using ParameterStructure.Values;
 using SIMULTAN.UI;
-using SIMULTAN.UI.Common.Attributes;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;

@@ -1,13 +1,9 @@
-using GeometryViewer.WPF.Converter;
 using ParameterStructure.Component;
 using ParameterStructure.Values;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.UndoRedo;
-using SIMULTAN.UI.UndoRedo.ComponentBuilder;
-using SIMULTAN.UI.UndoRedo.ComponentBuilder.ValueFields;
 using SIMULTAN.Util;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -103,7 +103,7 @@ namespace ComponentBuilder.ViewNEW.XamlImageViewer
             this.timer.Tick += Timer_Tick;
 
 
-            this.OpenCommand = new Util.LCommand(x =>
+            this.OpenCommand = new SIMULTAN.Util.LCommand(x =>
             {
                 OnOpenCommand();
             });

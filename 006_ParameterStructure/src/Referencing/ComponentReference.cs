@@ -77,6 +77,16 @@ namespace ParameterStructure.Referencing
         /// <param name="new_owner">Owner of the cloned reference</param>
         public ComponentReference(ComponentReference original, IReference new_owner) : base(original, new_owner) { }
 
+        /// <summary>
+        /// Create a reference to a structure that is not loaded (e.g. in another project); the ids are kept until
+        /// <see cref="BaseReference{ReferencedType, ReferencingType}.RestoreReference"/> supplies the target
+        /// </summary>
+        /// <param name="owner">Structure referencing to this structure</param>
+        /// <param name="locationGuid">Global id of the referenced structure</param>
+        /// <param name="referenceId">Local id of the referenced structure</param>
+        internal ComponentReference(IReference owner, Guid locationGuid, long referenceId, SimSlot referenceFunction)
+            : base(owner, locationGuid, referenceId, referenceFunction) { }
+
         #endregion Initialisation
 
         #region IsBeingDeleted

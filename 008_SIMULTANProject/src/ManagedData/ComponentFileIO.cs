@@ -88,7 +88,8 @@ namespace SIMULTAN.Project.ManagedData
             element.Add(component.ReferencedComponents.Select(r => new XElement("Reference",
                 new XAttribute("Slot", r.ReferenceFunction.SlotFull),
                 new XAttribute("Id", r.Reference != null ? r.Reference.ID.LocalId : r.ReferenceLocalId),
-                new XAttribute("GlobalId", r.Reference != null ? r.Reference.ID.GlobalId : r.ReferenceGlobalId))));
+                new XAttribute("GlobalId", r.Reference != null ? r.Reference.ID.GlobalId : r.ReferenceGlobalId),
+                new XAttribute("OtherProject", r.Reference != null ? r.Reference.Factory != component.Factory : r.ReferenceLocalId != -1))));
             element.Add(component.GeometryInstances.Select(InstanceToXml));
             element.Add(component.ContainedComponents.Select(x => new XElement("Child",
                 new XAttribute("Slot", x.Key),
@@ -407,11 +408,14 @@ namespace SIMULTAN.Project.ManagedData
                 {
                     var slot = new Slot(XmlFileIO.Attr(r, "Slot"));
                     long targetId = XmlFileIO.AttrLong(r, "Id", -1);
+                    Guid targetGlobalId = XmlFileIO.AttrGuid(r, "GlobalId");
+                    bool otherProject = XmlFileIO.AttrBool(r, "OtherProject");
                     this.links.Add(() =>
                     {
-                        // A reference is created once its target is known; a target outside of the file stays unresolved
-                        component.ReferencedComponents.Add(this.components.TryGetValue(targetId, out var target)
-                            ? new ComponentReference(component, target, slot)
+                        // A reference is created once its target is known; a target in another project keeps its ids until
+                        // the reference is restored, any other target outside of the file stays unresolved
+                        component.ReferencedComponents.Add(otherProject ? new ComponentReference(component, targetGlobalId, targetId, slot)
+                            : this.components.TryGetValue(targetId, out var target) ? new ComponentReference(component, target, slot)
                             : new ComponentReference(component, slot));
                     });
                 }

@@ -1,6 +1,8 @@
+using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using ParameterStructure.Referencing;
+using ParameterStructure.Values;
 using SIMULTAN.Project.ManagedData;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
@@ -158,6 +160,33 @@ namespace SIMULTAN.Project
             public bool IsInProject(Parameter parameter)
             {
                 return parameter != null && this.IsInProject(parameter.Component);
+            }
+
+            /// <summary>
+            /// True when the calculation belongs to a component of this project
+            /// </summary>
+            /// <param name="calculation">The calculation</param>
+            public bool IsInProject(Calculation calculation)
+            {
+                return calculation != null && this.IsInProject(calculation.Component);
+            }
+
+            /// <summary>
+            /// True when the resource belongs to the assets of this project
+            /// </summary>
+            /// <param name="resource">The resource</param>
+            public bool IsInProject(ResourceEntry resource)
+            {
+                return resource != null && resource.Manager == this.AllProjectDataManagers.AssetManager;
+            }
+
+            /// <summary>
+            /// True when the value field belongs to the value fields of this project
+            /// </summary>
+            /// <param name="field">The value field</param>
+            public bool IsInProject(MultiValue field)
+            {
+                return field != null && field.Factory == this.AllProjectDataManagers.ValueManager;
             }
 
             #endregion

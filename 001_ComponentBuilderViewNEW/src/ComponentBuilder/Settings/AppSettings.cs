@@ -7,17 +7,12 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using ComponentBuilder.Properties;
-using SIMULTAN.UI.Layers;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Controls.Behaviours;
-using SIMULTAN.UI.Controls.ExtendedMenu;
-using SIMULTAN.UI.Controls.LayerView;
 using SIMULTAN.Util.Debugging;
 using System.Collections.ObjectModel;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.Windows;
-using SIMULTAN.UI.Controls.Docking;
-using SIMULTAN.Util.ExecutionQueue;
 
 namespace ComponentBuilder.Settings
 {

@@ -8,8 +8,6 @@ using System.Xml;
 using ComponentBuilder.Properties;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Controls.Behaviours;
-using SIMULTAN.UI.Controls.ExtendedMenu;
-using SIMULTAN.UI.Controls.LayerView;
 using SIMULTAN.Util;
 using SIMULTAN.Util.Debugging;
 using SIMULTAN.Util.Localize;

@@ -3,6 +3,8 @@ using ParameterStructure.Parameters;
 using SIMULTAN;
 using ParameterStructure.Values;
 using ParameterStructure.SimObjects;
+using ParameterStructure.Parameter;
+using SimMultiValue = ParameterStructure.Values.MultiValue;
 
 namespace ComponentBuilder.Util
 {

@@ -130,7 +130,7 @@ namespace ComponentBuilder.ViewNEW.Components.Assets
             if (Resource.Exists)
             {
                 var ext = assetManager.GetFileExtension(Resource.Key);
-                Icon = FileIconProvider.GetFileIcon(Resource.CurrentFullPath, ext);
+                Icon = FileIconProvider.GetFileIcon(Resource.CurrentFullPath, ext, IconSize.Small);
             }
 
             // This subscription must be matched by the removal in Dispose, or the resource keeps
@@ -151,7 +151,7 @@ namespace ComponentBuilder.ViewNEW.Components.Assets
                 if (Resource != null && Resource.Exists)
                 {
                     var ext = assetManager.GetFileExtension(Resource.Key);
-                    Icon = FileIconProvider.GetFileIcon(Resource.CurrentFullPath, ext);
+                    Icon = FileIconProvider.GetFileIcon(Resource.CurrentFullPath, ext, IconSize.Small);
                 }
             }
         }

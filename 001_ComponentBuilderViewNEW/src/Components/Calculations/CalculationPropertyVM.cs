@@ -1,4 +1,3 @@
-using ComponentBuilder.ViewNEW.Components.PropertyEditor;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Services;

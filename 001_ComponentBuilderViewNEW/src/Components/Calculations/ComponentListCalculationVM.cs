@@ -7,7 +7,6 @@ using ParameterStructure.Parameter;
 using ParameterStructure.Users;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.ViewModel;
 using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;

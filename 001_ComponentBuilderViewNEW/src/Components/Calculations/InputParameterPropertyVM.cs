@@ -2,7 +2,6 @@ using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using ParameterStructure.Users;
-using SIMULTAN.Data.Labels;
 using System.Collections.Generic;
 
 namespace ComponentBuilder.ViewNEW.Components.Calculations

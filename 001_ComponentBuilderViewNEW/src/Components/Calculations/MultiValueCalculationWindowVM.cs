@@ -1,5 +1,6 @@
 using ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements;
 using ParameterStructure.Calculations;
+using ParameterStructure.Parameter;
 using ParameterStructure.SimObjects;
 using SIMULTAN.UI;
 using SIMULTAN.Util;
@@ -27,8 +28,8 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
             { nameof(Expression), new List<string>() { nameof(Expression) } },
             { nameof(OverrideResult), new List<string>() { nameof(OverrideResult) } },
             { nameof(IterationCount), new List<string>() { nameof(IterationCount) } },
-            { nameof(ParameterStructure.Calculations.Calculation.ResultAggregation), new List<string>() { nameof(IsAveraging), nameof(IsSeparate) } },
-            { nameof(ParameterStructure.Calculations.Calculation.State), new List<string>() { nameof(IsValidExpression) } }
+            { nameof(ParameterStructure.Parameter.Calculation.ResultAggregation), new List<string>() { nameof(IsAveraging), nameof(IsSeparate) } },
+            { nameof(ParameterStructure.Parameter.Calculation.State), new List<string>() { nameof(IsValidExpression) } }
         };
 
         #region Commands
@@ -100,7 +101,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         }
 
         /// <summary>
-        /// <see cref="ParameterStructure.Calculations.Calculation.OverrideResult"/>
+        /// <see cref="ParameterStructure.Parameter.Calculation.OverrideResult"/>
         /// </summary>
         public bool OverrideResult
         {
@@ -109,7 +110,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         }
 
         /// <summary>
-        /// <see cref="ParameterStructure.Calculations.Calculation.IterationCount"/>
+        /// <see cref="ParameterStructure.Parameter.Calculation.IterationCount"/>
         /// </summary>
         public int IterationCount
         {

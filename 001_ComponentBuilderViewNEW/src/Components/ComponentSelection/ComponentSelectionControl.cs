@@ -4,7 +4,6 @@ using ParameterStructure.Component;
 using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.Views;
 using SIMULTAN.Util;
 using System;
 using System.ComponentModel;

@@ -3,16 +3,13 @@ namespace ComponentBuilder.ViewNEW.Components.ComponentSelection {
     using MainWindowContent;
     using ParameterStructure.Component;
     using ParameterStructure.Parameter;
-    using Resources;
     using SIMULTAN.Project;
     using SIMULTAN.UI;
-    using SIMULTAN.UI.Behaviours;
     using SIMULTAN.UI.Controls;
     using SIMULTAN.UI.Controls.Behaviours;
     using SIMULTAN.UI.Controls.FastTreeView;
     using SIMULTAN.UI.Controls.Windows;
     using SIMULTAN.UI.Filters;
-    using SIMULTAN.UI.Resources;
     using System.Windows.Input;
     using System.Windows.Threading;
     using static SIMULTAN.Project.Project;

@@ -5,7 +5,6 @@ namespace ComponentBuilder.ViewNEW.Components.ComponentSelection {
     using ParameterStructure.Parameter;
     using SIMULTAN.Project;
     using SIMULTAN.UI;
-    using SIMULTAN.UI.Behaviours;
     using SIMULTAN.UI.Controls;
     using SIMULTAN.UI.Controls.Behaviours;
     using SIMULTAN.UI.Controls.FastTreeView;

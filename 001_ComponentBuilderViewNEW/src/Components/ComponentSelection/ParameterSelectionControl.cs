@@ -5,7 +5,6 @@ using ParameterStructure.Values;
 using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.Views;
 using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;

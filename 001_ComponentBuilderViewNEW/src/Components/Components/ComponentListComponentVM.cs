@@ -591,15 +591,15 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// </summary>
         private static readonly Dictionary<string, List<string>> propertyTranslation = new Dictionary<string, List<string>>()
         {
-            { nameof(Component.SortingType), new List<string>() { nameof(SortKey) }},
-            { nameof(Component.Name), new List<string>() { nameof(Name), nameof(SortKey) }},
-            { nameof(Component.CurrentSlot), new List<string>() { nameof(Slot), nameof(SortKey) }},
-            { nameof(Component.Description), new List<string>() { nameof(Description), nameof(DescriptionFirstLine) }},
-            { nameof(Component.GeometryRelationState), new List<string>() { nameof(GeometryRelationState), nameof(CanSelectGeometry) }},
-            { nameof(Component.IsBoundInNW), new List<string>() { nameof(GeometryRelationState) }},
-            { nameof(Component.IsAutomaticallyGenerated), new List<string>() { nameof(IsReadOnly) }},
-            { nameof(Component.Visibility), new List<string>() { nameof(IsPublic) }},
-            { nameof(Component.ComponentColor), new List<string>() { nameof(AlternativeLineColor) }},
+            { nameof(ParameterStructure.Component.Component.SortingType), new List<string>() { nameof(SortKey) }},
+            { nameof(ParameterStructure.Component.Component.Name), new List<string>() { nameof(Name), nameof(SortKey) }},
+            { nameof(ParameterStructure.Component.Component.CurrentSlot), new List<string>() { nameof(Slot), nameof(SortKey) }},
+            { nameof(ParameterStructure.Component.Component.Description), new List<string>() { nameof(Description), nameof(DescriptionFirstLine) }},
+            { nameof(ParameterStructure.Component.Component.GeometryRelationState), new List<string>() { nameof(GeometryRelationState), nameof(CanSelectGeometry) }},
+            { nameof(ParameterStructure.Component.Component.IsBoundInNW), new List<string>() { nameof(GeometryRelationState) }},
+            { nameof(ParameterStructure.Component.Component.IsAutomaticallyGenerated), new List<string>() { nameof(IsReadOnly) }},
+            { nameof(ParameterStructure.Component.Component.Visibility), new List<string>() { nameof(IsPublic) }},
+            { nameof(ParameterStructure.Component.Component.ComponentColor), new List<string>() { nameof(AlternativeLineColor) }},
         };
 
         private void Component_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -956,9 +956,8 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                         if (resourceManager.GetResource(resource.Key) is ResourceFileEntry fileResource)
                         {
                             var rhinoGeom = viewerService.Open(fileResource,
-                                GeometryViewer.OpenMode.EditExisting,
-                                this.ComponentListVM.MainWindowVM.ProjectData.GeometryCommunicator,
-                                this.ComponentListVM.MainWindowVM.ProjectData.ComponentAndNetworkManager);
+                                GeometryViewer.OpenMode.Primary,
+                                this.ComponentListVM.MainWindowVM.ProjectData.GeometryCommunicator);
                             rhinoGeom?.Focus();
                         }
                     }

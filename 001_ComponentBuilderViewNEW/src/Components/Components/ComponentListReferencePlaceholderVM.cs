@@ -144,7 +144,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
 
         #region BaseComponentListVM
 
-        public override (object Handler, DragDropEffects Effect, string Reason) AcceptsDrop(IDataObject data)
+        public override (object, DragDropEffects, string) AcceptsDrop(IDataObject data)
         {
             // In a read-only list the drop is never handled here and always falls through to the
             // parent component VM.
@@ -197,7 +197,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         {
             // Re-checks acceptance because the drop can arrive after the data or the access rights
             // changed; only a Link effect creates a reference.
-            if (AcceptsDrop(data).Effect != DragDropEffects.None && effect == DragDropEffects.Link)
+            if (AcceptsDrop(data).Item2 != DragDropEffects.None && effect == DragDropEffects.Link)
             {
                 List<Component> components = (List<Component>)data.GetData(typeof(List<Component>));
                 Component component = components[0];

@@ -241,7 +241,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
 
         #region BaseComponentListVM
 
-        public override (object Handler, DragDropEffects Effect, string Reason) AcceptsDrop(IDataObject data)
+        public override (object, DragDropEffects, string) AcceptsDrop(IDataObject data)
         {
             if (!this.ComponentListVM.IsReadOnlyList)
             {
@@ -257,7 +257,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         {
             // Replacing a target first removes the old reference without removing the slot
             // (false), then adds the dropped component into the same slot.
-            if (AcceptsDrop(data).Effect != DragDropEffects.None && effect == DragDropEffects.Link)
+            if (AcceptsDrop(data).Item2 != DragDropEffects.None && effect == DragDropEffects.Link)
             {
                 List<Component> components = (List<Component>)data.GetData(typeof(List<Component>));
                 Component component = components[0];

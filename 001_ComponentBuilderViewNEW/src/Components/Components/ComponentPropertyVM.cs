@@ -4,13 +4,13 @@ using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Controls.TypeEditors;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.Windows;
 using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.Components.Components
 {
@@ -368,12 +368,12 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// change updates both Slot and Extension.
         /// </summary>
         private static readonly Dictionary<string, List<string>> propertyTranslation = new Dictionary<string, List<string>>() {
-            { nameof(Component.Name), new List<string>() { nameof(Name)}},
-            { nameof(Component.CurrentSlot), new List<string>() { nameof(Slot), nameof(Extension)}},
-            { nameof(Component.AccessLocal), new List<string>() { nameof(AccessProfile),
+            { nameof(ParameterStructure.Component.Component.Name), new List<string>() { nameof(Name)}},
+            { nameof(ParameterStructure.Component.Component.CurrentSlot), new List<string>() { nameof(Slot), nameof(Extension)}},
+            { nameof(ParameterStructure.Component.Component.AccessLocal), new List<string>() { nameof(AccessProfile),
                                                                   nameof(LastWriteAccess), nameof(LastSuperviseAccess), nameof(LastReleaseAccess) } },
-            { nameof(Component.GeometryRelationState), new List<string>() { nameof(GeometryRelation) } },
-            { nameof(Component.IsBoundInNW), new List<string>() { nameof(GeometryRelation) } },
+            { nameof(ParameterStructure.Component.Component.GeometryRelationState), new List<string>() { nameof(GeometryRelation) } },
+            { nameof(ParameterStructure.Component.Component.IsBoundInNW), new List<string>() { nameof(GeometryRelation) } },
         };
 
         private void Component_PropertyChanged(object sender, PropertyChangedEventArgs e)

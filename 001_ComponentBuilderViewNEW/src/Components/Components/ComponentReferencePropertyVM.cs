@@ -6,6 +6,7 @@ using SIMULTAN.UI.Controls.PropertyEditor;
 using System;
 using System.Linq;
 using System.ComponentModel;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.Components.Components
 {

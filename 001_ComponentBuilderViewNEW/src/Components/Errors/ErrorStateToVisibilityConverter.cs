@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace ComponentBuilder.ViewNEW.Components.Errors
 {
     /// <summary>
-    /// Hides the error indicator only for NoError; any other value, including null or a non-state
+    /// Hides the error indicator only for None; any other value, including null or a non-state
     /// value, stays visible.
     /// </summary>
     public class ErrorStateToVisibilityConverter : IValueConverter
@@ -15,7 +15,7 @@ namespace ComponentBuilder.ViewNEW.Components.Errors
         {
             if (value is ComponentListItemState state)
             {
-                if (state == ComponentListItemState.NoError)
+                if (state == ComponentListItemState.None)
                     return Visibility.Collapsed;
             }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using SIMULTAN;
 using SIMULTAN.UI;
-using SIMULTAN.UI.Commands;
 using SIMULTAN.UI.Controls.PropertyEditor;
 using ParameterStructure.Geometry;
 using ParameterStructure.Parameters;

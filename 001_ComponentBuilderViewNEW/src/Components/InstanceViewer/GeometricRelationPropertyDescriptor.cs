@@ -1,11 +1,11 @@
 using ParameterStructure.Component;
 using ParameterStructure.Geometry;
-using ParameterStructure.Parameters;
+using ParameterStructure.Parameter;
 using SIMULTAN;
-using SIMULTAN.UI.Commands;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
 {
@@ -44,7 +44,7 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
             this.Key = parameterKey;
             // Matches by name only, taking the first hit. With no match Parameter is null, and the
             // row is read-only.
-            this.Parameter = comp.ContainedParameters.FirstOrDefault(x => x.Name == Key);
+            this.Parameter = comp.ContainedParameters.Values.FirstOrDefault(x => x.Name == Key);
         }
         
         /// <summary>

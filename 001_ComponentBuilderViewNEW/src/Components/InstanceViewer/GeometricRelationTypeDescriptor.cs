@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
 {

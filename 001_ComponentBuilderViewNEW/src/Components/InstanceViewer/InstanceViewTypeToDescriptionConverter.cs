@@ -1,5 +1,4 @@
 using SIMULTAN;
-using SIMULTAN.UI.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

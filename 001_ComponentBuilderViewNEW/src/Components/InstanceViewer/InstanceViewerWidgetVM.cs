@@ -1,10 +1,9 @@
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using ParameterStructure.Geometry;
-using SIMULTAN.Projects;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.Views;
 using SIMULTAN.Util;
 using System;
 using System.ComponentModel;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Text.RegularExpressions;
 using ComponentBuilder.ViewNEW.MainWindowContent;
-using GeometryViewer.NEW;
 using System.Collections.ObjectModel;
 
 namespace ComponentBuilder.ViewNEW.Components.InstanceViewer

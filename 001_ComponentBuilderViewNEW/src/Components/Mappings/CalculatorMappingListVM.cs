@@ -1,4 +1,5 @@
 using ComponentBuilder.ViewNEW.Components.DeleteDialog;
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
 using ParameterStructure.Mapping;
 using SIMULTAN;

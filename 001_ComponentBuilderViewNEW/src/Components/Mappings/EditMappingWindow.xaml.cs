@@ -10,7 +10,6 @@ using System.Windows.Media;
 using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Utils;
 using SIMULTAN.Util;
-using SIMULTAN.Util.Geometry;
 using SIMULTAN.UI.Controls.FastTreeView;
 using ComponentBuilder.ViewNEW.Components.Parameters;
 

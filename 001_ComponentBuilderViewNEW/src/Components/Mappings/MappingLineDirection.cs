@@ -1,5 +1,3 @@
-using SIMULTAN.Data.Components;
-using SIMULTAN.Data.SimMath;
 using SIMULTAN.Exceptions;
 
 namespace ComponentBuilder.ViewNEW.Components.Mappings

@@ -314,7 +314,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
         }
 
         /// <inheritdoc/>
-        public override (object sender, DragDropEffects effect, string customFormatType) AcceptsDrop(IDataObject data)
+        public override (object, DragDropEffects, string) AcceptsDrop(IDataObject data)
         {
             // A drop the parameter handles itself takes priority; otherwise the decision passes to
             // the owning component.

@@ -344,7 +344,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
                 this.HasSameValueField = sameValueField;
                 this.HasSameValuePointer = samePointer;
                 // The pointer view model is always built from the first entry's pointer.
-                this.ValuePointerVM = Components.ValuePointer.ValuePointerVMFactory.Create(firstEntry.ValuePointer);
+                this.ValuePointerVM = ValuePointer.ValuePointerVMFactory.Create(firstEntry.ValuePointer);
             }
 
             this.NotifyPropertyChanged(nameof(ValuePointerVM));

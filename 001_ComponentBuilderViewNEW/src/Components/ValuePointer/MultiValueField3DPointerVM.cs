@@ -1,7 +1,6 @@
 using ComponentBuilder.ViewNEW.Components.Parameters;
 using ParameterStructure.Values;
 using SIMULTAN;
-using SIMULTAN.Data.SimMath;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Controls.Windows;
 using System;
@@ -9,7 +8,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
-using static ParameterStructure.Values.SimMultiValueField3D;
+using SimMultiValue = ParameterStructure.Values.MultiValue;
+using SimMultiValuePointer = ParameterStructure.Values.MultiValuePointer;
+using SimMultiValueField3D = ParameterStructure.Values.MultiValueTable;
+using SimMultiValueField3DPointer = ParameterStructure.Values.MultiValueTable.MultiValueTablePointer;
 
 namespace ComponentBuilder.ViewNEW.Components.ValuePointer
 {

@@ -1,5 +1,5 @@
 using ParameterStructure.Values;
-using ParameterStructure.Values.MultiValueTable;
+using static ParameterStructure.Values.MultiValueTable;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,7 @@
 using ParameterStructure.Values;
-using ParameterStructure.Values.MultiValueBigTable;
-using ParameterStructure.Values.MultiValueFunction;
-using ParameterStructure.Values.MultiValueTable;
+using static ParameterStructure.Values.MultiValueBigTable;
+using static ParameterStructure.Values.MultiValueFunction;
+using static ParameterStructure.Values.MultiValueTable;
 
 namespace ComponentBuilder.ViewNEW.Components.ValuePointer
 {

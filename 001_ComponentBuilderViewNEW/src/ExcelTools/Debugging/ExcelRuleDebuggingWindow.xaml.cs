@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.ExcelTools.Debugging
 {

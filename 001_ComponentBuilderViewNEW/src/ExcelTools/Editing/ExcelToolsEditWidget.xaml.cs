@@ -1,4 +1,3 @@
-using SIMULTAN.ExceptionHandling;
 using SIMULTAN.UI.Controls.FastTreeView;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@ using ComponentBuilder.Properties;
 using EXCELImportExport;
 using ParameterStructure.EXCEL;
 using ParameterStructure.Parameter;
-using SIMULTAN.ExceptionHandling;
 using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
@@ -21,7 +20,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Preview
     /// <summary>
     /// This widget displays the preview of the blank excel sheet including imported data
     /// </summary>
-    public class PreviewWidget : Grid
+    public partial class PreviewWidget : Grid
     {
         /////////////////////////////////////////////////////////////////////
         // DEFINITION OF DEPENDENCY PROPERTIES

@@ -1,4 +1,3 @@
-using ComponentBuilder.NetworkElements;
 
 
 

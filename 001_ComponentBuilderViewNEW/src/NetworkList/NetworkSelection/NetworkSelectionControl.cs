@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ParameterStructure.Component;
+using ParameterStructure.FlowNetworks;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls.TypeEditors;
 using SIMULTAN.UI.Filters;

@@ -25,7 +25,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList.NetworkSelection
 
         #region Selected Network
 
-        private ParameterStructure.Component.FlowNetwork currentNetwork;
+        private ParameterStructure.FlowNetworks.FlowNetwork currentNetwork;
 
         #endregion
 
@@ -48,7 +48,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList.NetworkSelection
         /// <summary>
         /// Gets/sets the current Network
         /// </summary>
-        public ParameterStructure.Component.FlowNetwork CurrentNetwork
+        public ParameterStructure.FlowNetworks.FlowNetwork CurrentNetwork
         {
             get { return currentNetwork; }
             set

@@ -1,4 +1,5 @@
 using ParameterStructure.Assets;
+using ParameterStructure.Users;
 using SIMULTAN.Project;
 using SIMULTAN.UI.Services;
 using SIMULTAN.Util;
@@ -112,7 +113,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ProjectTreeVM
                 // Writable when the current user's role matches the folder's writing role, or when
                 // the user is an Administrator.
                 return this.directory.UserWithWritingAccess != this.project.AllProjectDataManagers.UsersManager.CurrentUser.Role
-                    && this.project.AllProjectDataManagers.UsersManager.CurrentUser.Role != UserRole.Administrator;
+                    && this.project.AllProjectDataManagers.UsersManager.CurrentUser.Role != UserRole.Lead;
             }
         }
 

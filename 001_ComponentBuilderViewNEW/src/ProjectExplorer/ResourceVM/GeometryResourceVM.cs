@@ -62,7 +62,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
                 IGeometryViewerService geomViewerService = this.ServiceProvider.GetService<IGeometryViewerService>();
                 // Async updates are switched off only when the viewer is not yet open for this
                 // file, so loading errors are collected before they are checked.
-                if (!geomViewerService.IsOpen(this.Resource as ResourceFileEntry, GeometryViewer.OpenMode.Live))
+                if (!geomViewerService.IsOpen(this.Resource as ResourceFileEntry, GeometryViewer.OpenMode.PrimaryAndLinked))
                 {
                     // disable async updates, otherwise errors may be lost
                     this.componentList.UpdateErrors = false;
@@ -71,7 +71,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
                     this.managedFile.DataManager.EnableAsyncUpdates = false;
                 }
                 instance = geomViewerService.Open(
-                    this.Resource as ResourceFileEntry, GeometryViewer.OpenMode.Live, this.managedFile.DataManager, this.Project?.AllProjectDataManagers?.ComponentAndNetworkManager);
+                    this.Resource as ResourceFileEntry, GeometryViewer.OpenMode.PrimaryAndLinked, this.managedFile.DataManager);
                 // Updates and error checking are switched back on after every open, whether or not
                 // they were turned off.
                 this.managedFile.DataManager.EnableAsyncUpdates = true;

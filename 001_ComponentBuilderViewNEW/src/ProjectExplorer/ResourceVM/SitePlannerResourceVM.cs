@@ -3,7 +3,6 @@ using SIMULTAN.DataExchange;
 using SIMULTAN.UI;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Services;
-using SIMULTAN.UI.Services.ProjectOpener;
 using SIMULTAN.Util;
 using SIMULTAN.Util.Localize;
 using System.Windows;

@@ -1,3 +1,4 @@
+using GeometryViewer.View.Viewport;
 using HelixToolkit.Wpf.SharpDX;
 using System;
 using System.Collections.Generic;

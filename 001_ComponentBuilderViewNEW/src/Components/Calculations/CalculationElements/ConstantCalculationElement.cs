@@ -1,4 +1,5 @@
 using ParameterStructure.Calculations;
+using ParameterStructure.Parameter;
 using SIMULTAN.UI;
 using SIMULTAN.Util;
 using System.Runtime.Remoting;

@@ -1,4 +1,5 @@
 using ParameterStructure.Calculations;
+using ParameterStructure.Parameter;
 using ParameterStructure.SimObjects;
 using SIMULTAN.UI;
 using SIMULTAN.Util;

@@ -1,5 +1,5 @@
 using ParameterStructure.Calculations;
-using ParameterStructure.Parameters;
+using ParameterStructure.Parameter;
 using ParameterStructure.Values;
 using SIMULTAN;
 using SIMULTAN.Util;
@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using static ParameterStructure.Calculations.CalculationParameterMetaData;
+using SimMultiValueBigTable = ParameterStructure.Values.MultiValueBigTable;
 
 namespace ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements
 {
@@ -36,7 +37,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements
         /// <summary>
         /// The sim object backend for the target parameter, or null if the symbol is not bound to a value.
         /// </summary>
-        private ParameterStructure.Parameters.Parameter parameter;
+        private ParameterStructure.Parameter.Parameter parameter;
         /// <summary>
         /// The metadata associated with this calculation element.
         /// </summary>

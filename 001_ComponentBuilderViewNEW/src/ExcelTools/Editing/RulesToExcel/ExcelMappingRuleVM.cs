@@ -634,7 +634,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.RulesToExcel
                     // which is used only when the attribute leaves it null.
                     if (propType == null) propType = prop.PropertyType;
 
-                    result.Add(new ExcelMappingSourceProperty(prop.Name, attr.LocalizationKey, propType, attr.FilterKey, attr.IsFilterable));
+                    result.Add(new ExcelMappingSourceProperty(prop.Name, attr.LocalizationKey, propType, attr.FilterKey, attr.IsFilterable, true));
                 }
             }
             // Strategy can be filtered on but not exported as a property. It exists only for

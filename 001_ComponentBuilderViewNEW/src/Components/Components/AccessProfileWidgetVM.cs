@@ -1,0 +1,128 @@
+using ParameterStructure.Component;
+using SIMULTAN.UI;
+using SIMULTAN.UI.Services;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+
+namespace ComponentBuilder.ViewNEW.Components.Components
+{
+    /// <summary>
+    /// Shows and edits the access profile of a component: one row per role with its access rights and its
+    /// last write, supervise and release access
+    /// </summary>
+    public class AccessProfileWidgetVM
+    {
+        /// <summary>
+        /// The rows of the profile, one per role (without <see cref="ComponentManagerType.None"/>)
+        /// </summary>
+        public List<AccessProfileEntryVM> Entries { get; }
+
+        /// <summary>
+        /// The role of the current user
+        /// </summary>
+        public ComponentManagerType CurrentRole { get; }
+
+        /// <summary>
+        /// The service provider
+        /// </summary>
+        public IServicesProvider ServicesProvider { get; }
+
+        /// <summary>
+        /// Creates a new instance
+        /// </summary>
+        /// <param name="profile">The access profile of the component</param>
+        /// <param name="currentRole">The role of the current user</param>
+        /// <param name="servicesProvider">The service provider</param>
+        public AccessProfileWidgetVM(ComponentAccessProfile profile, ComponentManagerType currentRole, IServicesProvider servicesProvider)
+        {
+            if (profile == null)
+                throw new ArgumentNullException(nameof(profile));
+
+            this.CurrentRole = currentRole;
+            this.ServicesProvider = servicesProvider;
+            this.Entries = ComponentAccessProfile.AllRoles.Where(x => x != ComponentManagerType.None)
+                .Select(x => new AccessProfileEntryVM(x, profile[x], x == currentRole)).ToList();
+        }
+    }
+
+    /// <summary>
+    /// One role of an <see cref="AccessProfileWidgetVM"/>. The flags write through to the <see cref="ComponentAccessTracker"/>
+    /// </summary>
+    public class AccessProfileEntryVM : INotifyPropertyChanged
+    {
+        private ComponentAccessTracker tracker;
+
+        /// <inheritdoc/>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The role
+        /// </summary>
+        public ComponentManagerType Role { get; }
+
+        /// <summary>
+        /// True when the row belongs to the role of the current user
+        /// </summary>
+        public bool IsCurrentRole { get; }
+
+        /// <summary>
+        /// The role may read the component
+        /// </summary>
+        public bool CanRead { get => Get(ComponentAccessType.Read); set => Set(ComponentAccessType.Read, value); }
+        /// <summary>
+        /// The role may write the component
+        /// </summary>
+        public bool CanWrite { get => Get(ComponentAccessType.Write); set => Set(ComponentAccessType.Write, value); }
+        /// <summary>
+        /// The role may supervise the component
+        /// </summary>
+        public bool CanSupervise { get => Get(ComponentAccessType.Supervise); set => Set(ComponentAccessType.Supervise, value); }
+        /// <summary>
+        /// The role may release the component
+        /// </summary>
+        public bool CanRelease { get => Get(ComponentAccessType.Release); set => Set(ComponentAccessType.Release, value); }
+
+        /// <summary>
+        /// The last write access of the role
+        /// </summary>
+        public LastAccessVM LastWrite => new LastAccessVM(Role, tracker.LastAccess_Write);
+        /// <summary>
+        /// The last supervise access of the role
+        /// </summary>
+        public LastAccessVM LastSupervise => new LastAccessVM(Role, tracker.LastAccess_Supervize);
+        /// <summary>
+        /// The last release access of the role
+        /// </summary>
+        public LastAccessVM LastRelease => new LastAccessVM(Role, tracker.LastAccess_Release);
+
+        /// <summary>
+        /// Creates a new row
+        /// </summary>
+        /// <param name="role">The role</param>
+        /// <param name="tracker">The tracker of the role in the profile</param>
+        /// <param name="isCurrentRole">True when the row belongs to the current user</param>
+        public AccessProfileEntryVM(ComponentManagerType role, ComponentAccessTracker tracker, bool isCurrentRole)
+        {
+            this.Role = role;
+            this.tracker = tracker;
+            this.IsCurrentRole = isCurrentRole;
+        }
+
+        private bool Get(ComponentAccessType access)
+        {
+            return tracker.AccessTypeFlags.HasFlag(access);
+        }
+
+        private void Set(ComponentAccessType access, bool value)
+        {
+            var flags = value ? tracker.AccessTypeFlags | access : tracker.AccessTypeFlags & ~access;
+            if (flags != tracker.AccessTypeFlags)
+            {
+                tracker.AccessTypeFlags = flags;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.Windows;
+
+namespace ComponentBuilder.ViewNEW.ValueFields
+{
+    /// <summary>
+    /// Dialog to edit the names and units of all headers of a big table (data context: <see cref="BulkEditColandRowHeadersDialogVM"/>)
+    /// </summary>
+    public partial class BulkEditColandRowHeadersDialog : DTOkCancelDialog
+    {
+        /// <summary>
+        /// Creates the dialog
+        /// </summary>
+        public BulkEditColandRowHeadersDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

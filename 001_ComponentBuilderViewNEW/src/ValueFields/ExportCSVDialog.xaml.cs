@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.Windows;
+
+namespace ComponentBuilder.ViewNEW.ValueFields
+{
+    /// <summary>
+    /// Asks for the settings of a CSV export of a value field (data context: <see cref="CSVExpImpSettingsDialogVM"/>)
+    /// </summary>
+    public partial class ExportCSVDialog : DTOkCancelDialog
+    {
+        /// <summary>
+        /// Creates the dialog
+        /// </summary>
+        public ExportCSVDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

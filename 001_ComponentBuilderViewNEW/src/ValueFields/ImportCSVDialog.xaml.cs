@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.Windows;
+
+namespace ComponentBuilder.ViewNEW.ValueFields
+{
+    /// <summary>
+    /// Asks for the settings of a CSV import of a value field (data context: <see cref="CSVExpImpSettingsDialogVM"/>)
+    /// </summary>
+    public partial class ImportCSVDialog : DTOkCancelDialog
+    {
+        /// <summary>
+        /// Creates the dialog
+        /// </summary>
+        public ImportCSVDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
