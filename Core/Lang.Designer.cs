@@ -8,12 +8,10 @@
 namespace SIMULTAN
 {
     using System;
-    using System.Globalization;
     using System.Resources;
 
     /// <summary>
-    /// The localized texts of the program. Each property returns the resource of the same name in <see cref="Culture"/>
-    /// (or the current UI culture when <see cref="Culture"/> is null).
+    /// The localized texts of the program. Each property returns the resource of the same name in the current UI culture.
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
@@ -21,7 +19,6 @@ namespace SIMULTAN
     public class Lang
     {
         private static ResourceManager resourceMan;
-        private static CultureInfo resourceCulture;
 
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Lang() { }
@@ -43,19 +40,9 @@ namespace SIMULTAN
             }
         }
 
-        /// <summary>
-        /// Overrides the current UI culture for all lookups through this class
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static CultureInfo Culture
-        {
-            get { return resourceCulture; }
-            set { resourceCulture = value; }
-        }
-
         private static string GetString(string name)
         {
-            return ResourceManager.GetString(name, resourceCulture);
+            return ResourceManager.GetString(name);
         }
 
         public static string CM_ADD_CHILD_PROJECT_DIALOG_TITLE => GetString(nameof(CM_ADD_CHILD_PROJECT_DIALOG_TITLE));

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Data;
@@ -23,6 +24,7 @@ namespace SIMULTAN.UI
         /// Puts the view models into the docking manager (each wrapped in a <see cref="LayoutItemDataContainer"/>) and
         /// restores the saved arrangement. Later changes of the view model collections are followed. The titles of the
         /// panes follow the Title of the view models, the content ids their ContentId (<see cref="BaseDockWidgetVM"/>).
+        /// A tool widget is shown while its view model is not closed; hiding its pane closes the view model.
         /// </summary>
         /// <param name="manager">The docking manager</param>
         /// <param name="layoutFile">The saved layout. Ignored when null, missing or unreadable</param>
@@ -139,8 +141,21 @@ namespace SIMULTAN.UI
                     content.ContentId = ContentId(container.Data);
                     if (container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutContent.TitleProperty) == null)
                         BindingOperations.SetBinding(content, LayoutContent.TitleProperty, new Binding(nameof(BaseDockWidgetVM.Title)) { Source = container.Data });
+                    if (content is LayoutAnchorable && container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutAnchorable.IsVisibleProperty) == null)
+                        BindingOperations.SetBinding(content, LayoutAnchorable.IsVisibleProperty, new Binding(nameof(BaseDockWidgetVM.IsClosed))
+                        {
+                            Source = container.Data,
+                            Mode = BindingMode.TwoWay,
+                            Converter = new InverseBoolConverter(),
+                        });
                 }
             }
+        }
+
+        private class InverseBoolConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(bool)value;
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(bool)value;
         }
     }
 }

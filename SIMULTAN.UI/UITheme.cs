@@ -7,8 +7,8 @@ using System.Windows.Media;
 namespace SIMULTAN.UI
 {
     /// <summary>
-    /// A color theme of the user interface. Applying a theme sets the accent resources (DT_Color_Accent, DT_Brush_Accent,
-    /// DT_Brush_Selection) in the resources of the application.
+    /// A color theme of the user interface. Applying a theme sets the accent brush DT_Brush_Selection in the resources
+    /// of the application.
     /// </summary>
     public sealed class UITheme
     {
@@ -63,15 +63,7 @@ namespace SIMULTAN.UI
 
             var brush = new SolidColorBrush(this.AccentColor);
             brush.Freeze();
-            app.Resources["DT_Color_Accent"] = this.AccentColor;
-            app.Resources["DT_Brush_Accent"] = brush;
             app.Resources["DT_Brush_Selection"] = brush;
-        }
-
-        /// <inheritdoc />
-        public override string ToString()
-        {
-            return this.Name;
         }
     }
 }

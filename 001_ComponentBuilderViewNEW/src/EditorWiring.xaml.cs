@@ -14,11 +14,6 @@ namespace ComponentBuilder.ViewNEW
         public const string EditorTemplate_String_Wrapping = nameof(EditorTemplate_String_Wrapping);
 
         /// <summary>
-        /// Key of the editor for a text with several lines
-        /// </summary>
-        public const string EditorTemplate_String_Multiline = nameof(EditorTemplate_String_Multiline);
-
-        /// <summary>
         /// Creates the dictionary with its templates
         /// </summary>
         public EditorWiring()

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Fluent;
@@ -72,7 +73,9 @@ namespace GeometryViewer
         }
         private void Vm_FocusChanged(object sender, BaseDockWidgetVM vm)
         {
-            MainDockManager.ActiveContent = vm;
+            // The docking manager holds each view model wrapped in a LayoutItemDataContainer (see DockLayoutIO).
+            MainDockManager.ActiveContent = MainDockManager.Layout.Descendents().OfType<LayoutContent>()
+                .Select(x => x.Content).OfType<LayoutItemDataContainer>().FirstOrDefault(x => x.Data == vm);
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -83,7 +86,7 @@ namespace GeometryViewer
 
             // The dock layout can only be restored once the window is loaded and the anchorables
             // exist.
-            DockLayoutIO.Load(MainDockManager, AppSettings.Instance.LayoutFile, vm.Anchorables, null);
+            DockLayoutIO.Load(MainDockManager, AppSettings.Instance.LayoutFile, vm.Anchorables, vm.Documents);
 
             this.IsOpen = true;
 
@@ -126,7 +129,7 @@ namespace GeometryViewer
 
         private void DockingManager_DocumentClosing(object sender, DocumentClosingEventArgs e)
         {
-            (this.DataContext as MainWindowVM).DocumentClosed(((LayoutContent)e.Document).Content);
+            (this.DataContext as MainWindowVM).DocumentClosed((((LayoutContent)e.Document).Content as LayoutItemDataContainer)?.Data);
         }
 
         private void MainWindow_KeyDown(object sender, KeyEventArgs e)

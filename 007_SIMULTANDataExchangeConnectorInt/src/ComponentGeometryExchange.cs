@@ -187,13 +187,13 @@ namespace SIMULTAN.DataExchange
 
             var role = this.componentFactory.CalculatorRole;
             var working = this.assetManager.WorkingDirectory;
-            if (working != null && IsInside(file.FullName, working.FullName))
+            if (working != null && AssetManager.IsSameOrInside(ResourcePathCollection.Normalize(file.FullName), ResourcePathCollection.Normalize(working.FullName)))
             {
                 ResourceDirectoryEntry parent = null;
-                if (!SameFolder(file.DirectoryName, working.FullName))
+                if (!ResourcePathCollection.SamePath(file.DirectoryName, working.FullName))
                 {
                     parent = this.assetManager.GetAllResources().OfType<ResourceDirectoryEntry>()
-                        .FirstOrDefault(x => SameFolder(x.CurrentFullPath, file.DirectoryName));
+                        .FirstOrDefault(x => ResourcePathCollection.SamePath(x.CurrentFullPath, file.DirectoryName));
                     if (parent == null)
                         throw new ArgumentException("The folder of the file is no resource folder of the project", nameof(file));
                 }
@@ -259,20 +259,6 @@ namespace SIMULTAN.DataExchange
                 this.pendingChanges.Clear();
             }
             this.AssociationChanged?.Invoke(this, changed);
-        }
-
-        private static bool IsInside(string path, string folder)
-        {
-            var f = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(path).StartsWith(f, StringComparison.InvariantCultureIgnoreCase);
-        }
-
-        private static bool SameFolder(string a, string b)
-        {
-            if (a == ResourceEntry.UnknownPath || b == ResourceEntry.UnknownPath)
-                return false;
-            return string.Equals(Path.GetFullPath(a).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
-                Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.InvariantCultureIgnoreCase);
         }
 
         #endregion

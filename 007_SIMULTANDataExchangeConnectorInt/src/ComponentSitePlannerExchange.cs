@@ -158,7 +158,7 @@ namespace SIMULTAN.DataExchange
         {
             var affected = new List<SitePlannerBuilding>();
             var components = this.ComponentManager == null ? new Dictionary<long, Component>() :
-                AllComponents(this.ComponentManager.ComponentRecord).GroupBy(x => x.ID.LocalId).ToDictionary(x => x.Key, x => x.First());
+                this.ComponentManager.GetAllComponents().GroupBy(x => x.ID.LocalId).ToDictionary(x => x.Key, x => x.First());
 
             foreach (var building in project.Buildings)
             {
@@ -176,18 +176,6 @@ namespace SIMULTAN.DataExchange
         {
             foreach (var building in project.Buildings)
                 this.Disassociate(building);
-        }
-
-        private static IEnumerable<Component> AllComponents(IEnumerable<Component> components)
-        {
-            foreach (var component in components)
-            {
-                if (component == null)
-                    continue;
-                yield return component;
-                foreach (var sub in AllComponents(component.ContainedComponents.Values))
-                    yield return sub;
-            }
         }
 
         #endregion

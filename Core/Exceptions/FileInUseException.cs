@@ -17,13 +17,6 @@ namespace SIMULTAN.Exceptions
         /// Creates a new exception
         /// </summary>
         /// <param name="file">The file that is in use</param>
-        public FileInUseException(FileInfo file)
-            : this(file, null) { }
-
-        /// <summary>
-        /// Creates a new exception
-        /// </summary>
-        /// <param name="file">The file that is in use</param>
         /// <param name="innerException">The exception the attempt to open the file gave</param>
         public FileInUseException(FileInfo file, Exception innerException)
             : base(string.Format("The file {0} is in use by another process", file?.FullName), innerException)

@@ -1,9 +1,6 @@
-using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace SIMULTAN.UI.Controls
 {
@@ -148,44 +145,10 @@ namespace SIMULTAN.UI.Controls
     }
 
     /// <summary>
-    /// Shows a vector image stored as XAML (a file or pack URI whose root is a UI element or a drawing)
+    /// Holds a vector image stored as XAML: the image element is its content
     /// </summary>
     public class XamlImage : ContentControl
     {
-        /// <summary>
-        /// The location of the XAML image
-        /// </summary>
-        public Uri Source
-        {
-            get { return (Uri)GetValue(SourceProperty); }
-            set { SetValue(SourceProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="Source"/></summary>
-        public static readonly DependencyProperty SourceProperty =
-            DependencyProperty.Register(nameof(Source), typeof(Uri), typeof(XamlImage),
-                new PropertyMetadata(null, (d, e) => ((XamlImage)d).Load((Uri)e.NewValue)));
-
-        private void Load(Uri source)
-        {
-            if (source == null)
-            {
-                this.Content = null;
-                return;
-            }
-
-            object image;
-            if (source.IsAbsoluteUri && source.IsFile)
-            {
-                using (var stream = File.OpenRead(source.LocalPath))
-                    image = XamlReader.Load(stream);
-            }
-            else
-                image = Application.LoadComponent(source);
-
-            if (image is System.Windows.Media.Drawing drawing)
-                image = new Image() { Source = new System.Windows.Media.DrawingImage(drawing) };
-            this.Content = image;
-        }
     }
 
     /// <summary>

@@ -68,15 +68,6 @@ namespace SIMULTAN.UI.Controls
         /// </summary>
         public event EventHandler<SearchEventArgs> Search;
 
-        /// <summary>
-        /// The delay after the last key stroke before <see cref="Search"/> is raised
-        /// </summary>
-        public TimeSpan SearchDelay
-        {
-            get { return this.timer.Interval; }
-            set { this.timer.Interval = value; }
-        }
-
         private DispatcherTimer timer;
 
         /// <summary>

@@ -1,15 +1,12 @@
 using System;
-using System.Globalization;
 using System.Linq;
-using System.Windows.Data;
 
 namespace SIMULTAN.UI.Converter
 {
     /// <summary>
     /// Converts a type into a short name for the user (e.g. "Text" for <see cref="string"/>, "Number" for <see cref="double"/>)
     /// </summary>
-    [ValueConversion(typeof(Type), typeof(string))]
-    public class TypeToDisplayStringConverter : IValueConverter
+    public static class TypeToDisplayStringConverter
     {
         /// <summary>
         /// Returns the name of a type for the user
@@ -36,18 +33,6 @@ namespace SIMULTAN.UI.Converter
             if (type.IsGenericType)
                 return type.Name.Substring(0, type.Name.IndexOf('`')) + "<" + string.Join(", ", type.GetGenericArguments().Select(Convert)) + ">";
             return type.Name;
-        }
-
-        /// <inheritdoc />
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Convert(value as Type);
-        }
-
-        /// <inheritdoc />
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 }

@@ -7,7 +7,6 @@ using SIMULTAN.UI.Filters;
 using SIMULTAN.Util.ElevationProvider;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows;
 
 namespace SIMULTAN.UI.Services
@@ -118,16 +117,6 @@ namespace SIMULTAN.UI.Services
         /// </summary>
         /// <returns>True when the project has been saved</returns>
         bool Save();
-
-        /// <summary>
-        /// Asks the user for a file in the resources of the project to save to
-        /// </summary>
-        /// <param name="title">Title of the dialog</param>
-        /// <param name="filter">File filter in the format of the file dialogs</param>
-        /// <param name="appendExtension">Extension that is appended to the chosen name, or null</param>
-        /// <param name="owner">The owner window, or null for the main window</param>
-        /// <returns>The selected file, or null when the user has cancelled</returns>
-        FileInfo SaveFile(string title, string filter, string appendExtension = null, Window owner = null);
     }
 
     /// <summary>

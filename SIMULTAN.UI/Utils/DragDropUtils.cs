@@ -48,19 +48,8 @@ namespace SIMULTAN.UI.Utils
         /// <returns>The effect, or <see cref="DragDropEffects.None"/></returns>
         public static DragDropEffects FindBestEffect(DragDropEffects targetEffects, DragEventArgs args)
         {
-            return FindBestEffect(targetEffects, args.AllowedEffects, args.KeyStates);
-        }
-
-        /// <summary>
-        /// Chooses the effect of a drop (see <see cref="FindBestEffect(DragDropEffects, DragEventArgs)"/>)
-        /// </summary>
-        /// <param name="targetEffects">The effects the drop target accepts</param>
-        /// <param name="sourceEffects">The effects the drag source allows</param>
-        /// <param name="keys">The pressed keys</param>
-        /// <returns>The effect, or <see cref="DragDropEffects.None"/></returns>
-        public static DragDropEffects FindBestEffect(DragDropEffects targetEffects, DragDropEffects sourceEffects, DragDropKeyStates keys)
-        {
-            var possible = targetEffects & sourceEffects;
+            var possible = targetEffects & args.AllowedEffects;
+            var keys = args.KeyStates;
             bool ctrl = keys.HasFlag(DragDropKeyStates.ControlKey);
             bool shift = keys.HasFlag(DragDropKeyStates.ShiftKey);
             bool alt = keys.HasFlag(DragDropKeyStates.AltKey);

@@ -14,31 +14,15 @@ namespace BruTile
         /// <summary>Half the width of the world in spherical Mercator metres.</summary>
         public const double HalfWorld = 20037508.342789244;
 
-        public GlobalSphericalMercator(int minLevel = 0, int maxLevel = 19)
-        {
-            MinLevel = minLevel;
-            MaxLevel = maxLevel;
-        }
-
-        public int MinLevel { get; }
-        public int MaxLevel { get; }
-        public int TileWidth { get { return 256; } }
-        public int TileHeight { get { return 256; } }
-        public Extent Extent { get { return new Extent(-HalfWorld, -HalfWorld, HalfWorld, HalfWorld); } }
-
-        /// <summary>Map metres per pixel at the level.</summary>
-        public double GetResolution(int level)
-        {
-            return TileSpan(level) / TileWidth;
-        }
+        private const int MaxLevel = 19;
 
         /// <summary>
         /// The tiles of the level whose area overlaps the extent, row by row from the top. Parts of the extent
-        /// outside the world give no tiles; a level outside MinLevel..MaxLevel throws.
+        /// outside the world give no tiles; a level outside 0..19 throws.
         /// </summary>
         public IEnumerable<TileInfo> GetTileInfos(Extent extent, int level)
         {
-            if (level < MinLevel || level > MaxLevel)
+            if (level < 0 || level > MaxLevel)
                 throw new ArgumentOutOfRangeException(nameof(level));
 
             double span = TileSpan(level);
@@ -47,10 +31,9 @@ namespace BruTile
             int lastCol = Clamp((int)Math.Ceiling((extent.MaxX + HalfWorld) / span) - 1, last);
             int firstRow = Clamp((int)Math.Floor((HalfWorld - extent.MaxY) / span), last);
             int lastRow = Clamp((int)Math.Ceiling((HalfWorld - extent.MinY) / span) - 1, last);
-            var world = Extent;
 
             var tiles = new List<TileInfo>();
-            if (!extent.Intersects(world))
+            if (!extent.Intersects(new Extent(-HalfWorld, -HalfWorld, HalfWorld, HalfWorld)))
                 return tiles;
             for (int row = firstRow; row <= lastRow; row++)
                 for (int col = firstCol; col <= lastCol; col++)
@@ -59,7 +42,7 @@ namespace BruTile
         }
 
         /// <summary>The area covered by one tile.</summary>
-        public Extent TileExtent(int col, int row, int level)
+        private static Extent TileExtent(int col, int row, int level)
         {
             double span = TileSpan(level);
             double minX = -HalfWorld + col * span;

@@ -33,13 +33,5 @@ namespace BruTile
         {
             return (Col * 397 ^ Row) * 397 ^ Level;
         }
-
-        public static bool operator ==(TileIndex a, TileIndex b) { return a.Equals(b); }
-        public static bool operator !=(TileIndex a, TileIndex b) { return !a.Equals(b); }
-
-        public override string ToString()
-        {
-            return string.Format("{0}/{1}/{2}", Level, Col, Row);
-        }
     }
 }

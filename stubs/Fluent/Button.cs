@@ -1,11 +1,11 @@
-// Stand-in for the outside ribbon library Fluent: a ribbon button, a WPF button that runs its command and shows header
-// and icon.
+// Stand-in for the outside ribbon library Fluent: a ribbon button, a WPF button that runs its command and shows its
+// header.
 using System.Windows;
 
 namespace Fluent
 {
     /// <summary>
-    /// Ribbon button: a <see cref="System.Windows.Controls.Button"/> (Command, Click) showing <see cref="Header"/> and an icon.
+    /// Ribbon button: a <see cref="System.Windows.Controls.Button"/> (Command, Click) showing <see cref="Header"/>.
     /// </summary>
     public class Button : System.Windows.Controls.Button
     {
@@ -15,17 +15,11 @@ namespace Fluent
         }
 
         public static readonly DependencyProperty HeaderProperty = RibbonProperties.HeaderProperty.AddOwner(typeof(Button));
-        public static readonly DependencyProperty IconProperty = RibbonProperties.IconProperty.AddOwner(typeof(Button));
-        public static readonly DependencyProperty LargeIconProperty = RibbonProperties.LargeIconProperty.AddOwner(typeof(Button));
         public static readonly DependencyProperty SizeProperty = RibbonProperties.SizeProperty.AddOwner(typeof(Button));
         public static readonly DependencyProperty SizeDefinitionProperty = RibbonProperties.SizeDefinitionProperty.AddOwner(typeof(Button));
 
         /// <summary>Caption of the control</summary>
         public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
-        /// <summary>Small icon (ImageSource, image path or visual)</summary>
-        public object Icon { get { return GetValue(IconProperty); } set { SetValue(IconProperty, value); } }
-        /// <summary>Large icon (ImageSource, image path or visual)</summary>
-        public object LargeIcon { get { return GetValue(LargeIconProperty); } set { SetValue(LargeIconProperty, value); } }
         /// <summary>Current display size</summary>
         public RibbonControlSize Size { get { return (RibbonControlSize)GetValue(SizeProperty); } set { SetValue(SizeProperty, value); } }
         /// <summary>Sizes of the control, e.g. "Large, Middle, Small"; the first one is used</summary>

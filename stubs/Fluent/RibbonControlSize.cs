@@ -1,22 +1,19 @@
 // Stand-in for the outside ribbon library Fluent: the sizes of ribbon controls and the properties that all ribbon
-// buttons share (Header, Icon, LargeIcon, SizeDefinition, Size).
+// buttons share (Header, SizeDefinition, Size).
 using System;
 using System.Windows;
 
 namespace Fluent
 {
     /// <summary>
-    /// Display size of a ribbon control: Large shows the large icon above the header, Middle the small icon beside
-    /// the header, Small the small icon only.
+    /// Display size of a ribbon control: Large wraps the header into a narrow column, Middle shows it on one line.
     /// </summary>
     public enum RibbonControlSize
     {
-        /// <summary>Large icon above the header</summary>
+        /// <summary>Header wrapped into a narrow column</summary>
         Large,
-        /// <summary>Small icon beside the header</summary>
+        /// <summary>Header on one line</summary>
         Middle,
-        /// <summary>Small icon only</summary>
-        Small,
     }
 
     /// <summary>
@@ -26,14 +23,10 @@ namespace Fluent
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.RegisterAttached("Header", typeof(object), typeof(RibbonProperties),
             new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty IconProperty = DependencyProperty.RegisterAttached("Icon", typeof(object), typeof(RibbonProperties),
-            new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty LargeIconProperty = DependencyProperty.RegisterAttached("LargeIcon", typeof(object), typeof(RibbonProperties),
-            new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty SizeProperty = DependencyProperty.RegisterAttached("Size", typeof(RibbonControlSize), typeof(RibbonProperties),
             new FrameworkPropertyMetadata(RibbonControlSize.Large, FrameworkPropertyMetadataOptions.AffectsMeasure));
         /// <summary>
-        /// Sizes of the control from the widest ribbon to the narrowest, e.g. "Large, Middle, Small". The ribbon here
+        /// Sizes of the control from the widest ribbon to the narrowest, e.g. "Large, Middle". The ribbon here
         /// does not shrink, so the first entry sets <see cref="SizeProperty"/>.
         /// </summary>
         public static readonly DependencyProperty SizeDefinitionProperty = DependencyProperty.RegisterAttached("SizeDefinition", typeof(string), typeof(RibbonProperties),

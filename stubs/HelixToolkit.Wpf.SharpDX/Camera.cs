@@ -1,7 +1,6 @@
 // Stand-in for the outside library HelixToolkit.Wpf.SharpDX: cameras of a viewport (view and projection
 // matrices computed from position, look direction and lens).
 using System;
-using System.Windows;
 using System.Windows.Media.Media3D;
 using SharpDX;
 
@@ -10,7 +9,7 @@ namespace HelixToolkit.Wpf.SharpDX
     /// <summary>
     /// A camera: gives the view and projection matrices of a viewport (right-handed, row vectors).
     /// </summary>
-    public abstract class Camera : DependencyObject
+    public abstract class Camera
     {
         public abstract Matrix CreateViewMatrix();
 
@@ -28,22 +27,11 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public abstract class ProjectionCamera : Camera
     {
-        public static readonly DependencyProperty PositionProperty = DependencyProperty.Register(nameof(Position), typeof(Point3D),
-            typeof(ProjectionCamera), new PropertyMetadata(new Point3D(0, 0, 5)));
-        public static readonly DependencyProperty LookDirectionProperty = DependencyProperty.Register(nameof(LookDirection), typeof(Vector3D),
-            typeof(ProjectionCamera), new PropertyMetadata(new Vector3D(0, 0, -5)));
-        public static readonly DependencyProperty UpDirectionProperty = DependencyProperty.Register(nameof(UpDirection), typeof(Vector3D),
-            typeof(ProjectionCamera), new PropertyMetadata(new Vector3D(0, 1, 0)));
-        public static readonly DependencyProperty NearPlaneDistanceProperty = DependencyProperty.Register(nameof(NearPlaneDistance), typeof(double),
-            typeof(ProjectionCamera), new PropertyMetadata(0.001));
-        public static readonly DependencyProperty FarPlaneDistanceProperty = DependencyProperty.Register(nameof(FarPlaneDistance), typeof(double),
-            typeof(ProjectionCamera), new PropertyMetadata(1e5));
-
-        public Point3D Position { get { return (Point3D)GetValue(PositionProperty); } set { SetValue(PositionProperty, value); } }
-        public Vector3D LookDirection { get { return (Vector3D)GetValue(LookDirectionProperty); } set { SetValue(LookDirectionProperty, value); } }
-        public Vector3D UpDirection { get { return (Vector3D)GetValue(UpDirectionProperty); } set { SetValue(UpDirectionProperty, value); } }
-        public double NearPlaneDistance { get { return (double)GetValue(NearPlaneDistanceProperty); } set { SetValue(NearPlaneDistanceProperty, value); } }
-        public double FarPlaneDistance { get { return (double)GetValue(FarPlaneDistanceProperty); } set { SetValue(FarPlaneDistanceProperty, value); } }
+        public Point3D Position { get; set; } = new Point3D(0, 0, 5);
+        public Vector3D LookDirection { get; set; } = new Vector3D(0, 0, -5);
+        public Vector3D UpDirection { get; set; } = new Vector3D(0, 1, 0);
+        public double NearPlaneDistance { get; set; } = 0.001;
+        public double FarPlaneDistance { get; set; } = 1e5;
 
         public override Matrix CreateViewMatrix()
         {
@@ -57,10 +45,7 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public class PerspectiveCamera : ProjectionCamera
     {
-        public static readonly DependencyProperty FieldOfViewProperty = DependencyProperty.Register(nameof(FieldOfView), typeof(double),
-            typeof(PerspectiveCamera), new PropertyMetadata(45.0));
-
-        public double FieldOfView { get { return (double)GetValue(FieldOfViewProperty); } set { SetValue(FieldOfViewProperty, value); } }
+        public double FieldOfView { get; set; } = 45.0;
 
         public override Matrix CreateProjectionMatrix(float aspectRatio)
         {

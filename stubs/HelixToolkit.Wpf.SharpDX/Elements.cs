@@ -14,13 +14,10 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public abstract class Element3D : FrameworkContentElement
     {
-        public static readonly DependencyProperty TransformProperty = DependencyProperty.Register(nameof(Transform), typeof(Transform3D),
-            typeof(Element3D), new PropertyMetadata(Transform3D.Identity));
-
         private SceneNode sceneNode;
 
         /// <summary>Places the element in the world.</summary>
-        public Transform3D Transform { get { return (Transform3D)GetValue(TransformProperty); } set { SetValue(TransformProperty, value); } }
+        public Transform3D Transform { get; set; } = Transform3D.Identity;
 
         /// <summary>Model to world matrix (from Transform).</summary>
         public Matrix TotalModelMatrix
@@ -61,18 +58,11 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public abstract class GeometryModel3D : Element3D
     {
-        public static readonly DependencyProperty GeometryProperty = DependencyProperty.Register(nameof(Geometry), typeof(Geometry3D),
-            typeof(GeometryModel3D), new PropertyMetadata(null));
-        public static readonly DependencyProperty IsTransparentProperty = DependencyProperty.Register(nameof(IsTransparent), typeof(bool),
-            typeof(GeometryModel3D), new PropertyMetadata(false));
-        public static readonly DependencyProperty DepthBiasProperty = DependencyProperty.Register(nameof(DepthBias), typeof(int),
-            typeof(GeometryModel3D), new PropertyMetadata(0));
-
-        public Geometry3D Geometry { get { return (Geometry3D)GetValue(GeometryProperty); } set { SetValue(GeometryProperty, value); } }
+        public Geometry3D Geometry { get; set; }
         /// <summary>Draw after the opaque models (blended).</summary>
-        public bool IsTransparent { get { return (bool)GetValue(IsTransparentProperty); } set { SetValue(IsTransparentProperty, value); } }
+        public bool IsTransparent { get; set; }
         /// <summary>Depth offset that keeps the model in front of coplanar ones.</summary>
-        public int DepthBias { get { return (int)GetValue(DepthBiasProperty); } set { SetValue(DepthBiasProperty, value); } }
+        public int DepthBias { get; set; }
 
         /// <summary>Pick distance in screen pixels for lines and points.</summary>
         protected virtual float HitThickness { get { return 0; } }
@@ -90,10 +80,7 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public abstract class MaterialGeometryModel3D : GeometryModel3D
     {
-        public static readonly DependencyProperty MaterialProperty = DependencyProperty.Register(nameof(Material), typeof(Material),
-            typeof(MaterialGeometryModel3D), new PropertyMetadata(null));
-
-        public Material Material { get { return (Material)GetValue(MaterialProperty); } set { SetValue(MaterialProperty, value); } }
+        public Material Material { get; set; }
     }
 
     /// <summary>
@@ -112,14 +99,9 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public class LineGeometryModel3D : GeometryModel3D
     {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(nameof(Color), typeof(Media.Color),
-            typeof(LineGeometryModel3D), new PropertyMetadata(Media.Colors.Black));
-        public static readonly DependencyProperty ThicknessProperty = DependencyProperty.Register(nameof(Thickness), typeof(double),
-            typeof(LineGeometryModel3D), new PropertyMetadata(1.0));
-
-        public Media.Color Color { get { return (Media.Color)GetValue(ColorProperty); } set { SetValue(ColorProperty, value); } }
+        public Media.Color Color { get; set; } = Media.Colors.Black;
         /// <summary>Line width in pixels.</summary>
-        public double Thickness { get { return (double)GetValue(ThicknessProperty); } set { SetValue(ThicknessProperty, value); } }
+        public double Thickness { get; set; } = 1.0;
 
         protected override float HitThickness { get { return (float)Thickness; } }
     }
@@ -140,13 +122,8 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public class PointGeometryModel3D : GeometryModel3D
     {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(nameof(Color), typeof(Media.Color),
-            typeof(PointGeometryModel3D), new PropertyMetadata(Media.Colors.Black));
-        public static readonly DependencyProperty SizeProperty = DependencyProperty.Register(nameof(Size), typeof(Size),
-            typeof(PointGeometryModel3D), new PropertyMetadata(new Size(1, 1)));
-
-        public Media.Color Color { get { return (Media.Color)GetValue(ColorProperty); } set { SetValue(ColorProperty, value); } }
-        public Size Size { get { return (Size)GetValue(SizeProperty); } set { SetValue(SizeProperty, value); } }
+        public Media.Color Color { get; set; } = Media.Colors.Black;
+        public Size Size { get; set; } = new Size(1, 1);
 
         protected override float HitThickness { get { return (float)System.Math.Max(Size.Width, Size.Height) / 2; } }
     }

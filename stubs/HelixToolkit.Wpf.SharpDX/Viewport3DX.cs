@@ -19,11 +19,6 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public class Viewport3DX : ItemsControl
     {
-        public static readonly DependencyProperty CameraProperty = DependencyProperty.Register(nameof(Camera), typeof(Camera),
-            typeof(Viewport3DX), new PropertyMetadata(null));
-        public static readonly DependencyProperty EffectsManagerProperty = DependencyProperty.Register(nameof(EffectsManager), typeof(IEffectsManager),
-            typeof(Viewport3DX), new PropertyMetadata(null));
-
         public Viewport3DX()
         {
             RenderContext = new RenderContext(this);
@@ -36,14 +31,10 @@ namespace HelixToolkit.Wpf.SharpDX
             SetCurrentValue(BackgroundProperty, System.Windows.Media.Brushes.Transparent);
         }
 
-        public Camera Camera { get { return (Camera)GetValue(CameraProperty); } set { SetValue(CameraProperty, value); } }
+        public Camera Camera { get; set; }
 
         /// <summary>The techniques the items are drawn with.</summary>
-        public IEffectsManager EffectsManager
-        {
-            get { return (IEffectsManager)GetValue(EffectsManagerProperty); }
-            set { SetValue(EffectsManagerProperty, value); }
-        }
+        public IEffectsManager EffectsManager { get; set; }
 
         /// <summary>The current view, projection and screen matrices.</summary>
         public RenderContext RenderContext { get; }
@@ -95,7 +86,7 @@ namespace HelixToolkit.Wpf.SharpDX
         /// <summary>
         /// All hits of the ray through the pixel with the items, nearest first.
         /// </summary>
-        public IList<HitTestResult> FindHits(Point position)
+        private IList<HitTestResult> FindHits(Point position)
         {
             var ray = UnProject(position.ToVector2());
             var hits = new List<HitTestResult>();

@@ -1,6 +1,6 @@
 // Stand-in for the Excel application that the program drives (a host program that is not available here). Workbooks are
-// opened from their files and their cells are read and written for real; what only Excel can do (running or listing
-// macros) throws NotSupportedException.
+// opened from their files and their cells are read for real; written cells stay in memory. What only Excel can do
+// (running or listing macros, saving) throws NotSupportedException.
 using System;
 
 namespace Microsoft.Office.Interop.Excel

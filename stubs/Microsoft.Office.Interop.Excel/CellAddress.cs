@@ -20,16 +20,5 @@ namespace Microsoft.Office.Interop.Excel
                 throw new FormatException(string.Format("\"{0}\" is no cell reference", reference));
             return (row, column);
         }
-
-        /// <summary>
-        /// Returns the reference of a cell, e.g. "AB12" for row 12 and column 28
-        /// </summary>
-        public static string ToReference(int row, int column)
-        {
-            string letters = "";
-            for (int c = column; c > 0; c = (c - 1) / 26)
-                letters = (char)('A' + (c - 1) % 26) + letters;
-            return letters + row.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -19,11 +19,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Number of worksheets
-        /// </summary>
-        public int Count { get { return this.sheets.Count; } }
-
-        /// <summary>
         /// Returns a worksheet by its name
         /// </summary>
         /// <param name="name">The name of the sheet</param>

@@ -1,5 +1,4 @@
-// Stand-in for the Excel application (see Application.cs): a workbook read from and written to its file with the
-// Open XML SDK.
+// Stand-in for the Excel application (see Application.cs): a workbook read from its file with the Open XML SDK.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,7 +11,7 @@ using OpenXmlCell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
-    /// An open workbook. The cells are read when the workbook is opened; changes stay in memory until <see cref="Save"/>.
+    /// An open workbook. The cells are read when the workbook is opened; changes stay in memory, the file is not written.
     /// </summary>
     public class Workbook
     {
@@ -60,7 +59,7 @@ namespace Microsoft.Office.Interop.Excel
                     if (!(workbookPart.GetPartById(sheet.Id.Value) is WorksheetPart part))
                         continue;
 
-                    var worksheet = new Worksheet(this, sheet.Name.Value);
+                    var worksheet = new Worksheet(sheet.Name.Value);
                     var sheetData = part.Worksheet.GetFirstChild<SheetData>();
                     if (sheetData != null)
                     {
@@ -95,46 +94,15 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Writes the changed cells into the file. The other cells, formats and sheets stay as they are; a formula in a
-        /// changed cell is replaced by the value.
+        /// Closes the workbook without writing the changes. Saving needs Microsoft Excel.
         /// </summary>
-        public void Save()
-        {
-            using (var document = SpreadsheetDocument.Open(this.FullName, true))
-            {
-                var workbookPart = document.WorkbookPart;
-                bool formulaRemoved = false;
-
-                foreach (var sheet in workbookPart.Workbook.Sheets.Elements<Sheet>())
-                {
-                    var worksheet = this.Worksheets.FirstOrDefault(x => x.Name == sheet.Name.Value);
-                    if (worksheet == null || !worksheet.HasChanges || !(workbookPart.GetPartById(sheet.Id.Value) is WorksheetPart part))
-                        continue;
-
-                    var sheetData = part.Worksheet.GetFirstChild<SheetData>();
-                    if (sheetData == null)
-                        sheetData = part.Worksheet.AppendChild(new SheetData());
-
-                    foreach (var change in worksheet.TakeChanges())
-                        formulaRemoved |= WriteValue(sheetData, change.Key.Row, change.Key.Column, change.Value);
-
-                    part.Worksheet.Save();
-                }
-
-                // The calculation chain lists the cells with formulas; it is rebuilt by Excel when it is missing
-                if (formulaRemoved && workbookPart.CalculationChainPart != null)
-                    workbookPart.DeletePart(workbookPart.CalculationChainPart);
-            }
-        }
-
-        /// <summary>
-        /// Closes the workbook
-        /// </summary>
-        /// <param name="saveChanges">Whether the changes are written into the file first</param>
-        public void Close(bool saveChanges = false)
+        /// <param name="saveChanges">Has to be false</param>
+        /// <exception cref="NotSupportedException">When <paramref name="saveChanges"/> is true</exception>
+        public void Close(bool saveChanges)
         {
             if (saveChanges)
-                Save();
+                throw new NotSupportedException(string.Format(
+                    "\"{0}\" cannot be saved: writing workbooks needs Microsoft Excel, which is not available here.", this.Name));
             this.owner.Remove(this);
         }
 
@@ -163,54 +131,6 @@ namespace Microsoft.Office.Interop.Excel
 
             // Formula results as text, errors (#DIV/0! ...) and dates stored as text
             return text;
-        }
-
-        private static bool WriteValue(SheetData sheetData, int rowIndex, int columnIndex, object value)
-        {
-            var row = sheetData.Elements<Row>().FirstOrDefault(x => x.RowIndex != null && x.RowIndex.Value == (uint)rowIndex);
-            if (row == null)
-            {
-                row = new Row() { RowIndex = (uint)rowIndex };
-                var next = sheetData.Elements<Row>().FirstOrDefault(x => x.RowIndex != null && x.RowIndex.Value > (uint)rowIndex);
-                if (next != null)
-                    sheetData.InsertBefore(row, next);
-                else
-                    sheetData.AppendChild(row);
-            }
-
-            string reference = CellAddress.ToReference(rowIndex, columnIndex);
-            var cell = row.Elements<OpenXmlCell>().FirstOrDefault(x => x.CellReference != null && x.CellReference.Value == reference);
-            if (cell == null)
-            {
-                cell = new OpenXmlCell() { CellReference = reference };
-                var next = row.Elements<OpenXmlCell>().FirstOrDefault(x => x.CellReference != null && CellAddress.Parse(x.CellReference.Value).Column > columnIndex);
-                if (next != null)
-                    row.InsertBefore(cell, next);
-                else
-                    row.AppendChild(cell);
-            }
-
-            bool formulaRemoved = cell.CellFormula != null;
-            cell.CellFormula = null;
-            cell.InlineString = null;
-            cell.CellValue = null;
-            cell.DataType = null;
-
-            if (value is string text)
-            {
-                cell.DataType = CellValues.InlineString;
-                cell.InlineString = new InlineString(new Text(text) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve });
-            }
-            else if (value is bool flag)
-            {
-                cell.DataType = CellValues.Boolean;
-                cell.CellValue = new CellValue(flag ? "1" : "0");
-            }
-            else if (value != null)
-            {
-                cell.CellValue = new CellValue(Convert.ToDouble(value, CultureInfo.InvariantCulture).ToString("R", CultureInfo.InvariantCulture));
-            }
-            return formulaRemoved;
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the Excel application (see Application.cs): the collection of open workbooks.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,14 +8,9 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// The open workbooks of an <see cref="Application"/>
     /// </summary>
-    public class Workbooks : IEnumerable<Workbook>
+    public class Workbooks
     {
         private readonly List<Workbook> workbooks = new List<Workbook>();
-
-        /// <summary>
-        /// Number of open workbooks
-        /// </summary>
-        public int Count { get { return this.workbooks.Count; } }
 
         /// <summary>
         /// Opens a workbook file (.xlsx or .xlsm)
@@ -44,17 +37,6 @@ namespace Microsoft.Office.Interop.Excel
         internal void Remove(Workbook workbook)
         {
             this.workbooks.Remove(workbook);
-        }
-
-        /// <inheritdoc/>
-        public IEnumerator<Workbook> GetEnumerator()
-        {
-            return this.workbooks.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

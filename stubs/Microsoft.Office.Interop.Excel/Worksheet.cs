@@ -1,6 +1,5 @@
 // Stand-in for the Excel application (see Application.cs): a worksheet with its cell values.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -10,12 +9,6 @@ namespace Microsoft.Office.Interop.Excel
     public class Worksheet
     {
         private readonly Dictionary<(int Row, int Column), object> values = new Dictionary<(int Row, int Column), object>();
-        private readonly Dictionary<(int Row, int Column), object> changes = new Dictionary<(int Row, int Column), object>();
-
-        /// <summary>
-        /// The workbook of the sheet
-        /// </summary>
-        public Workbook Parent { get; }
 
         /// <summary>
         /// The name of the sheet
@@ -27,14 +20,11 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public Range Cells { get; }
 
-        internal Worksheet(Workbook parent, string name)
+        internal Worksheet(string name)
         {
-            this.Parent = parent;
             this.Name = name;
             this.Cells = new Range(this, 1, 1);
         }
-
-        internal bool HasChanges { get { return this.changes.Count > 0; } }
 
         internal void Load(int row, int column, object value)
         {
@@ -52,14 +42,6 @@ namespace Microsoft.Office.Interop.Excel
                 this.values.Remove((row, column));
             else
                 this.values[(row, column)] = value;
-            this.changes[(row, column)] = value;
-        }
-
-        internal List<KeyValuePair<(int Row, int Column), object>> TakeChanges()
-        {
-            var result = this.changes.ToList();
-            this.changes.Clear();
-            return result;
         }
     }
 }

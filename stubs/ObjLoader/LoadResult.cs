@@ -4,15 +4,13 @@ using System.Collections.Generic;
 namespace ObjLoader.Loader.Loaders
 {
     /// <summary>
-    /// Everything read from one OBJ file. Vertices, Normals and Textures are in file order (index 0 is OBJ index 1).
+    /// Everything read from one OBJ file. Vertices and Normals are in file order (index 0 is OBJ index 1).
     /// </summary>
     public class LoadResult
     {
         public IList<Vertex> Vertices { get; } = new List<Vertex>();
         public IList<Normal> Normals { get; } = new List<Normal>();
-        public IList<Texture> Textures { get; } = new List<Texture>();
         public IList<Group> Groups { get; } = new List<Group>();
-        public IList<Material> Materials { get; } = new List<Material>();
     }
 
     /// <summary>A position (v).</summary>
@@ -33,23 +31,11 @@ namespace ObjLoader.Loader.Loaders
         public float Z { get; }
     }
 
-    /// <summary>A texture coordinate (vt).</summary>
-    public struct Texture
-    {
-        public Texture(float x, float y) { X = x; Y = y; }
-        public float X { get; }
-        public float Y { get; }
-    }
-
     /// <summary>
-    /// A named group of faces (g or o); faces before the first g/o go to the group "default".
+    /// A group of faces (g or o); faces before the first g/o go to a group of their own.
     /// </summary>
     public class Group
     {
-        public Group(string name) { Name = name; }
-        public string Name { get; }
-        /// <summary>The material chosen with usemtl when the group started or later, or null.</summary>
-        public Material Material { get; set; }
         public IList<Face> Faces { get; } = new List<Face>();
     }
 
@@ -68,25 +54,16 @@ namespace ObjLoader.Loader.Loaders
 
     /// <summary>
     /// One corner of a face. Indices are 1-based into LoadResult's lists (negative OBJ indices are
-    /// resolved); 0 means the corner has no texture coordinate or normal.
+    /// resolved); 0 means the corner has no normal.
     /// </summary>
     public struct FaceVertex
     {
-        public FaceVertex(int vertexIndex, int textureIndex, int normalIndex)
+        public FaceVertex(int vertexIndex, int normalIndex)
         {
             VertexIndex = vertexIndex;
-            TextureIndex = textureIndex;
             NormalIndex = normalIndex;
         }
         public int VertexIndex { get; }
-        public int TextureIndex { get; }
         public int NormalIndex { get; }
-    }
-
-    /// <summary>A material named in an MTL file (newmtl) or chosen with usemtl.</summary>
-    public class Material
-    {
-        public Material(string name) { Name = name; }
-        public string Name { get; }
     }
 }

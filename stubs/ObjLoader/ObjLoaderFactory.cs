@@ -1,8 +1,8 @@
-// Stand-in for the outside library ObjLoader: reads Wavefront OBJ text (and the MTL files it names).
+// Stand-in for the outside library ObjLoader: reads Wavefront OBJ text.
 namespace ObjLoader.Loader.Loaders
 {
     /// <summary>
-    /// Opens the material (.mtl) files that an OBJ file names with mtllib.
+    /// Opens the material (.mtl) files that an OBJ file names with mtllib. The stand-in reads no materials.
     /// </summary>
     public interface IMaterialStreamProvider
     {
@@ -29,11 +29,11 @@ namespace ObjLoader.Loader.Loaders
     public class ObjLoaderFactory
     {
         /// <summary>
-        /// Creates a loader that opens material files through the given provider.
+        /// Creates a loader. Materials are not read, so the provider is not asked for material files.
         /// </summary>
         public IObjLoader Create(IMaterialStreamProvider materialStreamProvider)
         {
-            return new ObjTextLoader(materialStreamProvider);
+            return new ObjTextLoader();
         }
     }
 }

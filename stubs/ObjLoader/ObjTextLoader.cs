@@ -1,6 +1,5 @@
-// Stand-in for the outside library ObjLoader: the OBJ/MTL text parser.
+// Stand-in for the outside library ObjLoader: the OBJ text parser.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,18 +7,12 @@ using System.Linq;
 namespace ObjLoader.Loader.Loaders
 {
     /// <summary>
-    /// Reads v, vn, vt, f (v, v/vt, v//vn, v/vt/vn; negative indices count back from the last element read),
-    /// g/o (groups), usemtl and mtllib. Other statements are skipped.
+    /// Reads v, vn, f (v, v/vt, v//vn, v/vt/vn; negative indices count back from the last element read) and g/o
+    /// (groups). Other statements (texture coordinates, materials) are skipped.
     /// </summary>
     internal class ObjTextLoader : IObjLoader
     {
         private static readonly char[] separators = { ' ', '\t' };
-        private readonly IMaterialStreamProvider materialStreamProvider;
-
-        public ObjTextLoader(IMaterialStreamProvider materialStreamProvider)
-        {
-            this.materialStreamProvider = materialStreamProvider;
-        }
 
         public LoadResult Load(Stream lineStream)
         {
@@ -41,12 +34,9 @@ namespace ObjLoader.Loader.Loaders
                     case "vn":
                         result.Normals.Add(new Normal(Number(rest, 0), Number(rest, 1), Number(rest, 2)));
                         break;
-                    case "vt":
-                        result.Textures.Add(new Texture(Number(rest, 0), rest.Length > 1 ? Number(rest, 1) : 0f));
-                        break;
                     case "f":
                         if (group == null)
-                            group = AddGroup(result, "default");
+                            group = AddGroup(result);
                         var face = new Face();
                         foreach (var corner in rest)
                             face.Add(ParseCorner(corner, result));
@@ -54,24 +44,7 @@ namespace ObjLoader.Loader.Loaders
                         break;
                     case "g":
                     case "o":
-                        group = AddGroup(result, rest.Length > 0 ? string.Join(" ", rest) : "default");
-                        break;
-                    case "usemtl":
-                        if (group == null)
-                            group = AddGroup(result, "default");
-                        var name = string.Join(" ", rest);
-                        var material = result.Materials.FirstOrDefault(m => m.Name == name);
-                        if (material == null)
-                        {
-                            material = new Material(name);
-                            result.Materials.Add(material);
-                        }
-                        group.Material = material;
-                        break;
-                    case "mtllib":
-                        if (materialStreamProvider != null)
-                            foreach (var file in rest)
-                                LoadMaterials(file, result);
+                        group = AddGroup(result);
                         break;
                 }
             }
@@ -86,9 +59,9 @@ namespace ObjLoader.Loader.Loaders
             return line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        private static Group AddGroup(LoadResult result, string name)
+        private static Group AddGroup(LoadResult result)
         {
-            var group = new Group(name);
+            var group = new Group();
             result.Groups.Add(group);
             return group;
         }
@@ -101,15 +74,14 @@ namespace ObjLoader.Loader.Loaders
         }
 
         /// <summary>
-        /// Parses "v", "v/vt", "v//vn" or "v/vt/vn" into 1-based indices (0 for a part that is not given).
+        /// Parses "v", "v/vt", "v//vn" or "v/vt/vn" into 1-based vertex and normal indices (0 for a normal that is not given).
         /// </summary>
         private static FaceVertex ParseCorner(string corner, LoadResult result)
         {
             var parts = corner.Split('/');
             int vertex = Index(parts[0], result.Vertices.Count);
-            int texture = parts.Length > 1 ? Index(parts[1], result.Textures.Count) : 0;
             int normal = parts.Length > 2 ? Index(parts[2], result.Normals.Count) : 0;
-            return new FaceVertex(vertex, texture, normal);
+            return new FaceVertex(vertex, normal);
         }
 
         /// <summary>
@@ -121,23 +93,6 @@ namespace ObjLoader.Loader.Loaders
                 return 0;
             int index = int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
             return index < 0 ? count + index + 1 : index;
-        }
-
-        private void LoadMaterials(string file, LoadResult result)
-        {
-            using (var stream = materialStreamProvider.Open(file))
-            {
-                if (stream == null)
-                    return;
-                var reader = new StreamReader(stream);
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                {
-                    var tokens = Tokens(line);
-                    if (tokens.Length > 1 && tokens[0] == "newmtl")
-                        result.Materials.Add(new Material(string.Join(" ", tokens.Skip(1))));
-                }
-            }
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,8 +20,7 @@ namespace Xceed.Wpf.AvalonDock
     /// The docking host. It shows its <see cref="Layout"/>: panels as rows or columns separated by splitters, panes as
     /// tabs above the view of the selected content. Documents can be closed and anchorables hidden through their
     /// tabs. The models of <see cref="DocumentsSource"/> and <see cref="AnchorablesSource"/> get a document or
-    /// anchorable each (in the first document pane, in the first anchorable pane), shown through
-    /// <see cref="LayoutItemTemplate"/> and styled through <see cref="LayoutItemContainerStyle"/>.
+    /// anchorable each (in the first document pane, in the first anchorable pane).
     /// <see cref="ActiveContent"/> is the model of the active content; clicking into a content activates it.
     /// </summary>
     [ContentProperty("Layout")]
@@ -66,14 +64,6 @@ namespace Xceed.Wpf.AvalonDock
             new FrameworkPropertyMetadata(null, OnSourceChanged));
         public static readonly DependencyProperty ActiveContentProperty = DependencyProperty.Register("ActiveContent", typeof(object), typeof(DockingManager),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnActiveContentPropertyChanged));
-        public static readonly DependencyProperty LayoutItemTemplateProperty = DependencyProperty.Register("LayoutItemTemplate", typeof(DataTemplate), typeof(DockingManager),
-            new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty LayoutItemTemplateSelectorProperty = DependencyProperty.Register("LayoutItemTemplateSelector", typeof(DataTemplateSelector), typeof(DockingManager),
-            new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty LayoutItemContainerStyleProperty = DependencyProperty.Register("LayoutItemContainerStyle", typeof(Style), typeof(DockingManager),
-            new FrameworkPropertyMetadata(null, OnItemStyleChanged));
-        public static readonly DependencyProperty LayoutItemContainerStyleSelectorProperty = DependencyProperty.Register("LayoutItemContainerStyleSelector", typeof(StyleSelector), typeof(DockingManager),
-            new FrameworkPropertyMetadata(null, OnItemStyleChanged));
 
         /// <summary>The layout shown</summary>
         public LayoutRoot Layout { get { return (LayoutRoot)GetValue(LayoutProperty); } set { SetValue(LayoutProperty, value); } }
@@ -83,14 +73,6 @@ namespace Xceed.Wpf.AvalonDock
         public IEnumerable AnchorablesSource { get { return (IEnumerable)GetValue(AnchorablesSourceProperty); } set { SetValue(AnchorablesSourceProperty, value); } }
         /// <summary>The model of the active content</summary>
         public object ActiveContent { get { return GetValue(ActiveContentProperty); } set { SetValue(ActiveContentProperty, value); } }
-        /// <summary>Template that shows a model</summary>
-        public DataTemplate LayoutItemTemplate { get { return (DataTemplate)GetValue(LayoutItemTemplateProperty); } set { SetValue(LayoutItemTemplateProperty, value); } }
-        /// <summary>Chooses the template that shows a model</summary>
-        public DataTemplateSelector LayoutItemTemplateSelector { get { return (DataTemplateSelector)GetValue(LayoutItemTemplateSelectorProperty); } set { SetValue(LayoutItemTemplateSelectorProperty, value); } }
-        /// <summary>Style of the <see cref="LayoutItem"/>s</summary>
-        public Style LayoutItemContainerStyle { get { return (Style)GetValue(LayoutItemContainerStyleProperty); } set { SetValue(LayoutItemContainerStyleProperty, value); } }
-        /// <summary>Chooses the style of each <see cref="LayoutItem"/></summary>
-        public StyleSelector LayoutItemContainerStyleSelector { get { return (StyleSelector)GetValue(LayoutItemContainerStyleSelectorProperty); } set { SetValue(LayoutItemContainerStyleSelectorProperty, value); } }
 
         /// <summary>
         /// The floating windows. Every content is docked in this host, so there are none.
@@ -98,15 +80,6 @@ namespace Xceed.Wpf.AvalonDock
         public IEnumerable<LayoutFloatingWindowControl> FloatingWindows
         {
             get { return Enumerable.Empty<LayoutFloatingWindowControl>(); }
-        }
-
-        /// <summary>
-        /// The item standing for a content, null while the content is not shown
-        /// </summary>
-        public LayoutItem GetLayoutItemFromModel(LayoutContent content)
-        {
-            LayoutItem item;
-            return content != null && this.items.TryGetValue(content, out item) ? item : null;
         }
 
         #endregion
@@ -202,7 +175,6 @@ namespace Xceed.Wpf.AvalonDock
             var contents = new HashSet<LayoutContent>(elements.OfType<LayoutContent>());
             foreach (var gone in this.items.Keys.Where(x => !contents.Contains(x)).ToList())
             {
-                this.items[gone].Detach();
                 this.items.Remove(gone);
                 this.sourceContents.Remove(gone);
             }
@@ -236,7 +208,7 @@ namespace Xceed.Wpf.AvalonDock
                 return pane.IsVisible && this.paneControls.TryGetValue(pane, out paneControl) ? paneControl : null;
             }
 
-            if (element is ILayoutOrientableGroup group)
+            if (element is LayoutPanel group)
             {
                 var parts = new List<KeyValuePair<ILayoutElement, UIElement>>();
                 foreach (var child in group.Children)
@@ -327,46 +299,12 @@ namespace Xceed.Wpf.AvalonDock
             if (this.items.TryGetValue(content, out item))
                 return item;
 
-            LayoutContentControl view;
-            if (content is LayoutAnchorable)
-            {
-                item = new LayoutAnchorableItem();
-                view = new LayoutAnchorableControl(content);
-            }
-            else
-            {
-                item = new LayoutDocumentItem();
-                view = new LayoutDocumentControl(content);
-            }
-
+            LayoutContentControl view = content is LayoutAnchorable ? (LayoutContentControl)new LayoutAnchorableControl(content) : new LayoutDocumentControl(content);
             view.SetBinding(ContentControl.ContentProperty, new Binding(nameof(LayoutContent.Content)) { Source = content });
-            // Elements are shown as they are, models through the item template
-            if (!(content.Content is UIElement))
-            {
-                view.SetBinding(ContentControl.ContentTemplateProperty, new Binding(nameof(LayoutItemTemplate)) { Source = this });
-                view.SetBinding(ContentControl.ContentTemplateSelectorProperty, new Binding(nameof(LayoutItemTemplateSelector)) { Source = this });
-            }
 
+            item = new LayoutItem(content, view);
             this.items.Add(content, item);
-            item.Attach(content, view, this.SelectItemStyle(item, content));
             return item;
-        }
-
-        private Style SelectItemStyle(LayoutItem item, LayoutContent content)
-        {
-            if (this.LayoutItemContainerStyle != null)
-                return this.LayoutItemContainerStyle;
-            return this.LayoutItemContainerStyleSelector == null ? null : this.LayoutItemContainerStyleSelector.SelectStyle(content.Content, item);
-        }
-
-        private static void OnItemStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            DockingManager manager = (DockingManager)d;
-            foreach (var pair in manager.items.ToList())
-            {
-                pair.Value.Detach();
-                pair.Value.Attach(pair.Key, pair.Value.View, manager.SelectItemStyle(pair.Value, pair.Key));
-            }
         }
 
         #endregion
@@ -537,44 +475,22 @@ namespace Xceed.Wpf.AvalonDock
         }
 
         /// <summary>
-        /// The close/hide button of a tab: runs the item's command if the style gives one, else closes the document
-        /// or hides the anchorable
+        /// The close/hide button of a tab: hides an anchorable, closes a document
         /// </summary>
         internal void OnHeaderCloseClicked(LayoutContent content)
         {
-            LayoutItem item = this.GetLayoutItemFromModel(content);
-            if (content is LayoutAnchorable anchorable && anchorable.CanHide)
-            {
-                var hideCommand = (item as LayoutAnchorableItem)?.HideCommand;
-                if (hideCommand != null)
-                {
-                    if (hideCommand.CanExecute(null))
-                        hideCommand.Execute(null);
-                }
-                else
-                {
-                    anchorable.Hide();
-                }
-                return;
-            }
-
-            if (item != null && item.CloseCommand != null)
-            {
-                if (item.CloseCommand.CanExecute(null))
-                    item.CloseCommand.Execute(null);
-            }
+            if (content is LayoutAnchorable anchorable)
+                anchorable.IsVisible = false;
             else
-            {
                 this.CloseContent(content);
-            }
         }
 
         /// <summary>
-        /// Closes a content: raises the closing events (a document also <see cref="DocumentClosing"/>), removes it
-        /// from the layout and its model from the source collection, raises the closed events and activates the next
-        /// content of the pane if the closed one was active.
+        /// Closes a content: raises <see cref="DocumentClosing"/> for a document, removes it from the layout and its
+        /// model from the source collection, raises <see cref="DocumentClosed"/> and activates the next content of the
+        /// pane if the closed one was active.
         /// </summary>
-        internal void CloseContent(LayoutContent content)
+        private void CloseContent(LayoutContent content)
         {
             // Taken before the events: a handler may already remove the content from the layout
             bool wasActive = content.IsActive;
@@ -588,10 +504,6 @@ namespace Xceed.Wpf.AvalonDock
                 if (closingArgs.Cancel)
                     return;
             }
-            CancelEventArgs args = new CancelEventArgs();
-            content.RaiseClosing(args);
-            if (args.Cancel)
-                return;
 
             (content.Parent as LayoutElement)?.RemoveChild(content);
 
@@ -600,7 +512,6 @@ namespace Xceed.Wpf.AvalonDock
                 source.Remove(content.Content);
             this.sourceContents.Remove(content);
 
-            content.RaiseClosed();
             if (document != null)
                 this.DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document));
 

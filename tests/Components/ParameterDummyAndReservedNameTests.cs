@@ -55,8 +55,6 @@ namespace Tests.Components
             Assert.Equal(names.Count, names.Distinct().Count());
             Assert.Contains("RP_AREA", names);
             Assert.All(records.Where(x => x.Name == null), x => Assert.False(string.IsNullOrEmpty(x.Definition)));
-            Assert.True(ParameterType.IsReservedName("RP_COST_TOTAL"));
-            Assert.False(ParameterType.IsReservedName("area"));
 
             var factory = NewFactory();
             var building = Root(factory, "Building");

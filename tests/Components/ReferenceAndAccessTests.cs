@@ -145,7 +145,7 @@ namespace Tests.Components
             // A copy is independent of the original
             var copy = new ComponentAccessProfile(profile);
             copy[ComponentManagerType.Guest].AccessTypeFlags = ComponentAccessType.All;
-            Assert.False(profile.HasAccess(ComponentManagerType.Guest, ComponentAccessType.Write));
+            Assert.False(profile[ComponentManagerType.Guest].HasAccess(ComponentAccessType.Write));
         }
 
         [Fact]

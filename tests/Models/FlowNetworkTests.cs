@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Models
 {
     /// <summary>
-    /// Editing flow networks: nodes and edges added, joined and removed, networks nested in networks.
+    /// Editing flow networks: nodes and edges added and removed, networks nested in networks.
     /// </summary>
     public class FlowNetworkTests
     {
@@ -54,59 +54,6 @@ namespace Tests.Models
 
             Assert.False(net.RemoveNode(b));
             Assert.Throws<ArgumentException>(() => net.AddEdge(a, b));
-        }
-
-        [Fact]
-        public void JoinNodes_MovesEdgesDropsLoopsAndTakesOverTheRole()
-        {
-            var net = NewNetwork();
-            var a = net.AddNode(0, 0);
-            var b = net.AddNode(1, 0);
-            var c = net.AddNode(2, 0);
-            var ab = net.AddEdge(a, b);
-            var bc = net.AddEdge(b, c);
-            net.SetEndNode(c);
-
-            // c is merged into b: b->c becomes a loop and goes, b takes over the end role
-            net.JoinNodes(b, c);
-
-            Assert.False(net.Contains(c));
-            Assert.False(net.Contains(bc));
-            Assert.True(net.Contains(ab));
-            Assert.Equal(b.ID.LocalId, net.NodeEnd_ID);
-            Assert.Empty(b.Edges_Out);
-
-            // a is merged into b as well: a->b becomes a loop, no edges are left
-            net.JoinNodes(b, a);
-            Assert.Empty(net.ContainedEdges);
-            Assert.Single(net.ContainedNodes);
-        }
-
-        [Fact]
-        public void JoinEdges_ExtendsTheFirstAndDropsAnUnusedMiddleNode()
-        {
-            var net = NewNetwork();
-            var a = net.AddNode(0, 0);
-            var m = net.AddNode(1, 0);
-            var c = net.AddNode(2, 0);
-            var d = net.AddNode(3, 0);
-            var am = net.AddEdge(a, m);
-            var mc = net.AddEdge(m, c);
-
-            net.JoinEdges(am, mc);
-            Assert.Same(c, am.End);
-            Assert.Equal(new[] { am }, c.Edges_In);
-            Assert.False(net.Contains(mc));
-            Assert.False(net.Contains(m));
-
-            // a middle node that still has other edges stays
-            var cd = net.AddEdge(c, d);
-            var cx = net.AddEdge(c, a);
-            net.JoinEdges(am, cd);
-            Assert.True(net.Contains(c));
-            Assert.Same(d, am.End);
-
-            Assert.Throws<ArgumentException>(() => net.JoinEdges(am, cx));
         }
 
         [Fact]

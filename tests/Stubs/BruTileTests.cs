@@ -46,8 +46,6 @@ namespace Tests.Stubs
 
             Assert.Equal("tile", cache.Find(new TileIndex(3, 4, 5)));
             Assert.Null(cache.Find(new TileIndex(4, 3, 5)));
-            cache.Remove(new TileIndex(3, 4, 5));
-            Assert.Null(cache.Find(new TileIndex(3, 4, 5)));
         }
     }
 }

@@ -9,25 +9,14 @@ namespace Tests.Stubs
     /// </summary>
     public class ObjLoaderTests
     {
-        private class Materials : IMaterialStreamProvider
+        private static LoadResult Load(string text)
         {
-            public string Opened;
-            public Stream Open(string materialFilePath)
-            {
-                Opened = materialFilePath;
-                return new MemoryStream(Encoding.ASCII.GetBytes("newmtl wall\nKd 1 0 0\nnewmtl roof\n"));
-            }
-        }
-
-        private static LoadResult Load(string text, IMaterialStreamProvider materials = null)
-        {
-            return new ObjLoaderFactory().Create(materials).Load(new MemoryStream(Encoding.ASCII.GetBytes(text)));
+            return new ObjLoaderFactory().Create(null).Load(new MemoryStream(Encoding.ASCII.GetBytes(text)));
         }
 
         [Fact]
-        public void Load_ReadsCornerFormsGroupsAndMaterials()
+        public void Load_ReadsCornerFormsAndGroups()
         {
-            var materials = new Materials();
             var result = Load(
                 "mtllib house.mtl\n" +
                 "v 0 0 0\nv 1.5 0 0\nv 1 1 0 # comment\nv 0 1 0\n" +
@@ -36,27 +25,21 @@ namespace Tests.Stubs
                 "f 1//1 2//1 3//1\n" +
                 "g second\nusemtl roof\n" +
                 "f 1/1/2 2/2/2 3/1/2 4/2/2\n" +
-                "f 1 2 3\n", materials);
+                "f 1 2 3\n");
 
-            Assert.Equal("house.mtl", materials.Opened);
-            Assert.Equal(new[] { "wall", "roof" }, result.Materials.Select(m => m.Name));
             Assert.Equal(4, result.Vertices.Count);
             Assert.Equal(1.5f, result.Vertices[1].X);
-            Assert.Equal(2, result.Textures.Count);
             Assert.Equal(-1f, result.Normals[1].Z);
-
-            Assert.Equal(new[] { "default", "second" }, result.Groups.Select(g => g.Name));
-            Assert.Null(result.Groups[0].Material);
-            Assert.Same(result.Materials[1], result.Groups[1].Material);
+            Assert.Equal(2, result.Groups.Count);
 
             var triangle = result.Groups[0].Faces.Single();
             Assert.Equal(3, triangle.Count);
-            Assert.Equal((2, 0, 1), (triangle[1].VertexIndex, triangle[1].TextureIndex, triangle[1].NormalIndex));
+            Assert.Equal((2, 1), (triangle[1].VertexIndex, triangle[1].NormalIndex));
 
             var quad = result.Groups[1].Faces[0];
             Assert.Equal(4, quad.Count);
-            Assert.Equal((4, 2, 2), (quad[3].VertexIndex, quad[3].TextureIndex, quad[3].NormalIndex));
-            Assert.Equal((3, 0, 0), (result.Groups[1].Faces[1][2].VertexIndex, result.Groups[1].Faces[1][2].TextureIndex, result.Groups[1].Faces[1][2].NormalIndex));
+            Assert.Equal((4, 2), (quad[3].VertexIndex, quad[3].NormalIndex));
+            Assert.Equal((3, 0), (result.Groups[1].Faces[1][2].VertexIndex, result.Groups[1].Faces[1][2].NormalIndex));
         }
 
         [Fact]

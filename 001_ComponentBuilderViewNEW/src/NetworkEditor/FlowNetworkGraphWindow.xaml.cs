@@ -298,16 +298,9 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
                         this.Select(hit);
                         if (hit is FlNetNode node)
                         {
-                            if (e.ClickCount == 2)
-                            {
-                                this.JumpToContent(node);
-                            }
-                            else
-                            {
-                                this.draggedNode = node;
-                                this.dragOffset = new Point(position.X - node.PositionX, position.Y - node.PositionY);
-                                this.PART_Canvas.CaptureMouse();
-                            }
+                            this.draggedNode = node;
+                            this.dragOffset = new Point(position.X - node.PositionX, position.Y - node.PositionY);
+                            this.PART_Canvas.CaptureMouse();
                         }
                         break;
                     case ManagementState.ADD_NODE:
@@ -376,15 +369,6 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
                 this.PART_Canvas.ReleaseMouseCapture();
                 this.Redraw();
             }
-        }
-
-        /// <summary>
-        /// Shows the component placed in a node in the component list
-        /// </summary>
-        private void JumpToContent(FlNetNode node)
-        {
-            if (node.Content != null)
-                this.servicesProvider?.GetService<IJumpToService>()?.JumpTo(node.Content);
         }
 
         private void Window_Closed(object sender, EventArgs e)

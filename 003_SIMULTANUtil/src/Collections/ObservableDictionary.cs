@@ -8,15 +8,17 @@ using System.Linq;
 namespace SIMULTAN.Util.Collections
 {
     /// <summary>
-    /// A dictionary that reports its changes. Added and removed entries are reported as
-    /// <see cref="KeyValuePair{TKey, TValue}"/> items: Add for new keys, Replace when the value of a key is set,
-    /// Remove for removed keys and Reset when the dictionary is cleared.
+    /// A dictionary that keeps its entries in the order in which they were added and reports its changes. Entries are
+    /// reported as <see cref="KeyValuePair{TKey, TValue}"/> items with their index: Add for new keys (at the end), Replace
+    /// (new and old pair) when the value of a key is set, Remove for removed keys and Reset when the dictionary is cleared.
     /// </summary>
     /// <typeparam name="TKey">Type of the keys</typeparam>
     /// <typeparam name="TValue">Type of the values</typeparam>
-    public class ObservableDictionary<TKey, TValue> : IDictionary<TKey, TValue>, INotifyCollectionChanged, INotifyPropertyChanged
+    public class ObservableDictionary<TKey, TValue> : IDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>,
+        INotifyCollectionChanged, INotifyPropertyChanged
     {
-        private readonly Dictionary<TKey, TValue> dictionary;
+        private readonly List<TKey> order = new List<TKey>();
+        private readonly Dictionary<TKey, TValue> values = new Dictionary<TKey, TValue>();
 
         /// <inheritdoc/>
         public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -24,152 +26,159 @@ namespace SIMULTAN.Util.Collections
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Creates an empty dictionary
-        /// </summary>
-        public ObservableDictionary()
-        {
-            this.dictionary = new Dictionary<TKey, TValue>();
-        }
-
-        /// <summary>
-        /// Creates a dictionary holding a copy of the given entries
-        /// </summary>
-        /// <param name="dictionary">The entries</param>
-        public ObservableDictionary(IDictionary<TKey, TValue> dictionary)
-        {
-            this.dictionary = new Dictionary<TKey, TValue>(dictionary);
-        }
-
-        /// <summary>
-        /// Gets or sets the value of a key. Setting a new key adds an entry, setting an existing key replaces its value.
+        /// Gets or sets the value of a key. Setting a new key adds it at the end, setting an existing key replaces its value.
         /// </summary>
         /// <param name="key">The key</param>
         public TValue this[TKey key]
         {
-            get { return this.dictionary[key]; }
+            get { return this.values[key]; }
             set
             {
-                if (this.dictionary.TryGetValue(key, out var oldValue))
+                if (this.values.TryGetValue(key, out var old))
                 {
-                    this.dictionary[key] = value;
-                    OnPropertyChanged("Item[]");
-                    OnPropertyChanged(nameof(Values));
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
-                        new KeyValuePair<TKey, TValue>(key, value), new KeyValuePair<TKey, TValue>(key, oldValue)));
+                    this.values[key] = value;
+                    this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
+                        new KeyValuePair<TKey, TValue>(key, value), new KeyValuePair<TKey, TValue>(key, old), this.order.IndexOf(key)));
+                    this.OnPropertyChanged("Item[]");
+                    this.OnPropertyChanged(nameof(Values));
                 }
                 else
-                    Add(key, value);
+                    this.Add(key, value);
             }
         }
 
-        /// <inheritdoc/>
-        public ICollection<TKey> Keys { get { return this.dictionary.Keys; } }
+        /// <summary>
+        /// The keys in the order of insertion
+        /// </summary>
+        public ICollection<TKey> Keys { get { return this.order.AsReadOnly(); } }
+
+        /// <summary>
+        /// The values in the order of insertion
+        /// </summary>
+        public ICollection<TValue> Values { get { return this.order.Select(x => this.values[x]).ToList().AsReadOnly(); } }
+
+        IEnumerable<TKey> IReadOnlyDictionary<TKey, TValue>.Keys => this.Keys;
+        IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => this.Values;
 
         /// <inheritdoc/>
-        public ICollection<TValue> Values { get { return this.dictionary.Values; } }
-
-        /// <inheritdoc/>
-        public int Count { get { return this.dictionary.Count; } }
+        public int Count { get { return this.order.Count; } }
 
         /// <inheritdoc/>
         public bool IsReadOnly { get { return false; } }
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Adds an entry at the end
+        /// </summary>
+        /// <exception cref="ArgumentException">The key exists already</exception>
         public void Add(TKey key, TValue value)
         {
-            this.dictionary.Add(key, value);
-            OnCountChanged();
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new KeyValuePair<TKey, TValue>(key, value)));
+            this.values.Add(key, value);
+            this.order.Add(key);
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add,
+                new KeyValuePair<TKey, TValue>(key, value), this.order.Count - 1));
+            this.OnCountChanged();
         }
 
         /// <inheritdoc/>
         public void Add(KeyValuePair<TKey, TValue> item)
         {
-            Add(item.Key, item.Value);
+            this.Add(item.Key, item.Value);
         }
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Removes a key
+        /// </summary>
+        /// <returns>True when the key existed</returns>
         public bool Remove(TKey key)
         {
-            if (!this.dictionary.TryGetValue(key, out var value))
+            if (!this.values.TryGetValue(key, out var value))
                 return false;
 
-            this.dictionary.Remove(key);
-            OnCountChanged();
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new KeyValuePair<TKey, TValue>(key, value)));
+            int index = this.order.IndexOf(key);
+            this.order.RemoveAt(index);
+            this.values.Remove(key);
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove,
+                new KeyValuePair<TKey, TValue>(key, value), index));
+            this.OnCountChanged();
             return true;
         }
 
         /// <inheritdoc/>
         public bool Remove(KeyValuePair<TKey, TValue> item)
         {
-            if (!((ICollection<KeyValuePair<TKey, TValue>>)this.dictionary).Contains(item))
-                return false;
-            return Remove(item.Key);
+            return this.Contains(item) && this.Remove(item.Key);
         }
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Removes all entries (raises Reset; nothing happens when the dictionary is empty)
+        /// </summary>
         public void Clear()
         {
-            if (this.dictionary.Count == 0)
+            if (this.order.Count == 0)
                 return;
 
-            this.dictionary.Clear();
-            OnCountChanged();
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            this.values.Clear();
+            this.order.Clear();
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            this.OnCountChanged();
         }
 
         /// <inheritdoc/>
         public bool ContainsKey(TKey key)
         {
-            return this.dictionary.ContainsKey(key);
+            return this.values.ContainsKey(key);
         }
 
         /// <inheritdoc/>
         public bool Contains(KeyValuePair<TKey, TValue> item)
         {
-            return ((ICollection<KeyValuePair<TKey, TValue>>)this.dictionary).Contains(item);
+            return this.values.TryGetValue(item.Key, out var v) && EqualityComparer<TValue>.Default.Equals(v, item.Value);
         }
 
         /// <inheritdoc/>
         public bool TryGetValue(TKey key, out TValue value)
         {
-            return this.dictionary.TryGetValue(key, out value);
+            return this.values.TryGetValue(key, out value);
         }
 
         /// <inheritdoc/>
         public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
         {
-            ((ICollection<KeyValuePair<TKey, TValue>>)this.dictionary).CopyTo(array, arrayIndex);
+            foreach (var entry in this)
+                array[arrayIndex++] = entry;
         }
 
         /// <inheritdoc/>
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
-            return this.dictionary.GetEnumerator();
+            // A snapshot, so handlers may change the dictionary while a caller enumerates it
+            return this.order.Select(x => new KeyValuePair<TKey, TValue>(x, this.values[x])).ToList().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this.dictionary.GetEnumerator();
+            return this.GetEnumerator();
+        }
+
+        /// <summary>
+        /// Raises CollectionChanged
+        /// </summary>
+        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs args)
+        {
+            this.CollectionChanged?.Invoke(this, args);
         }
 
         private void OnCountChanged()
         {
-            OnPropertyChanged(nameof(Count));
-            OnPropertyChanged("Item[]");
-            OnPropertyChanged(nameof(Keys));
-            OnPropertyChanged(nameof(Values));
+            this.OnPropertyChanged(nameof(Count));
+            this.OnPropertyChanged("Item[]");
+            this.OnPropertyChanged(nameof(Keys));
+            this.OnPropertyChanged(nameof(Values));
         }
 
         private void OnPropertyChanged(string name)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
-
-        private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
-        {
-            this.CollectionChanged?.Invoke(this, e);
         }
     }
 }

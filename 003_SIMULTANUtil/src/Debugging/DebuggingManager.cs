@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Diagnostics;
 
 namespace SIMULTAN.Util.Debugging
@@ -6,15 +5,12 @@ namespace SIMULTAN.Util.Debugging
     /// <summary>
     /// Holds whether the program shows debug information (ids, internal states) to the user
     /// </summary>
-    public class DebuggingManager : INotifyPropertyChanged
+    public class DebuggingManager : PropertyChangedBase
     {
         /// <summary>
         /// The single instance
         /// </summary>
         public static DebuggingManager Instance { get; } = new DebuggingManager();
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         private bool showDebugInfoValue = false;
 
@@ -28,12 +24,8 @@ namespace SIMULTAN.Util.Debugging
             get { return this.showDebugInfoValue; }
             set
             {
-                if (this.showDebugInfoValue != value)
-                {
-                    this.showDebugInfoValue = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowDebugInfoValue)));
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowDebugInfo)));
-                }
+                if (this.SetProperty(ref this.showDebugInfoValue, value))
+                    this.NotifyPropertyChanged(nameof(ShowDebugInfo));
             }
         }
 

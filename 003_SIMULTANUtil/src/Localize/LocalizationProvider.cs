@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -13,15 +12,12 @@ namespace SIMULTAN.Util.Localize
     /// Gives access to the localized resources of all registered dictionaries in the culture the user has chosen.
     /// When the culture changes, all <see cref="LocExtension"/>s update their targets.
     /// </summary>
-    public class LocalizationProvider : INotifyPropertyChanged
+    public class LocalizationProvider : PropertyChangedBase
     {
         /// <summary>
         /// The single instance
         /// </summary>
         public static LocalizationProvider Instance { get; } = new LocalizationProvider();
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         private readonly List<LocalizationAssembly> dictionaries = new List<LocalizationAssembly>();
         private readonly List<WeakReference<LocExtension>> extensions = new List<WeakReference<LocExtension>>();
@@ -47,7 +43,7 @@ namespace SIMULTAN.Util.Localize
                 if (!Equals(this.culture, value))
                 {
                     this.culture = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Culture)));
+                    this.NotifyPropertyChanged(nameof(Culture));
                 }
             }
         }
@@ -65,7 +61,7 @@ namespace SIMULTAN.Util.Localize
                 if (!Equals(this.uiCulture, value))
                 {
                     this.uiCulture = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UICulture)));
+                    this.NotifyPropertyChanged(nameof(UICulture));
                     UpdateExtensions();
                 }
             }

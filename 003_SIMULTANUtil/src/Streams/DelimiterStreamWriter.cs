@@ -73,29 +73,12 @@ namespace SIMULTAN.Util.Streams
         }
 
         /// <summary>
-        /// Writes a floating point number so that it is read back exactly
-        /// </summary>
-        /// <param name="value">The value</param>
-        public void Write(double value)
-        {
-            Write(value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        /// <summary>
         /// Writes a boolean
         /// </summary>
         /// <param name="value">The value</param>
         public void Write(bool value)
         {
             Write(value ? "True" : "False");
-        }
-
-        /// <summary>
-        /// Writes all buffered text to the stream
-        /// </summary>
-        public void Flush()
-        {
-            this.writer.Flush();
         }
 
         /// <summary>

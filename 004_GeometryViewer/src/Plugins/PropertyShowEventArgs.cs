@@ -10,23 +10,8 @@ namespace GeometryViewer.Plugins
     public class PropertyShowEventArgs : EventArgs
     {
         /// <summary>
-        /// The objects whose properties are shown
-        /// </summary>
-        public IEnumerable<object> Items { get; }
-
-        /// <summary>
         /// The additional property view models supplied by the handlers
         /// </summary>
-        public List<object> Properties { get; }
-
-        /// <summary>
-        /// Creates new arguments
-        /// </summary>
-        /// <param name="items">The objects whose properties are shown</param>
-        public PropertyShowEventArgs(IEnumerable<object> items)
-        {
-            this.Items = items;
-            this.Properties = new List<object>();
-        }
+        public List<object> Properties { get; } = new List<object>();
     }
 }

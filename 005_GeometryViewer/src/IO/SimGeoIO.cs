@@ -4,12 +4,12 @@ using GeometryViewer.Model.Geometry;
 using GeometryViewer.Model.Geometry.SimGeo;
 using GeometryViewer.Model.OffsetSurface;
 using SIMULTAN.DataExchange;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
 namespace GeometryViewer.IO
@@ -99,7 +99,7 @@ namespace GeometryViewer.IO
             foreach (var lr in record.Layers)
             {
                 var layer = new Layer(lr.Id, data, lr.Name) { IsVisible = lr.IsVisible };
-                layer.Color = new DerivedColor(ToColor(lr.Color));
+                layer.Color = new DerivedColor(lr.Color.ArgbToColor());
                 layers.Add(lr.Id, layer);
                 if (lr.ParentId.HasValue)
                     layers[lr.ParentId.Value].Layers.Add(layer);
@@ -150,7 +150,7 @@ namespace GeometryViewer.IO
                     }
 
                     g.IsVisible = e.IsVisible;
-                    g.Color = new DerivedColor(ToColor(e.Color), layer, nameof(Layer.Color)) { IsFromParent = e.ColorFromParent };
+                    g.Color = new DerivedColor(e.Color.ArgbToColor(), layer, nameof(Layer.Color)) { IsFromParent = e.ColorFromParent };
                     if (e.HasParent)
                         g.Parent = new GeometryReference(e.ParentModelId, e.ParentGeometryId, e.ParentName, modelStore);
                     elements.Add(e.Id, g);
@@ -169,11 +169,6 @@ namespace GeometryViewer.IO
             for (int i = 0; i + 2 < values.Count; i += 3)
                 result.Add(new Point3D(values[i], values[i + 1], values[i + 2]));
             return result;
-        }
-
-        private static Color ToColor(uint argb)
-        {
-            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
         }
 
         #endregion
@@ -261,7 +256,7 @@ namespace GeometryViewer.IO
                     Id = l.Id,
                     ParentId = l.Parent?.Id,
                     IsVisible = l.IsVisible,
-                    Color = ToArgb(l.Color.LocalColor),
+                    Color = l.Color.LocalColor.ToArgb(),
                     Name = l.Name,
                 });
 
@@ -273,7 +268,7 @@ namespace GeometryViewer.IO
                     Id = g.Id,
                     LayerId = g.Layer.Id,
                     IsVisible = g.IsVisible,
-                    Color = ToArgb(g.Color.LocalColor),
+                    Color = g.Color.LocalColor.ToArgb(),
                     ColorFromParent = g.Color.IsFromParent && g.Color.Parent != null,
                     Name = g.Name,
                 };
@@ -337,11 +332,6 @@ namespace GeometryViewer.IO
                 return to.FullName;
             var relative = Uri.UnescapeDataString(baseUri.MakeRelativeUri(targetUri).ToString());
             return relative.Replace('/', Path.DirectorySeparatorChar);
-        }
-
-        private static uint ToArgb(Color c)
-        {
-            return ((uint)c.A << 24) | ((uint)c.R << 16) | ((uint)c.G << 8) | c.B;
         }
 
         /// <summary>

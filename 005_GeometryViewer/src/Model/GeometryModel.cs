@@ -1,7 +1,7 @@
 using GeometryViewer.Model.Geometry;
+using SIMULTAN.Util;
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.IO;
 
 namespace GeometryViewer.Model
@@ -53,14 +53,11 @@ namespace GeometryViewer.Model
     /// <summary>
     /// A geometry model stored in one file: its geometry, its permissions and the models linked into it
     /// </summary>
-    public class GeometryModel : INotifyPropertyChanged
+    public class GeometryModel : PropertyChangedBase
     {
         private string name;
         private FileInfo file;
         private GeometryModelData geometry;
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Raised after <see cref="Geometry"/> has been replaced by another <see cref="GeometryModelData"/>
@@ -78,7 +75,7 @@ namespace GeometryViewer.Model
         public string Name
         {
             get { return name; }
-            set { if (name != value) { name = value; NotifyPropertyChanged(nameof(Name)); } }
+            set { SetProperty(ref name, value); }
         }
 
         /// <summary>
@@ -87,7 +84,7 @@ namespace GeometryViewer.Model
         public FileInfo File
         {
             get { return file; }
-            set { if (file != value) { file = value; NotifyPropertyChanged(nameof(File)); } }
+            set { SetProperty(ref file, value); }
         }
 
         /// <summary>
@@ -146,11 +143,6 @@ namespace GeometryViewer.Model
 
             this.geometry = geometry;
             this.geometry.Model = this;
-        }
-
-        private void NotifyPropertyChanged(string prop)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
     }
 }

@@ -188,9 +188,8 @@ namespace ParameterStructure.Assets
         /// <param name="file">The file</param>
         /// <param name="parent">The folder entry the link is shown in, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
-        /// <param name="key">The key to use (for example when a project is loaded); -1 for a new key</param>
         /// <returns>The new entry</returns>
-        public LinkedResourceFileEntry AddLinkedResourceFile(FileInfo file, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess, int key = -1)
+        public LinkedResourceFileEntry AddLinkedResourceFile(FileInfo file, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess)
         {
             if (file == null)
                 throw new ArgumentNullException(nameof(file));
@@ -198,7 +197,7 @@ namespace ParameterStructure.Assets
 
             var relativePath = this.GetLinkRelativePath(file);
             var entry = new LinkedResourceFileEntry(file.Name, relativePath, userWithWritingAccess);
-            this.Register(entry, parent, key);
+            this.Register(entry, parent, -1);
             return entry;
         }
 

@@ -1,5 +1,5 @@
 using ParameterStructure.Component;
-using System.ComponentModel;
+using SIMULTAN.Util;
 using System.IO;
 
 namespace ParameterStructure.Assets
@@ -8,7 +8,7 @@ namespace ParameterStructure.Assets
     /// A file or folder registered as a resource of a project in an <see cref="AssetManager"/>. Entries are created,
     /// renamed, moved and removed through their manager.
     /// </summary>
-    public abstract class ResourceEntry : INotifyPropertyChanged
+    public abstract class ResourceEntry : PropertyChangedBase
     {
         /// <summary>
         /// The text of <see cref="CurrentFullPath"/> when the entry cannot be located on disk
@@ -38,10 +38,8 @@ namespace ParameterStructure.Assets
             get { return this.name; }
             internal set
             {
-                if (this.name != value)
+                if (this.SetProperty(ref this.name, value))
                 {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
                     this.NotifyPropertyChanged(nameof(NameWithoutExtension));
                     this.NotifyLocationChanged();
                 }
@@ -60,14 +58,7 @@ namespace ParameterStructure.Assets
         public ComponentVisibility Visibility
         {
             get { return this.visibility; }
-            set
-            {
-                if (this.visibility != value)
-                {
-                    this.visibility = value;
-                    this.NotifyPropertyChanged(nameof(Visibility));
-                }
-            }
+            set { this.SetProperty(ref this.visibility, value); }
         }
         private ComponentVisibility visibility;
 
@@ -77,14 +68,7 @@ namespace ParameterStructure.Assets
         public ComponentManagerType UserWithWritingAccess
         {
             get { return this.userWithWritingAccess; }
-            set
-            {
-                if (this.userWithWritingAccess != value)
-                {
-                    this.userWithWritingAccess = value;
-                    this.NotifyPropertyChanged(nameof(UserWithWritingAccess));
-                }
-            }
+            set { this.SetProperty(ref this.userWithWritingAccess, value); }
         }
         private ComponentManagerType userWithWritingAccess;
 
@@ -105,12 +89,6 @@ namespace ParameterStructure.Assets
         public abstract bool Exists { get; }
 
         /// <summary>
-        /// Raised when a property changes. <see cref="Exists"/> and <see cref="CurrentFullPath"/> are announced whenever
-        /// the location of the entry may have changed.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
         /// Initializes the entry
         /// </summary>
         /// <param name="name">The file or folder name</param>
@@ -119,15 +97,6 @@ namespace ParameterStructure.Assets
         {
             this.name = name;
             this.userWithWritingAccess = userWithWritingAccess;
-        }
-
-        /// <summary>
-        /// Raises <see cref="PropertyChanged"/>
-        /// </summary>
-        /// <param name="property">The changed property</param>
-        protected void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
 
         /// <summary>

@@ -125,16 +125,6 @@ namespace ParameterStructure.Assets
         }
 
         /// <summary>
-        /// True when the folder is in the list
-        /// </summary>
-        /// <param name="path">The folder path (compared without case)</param>
-        /// <returns>True when found</returns>
-        public bool Contains(string path)
-        {
-            return this.IndexOf(path) >= 0;
-        }
-
-        /// <summary>
         /// Returns the first folder of the list that contains the given path (or is equal to it)
         /// </summary>
         /// <param name="path">A full file or folder path</param>
@@ -169,6 +159,17 @@ namespace ParameterStructure.Assets
         internal static string Normalize(string path)
         {
             return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        }
+
+        /// <summary>
+        /// True when both paths are known (not <see cref="ResourceEntry.UnknownPath"/>) and lead to the same file or folder
+        /// (compared without case)
+        /// </summary>
+        internal static bool SamePath(string a, string b)
+        {
+            if (a == ResourceEntry.UnknownPath || b == ResourceEntry.UnknownPath)
+                return false;
+            return string.Equals(Normalize(a), Normalize(b), StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }

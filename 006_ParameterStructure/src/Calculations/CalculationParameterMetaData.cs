@@ -1,7 +1,5 @@
 using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace ParameterStructure.Calculations
 {
@@ -9,7 +7,7 @@ namespace ParameterStructure.Calculations
     /// Settings of one input of a multi-value calculation: which block of the value field of the parameter is used, and
     /// whether the values are randomized in every iteration.
     /// </summary>
-    public class CalculationParameterMetaData : INotifyPropertyChanged
+    public class CalculationParameterMetaData : PropertyChangedBase
     {
         /// <summary>
         /// How <see cref="RandomizeDeviation"/> is applied
@@ -50,7 +48,7 @@ namespace ParameterStructure.Calculations
         public bool IsRandomized
         {
             get { return this.isRandomized; }
-            set { if (this.isRandomized != value) { this.isRandomized = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.isRandomized, value); }
         }
 
         private double randomizeRelativeMean = 1.0;
@@ -60,7 +58,7 @@ namespace ParameterStructure.Calculations
         public double RandomizeRelativeMean
         {
             get { return this.randomizeRelativeMean; }
-            set { if (this.randomizeRelativeMean != value) { this.randomizeRelativeMean = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.randomizeRelativeMean, value); }
         }
 
         private double randomizeDeviation = 0.1;
@@ -70,7 +68,7 @@ namespace ParameterStructure.Calculations
         public double RandomizeDeviation
         {
             get { return this.randomizeDeviation; }
-            set { if (this.randomizeDeviation != value) { this.randomizeDeviation = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.randomizeDeviation, value); }
         }
 
         private DeviationModeType randomizeDeviationMode = DeviationModeType.Relative;
@@ -80,7 +78,7 @@ namespace ParameterStructure.Calculations
         public DeviationModeType RandomizeDeviationMode
         {
             get { return this.randomizeDeviationMode; }
-            set { if (this.randomizeDeviationMode != value) { this.randomizeDeviationMode = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.randomizeDeviationMode, value); }
         }
 
         private bool randomizeIsClamping;
@@ -90,7 +88,7 @@ namespace ParameterStructure.Calculations
         public bool RandomizeIsClamping
         {
             get { return this.randomizeIsClamping; }
-            set { if (this.randomizeIsClamping != value) { this.randomizeIsClamping = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.randomizeIsClamping, value); }
         }
 
         private double randomizeClampDeviation = 2.0;
@@ -100,7 +98,7 @@ namespace ParameterStructure.Calculations
         public double RandomizeClampDeviation
         {
             get { return this.randomizeClampDeviation; }
-            set { if (this.randomizeClampDeviation != value) { this.randomizeClampDeviation = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.randomizeClampDeviation, value); }
         }
 
         /// <summary>
@@ -159,14 +157,6 @@ namespace ParameterStructure.Calculations
             if (this.RandomizeDeviationMode == DeviationModeType.Relative)
                 return value * (this.RandomizeRelativeMean + this.RandomizeDeviation * z);
             return value * this.RandomizeRelativeMean + this.RandomizeDeviation * z;
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -83,26 +83,6 @@ namespace ParameterStructure.Calculations
             return result;
         }
 
-        /// <summary>
-        /// Returns true when the expression can be parsed
-        /// </summary>
-        /// <param name="expression">The expression</param>
-        /// <param name="error">The problem when it cannot be parsed, otherwise null</param>
-        public static bool IsValid(string expression, out string error)
-        {
-            try
-            {
-                Parse(expression);
-                error = null;
-                return true;
-            }
-            catch (ExpressionParseException e)
-            {
-                error = e.Message;
-                return false;
-            }
-        }
-
         private class Parser
         {
             private readonly string text;

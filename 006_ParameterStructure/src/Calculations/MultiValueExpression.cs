@@ -1,9 +1,8 @@
 using ParameterStructure.Parameter;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 
 namespace ParameterStructure.Calculations
 {
@@ -11,7 +10,7 @@ namespace ParameterStructure.Calculations
     /// A node of the expression tree of a calculation. Evaluating a node yields a matrix (a scalar is a 1x1 matrix) and the
     /// trace of the evaluation (<see cref="MultiValueCalculationStep"/>).
     /// </summary>
-    public abstract class MultiValueExpression : INotifyPropertyChanged
+    public abstract class MultiValueExpression : PropertyChangedBase
     {
         /// <summary>
         /// Evaluates the node
@@ -45,17 +44,6 @@ namespace ParameterStructure.Calculations
                     distinct.Add(s);
             return distinct;
         }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises PropertyChanged
-        /// </summary>
-        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
@@ -80,14 +68,7 @@ namespace ParameterStructure.Calculations
         public MultiValueCalculationBinaryOperation Operation
         {
             get { return this.operation; }
-            set
-            {
-                if (this.operation != value)
-                {
-                    this.operation = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.operation, value); }
         }
 
         /// <summary>
@@ -140,14 +121,7 @@ namespace ParameterStructure.Calculations
         public MultiValueCalculationUnaryOperation Operation
         {
             get { return this.operation; }
-            set
-            {
-                if (this.operation != value)
-                {
-                    this.operation = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.operation, value); }
         }
 
         /// <summary>

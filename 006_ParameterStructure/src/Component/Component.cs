@@ -6,6 +6,8 @@ using ParameterStructure.Instances;
 using ParameterStructure.Mapping;
 using ParameterStructure.Referencing;
 using ParameterStructure.Users;
+using SIMULTAN.Util;
+using SIMULTAN.Util.Collections;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -63,31 +65,18 @@ namespace ParameterStructure.Component
         public Component Parent
         {
             get { return this.parent; }
-            internal set
-            {
-                if (this.parent != value)
-                {
-                    this.parent = value;
-                    this.NotifyPropertyChanged(nameof(Parent));
-                }
-            }
+            internal set { this.SetProperty(ref this.parent, value); }
         }
 
         private string currentSlot = ComponentUtils.SLOT_UNDEFINED;
         /// <summary>
         /// The full slot (base and extension) the component occupies in its parent, or its slot among the root components
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_COMPONENT_SLOT", FilterKey = "Slot")]
         public string CurrentSlot
         {
             get { return this.currentSlot; }
-            set
-            {
-                if (this.currentSlot != value)
-                {
-                    this.currentSlot = value;
-                    this.NotifyPropertyChanged(nameof(CurrentSlot));
-                }
-            }
+            set { this.SetProperty(ref this.currentSlot, value); }
         }
 
         /// <summary>
@@ -98,12 +87,12 @@ namespace ParameterStructure.Component
         /// <summary>
         /// The sub-components by full slot. A slot with a null value is an empty slot (placeholder).
         /// </summary>
-        public ObservableOrderedDictionary<string, Component> ContainedComponents { get; } = new ObservableOrderedDictionary<string, Component>();
+        public ObservableDictionary<string, Component> ContainedComponents { get; } = new ObservableDictionary<string, Component>();
 
         /// <summary>
         /// The parameters by their id
         /// </summary>
-        public ObservableOrderedDictionary<long, ParameterType> ContainedParameters { get; } = new ObservableOrderedDictionary<long, ParameterType>();
+        public ObservableDictionary<long, ParameterType> ContainedParameters { get; } = new ObservableDictionary<long, ParameterType>();
 
         /// <summary>
         /// The calculations
@@ -224,14 +213,7 @@ namespace ParameterStructure.Component
         public ComponentVisibility Visibility
         {
             get { return this.visibility; }
-            set
-            {
-                if (this.visibility != value)
-                {
-                    this.visibility = value;
-                    this.NotifyPropertyChanged(nameof(Visibility));
-                }
-            }
+            set { this.SetProperty(ref this.visibility, value); }
         }
 
         private bool isAutomaticallyGenerated;
@@ -241,14 +223,7 @@ namespace ParameterStructure.Component
         public bool IsAutomaticallyGenerated
         {
             get { return this.isAutomaticallyGenerated; }
-            set
-            {
-                if (this.isAutomaticallyGenerated != value)
-                {
-                    this.isAutomaticallyGenerated = value;
-                    this.NotifyPropertyChanged(nameof(IsAutomaticallyGenerated));
-                }
-            }
+            set { this.SetProperty(ref this.isAutomaticallyGenerated, value); }
         }
 
         private ComponentContentSorting sortingType = ComponentContentSorting.Name;
@@ -258,14 +233,7 @@ namespace ParameterStructure.Component
         public ComponentContentSorting SortingType
         {
             get { return this.sortingType; }
-            set
-            {
-                if (this.sortingType != value)
-                {
-                    this.sortingType = value;
-                    this.NotifyPropertyChanged(nameof(SortingType));
-                }
-            }
+            set { this.SetProperty(ref this.sortingType, value); }
         }
 
         private uint componentColorArgb = 0xFF808080;
@@ -277,12 +245,8 @@ namespace ParameterStructure.Component
             get { return this.componentColorArgb; }
             set
             {
-                if (this.componentColorArgb != value)
-                {
-                    this.componentColorArgb = value;
-                    this.NotifyPropertyChanged(nameof(ComponentColorArgb));
+                if (this.SetProperty(ref this.componentColorArgb, value))
                     this.NotifyPropertyChanged(nameof(ComponentColor));
-                }
             }
         }
 
@@ -293,12 +257,11 @@ namespace ParameterStructure.Component
         {
             get
             {
-                return Color.FromArgb((byte)(this.componentColorArgb >> 24), (byte)(this.componentColorArgb >> 16),
-                    (byte)(this.componentColorArgb >> 8), (byte)this.componentColorArgb);
+                return this.componentColorArgb.ArgbToColor();
             }
             set
             {
-                this.ComponentColorArgb = ((uint)value.A << 24) | ((uint)value.R << 16) | ((uint)value.G << 8) | value.B;
+                this.ComponentColorArgb = value.ToArgb();
             }
         }
 
@@ -309,14 +272,7 @@ namespace ParameterStructure.Component
         public long SymbolId
         {
             get { return this.symbolId; }
-            set
-            {
-                if (this.symbolId != value)
-                {
-                    this.symbolId = value;
-                    this.NotifyPropertyChanged(nameof(SymbolId));
-                }
-            }
+            set { this.SetProperty(ref this.symbolId, value); }
         }
 
         private object symbolImage;
@@ -326,14 +282,7 @@ namespace ParameterStructure.Component
         public object SymbolImage
         {
             get { return this.symbolImage; }
-            set
-            {
-                if (this.symbolImage != value)
-                {
-                    this.symbolImage = value;
-                    this.NotifyPropertyChanged(nameof(SymbolImage));
-                }
-            }
+            set { this.SetProperty(ref this.symbolImage, value); }
         }
 
         private SimInstanceType instanceType = SimInstanceType.None;
@@ -343,14 +292,7 @@ namespace ParameterStructure.Component
         public SimInstanceType InstanceType
         {
             get { return this.instanceType; }
-            set
-            {
-                if (this.instanceType != value)
-                {
-                    this.instanceType = value;
-                    this.NotifyPropertyChanged(nameof(InstanceType));
-                }
-            }
+            set { this.SetProperty(ref this.instanceType, value); }
         }
 
         private bool isBoundInNW;
@@ -360,20 +302,14 @@ namespace ParameterStructure.Component
         public bool IsBoundInNW
         {
             get { return this.isBoundInNW; }
-            set
-            {
-                if (this.isBoundInNW != value)
-                {
-                    this.isBoundInNW = value;
-                    this.NotifyPropertyChanged(nameof(IsBoundInNW));
-                }
-            }
+            set { this.SetProperty(ref this.isBoundInNW, value); }
         }
 
         /// <summary>
         /// The combined state of the geometric instances: the type of the first instance, realized when any instance is
         /// realized, and the worst connection state of the realized instances.
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_COMPONENT_GEOMRELATION")]
         public GeometryRelationState GeometryRelationState
         {
             get { return GeometryRelationState.Combine(this.GeometryInstances.Select(x => x.State)); }
@@ -397,6 +333,7 @@ namespace ParameterStructure.Component
         /// <summary>
         /// The local id (<see cref="SimObjectId.LocalId"/>)
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_ID")]
         public long LocalID { get { return this.ID.LocalId; } }
 
         /// <summary>

@@ -98,14 +98,6 @@ namespace ParameterStructure.Component
         }
 
         /// <summary>
-        /// Returns true when the role has all of the requested rights
-        /// </summary>
-        public bool HasAccess(ComponentManagerType role, ComponentAccessType access)
-        {
-            return this[role].HasAccess(access);
-        }
-
-        /// <summary>
         /// The order of the last accesses: a write after the last release or supervision, or a supervision after the
         /// last release, is reported. Only accesses that happened count.
         /// </summary>

@@ -1,6 +1,5 @@
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace ParameterStructure.Component
 {
@@ -8,7 +7,7 @@ namespace ParameterStructure.Component
     /// The access rights of one role on one component, together with the times of the last write, supervise and
     /// release access of that role.
     /// </summary>
-    public class ComponentAccessTracker : INotifyPropertyChanged
+    public class ComponentAccessTracker : PropertyChangedBase
     {
         private ComponentAccessType accessTypeFlags;
         /// <summary>
@@ -17,14 +16,7 @@ namespace ParameterStructure.Component
         public ComponentAccessType AccessTypeFlags
         {
             get { return this.accessTypeFlags; }
-            set
-            {
-                if (this.accessTypeFlags != value)
-                {
-                    this.accessTypeFlags = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.accessTypeFlags, value); }
         }
 
         private DateTime lastAccessWrite = DateTime.MinValue;
@@ -34,14 +26,7 @@ namespace ParameterStructure.Component
         public DateTime LastAccess_Write
         {
             get { return this.lastAccessWrite; }
-            set
-            {
-                if (this.lastAccessWrite != value)
-                {
-                    this.lastAccessWrite = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.lastAccessWrite, value); }
         }
 
         private DateTime lastAccessSupervize = DateTime.MinValue;
@@ -51,14 +36,7 @@ namespace ParameterStructure.Component
         public DateTime LastAccess_Supervize
         {
             get { return this.lastAccessSupervize; }
-            set
-            {
-                if (this.lastAccessSupervize != value)
-                {
-                    this.lastAccessSupervize = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.lastAccessSupervize, value); }
         }
 
         private DateTime lastAccessRelease = DateTime.MinValue;
@@ -68,14 +46,7 @@ namespace ParameterStructure.Component
         public DateTime LastAccess_Release
         {
             get { return this.lastAccessRelease; }
-            set
-            {
-                if (this.lastAccessRelease != value)
-                {
-                    this.lastAccessRelease = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.lastAccessRelease, value); }
         }
 
         /// <summary>
@@ -113,14 +84,6 @@ namespace ParameterStructure.Component
         public bool HasAccess(ComponentAccessType access)
         {
             return (this.accessTypeFlags & access) == access;
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -1,11 +1,11 @@
 using ParameterStructure.Assets;
 using ParameterStructure.FlowNetworks;
 using ParameterStructure.Referencing;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 
@@ -17,7 +17,7 @@ namespace ParameterStructure.Component
     /// hands out the ids of the components. The operations that change the record (copy, move, remove) are in
     /// <see cref="ParameterStructure.Algorithms.Component.ComponentFactoryManagement"/>.
     /// </summary>
-    public class ComponentFactory : INotifyPropertyChanged
+    public class ComponentFactory : PropertyChangedBase
     {
         private long lastLocalId = 0;
 
@@ -98,20 +98,13 @@ namespace ParameterStructure.Component
 
         private bool enableAsyncUpdates = true;
         /// <summary>
-        /// When false, the exchange with geometry and the site planner applies changes at once instead of queueing them
-        /// (used while several geometry files are opened at once)
+        /// Whether changes may be handled later. The factory handles every change at once; the program switches the flag off
+        /// (together with <c>ComponentGeometryExchange.EnableAsyncUpdates</c>, which does queue) while it opens geometry files.
         /// </summary>
         public bool EnableAsyncUpdates
         {
             get { return this.enableAsyncUpdates; }
-            set
-            {
-                if (this.enableAsyncUpdates != value)
-                {
-                    this.enableAsyncUpdates = value;
-                    this.NotifyPropertyChanged(nameof(EnableAsyncUpdates));
-                }
-            }
+            set { this.SetProperty(ref this.enableAsyncUpdates, value); }
         }
 
         /// <summary>
@@ -247,14 +240,6 @@ namespace ParameterStructure.Component
                 this.NetworkRecord.Remove(network);
             this.GeneralAssetManager.Clear();
             Interlocked.Exchange(ref this.lastLocalId, 0);
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string propertyName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -1,6 +1,6 @@
+using ParameterStructure.EXCEL;
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace ParameterStructure.Component
 {
@@ -8,40 +8,28 @@ namespace ParameterStructure.Component
     /// Base class of the named objects of the component model: a name, a description and an id, with change
     /// notification.
     /// </summary>
-    public abstract class SimObject : INotifyPropertyChanged
+    public abstract class SimObject : PropertyChangedBase
     {
         private string name = string.Empty;
         /// <summary>
         /// The name of the object
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_COMPONENT_NAME")]
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
 
         private string description = string.Empty;
         /// <summary>
         /// A free text describing the object
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_COMPONENT_DESCRIPTION")]
         public string Description
         {
             get { return this.description; }
-            set
-            {
-                if (this.description != value)
-                {
-                    this.description = value;
-                    this.NotifyPropertyChanged(nameof(Description));
-                }
-            }
+            set { this.SetProperty(ref this.description, value); }
         }
 
         private SimObjectId id = SimObjectId.Empty;
@@ -53,25 +41,9 @@ namespace ParameterStructure.Component
             get { return this.id; }
             internal set
             {
-                if (this.id != value)
-                {
-                    this.id = value;
-                    this.NotifyPropertyChanged(nameof(ID));
+                if (this.SetProperty(ref this.id, value))
                     this.NotifyPropertyChanged("Id");
-                }
             }
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises the PropertyChanged event
-        /// </summary>
-        /// <param name="propertyName">Name of the changed property</param>
-        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

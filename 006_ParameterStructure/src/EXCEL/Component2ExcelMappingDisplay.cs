@@ -1,7 +1,7 @@
+using SIMULTAN.Util;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.ComponentModel;
 
 namespace ParameterStructure.EXCEL
 {
@@ -12,7 +12,7 @@ namespace ParameterStructure.EXCEL
     /// (see <see cref="ExcelTool.GetMappings"/>), together with the rule the occurrence is mapped to.
     /// The lists are in tree order: each entry is followed by the entries below it, which have a higher <see cref="Level"/>.
     /// </summary>
-    public class Component2ExcelMappingDisplay : INotifyPropertyChanged
+    public class Component2ExcelMappingDisplay : PropertyChangedBase
     {
         /// <summary>
         /// The component
@@ -30,14 +30,7 @@ namespace ParameterStructure.EXCEL
         public ExcelMappingNode SelectedRule
         {
             get { return this.selectedRule; }
-            set
-            {
-                if (this.selectedRule != value)
-                {
-                    this.selectedRule = value;
-                    this.NotifyPropertyChanged(nameof(SelectedRule));
-                }
-            }
+            set { this.SetProperty(ref this.selectedRule, value); }
         }
         private ExcelMappingNode selectedRule;
 
@@ -47,14 +40,7 @@ namespace ParameterStructure.EXCEL
         public bool IsHiglighted
         {
             get { return this.isHiglighted; }
-            set
-            {
-                if (this.isHiglighted != value)
-                {
-                    this.isHiglighted = value;
-                    this.NotifyPropertyChanged(nameof(IsHiglighted));
-                }
-            }
+            set { this.SetProperty(ref this.isHiglighted, value); }
         }
         private bool isHiglighted;
 
@@ -104,14 +90,6 @@ namespace ParameterStructure.EXCEL
         public static string PathToKey(IEnumerable<long> localIds)
         {
             return string.Join("/", localIds.Select(x => x.ToString(CultureInfo.InvariantCulture)));
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

@@ -1,5 +1,5 @@
+using SIMULTAN.Util;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media.Media3D;
 
@@ -10,7 +10,7 @@ namespace ParameterStructure.EXCEL
     /// The range is stored as X = first column, Y = first row (both starting at 1), Z = number of columns, W = number of rows.
     /// A mapping holds either text data or numeric data; each list entry is one row of the range.
     /// </summary>
-    public class DataToExcelMapping : INotifyPropertyChanged
+    public class DataToExcelMapping : PropertyChangedBase
     {
         #region Properties
 
@@ -20,14 +20,7 @@ namespace ParameterStructure.EXCEL
         public string SheetName
         {
             get { return this.sheetName; }
-            set
-            {
-                if (this.sheetName != value)
-                {
-                    this.sheetName = value;
-                    this.NotifyPropertyChanged(nameof(SheetName));
-                }
-            }
+            set { this.SetProperty(ref this.sheetName, value); }
         }
         private string sheetName;
 
@@ -165,17 +158,5 @@ namespace ParameterStructure.EXCEL
         {
             return string.Format("{0}!({1},{2}) {3}x{4}", this.SheetName, this.Column, this.Row, this.ColumnCount, this.RowCount);
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
-        #endregion
     }
 }

@@ -1,8 +1,8 @@
+using SIMULTAN.Util;
 using SIMULTAN.Util.Collections;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 
 namespace ParameterStructure.EXCEL
@@ -19,7 +19,7 @@ namespace ParameterStructure.EXCEL
     /// X counts columns, Y counts rows.
     /// </para>
     /// </summary>
-    public class ExcelMappingNode : INotifyPropertyChanged
+    public class ExcelMappingNode : PropertyChangedBase
     {
         /// <summary>
         /// The name of the rule that stands for "no rule"
@@ -34,7 +34,7 @@ namespace ParameterStructure.EXCEL
         public string NodeName
         {
             get { return this.nodeName; }
-            set { this.SetField(ref this.nodeName, value, nameof(NodeName)); }
+            set { this.SetProperty(ref this.nodeName, value); }
         }
         private string nodeName;
 
@@ -44,7 +44,7 @@ namespace ParameterStructure.EXCEL
         public string SheetName
         {
             get { return this.sheetName; }
-            set { this.SetField(ref this.sheetName, value, nameof(SheetName)); }
+            set { this.SetProperty(ref this.sheetName, value); }
         }
         private string sheetName;
 
@@ -54,7 +54,7 @@ namespace ParameterStructure.EXCEL
         public MappingSubject Subject
         {
             get { return this.subject; }
-            set { this.SetField(ref this.subject, value, nameof(Subject)); }
+            set { this.SetProperty(ref this.subject, value); }
         }
         private MappingSubject subject;
 
@@ -65,7 +65,7 @@ namespace ParameterStructure.EXCEL
         public ObservableDictionary<string, Type> Properties
         {
             get { return this.properties; }
-            set { this.SetField(ref this.properties, value, nameof(Properties)); }
+            set { this.SetProperty(ref this.properties, value); }
         }
         private ObservableDictionary<string, Type> properties;
 
@@ -80,7 +80,7 @@ namespace ParameterStructure.EXCEL
         public TraversalStrategy Strategy
         {
             get { return this.strategy; }
-            set { this.SetField(ref this.strategy, value, nameof(Strategy)); }
+            set { this.SetProperty(ref this.strategy, value); }
         }
         private TraversalStrategy strategy;
 
@@ -136,7 +136,7 @@ namespace ParameterStructure.EXCEL
         public ExcelMappingRange RangeOfValuesPerProperty
         {
             get { return this.rangeOfValuesPerProperty; }
-            set { this.SetField(ref this.rangeOfValuesPerProperty, value, nameof(RangeOfValuesPerProperty)); }
+            set { this.SetProperty(ref this.rangeOfValuesPerProperty, value); }
         }
         private ExcelMappingRange rangeOfValuesPerProperty;
 
@@ -146,7 +146,7 @@ namespace ParameterStructure.EXCEL
         public bool OrderHorizontally
         {
             get { return this.orderHorizontally; }
-            set { this.SetField(ref this.orderHorizontally, value, nameof(OrderHorizontally)); }
+            set { this.SetProperty(ref this.orderHorizontally, value); }
         }
         private bool orderHorizontally;
 
@@ -156,7 +156,7 @@ namespace ParameterStructure.EXCEL
         public bool NodeIsActive
         {
             get { return this.nodeIsActive; }
-            set { this.SetField(ref this.nodeIsActive, value, nameof(NodeIsActive)); }
+            set { this.SetProperty(ref this.nodeIsActive, value); }
         }
         private bool nodeIsActive;
 
@@ -333,17 +333,6 @@ namespace ParameterStructure.EXCEL
                 this.children.Move(index, index + 1);
         }
 
-        /// <summary>
-        /// This rule and all rules below it, parents before children
-        /// </summary>
-        public IEnumerable<ExcelMappingNode> GetSubtree()
-        {
-            yield return this;
-            foreach (var child in this.children)
-                foreach (var node in child.GetSubtree())
-                    yield return node;
-        }
-
         #endregion
 
         /// <inheritdoc />
@@ -351,26 +340,5 @@ namespace ParameterStructure.EXCEL
         {
             return this.NodeName;
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
-        private void SetField<T>(ref T field, T value, string property)
-        {
-            if (!EqualityComparer<T>.Default.Equals(field, value))
-            {
-                field = value;
-                this.NotifyPropertyChanged(property);
-            }
-        }
-
-        #endregion
     }
 }

@@ -1,8 +1,8 @@
+using SIMULTAN.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 
@@ -16,7 +16,7 @@ namespace ParameterStructure.EXCEL
     /// that is run afterwards (<see cref="MacroName"/>), and rules that read the results back
     /// (<see cref="OutputRules"/> into parameters, <see cref="OutputRangeRules"/> into new tables).
     /// </summary>
-    public class ExcelTool : INotifyPropertyChanged
+    public class ExcelTool : PropertyChangedBase
     {
         #region Properties
 
@@ -26,14 +26,7 @@ namespace ParameterStructure.EXCEL
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -43,14 +36,7 @@ namespace ParameterStructure.EXCEL
         public string MacroName
         {
             get { return this.macroName; }
-            set
-            {
-                if (this.macroName != value)
-                {
-                    this.macroName = value;
-                    this.NotifyPropertyChanged(nameof(MacroName));
-                }
-            }
+            set { this.SetProperty(ref this.macroName, value); }
         }
         private string macroName;
 
@@ -60,14 +46,7 @@ namespace ParameterStructure.EXCEL
         public int MaxLevel
         {
             get { return this.maxLevel; }
-            set
-            {
-                if (this.maxLevel != value)
-                {
-                    this.maxLevel = value;
-                    this.NotifyPropertyChanged(nameof(MaxLevel));
-                }
-            }
+            set { this.SetProperty(ref this.maxLevel, value); }
         }
         private int maxLevel;
 
@@ -77,14 +56,7 @@ namespace ParameterStructure.EXCEL
         public int MaxRefLevel
         {
             get { return this.maxRefLevel; }
-            set
-            {
-                if (this.maxRefLevel != value)
-                {
-                    this.maxRefLevel = value;
-                    this.NotifyPropertyChanged(nameof(MaxRefLevel));
-                }
-            }
+            set { this.SetProperty(ref this.maxRefLevel, value); }
         }
         private int maxRefLevel;
 
@@ -477,17 +449,5 @@ namespace ParameterStructure.EXCEL
         {
             return this.Name;
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
-        #endregion
     }
 }

@@ -1,3 +1,4 @@
+using ParameterStructure.DXF;
 using ParameterStructure.Geometry;
 using System;
 using System.Collections.Generic;
@@ -211,55 +212,9 @@ namespace ParameterStructure.EXCEL
 
         #region Reading
 
-        private class Entity
-        {
-            public string Kind;
-            public List<(int code, string value)> Entries = new List<(int, string)>();
-
-            public string Get(int code, string fallback = "")
-            {
-                foreach (var e in this.Entries)
-                    if (e.code == code)
-                        return e.value;
-                return fallback;
-            }
-
-            public int GetInt(int code, int fallback = 0)
-            {
-                var text = this.Get(code, null);
-                return text == null ? fallback : int.Parse(text, CultureInfo.InvariantCulture);
-            }
-
-            public IEnumerable<(string, string)> Pairs(int firstCode, int secondCode)
-            {
-                for (int i = 0; i < this.Entries.Count - 1; i++)
-                    if (this.Entries[i].code == firstCode && this.Entries[i + 1].code == secondCode)
-                        yield return (this.Entries[i].value, this.Entries[i + 1].value);
-            }
-        }
-
         internal static List<ExcelTool> Read(string text)
         {
-            var lines = text.Replace("\r\n", "\n").Split('\n');
-            var entities = new List<Entity>();
-            Entity current = null;
-            for (int i = 0; i + 1 < lines.Length; i += 2)
-            {
-                if (!int.TryParse(lines[i].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int code))
-                    throw new FormatException(string.Format("Invalid code in line {0}", i + 1));
-                string value = Unescape(lines[i + 1]);
-                if (code == C_ENTITY)
-                {
-                    current = new Entity { Kind = value };
-                    entities.Add(current);
-                }
-                else
-                {
-                    if (current == null)
-                        throw new FormatException("Value before the first entity");
-                    current.Entries.Add((code, value));
-                }
-            }
+            var entities = DXFEntity.Parse(text, Unescape);
 
             if (entities.Count == 0 || entities[0].Kind != SECTION || entities[0].Get(C_TEXT2) != SECTION_NAME)
                 throw new FormatException("The text is no Excel tool library");
@@ -337,7 +292,7 @@ namespace ParameterStructure.EXCEL
                 throw new FormatException("Rule outside of an Excel tool");
         }
 
-        private static DataToExcelMapping ReadRange(Entity entity)
+        private static DataToExcelMapping ReadRange(DXFEntity entity)
         {
             return new DataToExcelMapping(entity.Get(C_TEXT2), entity.GetInt(C_INT_A), entity.GetInt(C_INT_B),
                 entity.GetInt(C_INT_C), entity.GetInt(C_INT_D));

@@ -1,12 +1,11 @@
 using ParameterStructure.Values;
+using SIMULTAN.Util;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 
 namespace ParameterStructure.EXCEL
 {
-    using Component = ParameterStructure.Component.Component;
     using ComponentFactory = ParameterStructure.Component.ComponentFactory;
     using Parameter = ParameterStructure.Parameter.Parameter;
 
@@ -16,7 +15,7 @@ namespace ParameterStructure.EXCEL
     /// (<see cref="TargetPointer"/>). The targets are either one parameter (<see cref="TargetParameter"/>) or, when
     /// <see cref="UnmapByFilter"/>, all parameters of all components that match the component and parameter patterns.
     /// </summary>
-    public class ExcelUnmappingRule : INotifyPropertyChanged
+    public class ExcelUnmappingRule : PropertyChangedBase
     {
         #region Properties
 
@@ -26,14 +25,7 @@ namespace ParameterStructure.EXCEL
         public string NodeName
         {
             get { return this.nodeName; }
-            set
-            {
-                if (this.nodeName != value)
-                {
-                    this.nodeName = value;
-                    this.NotifyPropertyChanged(nameof(NodeName));
-                }
-            }
+            set { this.SetProperty(ref this.nodeName, value); }
         }
         private string nodeName;
 
@@ -181,7 +173,7 @@ namespace ParameterStructure.EXCEL
                 yield break;
             }
 
-            foreach (var component in AllComponents(factory.ComponentRecord))
+            foreach (var component in factory.GetAllComponents())
             {
                 if (!ExcelPatternMatching.Matches(component, this.PatternsToMatchInPropertyOfComp))
                     continue;
@@ -222,7 +214,7 @@ namespace ParameterStructure.EXCEL
             if (this.TargetParameterId == null || this.targetParameter != null)
                 return;
 
-            var parameter = AllComponents(factory.ComponentRecord).SelectMany(c => c.ContainedParameters.Values)
+            var parameter = factory.GetAllComponents().SelectMany(c => c.ContainedParameters.Values)
                 .FirstOrDefault(p => p != null && p.ID.ToString() == this.TargetParameterId);
             if (parameter != null)
             {
@@ -239,18 +231,6 @@ namespace ParameterStructure.EXCEL
             this.TargetParameterId = id;
         }
 
-        private static IEnumerable<Component> AllComponents(IEnumerable<Component> components)
-        {
-            foreach (var component in components)
-            {
-                if (component == null)
-                    continue;
-                yield return component;
-                foreach (var sub in AllComponents(component.ContainedComponents.Values))
-                    yield return sub;
-            }
-        }
-
         #endregion
 
         /// <inheritdoc />
@@ -258,17 +238,5 @@ namespace ParameterStructure.EXCEL
         {
             return this.NodeName;
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
-        #endregion
     }
 }

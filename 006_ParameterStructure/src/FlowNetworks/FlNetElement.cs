@@ -1,7 +1,7 @@
 using ParameterStructure.Geometry;
 using ParameterStructure.Component;
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 
@@ -19,7 +19,7 @@ namespace ParameterStructure.FlowNetworks
     /// Each element can hold one component as its content; the component describes what the element is
     /// (a pipe, a valve, a room, ...), the element describes where it sits in the network.
     /// </summary>
-    public abstract class FlNetElement : INotifyPropertyChanged
+    public abstract class FlNetElement : PropertyChangedBase
     {
         #region Ids
 
@@ -65,14 +65,7 @@ namespace ParameterStructure.FlowNetworks
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -82,14 +75,7 @@ namespace ParameterStructure.FlowNetworks
         public string Description
         {
             get { return this.description; }
-            set
-            {
-                if (this.description != value)
-                {
-                    this.description = value;
-                    this.NotifyPropertyChanged(nameof(Description));
-                }
-            }
+            set { this.SetProperty(ref this.description, value); }
         }
         private string description;
 
@@ -101,12 +87,8 @@ namespace ParameterStructure.FlowNetworks
             get { return this.content; }
             set
             {
-                if (this.content != value)
-                {
-                    this.content = value;
-                    this.NotifyPropertyChanged(nameof(Content));
+                if (this.SetProperty(ref this.content, value))
                     this.UpdateValidity();
-                }
             }
         }
         private Component.Component content;
@@ -117,14 +99,7 @@ namespace ParameterStructure.FlowNetworks
         public FlNetElement Parent
         {
             get { return this.parent; }
-            internal set
-            {
-                if (this.parent != value)
-                {
-                    this.parent = value;
-                    this.NotifyPropertyChanged(nameof(Parent));
-                }
-            }
+            internal set { this.SetProperty(ref this.parent, value); }
         }
         private FlNetElement parent;
 
@@ -134,14 +109,7 @@ namespace ParameterStructure.FlowNetworks
         public bool IsValid
         {
             get { return this.isValid; }
-            protected set
-            {
-                if (this.isValid != value)
-                {
-                    this.isValid = value;
-                    this.NotifyPropertyChanged(nameof(IsValid));
-                }
-            }
+            protected set { this.SetProperty(ref this.isValid, value); }
         }
         private bool isValid;
 
@@ -220,21 +188,5 @@ namespace ParameterStructure.FlowNetworks
         {
             return this.Name;
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises the <see cref="PropertyChanged"/> event
-        /// </summary>
-        /// <param name="property">The name of the changed property</param>
-        protected void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
-        #endregion
     }
 }

@@ -20,12 +20,8 @@ namespace ParameterStructure.FlowNetworks
             get { return this.positionX; }
             set
             {
-                if (this.positionX != value)
-                {
-                    this.positionX = value;
-                    this.NotifyPropertyChanged(nameof(PositionX));
+                if (this.SetProperty(ref this.positionX, value))
                     this.NotifyPropertyChanged(nameof(Position));
-                }
             }
         }
         private double positionX;
@@ -38,12 +34,8 @@ namespace ParameterStructure.FlowNetworks
             get { return this.positionY; }
             set
             {
-                if (this.positionY != value)
-                {
-                    this.positionY = value;
-                    this.NotifyPropertyChanged(nameof(PositionY));
+                if (this.SetProperty(ref this.positionY, value))
                     this.NotifyPropertyChanged(nameof(Position));
-                }
             }
         }
         private double positionY;

@@ -36,14 +36,7 @@ namespace ParameterStructure.FlowNetworks
         public long NodeStart_ID
         {
             get { return this.nodeStartId; }
-            private set
-            {
-                if (this.nodeStartId != value)
-                {
-                    this.nodeStartId = value;
-                    this.NotifyPropertyChanged(nameof(NodeStart_ID));
-                }
-            }
+            private set { this.SetProperty(ref this.nodeStartId, value); }
         }
         private long nodeStartId = -1;
 
@@ -53,14 +46,7 @@ namespace ParameterStructure.FlowNetworks
         public long NodeEnd_ID
         {
             get { return this.nodeEndId; }
-            private set
-            {
-                if (this.nodeEndId != value)
-                {
-                    this.nodeEndId = value;
-                    this.NotifyPropertyChanged(nameof(NodeEnd_ID));
-                }
-            }
+            private set { this.SetProperty(ref this.nodeEndId, value); }
         }
         private long nodeEndId = -1;
 
@@ -70,14 +56,7 @@ namespace ParameterStructure.FlowNetworks
         public ComponentManagerType Manager
         {
             get { return this.manager; }
-            set
-            {
-                if (this.manager != value)
-                {
-                    this.manager = value;
-                    this.NotifyPropertyChanged(nameof(Manager));
-                }
-            }
+            set { this.SetProperty(ref this.manager, value); }
         }
         private ComponentManagerType manager;
 
@@ -87,20 +66,12 @@ namespace ParameterStructure.FlowNetworks
         public int IndexOfGeometricRepFile
         {
             get { return this.indexOfGeometricRepFile; }
-            set
-            {
-                if (this.indexOfGeometricRepFile != value)
-                {
-                    this.indexOfGeometricRepFile = value;
-                    this.NotifyPropertyChanged(nameof(IndexOfGeometricRepFile));
-                }
-            }
+            set { this.SetProperty(ref this.indexOfGeometricRepFile, value); }
         }
         private int indexOfGeometricRepFile = -1;
 
         /// <summary>
-        /// False while an operation that changes several elements at once (removing a node with its edges,
-        /// joining nodes, ...) is running. Property changes raised in between describe a half done change.
+        /// False while an operation that changes several elements at once (removing a node with its edges) is running. Property changes raised in between describe a half done change.
         /// A change back to True is announced through PropertyChanged.
         /// </summary>
         public bool IsInConsistentState => this.operationDepth == 0;
@@ -296,12 +267,11 @@ namespace ParameterStructure.FlowNetworks
         /// <param name="positionX">Horizontal position in the editor</param>
         /// <param name="positionY">Vertical position in the editor</param>
         /// <param name="name">The name, null for a generated one</param>
-        /// <param name="description">The description</param>
         /// <returns>The new network</returns>
-        public FlowNetwork AddFlowNetwork(double positionX, double positionY, string name = null, string description = null)
+        public FlowNetwork AddFlowNetwork(double positionX, double positionY, string name = null)
         {
             long id = NextLocalId();
-            var network = new FlowNetwork(this.ID.GlobalId, id, name ?? ("Network " + id), description, this.Manager, positionX, positionY);
+            var network = new FlowNetwork(this.ID.GlobalId, id, name ?? ("Network " + id), null, this.Manager, positionX, positionY);
             this.AddElement(network);
             return network;
         }
@@ -430,119 +400,6 @@ namespace ParameterStructure.FlowNetworks
             edge.Parent = null;
             this.ElementDeleted?.Invoke(this, edge);
             return true;
-        }
-
-        #endregion
-
-        #region Rerouting and joining
-
-        /// <summary>
-        /// Connects an edge to other nodes of this network. A null node keeps the current end.
-        /// </summary>
-        /// <param name="edge">The edge</param>
-        /// <param name="newStart">The new start node, or null</param>
-        /// <param name="newEnd">The new end node, or null</param>
-        public void RerouteEdge(FlNetEdge edge, FlNetNode newStart, FlNetNode newEnd)
-        {
-            if (!this.Contains(edge))
-                throw new ArgumentException("The edge does not belong to this network", nameof(edge));
-            if (newStart != null && !this.Contains(newStart))
-                throw new ArgumentException("The start node does not belong to this network", nameof(newStart));
-            if (newEnd != null && !this.Contains(newEnd))
-                throw new ArgumentException("The end node does not belong to this network", nameof(newEnd));
-
-            this.BeginOperation();
-            try
-            {
-                if (newStart != null)
-                    edge.Start = newStart;
-                if (newEnd != null)
-                    edge.End = newEnd;
-            }
-            finally
-            {
-                this.EndOperation();
-            }
-        }
-
-        /// <summary>
-        /// Joins two nodes: every edge of <paramref name="source"/> is moved to <paramref name="target"/>, then
-        /// <paramref name="source"/> is removed. Edges that would then lead from the target back to itself are removed.
-        /// When the source was the start or end node, the target takes that role.
-        /// </summary>
-        /// <param name="target">The node that stays</param>
-        /// <param name="source">The node that is merged into the target and removed</param>
-        public void JoinNodes(FlNetNode target, FlNetNode source)
-        {
-            if (!this.Contains(target))
-                throw new ArgumentException("The node does not belong to this network", nameof(target));
-            if (!this.Contains(source))
-                throw new ArgumentException("The node does not belong to this network", nameof(source));
-            if (target == source)
-                return;
-
-            this.BeginOperation();
-            try
-            {
-                bool wasStart = this.NodeStart_ID == source.ID.LocalId;
-                bool wasEnd = this.NodeEnd_ID == source.ID.LocalId;
-
-                foreach (var edge in source.GetConnectedEdges().ToList())
-                {
-                    if (edge.Start == source)
-                        edge.Start = target;
-                    if (edge.End == source)
-                        edge.End = target;
-                    if (edge.Start == target && edge.End == target)
-                        this.RemoveEdge(edge);
-                }
-
-                this.RemoveNode(source);
-
-                if (wasStart)
-                    this.NodeStart_ID = target.ID.LocalId;
-                if (wasEnd)
-                    this.NodeEnd_ID = target.ID.LocalId;
-            }
-            finally
-            {
-                this.EndOperation();
-            }
-        }
-
-        /// <summary>
-        /// Joins two edges that follow each other (the end of <paramref name="first"/> is the start of
-        /// <paramref name="second"/>) into one: <paramref name="first"/> is extended to the end of
-        /// <paramref name="second"/> and <paramref name="second"/> is removed. The node between them is removed
-        /// when no other edge uses it.
-        /// </summary>
-        /// <param name="first">The edge that stays</param>
-        /// <param name="second">The following edge, which is removed</param>
-        public void JoinEdges(FlNetEdge first, FlNetEdge second)
-        {
-            if (!this.Contains(first))
-                throw new ArgumentException("The edge does not belong to this network", nameof(first));
-            if (!this.Contains(second))
-                throw new ArgumentException("The edge does not belong to this network", nameof(second));
-            if (first == second || first.End != second.Start)
-                throw new ArgumentException("The edges do not follow each other", nameof(second));
-
-            this.BeginOperation();
-            try
-            {
-                var middle = first.End;
-                var newEnd = second.End;
-                this.RemoveEdge(second);
-                first.End = newEnd;
-
-                if (!middle.GetConnectedEdges().Any() && !(middle is FlowNetwork)
-                    && this.NodeStart_ID != middle.ID.LocalId && this.NodeEnd_ID != middle.ID.LocalId)
-                    this.RemoveNode(middle);
-            }
-            finally
-            {
-                this.EndOperation();
-            }
         }
 
         #endregion

@@ -1,8 +1,8 @@
 using ParameterStructure.Component;
+using ParameterStructure.EXCEL;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using ComponentType = ParameterStructure.Component.Component;
 
@@ -12,7 +12,7 @@ namespace ParameterStructure.Geometry
     /// An instance of a component: its placement in geometry (a geometry element of a geometry file) or in a flow network
     /// (a node or an edge), with the values of the instance parameters that may differ per instance.
     /// </summary>
-    public class GeometricRelationship : INotifyPropertyChanged
+    public class GeometricRelationship : PropertyChangedBase
     {
         private static long nextId = 0;
 
@@ -25,20 +25,22 @@ namespace ParameterStructure.Geometry
         /// <summary>
         /// The name of the instance
         /// </summary>
+        [ExcelMappingProperty("GEO_PROP_NAME")]
         public string Name
         {
             get { return this.name; }
-            set { if (this.name != value) { this.name = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.name, value); }
         }
 
         private GeometryRelationState state;
         /// <summary>
         /// The kind of placement and whether it is realized
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_COMPONENT_GEOMRELATION")]
         public GeometryRelationState State
         {
             get { return this.state; }
-            set { if (this.state != value) { this.state = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.state, value); }
         }
 
         private GeometricReference geomRef;
@@ -48,7 +50,7 @@ namespace ParameterStructure.Geometry
         public GeometricReference GeomRef
         {
             get { return this.geomRef; }
-            set { if (this.geomRef != value) { this.geomRef = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.geomRef, value); }
         }
 
         private SimObjectId instanceNWElementID = SimObjectId.Empty;
@@ -58,7 +60,7 @@ namespace ParameterStructure.Geometry
         public SimObjectId InstanceNWElementID
         {
             get { return this.instanceNWElementID; }
-            set { if (this.instanceNWElementID != value) { this.instanceNWElementID = value; this.NotifyPropertyChanged(); } }
+            set { this.SetProperty(ref this.instanceNWElementID, value); }
         }
 
         /// <summary>
@@ -74,7 +76,7 @@ namespace ParameterStructure.Geometry
         public ComponentType Component
         {
             get { return this.component; }
-            internal set { if (this.component != value) { this.component = value; this.NotifyPropertyChanged(); } }
+            internal set { this.SetProperty(ref this.component, value); }
         }
 
         /// <summary>
@@ -137,14 +139,6 @@ namespace ParameterStructure.Geometry
         public override string ToString()
         {
             return string.Format("{0} [{1}]", this.Name, this.State);
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -131,12 +131,6 @@ namespace ParameterStructure.Geometry
             return ((int)this.Type * 7 + (this.IsRealized ? 1 : 0)) * 5 + (int)this.ConnectionState;
         }
 
-        /// <summary>Compares two states</summary>
-        public static bool operator ==(GeometryRelationState lhs, GeometryRelationState rhs) { return lhs.Equals(rhs); }
-
-        /// <summary>Compares two states</summary>
-        public static bool operator !=(GeometryRelationState lhs, GeometryRelationState rhs) { return !lhs.Equals(rhs); }
-
         /// <inheritdoc/>
         public override string ToString()
         {

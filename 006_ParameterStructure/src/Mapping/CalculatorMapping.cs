@@ -1,10 +1,9 @@
 using ParameterStructure.Component;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using ComponentType = ParameterStructure.Component.Component;
 using ParameterType = ParameterStructure.Parameter.Parameter;
 
@@ -63,7 +62,7 @@ namespace ParameterStructure.Mapping
     /// are copied from the data component into the calculator, the calculator's calculations run, and the values of the
     /// output pairs are copied back into the data component.
     /// </summary>
-    public class CalculatorMapping : INotifyPropertyChanged
+    public class CalculatorMapping : PropertyChangedBase
     {
         private string name;
         /// <summary>
@@ -72,14 +71,7 @@ namespace ParameterStructure.Mapping
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
 
         /// <summary>
@@ -162,14 +154,6 @@ namespace ParameterStructure.Mapping
                 if (current == ancestor)
                     return true;
             return false;
-        }
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

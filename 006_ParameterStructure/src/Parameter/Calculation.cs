@@ -1,12 +1,11 @@
 using ParameterStructure.Calculations;
 using ParameterStructure.SimObjects;
 using ParameterStructure.Values;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using ComponentType = ParameterStructure.Component.Component;
 
@@ -19,20 +18,9 @@ namespace ParameterStructure.Parameter
     /// A multi-value calculation (<see cref="IsMultiValueCalculation"/>) works on matrices: inputs that point into a value
     /// table contribute the block of the table chosen in their <see cref="CalculationParameterMetaData"/>.
     /// </summary>
-    public class Calculation : INotifyPropertyChanged
+    public class Calculation : PropertyChangedBase
     {
         private static long nextId = 0;
-
-        /// <summary>
-        /// Makes sure that ids created later are larger than the given (loaded) id
-        /// </summary>
-        /// <param name="usedId">An id in use</param>
-        internal static void ReserveId(long usedId)
-        {
-            long current;
-            while ((current = Interlocked.Read(ref nextId)) < usedId)
-                Interlocked.CompareExchange(ref nextId, usedId, current);
-        }
 
         #region Properties
 
@@ -48,14 +36,7 @@ namespace ParameterStructure.Parameter
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
 
         private string expression;
@@ -95,14 +76,7 @@ namespace ParameterStructure.Parameter
         public ComponentType Component
         {
             get { return this.component; }
-            internal set
-            {
-                if (this.component != value)
-                {
-                    this.component = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            internal set { this.SetProperty(ref this.component, value); }
         }
 
         private CalculationValidity state;
@@ -112,14 +86,7 @@ namespace ParameterStructure.Parameter
         public CalculationValidity State
         {
             get { return this.state; }
-            private set
-            {
-                if (this.state != value)
-                {
-                    this.state = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            private set { this.SetProperty(ref this.state, value); }
         }
 
         private string errorMessage;
@@ -129,14 +96,7 @@ namespace ParameterStructure.Parameter
         public string ErrorMessage
         {
             get { return this.errorMessage; }
-            private set
-            {
-                if (this.errorMessage != value)
-                {
-                    this.errorMessage = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            private set { this.SetProperty(ref this.errorMessage, value); }
         }
 
         private MultiValueExpression multiValueCalculation;
@@ -147,14 +107,7 @@ namespace ParameterStructure.Parameter
         public MultiValueExpression MultiValueCalculation
         {
             get { return this.multiValueCalculation; }
-            private set
-            {
-                if (this.multiValueCalculation != value)
-                {
-                    this.multiValueCalculation = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            private set { this.SetProperty(ref this.multiValueCalculation, value); }
         }
 
         private bool isMultiValueCalculation;
@@ -164,14 +117,7 @@ namespace ParameterStructure.Parameter
         public bool IsMultiValueCalculation
         {
             get { return this.isMultiValueCalculation; }
-            set
-            {
-                if (this.isMultiValueCalculation != value)
-                {
-                    this.isMultiValueCalculation = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.isMultiValueCalculation, value); }
         }
 
         private ResultAggregationMethod resultAggregation = ResultAggregationMethod.Average;
@@ -181,14 +127,7 @@ namespace ParameterStructure.Parameter
         public ResultAggregationMethod ResultAggregation
         {
             get { return this.resultAggregation; }
-            set
-            {
-                if (this.resultAggregation != value)
-                {
-                    this.resultAggregation = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.resultAggregation, value); }
         }
 
         private bool overrideResult;
@@ -201,14 +140,7 @@ namespace ParameterStructure.Parameter
         public bool OverrideResult
         {
             get { return this.overrideResult; }
-            set
-            {
-                if (this.overrideResult != value)
-                {
-                    this.overrideResult = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.overrideResult, value); }
         }
 
         private int iterationCount = 1;
@@ -260,14 +192,6 @@ namespace ParameterStructure.Parameter
             this.expression = expression;
             this.ParseExpression();
         }
-
-        /// <summary>
-        /// Copies a calculation with the same bindings. The copy gets a new id and belongs to no component.
-        /// </summary>
-        /// <param name="original">The calculation to copy</param>
-        public Calculation(Calculation original)
-            : this(original, x => x)
-        { }
 
         /// <summary>
         /// Copies a calculation; every bound parameter is replaced by the result of <paramref name="mapParameter"/>
@@ -497,20 +421,5 @@ namespace ParameterStructure.Parameter
         {
             return this.Name + ": " + this.Expression;
         }
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises PropertyChanged
-        /// </summary>
-        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        #endregion
     }
 }

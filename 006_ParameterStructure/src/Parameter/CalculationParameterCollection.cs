@@ -1,5 +1,6 @@
 using ParameterStructure.Calculations;
 using ParameterStructure.Component;
+using SIMULTAN.Util.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
@@ -9,7 +10,7 @@ namespace ParameterStructure.Parameter
     /// The input or return parameters of a calculation: symbol → bound parameter (null while unbound), in the order of
     /// the symbols. Every symbol also has <see cref="CalculationParameterMetaData"/> for multi-value calculations.
     /// </summary>
-    public class CalculationParameterCollection : ObservableOrderedDictionary<string, Parameter>
+    public class CalculationParameterCollection : ObservableDictionary<string, Parameter>
     {
         private readonly Dictionary<string, CalculationParameterMetaData> metaData = new Dictionary<string, CalculationParameterMetaData>();
 

@@ -1,12 +1,12 @@
 using ParameterStructure.Component;
+using ParameterStructure.EXCEL;
 using ParameterStructure.Users;
 using ParameterStructure.Values;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using ComponentType = ParameterStructure.Component.Component;
 
@@ -16,7 +16,7 @@ namespace ParameterStructure.Parameter
     /// A named value of a component: current value with limits and unit, an optional text value, a category, the
     /// direction in which the value flows and, optionally, a pointer into a value field that supplies the value.
     /// </summary>
-    public class Parameter : INotifyPropertyChanged
+    public class Parameter : PropertyChangedBase
     {
         private static long nextId = 0;
 
@@ -44,21 +44,21 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// The id of the parameter, unique among all parameters. Components store their parameters under this id.
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_ID")]
         public long ID { get; internal set; }
 
         private string name;
         /// <summary>
         /// The name; calculations and references find parameters by name
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_NAME")]
         public string Name
         {
             get { return this.name; }
             set
             {
-                if (this.name != value)
+                if (this.SetProperty(ref this.name, value))
                 {
-                    this.name = value;
-                    this.NotifyPropertyChanged();
                     this.Component?.OnParameterNameChanged(this);
                     this.UpdateState();
                 }
@@ -69,34 +69,22 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// The unit of the value
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_UNIT")]
         public string Unit
         {
             get { return this.unit; }
-            set
-            {
-                if (this.unit != value)
-                {
-                    this.unit = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.unit, value); }
         }
 
         private Category category = Category.NoNe;
         /// <summary>
         /// The disciplines the parameter belongs to
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_CATEGORY")]
         public Category Category
         {
             get { return this.category; }
-            set
-            {
-                if (this.category != value)
-                {
-                    this.category = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.category, value); }
         }
 
         private InfoFlow propagation = InfoFlow.MIXED;
@@ -104,15 +92,14 @@ namespace ParameterStructure.Parameter
         /// The direction in which the value flows. A parameter with <see cref="InfoFlow.REF_IN"/> takes its value from the
         /// parameter of the same name in a referenced component.
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_SOURCE")]
         public InfoFlow Propagation
         {
             get { return this.propagation; }
             set
             {
-                if (this.propagation != value)
+                if (this.SetProperty(ref this.propagation, value))
                 {
-                    this.propagation = value;
-                    this.NotifyPropertyChanged();
                     this.Component?.OnParameterPropagationChanged(this);
                     this.UpdateState();
                 }
@@ -123,17 +110,14 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// The lower limit (inclusive)
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_MINVALUE")]
         public double ValueMin
         {
             get { return this.valueMin; }
             set
             {
-                if (!SameValue(this.valueMin, value))
-                {
-                    this.valueMin = value;
-                    this.NotifyPropertyChanged();
+                if (this.SetProperty(ref this.valueMin, value))
                     this.UpdateState();
-                }
             }
         }
 
@@ -141,17 +125,14 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// The upper limit (inclusive)
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_MAXVALUE")]
         public double ValueMax
         {
             get { return this.valueMax; }
             set
             {
-                if (!SameValue(this.valueMax, value))
-                {
-                    this.valueMax = value;
-                    this.NotifyPropertyChanged();
+                if (this.SetProperty(ref this.valueMax, value))
                     this.UpdateState();
-                }
             }
         }
 
@@ -159,17 +140,14 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// The current value. When a <see cref="MultiValuePointer"/> is set, the value follows the pointer.
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_VALUE")]
         public double ValueCurrent
         {
             get { return this.valueCurrent; }
             set
             {
-                if (!SameValue(this.valueCurrent, value))
-                {
-                    this.valueCurrent = value;
-                    this.NotifyPropertyChanged();
+                if (this.SetProperty(ref this.valueCurrent, value))
                     this.UpdateState();
-                }
             }
         }
 
@@ -177,17 +155,11 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// A text value (or description) of the parameter
         /// </summary>
+        [ExcelMappingProperty("CM_PROP_PARAMETER_TEXTVALUE")]
         public string TextValue
         {
             get { return this.textValue; }
-            set
-            {
-                if (this.textValue != value)
-                {
-                    this.textValue = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.textValue, value); }
         }
 
         private MultiValuePointer multiValuePointer;
@@ -229,14 +201,7 @@ namespace ParameterStructure.Parameter
         public ParameterOperations AllowedOperations
         {
             get { return this.allowedOperations; }
-            set
-            {
-                if (this.allowedOperations != value)
-                {
-                    this.allowedOperations = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            set { this.SetProperty(ref this.allowedOperations, value); }
         }
 
         private ComponentType component;
@@ -248,12 +213,8 @@ namespace ParameterStructure.Parameter
             get { return this.component; }
             internal set
             {
-                if (this.component != value)
-                {
-                    this.component = value;
-                    this.NotifyPropertyChanged();
+                if (this.SetProperty(ref this.component, value))
                     this.UpdateState();
-                }
             }
         }
 
@@ -265,14 +226,7 @@ namespace ParameterStructure.Parameter
         public ParameterValidity State
         {
             get { return this.state; }
-            private set
-            {
-                if (this.state != value)
-                {
-                    this.state = value;
-                    this.NotifyPropertyChanged();
-                }
-            }
+            private set { this.SetProperty(ref this.state, value); }
         }
 
         /// <summary>
@@ -299,15 +253,6 @@ namespace ParameterStructure.Parameter
                     reservedNames = ParameterReservedNameRecord.CreateReservedNames();
                 return reservedNames;
             }
-        }
-
-        /// <summary>
-        /// Returns true when the name is one of the <see cref="RESERVED_NAMES"/>
-        /// </summary>
-        /// <param name="name">The name to test</param>
-        public static bool IsReservedName(string name)
-        {
-            return !string.IsNullOrEmpty(name) && RESERVED_NAMES.Any(x => x.Name == name);
         }
 
         #endregion
@@ -488,26 +433,6 @@ namespace ParameterStructure.Parameter
         {
             if (this.multiValuePointer != null)
                 this.ValueCurrent = this.multiValuePointer.GetValue();
-        }
-
-        private static bool SameValue(double a, double b)
-        {
-            return a == b || (double.IsNaN(a) && double.IsNaN(b));
-        }
-
-        #endregion
-
-        #region INotifyPropertyChanged
-
-        /// <inheritdoc/>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises PropertyChanged
-        /// </summary>
-        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using SIMULTAN.Util;
 using System.Collections.Generic;
 using System.Windows.Media;
 
@@ -30,7 +31,7 @@ namespace ParameterStructure.Parameter
         /// </summary>
         public Color PColor
         {
-            get { return Color.FromArgb((byte)(this.ColorArgb >> 24), (byte)(this.ColorArgb >> 16), (byte)(this.ColorArgb >> 8), (byte)this.ColorArgb); }
+            get { return this.ColorArgb.ArgbToColor(); }
         }
 
         /// <summary>

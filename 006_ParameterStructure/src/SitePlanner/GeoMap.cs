@@ -1,13 +1,13 @@
 using ParameterStructure.Assets;
+using SIMULTAN.Util;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 
 namespace ParameterStructure.SitePlanner
 {
     /// <summary>
     /// A geo-referenced map: an image and the points that tie it to geographic positions. Stored in its own file.
     /// </summary>
-    public class GeoMap : INotifyPropertyChanged
+    public class GeoMap : PropertyChangedBase
     {
         /// <summary>
         /// The file the map is stored in
@@ -20,14 +20,7 @@ namespace ParameterStructure.SitePlanner
         public ResourceReference MapImageRes
         {
             get { return this.mapImageRes; }
-            set
-            {
-                if (this.mapImageRes != value)
-                {
-                    this.mapImageRes = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MapImageRes)));
-                }
-            }
+            set { this.SetProperty(ref this.mapImageRes, value); }
         }
         private ResourceReference mapImageRes;
 
@@ -44,8 +37,5 @@ namespace ParameterStructure.SitePlanner
         {
             this.GeoMapFile = geoMapFile;
         }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using SIMULTAN.Util;
 using System.Windows;
 using System.Windows.Media.Media3D;
 
@@ -7,7 +7,7 @@ namespace ParameterStructure.SitePlanner
     /// <summary>
     /// Ties a point of a map image to a geographic position
     /// </summary>
-    public class ImageGeoReference : INotifyPropertyChanged
+    public class ImageGeoReference : PropertyChangedBase
     {
         private double imageX, imageY;
         private double referenceX, referenceY, referenceZ;
@@ -67,14 +67,6 @@ namespace ParameterStructure.SitePlanner
             this.referenceX = referenceX;
             this.referenceY = referenceY;
             this.referenceZ = referenceZ;
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using SIMULTAN.Util;
 using System.Windows.Media;
 
 namespace ParameterStructure.SitePlanner
@@ -7,7 +7,7 @@ namespace ParameterStructure.SitePlanner
     /// A building of a site planner project: a geometry file placed on the site, optionally linked to a component
     /// that provides its values for value mapping
     /// </summary>
-    public class SitePlannerBuilding : INotifyPropertyChanged
+    public class SitePlannerBuilding : PropertyChangedBase
     {
         /// <summary>
         /// The id of the building, unique within its site planner manager
@@ -30,14 +30,7 @@ namespace ParameterStructure.SitePlanner
         public Color CustomColor
         {
             get { return this.customColor; }
-            set
-            {
-                if (this.customColor != value)
-                {
-                    this.customColor = value;
-                    this.NotifyPropertyChanged(nameof(CustomColor));
-                }
-            }
+            set { this.SetProperty(ref this.customColor, value); }
         }
         private Color customColor = Colors.White;
 
@@ -48,14 +41,7 @@ namespace ParameterStructure.SitePlanner
         public long AssociatedComponentId
         {
             get { return this.associatedComponentId; }
-            internal set
-            {
-                if (this.associatedComponentId != value)
-                {
-                    this.associatedComponentId = value;
-                    this.NotifyPropertyChanged(nameof(AssociatedComponentId));
-                }
-            }
+            internal set { this.SetProperty(ref this.associatedComponentId, value); }
         }
         private long associatedComponentId = -1;
 
@@ -77,14 +63,6 @@ namespace ParameterStructure.SitePlanner
         public void SetAssociatedComponentId(long componentId)
         {
             this.AssociatedComponentId = componentId;
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

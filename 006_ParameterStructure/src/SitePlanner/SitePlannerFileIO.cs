@@ -1,8 +1,10 @@
 using ParameterStructure.Assets;
+using ParameterStructure.DXF;
 using ParameterStructure.SitePlanner.ValueMapping;
 using ParameterStructure.SitePlanner.ValueMapping.Maps;
 using ParameterStructure.SitePlanner.ValueMapping.Prefilters;
 using ParameterStructure.Values;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -84,7 +86,7 @@ namespace ParameterStructure.SitePlanner
 
         internal static void LoadProject(SitePlannerProject project, string text, AssetManager assetManager, MultiValueFactory valueFactory)
         {
-            var entities = Parse(text);
+            var entities = DXFEntity.Parse(text, x => x);
             if (entities.Count == 0)
                 return;
             if (entities[0].Kind != SITEPLANNER)
@@ -147,7 +149,7 @@ namespace ParameterStructure.SitePlanner
             project.ValueMap.IsEnabled = enabled;
         }
 
-        private static MarkerColorMapParameters ReadMarkers(Entity entity, int mapIndex)
+        private static MarkerColorMapParameters ReadMarkers(DXFEntity entity, int mapIndex)
         {
             var markers = new List<ColorMapMarker>();
             for (int i = 0; i + 2 < entity.Entries.Count; i++)
@@ -192,7 +194,7 @@ namespace ParameterStructure.SitePlanner
 
         internal static void LoadGeoMap(GeoMap map, string text, AssetManager assetManager)
         {
-            var entities = Parse(text);
+            var entities = DXFEntity.Parse(text, x => x);
             if (entities.Count == 0)
                 return;
             if (entities[0].Kind != GEOMAP)
@@ -212,7 +214,7 @@ namespace ParameterStructure.SitePlanner
             }
         }
 
-        private static double D(Entity entity, int code)
+        private static double D(DXFEntity entity, int code)
         {
             return double.Parse(entity.Get(code, "0"), CultureInfo.InvariantCulture);
         }
@@ -220,46 +222,6 @@ namespace ParameterStructure.SitePlanner
         #endregion
 
         #region Text
-
-        private class Entity
-        {
-            public string Kind;
-            public List<(int code, string value)> Entries = new List<(int, string)>();
-
-            public string Get(int code, string fallback = "")
-            {
-                foreach (var e in this.Entries)
-                    if (e.code == code)
-                        return e.value;
-                return fallback;
-            }
-        }
-
-        private static List<Entity> Parse(string text)
-        {
-            var lines = text.Replace("\r\n", "\n").Split('\n');
-            var entities = new List<Entity>();
-            Entity current = null;
-            for (int i = 0; i + 1 < lines.Length; i += 2)
-            {
-                if (lines[i].Trim().Length == 0 && i + 1 == lines.Length - 1)
-                    break;
-                if (!int.TryParse(lines[i].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int code))
-                    throw new FormatException(string.Format("Invalid code in line {0}", i + 1));
-                if (code == C_ENTITY)
-                {
-                    current = new Entity { Kind = lines[i + 1] };
-                    entities.Add(current);
-                }
-                else
-                {
-                    if (current == null)
-                        throw new FormatException("Value before the first entity");
-                    current.Entries.Add((code, lines[i + 1]));
-                }
-            }
-            return entities;
-        }
 
         private static void Add(StringBuilder sb, int code, string value)
         {
@@ -273,7 +235,7 @@ namespace ParameterStructure.SitePlanner
             Add(sb, C_RESOURCE, reference.ResourceIndex.ToString(CultureInfo.InvariantCulture));
         }
 
-        private static ResourceReference ReadReference(Entity entity, AssetManager assetManager)
+        private static ResourceReference ReadReference(DXFEntity entity, AssetManager assetManager)
         {
             return new ResourceReference(Guid.Parse(entity.Get(C_PROJECT, Guid.Empty.ToString())),
                 int.Parse(entity.Get(C_RESOURCE, "-1"), CultureInfo.InvariantCulture), assetManager);
@@ -288,8 +250,7 @@ namespace ParameterStructure.SitePlanner
         {
             if (text.Length != 8)
                 return Colors.White;
-            uint argb = uint.Parse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+            return uint.Parse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture).ArgbToColor();
         }
 
         #endregion

@@ -228,11 +228,6 @@ namespace ParameterStructure.SitePlanner
             File.WriteAllText(project.SitePlannerFile.CurrentFullPath, SitePlannerFileIO.SaveProject(project));
         }
 
-        /// <summary>
-        /// The projects that are open
-        /// </summary>
-        public IEnumerable<SitePlannerProject> OpenProjects => this.openProjects;
-
         #endregion
 
         #region Geo maps

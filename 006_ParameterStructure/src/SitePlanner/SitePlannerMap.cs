@@ -1,12 +1,12 @@
+using SIMULTAN.Util;
 using SIMULTAN.Util.ElevationProvider;
-using System.ComponentModel;
 
 namespace ParameterStructure.SitePlanner
 {
     /// <summary>
     /// A geo-referenced map placed in a site planner project, with the elevation provider that gives the terrain heights
     /// </summary>
-    public class SitePlannerMap : INotifyPropertyChanged
+    public class SitePlannerMap : PropertyChangedBase
     {
         /// <summary>
         /// The map file (a <see cref="GeoMap"/>)
@@ -57,14 +57,7 @@ namespace ParameterStructure.SitePlanner
         public int GridCellSize
         {
             get { return this.gridCellSize; }
-            set
-            {
-                if (this.gridCellSize != value)
-                {
-                    this.gridCellSize = value;
-                    this.NotifyPropertyChanged(nameof(GridCellSize));
-                }
-            }
+            set { this.SetProperty(ref this.gridCellSize, value); }
         }
         private int gridCellSize = 100;
 
@@ -75,14 +68,6 @@ namespace ParameterStructure.SitePlanner
         public SitePlannerMap(ResourceReference geoMapRes)
         {
             this.GeoMapRes = geoMapRes;
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

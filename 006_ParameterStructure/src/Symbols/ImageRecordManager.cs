@@ -30,37 +30,5 @@ namespace ParameterStructure.Symbols
                 return result;
             }
         }
-
-        /// <summary>
-        /// Adds a symbol with a new id
-        /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="symbol">The image</param>
-        /// <returns>The record</returns>
-        public ImageRecord AddImage(string name, ImageSource symbol)
-        {
-            if (symbol == null) throw new ArgumentNullException(nameof(symbol));
-            long id = this.images.Count == 0 ? 0 : this.images.Max(x => x.ID) + 1;
-            var record = new ImageRecord(id, name, symbol);
-            this.images.Add(record);
-            return record;
-        }
-
-        /// <summary>
-        /// Removes the symbol with the id
-        /// </summary>
-        /// <returns>False when there is none</returns>
-        public bool RemoveImage(long id)
-        {
-            return this.images.RemoveAll(x => x.ID == id) > 0;
-        }
-
-        /// <summary>
-        /// Removes all symbols
-        /// </summary>
-        public void ClearRecord()
-        {
-            this.images.Clear();
-        }
     }
 }

@@ -1,6 +1,6 @@
 using ParameterStructure.Component;
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
 
 namespace ParameterStructure.Users
 {
@@ -8,7 +8,7 @@ namespace ParameterStructure.Users
     /// A user of a project: name, role, the salted hash of the password and the project's encryption key encrypted with
     /// the user's password (see <see cref="UsersManager"/>)
     /// </summary>
-    public class User : INotifyPropertyChanged
+    public class User : PropertyChangedBase
     {
         /// <summary>
         /// The id of the user
@@ -21,14 +21,7 @@ namespace ParameterStructure.Users
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -38,14 +31,7 @@ namespace ParameterStructure.Users
         public ComponentManagerType Role
         {
             get { return this.role; }
-            set
-            {
-                if (this.role != value)
-                {
-                    this.role = value;
-                    this.NotifyPropertyChanged(nameof(Role));
-                }
-            }
+            set { this.SetProperty(ref this.role, value); }
         }
         private ComponentManagerType role;
 
@@ -79,11 +65,6 @@ namespace ParameterStructure.Users
         private byte[] encryptedEncryptionKey;
 
         /// <summary>
-        /// Raised when a property changes
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
         /// Creates a new user
         /// </summary>
         /// <param name="id">The id</param>
@@ -98,11 +79,6 @@ namespace ParameterStructure.Users
             this.passwordHash = passwordHash;
             this.encryptedEncryptionKey = encryptedEncryptionKey;
             this.role = role;
-        }
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
 
         /// <inheritdoc />

@@ -1,5 +1,5 @@
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
 
 namespace ParameterStructure.Values
 {
@@ -8,7 +8,7 @@ namespace ParameterStructure.Values
     /// parameters read through a <see cref="MultiValuePointer"/>. Value fields are managed by a
     /// <see cref="MultiValueFactory"/>, which assigns the <see cref="ID"/> when the field is added.
     /// </summary>
-    public abstract class MultiValue : INotifyPropertyChanged
+    public abstract class MultiValue : PropertyChangedBase
     {
         #region Properties
 
@@ -18,14 +18,7 @@ namespace ParameterStructure.Values
         public long ID
         {
             get { return this.id; }
-            internal set
-            {
-                if (this.id != value)
-                {
-                    this.id = value;
-                    this.NotifyPropertyChanged(nameof(ID));
-                }
-            }
+            internal set { this.SetProperty(ref this.id, value); }
         }
         private long id;
 
@@ -50,14 +43,7 @@ namespace ParameterStructure.Values
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.NotifyPropertyChanged(nameof(Name));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -67,14 +53,7 @@ namespace ParameterStructure.Values
         public string MVUnitX
         {
             get { return this.unitX; }
-            set
-            {
-                if (this.unitX != value)
-                {
-                    this.unitX = value;
-                    this.NotifyPropertyChanged(nameof(MVUnitX));
-                }
-            }
+            set { this.SetProperty(ref this.unitX, value); }
         }
         private string unitX;
 
@@ -84,14 +63,7 @@ namespace ParameterStructure.Values
         public string MVUnitY
         {
             get { return this.unitY; }
-            set
-            {
-                if (this.unitY != value)
-                {
-                    this.unitY = value;
-                    this.NotifyPropertyChanged(nameof(MVUnitY));
-                }
-            }
+            set { this.SetProperty(ref this.unitY, value); }
         }
         private string unitY;
 
@@ -101,34 +73,13 @@ namespace ParameterStructure.Values
         public string MVUnitZ
         {
             get { return this.unitZ; }
-            set
-            {
-                if (this.unitZ != value)
-                {
-                    this.unitZ = value;
-                    this.NotifyPropertyChanged(nameof(MVUnitZ));
-                }
-            }
+            set { this.SetProperty(ref this.unitZ, value); }
         }
         private string unitZ;
 
         #endregion
 
         #region Events
-
-        /// <summary>
-        /// Raised when a property of the field changes
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises the <see cref="PropertyChanged"/> event
-        /// </summary>
-        /// <param name="property">The name of the changed property</param>
-        protected void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
 
         /// <summary>
         /// Raised when the data of the field (values, axes, headers, graphs) changes, so that every value read

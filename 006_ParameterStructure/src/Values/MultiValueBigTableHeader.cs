@@ -1,11 +1,11 @@
-using System.ComponentModel;
+using SIMULTAN.Util;
 
 namespace ParameterStructure.Values
 {
     /// <summary>
     /// The name and unit of one row or column of a <see cref="MultiValueBigTable"/>
     /// </summary>
-    public class MultiValueBigTableHeader : INotifyPropertyChanged
+    public class MultiValueBigTableHeader : PropertyChangedBase
     {
         /// <summary>
         /// The name of the row or column
@@ -13,14 +13,7 @@ namespace ParameterStructure.Values
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name)));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -30,21 +23,9 @@ namespace ParameterStructure.Values
         public string Unit
         {
             get { return this.unit; }
-            set
-            {
-                if (this.unit != value)
-                {
-                    this.unit = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Unit)));
-                }
-            }
+            set { this.SetProperty(ref this.unit, value); }
         }
         private string unit;
-
-        /// <summary>
-        /// Raised when <see cref="Name"/> or <see cref="Unit"/> changes
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Creates a new header

@@ -225,7 +225,7 @@ namespace ParameterStructure.Values
         /// <returns>All fields of the record</returns>
         public List<MultiValue> GetCurrentRecord(ComponentFactoryType componentFactory)
         {
-            var used = GetUsedValueFields(componentFactory);
+            var used = GetUsedValueFields(componentFactory?.ComponentRecord);
             return this.ValueRecord.Where(x => used.Contains(x)).Concat(this.ValueRecord.Where(x => !used.Contains(x))).ToList();
         }
 
@@ -237,7 +237,7 @@ namespace ParameterStructure.Values
         /// <returns>The removed fields</returns>
         public List<MultiValue> RemoveUnused(ComponentFactoryType componentFactory, IEnumerable<MultiValue> candidates)
         {
-            var used = GetUsedValueFields(componentFactory);
+            var used = GetUsedValueFields(componentFactory?.ComponentRecord);
             var check = candidates == null ? new List<MultiValue>() : candidates.ToList();
             if (check.Count == 0)
                 check = this.ValueRecord.ToList();
@@ -260,15 +260,15 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Collects the fields that parameters of the given components (including all sub-components) point into
         /// </summary>
-        /// <param name="componentFactory">The components; null gives an empty set</param>
+        /// <param name="components">The components; null gives an empty set</param>
         /// <returns>The referenced fields</returns>
-        public static HashSet<MultiValue> GetUsedValueFields(ComponentFactoryType componentFactory)
+        public static HashSet<MultiValue> GetUsedValueFields(IEnumerable<ComponentType> components)
         {
             var result = new HashSet<MultiValue>();
-            if (componentFactory == null)
+            if (components == null)
                 return result;
 
-            var stack = new Stack<ComponentType>(componentFactory.ComponentRecord.Where(x => x != null));
+            var stack = new Stack<ComponentType>(components.Where(x => x != null));
             var visited = new HashSet<ComponentType>();
             while (stack.Count > 0)
             {

@@ -67,7 +67,7 @@ namespace ParameterStructure.Values
             if (zAxis == null) throw new ArgumentNullException(nameof(zAxis));
             if (graphs == null) throw new ArgumentNullException(nameof(graphs));
 
-            this.SetBounds(minX, minY, maxX, maxY, false);
+            this.SetBounds(minX, minY, maxX, maxY);
 
             this.ZAxis = new ObservableCollection<double>(zAxis);
             if (this.ZAxis.Count == 0)
@@ -82,18 +82,6 @@ namespace ParameterStructure.Values
                 this.AttachGraph(g);
             this.Graphs.CollectionChanged += this.Graphs_CollectionChanged;
             this.ZAxis.CollectionChanged += (s, e) => this.NotifyValueChanged();
-        }
-
-        /// <summary>
-        /// Changes the borders of the field
-        /// </summary>
-        /// <param name="minX">Left border</param>
-        /// <param name="minY">Lower border</param>
-        /// <param name="maxX">Right border</param>
-        /// <param name="maxY">Upper border</param>
-        public void SetBounds(double minX, double minY, double maxX, double maxY)
-        {
-            this.SetBounds(minX, minY, maxX, maxY, true);
         }
 
         /// <summary>
@@ -207,7 +195,7 @@ namespace ParameterStructure.Values
             return (rows, names);
         }
 
-        private void SetBounds(double minX, double minY, double maxX, double maxY, bool notify)
+        private void SetBounds(double minX, double minY, double maxX, double maxY)
         {
             if (double.IsNaN(minX) || double.IsNaN(minY) || double.IsNaN(maxX) || double.IsNaN(maxY))
                 throw new ArgumentException("The borders of a function field have to be numbers");
@@ -218,14 +206,6 @@ namespace ParameterStructure.Values
             this.minY = minY;
             this.maxX = maxX;
             this.maxY = maxY;
-
-            if (notify)
-            {
-                this.NotifyPropertyChanged(nameof(MinX));
-                this.NotifyPropertyChanged(nameof(MinY));
-                this.NotifyPropertyChanged(nameof(MaxX));
-                this.NotifyPropertyChanged(nameof(MaxY));
-            }
         }
 
         private void CheckGraph(MultiValueFunctionGraph graph)

@@ -1,7 +1,7 @@
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 
 namespace ParameterStructure.Values
@@ -36,7 +36,7 @@ namespace ParameterStructure.Values
     /// One graph of a <see cref="MultiValueFunction"/>: a polyline with ascending X coordinates on one Z layer.
     /// Between its points the graph is linear; outside of its first and last X it is undefined.
     /// </summary>
-    public class MultiValueFunctionGraph : INotifyPropertyChanged
+    public class MultiValueFunctionGraph : PropertyChangedBase
     {
         /// <summary>
         /// The name of the graph. Pointers address graphs by name.
@@ -44,14 +44,7 @@ namespace ParameterStructure.Values
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name)));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -61,14 +54,7 @@ namespace ParameterStructure.Values
         public int ZIndex
         {
             get { return this.zIndex; }
-            set
-            {
-                if (this.zIndex != value)
-                {
-                    this.zIndex = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ZIndex)));
-                }
-            }
+            set { this.SetProperty(ref this.zIndex, value); }
         }
         private int zIndex;
 
@@ -77,11 +63,6 @@ namespace ParameterStructure.Values
         /// the Y of the first of them.
         /// </summary>
         public ObservableCollection<MultiValueFunctionPoint> Points { get; }
-
-        /// <summary>
-        /// Raised when <see cref="Name"/> or <see cref="ZIndex"/> changes
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Creates a new graph

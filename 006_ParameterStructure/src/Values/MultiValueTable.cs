@@ -40,12 +40,8 @@ namespace ParameterStructure.Values
             get { return this.canInterpolate; }
             set
             {
-                if (this.canInterpolate != value)
-                {
-                    this.canInterpolate = value;
-                    this.NotifyPropertyChanged(nameof(CanInterpolate));
+                if (this.SetProperty(ref this.canInterpolate, value))
                     this.NotifyValueChanged();
-                }
             }
         }
 
@@ -66,7 +62,7 @@ namespace ParameterStructure.Values
             IEnumerable<double> zAxis, string unitZ, IEnumerable<double> values, bool canInterpolate, string name)
             : base(name, unitX, unitY, unitZ)
         {
-            this.SetData(xAxis, yAxis, zAxis, values, false);
+            this.SetData(xAxis, yAxis, zAxis, values);
             this.canInterpolate = canInterpolate;
         }
 
@@ -105,18 +101,6 @@ namespace ParameterStructure.Values
                     this.NotifyValueChanged();
                 }
             }
-        }
-
-        /// <summary>
-        /// Replaces axes and values at once
-        /// </summary>
-        /// <param name="xAxis">The X axis values, strictly ascending</param>
-        /// <param name="yAxis">The Y axis values, strictly ascending</param>
-        /// <param name="zAxis">The Z axis values, strictly ascending</param>
-        /// <param name="values">The values in the order described at the constructor</param>
-        public void SetData(IEnumerable<double> xAxis, IEnumerable<double> yAxis, IEnumerable<double> zAxis, IEnumerable<double> values)
-        {
-            this.SetData(xAxis, yAxis, zAxis, values, true);
         }
 
         /// <summary>
@@ -177,7 +161,7 @@ namespace ParameterStructure.Values
             return x + y * this.xAxis.Count + z * this.xAxis.Count * this.yAxis.Count;
         }
 
-        private void SetData(IEnumerable<double> xAxis, IEnumerable<double> yAxis, IEnumerable<double> zAxis, IEnumerable<double> values, bool notify)
+        private void SetData(IEnumerable<double> xAxis, IEnumerable<double> yAxis, IEnumerable<double> zAxis, IEnumerable<double> values)
         {
             if (xAxis == null) throw new ArgumentNullException(nameof(xAxis));
             if (yAxis == null) throw new ArgumentNullException(nameof(yAxis));
@@ -197,14 +181,6 @@ namespace ParameterStructure.Values
             this.yAxis = ys;
             this.zAxis = zs;
             this.values = vs;
-
-            if (notify)
-            {
-                this.NotifyPropertyChanged(nameof(XAxis));
-                this.NotifyPropertyChanged(nameof(YAxis));
-                this.NotifyPropertyChanged(nameof(ZAxis));
-                this.NotifyValueChanged();
-            }
         }
 
         private static List<double> CheckAxis(IEnumerable<double> axis, string name)

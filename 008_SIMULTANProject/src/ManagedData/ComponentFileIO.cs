@@ -245,16 +245,14 @@ namespace SIMULTAN.Project.ManagedData
         /// <param name="file">The file</param>
         /// <param name="factory">The factory</param>
         /// <param name="valueFields">Finds a value field by the id it has in the file (null when unknown)</param>
-        /// <param name="keepIds">True to keep the ids of the file (loading a project), false to give the components new ids
-        /// (merging into a project)</param>
-        /// <returns>The top-level components read</returns>
+        /// <returns>The top-level components read; they keep the ids of the file</returns>
         /// <exception cref="ProjectIOException">The file is missing or no component file</exception>
-        public static List<Component> LoadInto(FileInfo file, ComponentFactory factory, Func<long, MultiValue> valueFields, bool keepIds = true)
+        public static List<Component> LoadInto(FileInfo file, ComponentFactory factory, Func<long, MultiValue> valueFields)
         {
             var root = XmlFileIO.Read(file, RootName);
             try
             {
-                return FromXml(root, factory, valueFields, keepIds);
+                return FromXml(root, factory, valueFields, true);
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException || e is InvalidOperationException)
             {
@@ -306,7 +304,7 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         internal static List<Component> FromXml(XElement root, ComponentFactory factory, Func<long, MultiValue> valueFields, bool keepIds)
         {
-            var context = new ReadContext(factory, valueFields ?? (x => null), keepIds);
+            var context = new ReadContext(valueFields ?? (x => null), keepIds);
 
             var components = root.Elements("Component").Select(x => context.ReadComponent(x)).ToList();
             foreach (var component in components)
@@ -349,16 +347,14 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         private class ReadContext
         {
-            private readonly ComponentFactory factory;
             private readonly Func<long, MultiValue> valueFields;
             private readonly bool keepIds;
             private readonly Dictionary<long, Component> components = new Dictionary<long, Component>();
             private readonly Dictionary<long, Parameter> parameters = new Dictionary<long, Parameter>();
             private readonly List<Action> links = new List<Action>();
 
-            internal ReadContext(ComponentFactory factory, Func<long, MultiValue> valueFields, bool keepIds)
+            internal ReadContext(Func<long, MultiValue> valueFields, bool keepIds)
             {
-                this.factory = factory;
                 this.valueFields = valueFields;
                 this.keepIds = keepIds;
             }
@@ -560,24 +556,5 @@ namespace SIMULTAN.Project.ManagedData
         }
 
         #endregion
-
-        /// <summary>
-        /// Collects the value fields the parameters of a component and its sub-components point into
-        /// </summary>
-        /// <param name="component">The component</param>
-        /// <param name="fields">Receives the value fields</param>
-        internal static void CollectValueFields(Component component, HashSet<MultiValue> fields)
-        {
-            if (component == null)
-                return;
-            foreach (var parameter in component.ContainedParameters.Values)
-            {
-                var field = parameter?.MultiValuePointer?.ValueField;
-                if (field != null)
-                    fields.Add(field);
-            }
-            foreach (var child in component.ContainedComponents.Values)
-                CollectValueFields(child, fields);
-        }
     }
 }

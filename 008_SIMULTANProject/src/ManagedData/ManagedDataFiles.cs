@@ -166,9 +166,7 @@ namespace SIMULTAN.Project.ManagedData
         {
             ValueFieldFileIO.Save(this.File, this.DataManager.ValueRecord);
 
-            var used = new HashSet<MultiValue>();
-            foreach (var component in ManagedComponentFile.PublicComponents(this.Owner.DataManagers.ComponentAndNetworkManager))
-                ComponentFileIO.CollectValueFields(component, used);
+            var used = MultiValueFactory.GetUsedValueFields(ManagedComponentFile.PublicComponents(this.Owner.DataManagers.ComponentAndNetworkManager));
             ValueFieldFileIO.Save(this.PublicFile, this.DataManager.ValueRecord.Where(x => used.Contains(x)));
         }
 

@@ -188,18 +188,6 @@ namespace SIMULTAN.Project.ManagedData
             this.ValueEntry.Save();
         }
 
-        /// <summary>
-        /// Changes the name of the public paths file (when the project file got another name)
-        /// </summary>
-        /// <param name="publicPathsName">The new file name</param>
-        internal void RenamePublicPathsFile(string publicPathsName)
-        {
-            var old = this.PublicPathsEntry.File;
-            this.PublicPathsEntry.File = new FileInfo(Path.Combine(this.Folder.FullName, publicPathsName));
-            if (old.Exists && !string.Equals(old.FullName, this.PublicPathsEntry.File.FullName, StringComparison.InvariantCultureIgnoreCase))
-                old.Delete();
-        }
-
         private IEnumerable<IManagedDataFile> DataFiles()
         {
             yield return this.MetaDataEntry;

@@ -104,10 +104,10 @@ namespace SIMULTAN.Project.ManagedData
             return a == null ? fallback : ToDouble(a.Value);
         }
 
-        internal static bool AttrBool(XElement element, string name, bool fallback = false)
+        internal static bool AttrBool(XElement element, string name)
         {
             var a = element.Attribute(name);
-            return a == null ? fallback : bool.Parse(a.Value);
+            return a != null && bool.Parse(a.Value);
         }
 
         internal static Guid AttrGuid(XElement element, string name)

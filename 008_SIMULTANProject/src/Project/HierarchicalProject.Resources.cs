@@ -251,7 +251,7 @@ namespace SIMULTAN.Project
                     throw new FileNotFoundException("The linked file does not exist", entry.CurrentFullPath);
 
                 var parent = entry.Parent;
-                var target = FileUtilsCopyTarget(this.FolderOf(parent), source);
+                var target = ProjectUtils.FileUtils.CreateUniqueFileCopyPath(this.FolderOf(parent), source);
                 File.Copy(source.FullName, target.FullName);
 
                 var result = (ContainedResourceFileEntry)this.ReplaceEntry(entry, () =>
@@ -275,7 +275,7 @@ namespace SIMULTAN.Project
                     throw new ArgumentNullException(nameof(targetFolder));
 
                 var source = new FileInfo(entry.CurrentFullPath);
-                var target = FileUtilsCopyTarget(targetFolder, source);
+                var target = ProjectUtils.FileUtils.CreateUniqueFileCopyPath(targetFolder, source);
                 var relativePath = this.LinkRelativePath(target);
                 var parent = entry.Parent;
 
@@ -409,11 +409,11 @@ namespace SIMULTAN.Project
             /// </summary>
             private ResourceDirectoryEntry DirectoryEntryOf(DirectoryInfo folder)
             {
-                if (folder == null || SamePath(folder.FullName, this.ProjectUnpackFolder.FullName))
+                if (folder == null || ResourcePathCollection.SamePath(folder.FullName, this.ProjectUnpackFolder.FullName))
                     return null;
 
                 var entry = this.AllProjectDataManagers.AssetManager.GetAllResources().OfType<ResourceDirectoryEntry>()
-                    .FirstOrDefault(x => SamePath(x.CurrentFullPath, folder.FullName));
+                    .FirstOrDefault(x => ResourcePathCollection.SamePath(x.CurrentFullPath, folder.FullName));
                 if (entry == null)
                     throw new ArgumentException(string.Format("\"{0}\" is no folder of the project", folder.FullName), nameof(folder));
                 return entry;
@@ -493,11 +493,6 @@ namespace SIMULTAN.Project
                 return full.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             }
 
-            private static FileInfo FileUtilsCopyTarget(DirectoryInfo folder, FileInfo source)
-            {
-                return ProjectUtils.FileUtils.CreateUniqueFileCopyPath(folder, source);
-            }
-
             private FileInfo NewResourceFile(DirectoryInfo targetFolder, string name, string extension)
             {
                 if (string.IsNullOrWhiteSpace(name))
@@ -522,14 +517,6 @@ namespace SIMULTAN.Project
                     if (p == folder)
                         return true;
                 return false;
-            }
-
-            private static bool SamePath(string a, string b)
-            {
-                if (a == ResourceEntry.UnknownPath || b == ResourceEntry.UnknownPath)
-                    return false;
-                return string.Equals(Path.GetFullPath(a).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
-                    Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.InvariantCultureIgnoreCase);
             }
 
             #endregion

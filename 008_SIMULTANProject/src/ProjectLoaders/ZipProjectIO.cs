@@ -99,9 +99,7 @@ namespace SIMULTAN.Project.ProjectLoaders
                 ComponentFileIO.Save(managed.ComponentEntry.File, componentList, Enumerable.Empty<FlowNetwork>());
 
                 var publicComponents = componentList.Where(x => x.Visibility == ComponentVisibility.Public).ToList();
-                var publicValues = new HashSet<MultiValue>();
-                foreach (var component in publicComponents)
-                    ComponentFileIO.CollectValueFields(component, publicValues);
+                var publicValues = MultiValueFactory.GetUsedValueFields(publicComponents);
                 ValueFieldFileIO.Save(managed.ValueEntry.PublicFile, valueList.Where(x => publicValues.Contains(x)));
                 ComponentFileIO.Save(managed.ComponentEntry.PublicFile, publicComponents, Enumerable.Empty<FlowNetwork>());
 

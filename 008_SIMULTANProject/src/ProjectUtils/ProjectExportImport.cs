@@ -36,9 +36,7 @@ namespace SIMULTAN.Project.ProjectUtils
             if (factory == null) throw new ArgumentNullException(nameof(factory));
 
             var selected = (components ?? Enumerable.Empty<Component>()).Where(x => x != null && x.Factory == factory).ToList();
-            var fields = new HashSet<MultiValue>();
-            foreach (var component in selected)
-                ComponentFileIO.CollectValueFields(component, fields);
+            var fields = MultiValueFactory.GetUsedValueFields(selected);
 
             XmlFileIO.Write(file, new XElement(ComponentsAndValuesRoot,
                 new XAttribute("Project", factory.GlobalId),

@@ -6,7 +6,6 @@ using SIMULTAN.UI.Services;
 using SIMULTAN.Util;
 using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -17,7 +16,7 @@ namespace SitePlanner.GeoReferenceMap
 {
     /// <summary>
     /// Editor tab of a geo-referenced map: shows the map image with its geo references (markers that tie image
-    /// positions to WGS positions) and lets the user place, select and remove markers. The map is saved when the tab
+    /// positions to WGS positions) and lets the user place and select markers. The map is saved when the tab
     /// is closed.
     /// </summary>
     public class GeoReferenceMapVM : BaseDockWidgetVM
@@ -28,18 +27,13 @@ namespace SitePlanner.GeoReferenceMap
         public const string GEOREFERENCE_KEY = "GeoReferenceMap";
 
         /// <summary>
-        /// The map
-        /// </summary>
-        public GeoMap GeoMap { get; }
-
-        /// <summary>
         /// The image file of the map, null when the map has no image
         /// </summary>
         public FileInfo MapImage
         {
             get
             {
-                var file = GeoMap.MapImageRes?.ResourceFile;
+                var file = geoMap.MapImageRes?.ResourceFile;
                 return file == null ? null : new FileInfo(file.CurrentFullPath);
             }
         }
@@ -100,15 +94,11 @@ namespace SitePlanner.GeoReferenceMap
         public ICommand AddGeoReferenceCommand { get; }
 
         /// <summary>
-        /// Removes the selected marker
-        /// </summary>
-        public ICommand RemoveGeoReferenceCommand { get; }
-
-        /// <summary>
         /// Chooses the image of the map among the project's resources
         /// </summary>
         public ICommand SelectImageCommand { get; }
 
+        private GeoMap geoMap;
         private SitePlannerManager manager;
         private ImageGeoReferenceVM previousSelection;
 
@@ -121,24 +111,21 @@ namespace SitePlanner.GeoReferenceMap
         public GeoReferenceMapVM(IServicesProvider servicesProvider, GeoMap geoMap, SitePlannerManager manager)
             : base("GeoReferenceMapVM", servicesProvider)
         {
-            this.GeoMap = geoMap;
+            this.geoMap = geoMap;
             this.manager = manager;
             this.Title = string.Format("{0} - {1}", SIMULTAN.Lang.SP_GEOMAP_FILE, geoMap.GeoMapFile.Name);
 
             GeoReferences = new ObservableCollection<ImageGeoReferenceVM>(geoMap.GeoReferences.Select(x => new ImageGeoReferenceVM(x)));
-            geoMap.GeoReferences.CollectionChanged += GeoReferences_CollectionChanged;
             geoMap.PropertyChanged += GeoMap_PropertyChanged;
 
             AddGeoReferenceCommand = new LCommand(x => StartAddingGeoReference(), x => IsEditingEnabled && !IsAddingGeoReference);
-            RemoveGeoReferenceCommand = new LCommand(x => GeoMap.GeoReferences.Remove(SelectedGeoReference.GeoReference),
-                x => SelectedGeoReference != null && !IsAddingGeoReference);
             SelectImageCommand = new LCommand(x => OnSelectImage());
         }
 
         /// <summary>
         /// Starts placing a new marker (at the top left corner until the mouse moves)
         /// </summary>
-        public void StartAddingGeoReference()
+        private void StartAddingGeoReference()
         {
             previousSelection = SelectedGeoReference;
             SelectedGeoReference = new ImageGeoReferenceVM(new ImageGeoReference(new Point(0, 0), new Point3D(0, 0, 0)));
@@ -155,13 +142,8 @@ namespace SitePlanner.GeoReferenceMap
             if (!IsAddingGeoReference)
                 return;
 
-            var added = SelectedGeoReference;
             IsAddingGeoReference = false;
-            GeoReferences.Remove(added);
-            // The model's CollectionChanged adds the view model of the new reference
-            GeoMap.GeoReferences.Add(added.GeoReference);
-            added.Dispose();
-            SelectedGeoReference = GeoReferences.FirstOrDefault(x => x.GeoReference == added.GeoReference);
+            geoMap.GeoReferences.Add(SelectedGeoReference.GeoReference);
         }
 
         /// <summary>
@@ -175,7 +157,7 @@ namespace SitePlanner.GeoReferenceMap
             var dropped = SelectedGeoReference;
             IsAddingGeoReference = false;
             GeoReferences.Remove(dropped);
-            SelectedGeoReference = previousSelection != null && GeoReferences.Contains(previousSelection) ? previousSelection : null;
+            SelectedGeoReference = previousSelection;
             dropped.Dispose();
         }
 
@@ -185,7 +167,7 @@ namespace SitePlanner.GeoReferenceMap
             if (file != null)
             {
                 var assetService = ServiceProvider.GetService<IAssetManagerService>();
-                GeoMap.MapImageRes = new ResourceReference(assetService != null ? assetService.CurrentProjectGuid : manager.ProjectId, file);
+                geoMap.MapImageRes = new ResourceReference(assetService != null ? assetService.CurrentProjectGuid : manager.ProjectId, file);
             }
         }
 
@@ -198,51 +180,18 @@ namespace SitePlanner.GeoReferenceMap
             }
         }
 
-        private void GeoReferences_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (e.OldItems != null)
-            {
-                foreach (ImageGeoReference removed in e.OldItems)
-                {
-                    var vm = GeoReferences.FirstOrDefault(x => x.GeoReference == removed);
-                    if (vm != null)
-                    {
-                        if (vm == SelectedGeoReference)
-                            SelectedGeoReference = null;
-                        GeoReferences.Remove(vm);
-                        vm.Dispose();
-                    }
-                }
-            }
-            if (e.NewItems != null)
-            {
-                foreach (ImageGeoReference added in e.NewItems)
-                    GeoReferences.Add(new ImageGeoReferenceVM(added));
-            }
-            if (e.Action == NotifyCollectionChangedAction.Reset)
-            {
-                SelectedGeoReference = null;
-                foreach (var vm in GeoReferences)
-                    vm.Dispose();
-                GeoReferences.Clear();
-                foreach (var reference in GeoMap.GeoReferences)
-                    GeoReferences.Add(new ImageGeoReferenceVM(reference));
-            }
-        }
-
         /// <inheritdoc />
         protected override void Dispose(bool disposing)
         {
             if (!IsDisposed)
             {
                 CancelAddingGeoReference();
-                GeoMap.GeoReferences.CollectionChanged -= GeoReferences_CollectionChanged;
-                GeoMap.PropertyChanged -= GeoMap_PropertyChanged;
+                geoMap.PropertyChanged -= GeoMap_PropertyChanged;
                 foreach (var vm in GeoReferences)
                     vm.Dispose();
 
                 // Saves the map and marks it closed, so it can be opened again
-                manager.CloseSitePlannerMap(GeoMap);
+                manager.CloseSitePlannerMap(geoMap);
             }
             base.Dispose(disposing);
         }

@@ -20,20 +20,12 @@ namespace SitePlanner.ValueMapping
         private readonly SitePlannerBuilding building;
         private readonly ComponentSitePlannerExchange sitePlannerCommunicator;
 
-        /// <summary>
-        /// The component linked to the building, null when there is none
-        /// </summary>
-        public Component Component => sitePlannerCommunicator.GetComponent(building);
+        private Component Component => sitePlannerCommunicator.GetComponent(building);
 
         /// <summary>
         /// The name of the linked component, empty when there is none
         /// </summary>
         public string ComponentName => Component?.Name ?? string.Empty;
-
-        /// <summary>
-        /// True when a component is linked
-        /// </summary>
-        public bool HasComponent => Component != null;
 
         /// <summary>
         /// Lets the user choose a component and links it to the building
@@ -58,7 +50,7 @@ namespace SitePlanner.ValueMapping
             this.sitePlannerCommunicator = sitePlannerCommunicator;
 
             SelectComponentCommand = new LCommand(x => OnSelectComponent());
-            RemoveComponentCommand = new LCommand(x => sitePlannerCommunicator.RemoveBuildingComponentAssociation(building), x => HasComponent);
+            RemoveComponentCommand = new LCommand(x => sitePlannerCommunicator.RemoveBuildingComponentAssociation(building), x => Component != null);
 
             sitePlannerCommunicator.BuildingAssociationChanged += SitePlannerCommunicator_BuildingAssociationChanged;
         }
@@ -77,11 +69,7 @@ namespace SitePlanner.ValueMapping
         private void SitePlannerCommunicator_BuildingAssociationChanged(object sender, IEnumerable<SitePlannerBuilding> affectedBuildings)
         {
             if (affectedBuildings.Contains(building))
-            {
-                NotifyPropertyChanged(nameof(Component));
                 NotifyPropertyChanged(nameof(ComponentName));
-                NotifyPropertyChanged(nameof(HasComponent));
-            }
         }
 
         /// <inheritdoc />

@@ -35,20 +35,13 @@ namespace SIMULTAN.UI.Controls.Behaviours
         public static double Range { get; set; } = 20.0;
 
         /// <summary>
-        /// Gets whether scrolling on drag is enabled for an element
-        /// </summary>
-        /// <param name="obj">The element</param>
-        /// <returns>True when enabled</returns>
-        public static bool GetIsEnabled(DependencyObject obj) => (bool)obj.GetValue(IsEnabledProperty);
-
-        /// <summary>
         /// Enables scrolling on drag for an element. The element or one of its children has to contain a <see cref="ScrollViewer"/>.
         /// </summary>
         /// <param name="obj">The element</param>
         /// <param name="value">True to enable</param>
         public static void SetIsEnabled(DependencyObject obj, bool value) => obj.SetValue(IsEnabledProperty, value);
 
-        /// <summary>Attached property for <see cref="GetIsEnabled"/></summary>
+        /// <summary>Attached property for <see cref="SetIsEnabled"/></summary>
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.RegisterAttached("IsEnabled", typeof(bool), typeof(ScrollOnDragBehaviour),
                 new PropertyMetadata(false, OnIsEnabledChanged));

@@ -171,8 +171,7 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
     }
 
     /// <summary>
-    /// Shows one layer (<see cref="ZIndex"/>) of a <see cref="MultiValueTable"/>: a row per Y value, a column per X value.
-    /// Without a <see cref="Table"/>, the Table property of the data context is shown.
+    /// Shows the first layer of a <see cref="MultiValueTable"/>: a row per Y value, a column per X value
     /// </summary>
     public class MultiValueTableControl : MultiValueGridBase
     {
@@ -189,40 +188,18 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             DependencyProperty.Register(nameof(Table), typeof(MultiValueTable), typeof(MultiValueTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueTableControl)d).Rebuild()));
 
-        /// <summary>
-        /// The index of the shown layer along the Z axis
-        /// </summary>
-        public int ZIndex
-        {
-            get { return (int)GetValue(ZIndexProperty); }
-            set { SetValue(ZIndexProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="ZIndex"/></summary>
-        public static readonly DependencyProperty ZIndexProperty =
-            DependencyProperty.Register(nameof(ZIndex), typeof(int), typeof(MultiValueTableControl),
-                new PropertyMetadata(0, (d, e) => ((MultiValueTableControl)d).Rebuild()));
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueTableControl"/> class
-        /// </summary>
-        public MultiValueTableControl()
-        {
-            this.SetBinding(TableProperty, new Binding("Table"));
-        }
-
         private void Rebuild()
         {
             var table = this.Table;
-            if (table == null || this.ZIndex < 0 || this.ZIndex >= table.ZAxis.Count)
+            if (table == null || table.ZAxis.Count == 0)
             {
                 this.Fill(new string[0], new MultiValueRow[0]);
                 return;
             }
 
-            int z = this.ZIndex;
             var columns = table.XAxis.Select(x => x.ToString()).ToList();
             var rows = table.YAxis.Select((y, yi) => new MultiValueRow(y.ToString(), yi,
-                Enumerable.Range(0, table.XAxis.Count).Select(xi => table[xi, yi, z]).ToList()));
+                Enumerable.Range(0, table.XAxis.Count).Select(xi => table[xi, yi, 0]).ToList()));
             this.Fill(columns, rows);
         }
     }

@@ -21,11 +21,6 @@ namespace SIMULTAN.UI.Controls.Overlays
         private DispatcherOperation pendingRemove = null;
 
         /// <summary>
-        /// The item the current adorner belongs to, or null
-        /// </summary>
-        public object CurrentItem => this.currentItem;
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="AdornerManager"/> class
         /// </summary>
         /// <param name="layer">The layer the adorners are placed in</param>

@@ -80,18 +80,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                     (d, e) => ((PropertyEditorControl)d).Rebuild()));
 
         /// <summary>
-        /// True when the editor is shown in a dialog (decides the initial expansion, see <see cref="IsExpandedAttribute"/>)
-        /// </summary>
-        public bool IsDialog
-        {
-            get { return (bool)GetValue(IsDialogProperty); }
-            set { SetValue(IsDialogProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="IsDialog"/></summary>
-        public static readonly DependencyProperty IsDialogProperty =
-            DependencyProperty.Register(nameof(IsDialog), typeof(bool), typeof(PropertyEditorControl), new PropertyMetadata(false));
-
-        /// <summary>
         /// The services provider handed to <see cref="ICommandConverter"/>s
         /// </summary>
         public IServicesProvider ServicesProvider
@@ -104,15 +92,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             DependencyProperty.Register(nameof(ServicesProvider), typeof(IServicesProvider), typeof(PropertyEditorControl), new PropertyMetadata(null));
 
         /// <summary>
-        /// Sorts the properties by their logical keys
-        /// </summary>
-        public static readonly RoutedCommand SortByKeyCommand = new RoutedCommand(nameof(SortByKeyCommand), typeof(PropertyEditorControl));
-        /// <summary>
-        /// Sorts the properties by their names
-        /// </summary>
-        public static readonly RoutedCommand SortAlphabeticCommand = new RoutedCommand(nameof(SortAlphabeticCommand), typeof(PropertyEditorControl));
-
-        /// <summary>
         /// The shown groups with their entries
         /// </summary>
         public ObservableCollection<PropertyGroupView> GroupViews { get; } = new ObservableCollection<PropertyGroupView>();
@@ -122,8 +101,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public PropertyEditorControl()
         {
-            this.CommandBindings.Add(new CommandBinding(SortByKeyCommand, (s, e) => this.SortMode = PropertyEditorSortMode.Key));
-            this.CommandBindings.Add(new CommandBinding(SortAlphabeticCommand, (s, e) => this.SortMode = PropertyEditorSortMode.Alphabetic));
             this.Unloaded += (s, e) => this.ClearViews();
             this.Loaded += (s, e) => { if (this.GroupViews.Count == 0) this.Rebuild(); };
         }
@@ -144,7 +121,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 return;
 
             foreach (var group in groups)
-                this.GroupViews.Add(new PropertyGroupView(group, PropertyEntry.Create(group, this.SortMode, this.IsDialog, this.ServicesProvider)));
+                this.GroupViews.Add(new PropertyGroupView(group, PropertyEntry.Create(group, this.SortMode, this.ServicesProvider)));
         }
     }
 

@@ -81,18 +81,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             return this.Value;
         }
 
-        /// <inheritdoc />
-        public override string GetClassName()
-        {
-            return typeof(T).FullName;
-        }
-
-        /// <inheritdoc />
-        public override string GetComponentName()
-        {
-            return this.Value.ToString();
-        }
-
         /// <summary>
         /// Detaches from the wrapped object and disposes the created descriptors and the wrapped object
         /// </summary>

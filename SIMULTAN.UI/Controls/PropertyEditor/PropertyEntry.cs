@@ -31,10 +31,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public string DisplayName { get; }
         /// <summary>
-        /// The category of the property, or null
-        /// </summary>
-        public string Category { get; }
-        /// <summary>
         /// The description of the property, or null
         /// </summary>
         public string Description { get; }
@@ -55,21 +51,11 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public EditorTemplateAttribute EditorTemplate { get; }
 
-        /// <summary>
-        /// Gets or sets whether the entry is expanded
-        /// </summary>
-        public bool IsExpanded
-        {
-            get { return this.isExpanded; }
-            set { this.isExpanded = value; this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExpanded))); }
-        }
-        private bool isExpanded;
-
         private List<(object item, PropertyDescriptor descriptor)> targets;
         private ICommand mergedCommand = null;
         private IServicesProvider servicesProvider;
 
-        private PropertyEntry(PropertyItemsGroup group, List<(object, PropertyDescriptor)> targets, bool isDialog, IServicesProvider servicesProvider)
+        private PropertyEntry(PropertyItemsGroup group, List<(object, PropertyDescriptor)> targets, IServicesProvider servicesProvider)
         {
             this.Group = group;
             this.targets = targets;
@@ -78,15 +64,11 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             var first = targets[0].Item2;
             this.Name = first.Name;
             this.DisplayName = Translate(string.IsNullOrEmpty(first.DisplayName) ? first.Name : first.DisplayName);
-            this.Category = Translate(first.Category);
             this.Description = Translate(first.Description);
             this.PropertyType = first.PropertyType;
             this.IsReadOnly = targets.Any(x => x.Item2.IsReadOnly);
             this.Attributes = first.Attributes;
             this.EditorTemplate = first.Attributes[typeof(EditorTemplateAttribute)] as EditorTemplateAttribute;
-
-            var expanded = first.Attributes[typeof(IsExpandedAttribute)] as IsExpandedAttribute;
-            this.isExpanded = expanded == null || (isDialog ? expanded.ForDialog : expanded.ForSummaryView);
 
             foreach (var target in targets)
             {
@@ -120,20 +102,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                     return;
                 foreach (var target in this.targets)
                     target.descriptor.SetValue(target.item, value);
-            }
-        }
-
-        /// <summary>
-        /// True when the objects of the group have different values
-        /// </summary>
-        public bool IsMixed
-        {
-            get
-            {
-                if (this.targets.Count < 2)
-                    return false;
-                var first = this.targets[0].descriptor.GetValue(this.targets[0].item);
-                return this.targets.Skip(1).Any(x => !object.Equals(first, x.descriptor.GetValue(x.item)));
             }
         }
 
@@ -174,10 +142,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == this.Name)
-            {
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsMixed)));
-            }
         }
 
         /// <summary>
@@ -234,11 +199,9 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         /// <param name="group">The group</param>
         /// <param name="sortMode">The order of the entries</param>
-        /// <param name="isDialog">True when the entries are shown in a dialog (see <see cref="IsExpandedAttribute"/>)</param>
         /// <param name="servicesProvider">The services provider for command converters</param>
         /// <returns>The entries</returns>
-        public static List<PropertyEntry> Create(PropertyItemsGroup group, PropertyEditorSortMode sortMode, bool isDialog,
-            IServicesProvider servicesProvider)
+        public static List<PropertyEntry> Create(PropertyItemsGroup group, PropertyEditorSortMode sortMode, IServicesProvider servicesProvider)
         {
             var result = new List<PropertyEntry>();
             if (group.Items.Count == 0)
@@ -260,7 +223,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 }
 
                 if (targets.Count == perItem.Count)
-                    result.Add(new PropertyEntry(group, targets, isDialog, servicesProvider));
+                    result.Add(new PropertyEntry(group, targets, servicesProvider));
             }
 
             result.Sort((x, y) => PropertySorting.Compare(x.targets[0].descriptor, y.targets[0].descriptor, sortMode));

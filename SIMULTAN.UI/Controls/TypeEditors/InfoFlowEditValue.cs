@@ -31,16 +31,6 @@ namespace SIMULTAN.UI.Controls.TypeEditors
             this.AllowedValues = (allowedValues ?? Enum.GetValues(typeof(InfoFlow)).Cast<InfoFlow>()).ToList();
         }
 
-        /// <summary>
-        /// Returns a copy with another value and the same allowed values
-        /// </summary>
-        /// <param name="value">The new value</param>
-        /// <returns>The new edit value</returns>
-        public InfoFlowEditValue WithValue(InfoFlow value)
-        {
-            return new InfoFlowEditValue(value, this.AllowedValues);
-        }
-
         /// <inheritdoc />
         public override string ToString()
         {

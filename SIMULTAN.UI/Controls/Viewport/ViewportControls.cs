@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 namespace SIMULTAN.UI.Controls.Viewport
 {
     /// <summary>
-    /// The 3D viewport of the application. The <see cref="ViewCube"/> finds it as its <see cref="ViewCube.Viewport"/>.
+    /// The 3D viewport of the application. A <see cref="ViewCube"/> beside it turns its camera.
     /// </summary>
     public class Viewport3DXExt : Viewport3DX
     {
@@ -15,7 +15,7 @@ namespace SIMULTAN.UI.Controls.Viewport
     /// <summary>
     /// Turns the camera of a viewport to one of the main directions: the buttons look from the top, from the four
     /// compass directions (north is +Y, east is +X) or from the front-right corner, and keep the distance of the camera
-    /// to the point it looks at.
+    /// to the point it looks at. The viewport is the first <see cref="Viewport3DX"/> next to the cube (in the same parent panel).
     /// </summary>
     public class ViewCube : Control
     {
@@ -23,19 +23,6 @@ namespace SIMULTAN.UI.Controls.Viewport
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ViewCube), new FrameworkPropertyMetadata(typeof(ViewCube)));
         }
-
-        /// <summary>
-        /// The viewport whose camera is turned. When null, the first <see cref="Viewport3DXExt"/> next to the cube
-        /// (in the same parent panel) is used.
-        /// </summary>
-        public Viewport3DX Viewport
-        {
-            get { return (Viewport3DX)GetValue(ViewportProperty); }
-            set { SetValue(ViewportProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="Viewport"/></summary>
-        public static readonly DependencyProperty ViewportProperty =
-            DependencyProperty.Register(nameof(Viewport), typeof(Viewport3DX), typeof(ViewCube), new PropertyMetadata(null));
 
         /// <summary>
         /// Looks from the given side ("Top", "North", "East", "South", "West" or "Corner"); the command parameter of the buttons
@@ -75,7 +62,7 @@ namespace SIMULTAN.UI.Controls.Viewport
         /// <param name="side">The side (see <see cref="LookFromCommand"/>)</param>
         public void LookFrom(string side)
         {
-            var viewport = this.Viewport ?? FindViewport();
+            var viewport = FindViewport();
             var direction = LookDirectionOf(side);
             if (!(viewport?.Camera is HelixToolkit.Wpf.SharpDX.ProjectionCamera camera) || direction == null)
                 return;

@@ -23,23 +23,11 @@ namespace SIMULTAN.UI.Controls.Windows
         public static readonly RoutedCommand CancelCommand = new RoutedCommand(nameof(CancelCommand), typeof(DTOkCancelDialog));
 
         /// <summary>
-        /// Gets or sets whether the OK button can be pressed
-        /// </summary>
-        public bool IsOkEnabled
-        {
-            get { return (bool)GetValue(IsOkEnabledProperty); }
-            set { SetValue(IsOkEnabledProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="IsOkEnabled"/></summary>
-        public static readonly DependencyProperty IsOkEnabledProperty =
-            DependencyProperty.Register(nameof(IsOkEnabled), typeof(bool), typeof(DTOkCancelDialog), new PropertyMetadata(true));
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="DTOkCancelDialog"/> class
         /// </summary>
         public DTOkCancelDialog()
         {
-            this.CommandBindings.Add(new CommandBinding(OkCommand, (s, e) => this.OK(), (s, e) => e.CanExecute = this.IsOkEnabled));
+            this.CommandBindings.Add(new CommandBinding(OkCommand, (s, e) => this.OK()));
             this.CommandBindings.Add(new CommandBinding(CancelCommand, (s, e) => this.Cancel()));
         }
 
@@ -102,18 +90,5 @@ namespace SIMULTAN.UI.Controls.Windows
         public static readonly DependencyProperty IsCheckBoxTickedProperty =
             DependencyProperty.Register(nameof(IsCheckBoxTicked), typeof(bool), typeof(DTCheckBoxedOkCancelDialog),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
-        /// <summary>
-        /// Gets or sets the text of the check box
-        /// </summary>
-        public object CheckBoxContent
-        {
-            get { return GetValue(CheckBoxContentProperty); }
-            set { SetValue(CheckBoxContentProperty, value); }
-        }
-        /// <summary>Dependency property of <see cref="CheckBoxContent"/></summary>
-        public static readonly DependencyProperty CheckBoxContentProperty =
-            DependencyProperty.Register(nameof(CheckBoxContent), typeof(object), typeof(DTCheckBoxedOkCancelDialog),
-                new PropertyMetadata("Do not show this again"));
     }
 }

@@ -7,7 +7,6 @@ namespace BruTile.Cache
     public interface ITileCache<T>
     {
         void Add(TileIndex index, T tile);
-        void Remove(TileIndex index);
         /// <summary>The tile stored for the index, or default(T) when there is none.</summary>
         T Find(TileIndex index);
     }

@@ -11,16 +11,9 @@ namespace BruTile.Cache
         private readonly Dictionary<TileIndex, T> tiles = new Dictionary<TileIndex, T>();
         private readonly object sync = new object();
 
-        public int TileCount { get { lock (sync) return tiles.Count; } }
-
         public void Add(TileIndex index, T tile)
         {
             lock (sync) tiles[index] = tile;
-        }
-
-        public void Remove(TileIndex index)
-        {
-            lock (sync) tiles.Remove(index);
         }
 
         public T Find(TileIndex index)

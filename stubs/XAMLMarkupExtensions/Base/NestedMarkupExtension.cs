@@ -2,7 +2,6 @@
 // a new value into them whenever it changes, written from the callers of this program.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
@@ -15,22 +14,16 @@ namespace XAMLMarkupExtensions.Base
     /// <see cref="UpdateNewValue"/> (also run by <see cref="OnPropertyChanged"/>) writes the current value into all
     /// targets that are still alive.
     /// </summary>
-    public abstract class NestedMarkupExtension : MarkupExtension, INotifyPropertyChanged
+    public abstract class NestedMarkupExtension : MarkupExtension
     {
         private class TargetEntry
         {
             public WeakReference Target;
             public object Property;
             public Type PropertyType;
-            public int Index;
         }
 
         private readonly List<TargetEntry> targets = new List<TargetEntry>();
-
-        /// <summary>
-        /// Raised when a property of the extension changes
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Returns the value for the target given by the service provider and remembers the target for later updates.
@@ -56,7 +49,7 @@ namespace XAMLMarkupExtensions.Base
             else if (targetProperty is PropertyInfo pi)
                 propertyType = pi.PropertyType;
 
-            TargetInfo info = new TargetInfo(targetObject, targetProperty, propertyType, -1);
+            TargetInfo info = new TargetInfo(targetObject, targetProperty, propertyType);
 
             // Setters are sealed once their style is in use, so they are not updated later
             if (!(targetObject is SetterBase))
@@ -65,7 +58,7 @@ namespace XAMLMarkupExtensions.Base
                 {
                     this.targets.RemoveAll(x => !x.Target.IsAlive);
                     if (!this.targets.Exists(x => x.Target.Target == targetObject && x.Property == targetProperty))
-                        this.targets.Add(new TargetEntry { Target = new WeakReference(targetObject), Property = targetProperty, PropertyType = propertyType, Index = -1 });
+                        this.targets.Add(new TargetEntry { Target = new WeakReference(targetObject), Property = targetProperty, PropertyType = propertyType });
                 }
             }
 
@@ -83,7 +76,7 @@ namespace XAMLMarkupExtensions.Base
         /// <summary>
         /// Returns the targets that are still alive.
         /// </summary>
-        public List<TargetInfo> GetTargetObjectsAndProperties()
+        private List<TargetInfo> GetTargetObjectsAndProperties()
         {
             List<TargetInfo> result = new List<TargetInfo>();
             lock (this.targets)
@@ -93,7 +86,7 @@ namespace XAMLMarkupExtensions.Base
                 {
                     object target = entry.Target.Target;
                     if (target != null)
-                        result.Add(new TargetInfo(target, entry.Property, entry.PropertyType, entry.Index));
+                        result.Add(new TargetInfo(target, entry.Property, entry.PropertyType));
                 }
             }
             return result;
@@ -127,12 +120,11 @@ namespace XAMLMarkupExtensions.Base
         }
 
         /// <summary>
-        /// Raises <see cref="PropertyChanged"/> and updates all targets with the new value.
+        /// Updates all targets with the new value after a property of the extension has changed.
         /// </summary>
         /// <param name="propertyName">Name of the changed property</param>
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             this.UpdateNewValue();
         }
     }

@@ -16,13 +16,11 @@ namespace XAMLMarkupExtensions.Base
         /// <param name="targetObject">The object whose property receives the value</param>
         /// <param name="targetProperty">The property: a <see cref="DependencyProperty"/> or a <see cref="System.Reflection.PropertyInfo"/></param>
         /// <param name="targetPropertyType">The type of the property</param>
-        /// <param name="targetPropertyIndex">The index inside a collection property, -1 when the property is not a collection</param>
-        public TargetInfo(object targetObject, object targetProperty, Type targetPropertyType, int targetPropertyIndex)
+        public TargetInfo(object targetObject, object targetProperty, Type targetPropertyType)
         {
             this.TargetObject = targetObject;
             this.TargetProperty = targetProperty;
             this.TargetPropertyType = targetPropertyType;
-            this.TargetPropertyIndex = targetPropertyIndex;
         }
 
         /// <summary>
@@ -37,18 +35,5 @@ namespace XAMLMarkupExtensions.Base
         /// The type of the property
         /// </summary>
         public Type TargetPropertyType { get; private set; }
-        /// <summary>
-        /// The index inside a collection property, -1 when the property is not a collection
-        /// </summary>
-        public int TargetPropertyIndex { get; private set; }
-
-        /// <summary>
-        /// True when the target object is a <see cref="DependencyObject"/>
-        /// </summary>
-        public bool IsDependencyObject { get { return this.TargetObject is DependencyObject; } }
-        /// <summary>
-        /// True when the target is a real object (not another nested markup extension)
-        /// </summary>
-        public bool IsEndpoint { get { return !(this.TargetObject is NestedMarkupExtension); } }
     }
 }

@@ -7,9 +7,8 @@ using Xceed.Wpf.AvalonDock.Layout;
 namespace Xceed.Wpf.AvalonDock.Controls
 {
     /// <summary>
-    /// Hosts the view of a <see cref="LayoutContent"/>: shows its Content through the manager's LayoutItemTemplate
-    /// (or selector, or an implicit data template). A click or keyboard focus inside activates the content. The host
-    /// is made once per content, so the view survives tab switches.
+    /// Hosts the view of a <see cref="LayoutContent"/>: shows its Content. A click or keyboard focus inside activates
+    /// the content. The host is made once per content, so the view survives tab switches.
     /// </summary>
     public abstract class LayoutContentControl : ContentControl
     {

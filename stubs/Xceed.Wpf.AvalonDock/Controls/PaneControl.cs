@@ -12,7 +12,7 @@ using Xceed.Wpf.AvalonDock.Layout;
 namespace Xceed.Wpf.AvalonDock.Controls
 {
     /// <summary>
-    /// Shows a pane: one tab per shown content (title, icon, close or hide button) and the view of the selected
+    /// Shows a pane: one tab per shown content (title, close or hide button) and the view of the selected
     /// content below. A click on a tab activates its content. The views of all contents stay in the pane, only the
     /// selected one is visible.
     /// </summary>
@@ -121,10 +121,7 @@ namespace Xceed.Wpf.AvalonDock.Controls
             {
                 case nameof(LayoutContent.IsSelected):
                 case nameof(LayoutContent.IsActive):
-                case nameof(LayoutContent.CanClose):
-                case nameof(LayoutContent.IconSource):
                 case nameof(LayoutAnchorable.IsVisible):
-                case nameof(LayoutAnchorable.CanHide):
                     this.Update();
                     break;
             }
@@ -133,30 +130,23 @@ namespace Xceed.Wpf.AvalonDock.Controls
         private UIElement CreateHeader(LayoutContent content)
         {
             StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
-            if (content.IconSource != null)
-                panel.Children.Add(new Image { Source = content.IconSource, Width = 16, Height = 16, Margin = new Thickness(0, 0, 4, 0) });
 
             TextBlock title = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) };
             title.SetBinding(TextBlock.TextProperty, new Binding(nameof(LayoutContent.Title)) { Source = content, TargetNullValue = content.ContentId ?? string.Empty });
             panel.Children.Add(title);
 
-            LayoutAnchorable anchorable = content as LayoutAnchorable;
-            bool closable = anchorable != null ? (anchorable.CanHide || anchorable.CanClose) : content.CanClose;
-            if (closable)
+            System.Windows.Controls.Button close = new System.Windows.Controls.Button
             {
-                System.Windows.Controls.Button close = new System.Windows.Controls.Button
-                {
-                    Content = "\u00D7",
-                    Padding = new Thickness(3, 0, 3, 0),
-                    BorderThickness = new Thickness(0),
-                    Background = Brushes.Transparent,
-                    Focusable = false,
-                    VerticalAlignment = VerticalAlignment.Center,
-                    ToolTip = anchorable != null && anchorable.CanHide ? "Hide" : "Close",
-                };
-                close.Click += (s, e) => this.manager.OnHeaderCloseClicked(content);
-                panel.Children.Add(close);
-            }
+                Content = "\u00D7",
+                Padding = new Thickness(3, 0, 3, 0),
+                BorderThickness = new Thickness(0),
+                Background = Brushes.Transparent,
+                Focusable = false,
+                VerticalAlignment = VerticalAlignment.Center,
+                ToolTip = content is LayoutAnchorable ? "Hide" : "Close",
+            };
+            close.Click += (s, e) => this.manager.OnHeaderCloseClicked(content);
+            panel.Children.Add(close);
 
             Border header = new Border
             {

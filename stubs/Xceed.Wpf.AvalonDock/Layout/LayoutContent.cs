@@ -1,10 +1,7 @@
 // Stand-in for the outside docking library Xceed.Wpf.AvalonDock: the base of documents and anchorables, the things that
 // the docking host shows.
-using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
@@ -25,10 +22,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsSelectedChanged));
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(LayoutContent),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsActiveChanged));
-        public static readonly DependencyProperty CanCloseProperty = DependencyProperty.Register("CanClose", typeof(bool), typeof(LayoutContent),
-            new FrameworkPropertyMetadata(true, OnPropertyChangedCallback));
-        public static readonly DependencyProperty IconSourceProperty = DependencyProperty.Register("IconSource", typeof(ImageSource), typeof(LayoutContent),
-            new FrameworkPropertyMetadata(null, OnPropertyChangedCallback));
 
         /// <summary>Text of the tab</summary>
         public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
@@ -40,50 +33,11 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public bool IsSelected { get { return (bool)GetValue(IsSelectedProperty); } set { SetValue(IsSelectedProperty, value); } }
         /// <summary>Whether the content is the active content of the docking manager</summary>
         public bool IsActive { get { return (bool)GetValue(IsActiveProperty); } set { SetValue(IsActiveProperty, value); } }
-        /// <summary>Whether the user can close the content</summary>
-        public bool CanClose { get { return (bool)GetValue(CanCloseProperty); } set { SetValue(CanCloseProperty, value); } }
-        /// <summary>Icon of the tab</summary>
-        public ImageSource IconSource { get { return (ImageSource)GetValue(IconSourceProperty); } set { SetValue(IconSourceProperty, value); } }
 
         /// <summary>
         /// Whether the content is in a floating window. This host docks every content, so this is always false.
         /// </summary>
         public bool IsFloating { get { return false; } }
-
-        /// <summary>Raised before the content closes; setting Cancel keeps it open</summary>
-        public event EventHandler<CancelEventArgs> Closing;
-        /// <summary>Raised after the content has closed</summary>
-        public event EventHandler Closed;
-
-        /// <summary>
-        /// Closes the content: removes it from the layout (and its model from the manager's source collection),
-        /// raising the closing and closed events.
-        /// </summary>
-        public void Close()
-        {
-            DockingManager manager = this.Manager;
-            if (manager != null)
-                manager.CloseContent(this);
-            else if (this.Parent is LayoutElement parent)
-            {
-                CancelEventArgs args = new CancelEventArgs();
-                this.RaiseClosing(args);
-                if (args.Cancel)
-                    return;
-                parent.RemoveChild(this);
-                this.RaiseClosed();
-            }
-        }
-
-        internal void RaiseClosing(CancelEventArgs args)
-        {
-            this.Closing?.Invoke(this, args);
-        }
-
-        internal void RaiseClosed()
-        {
-            this.Closed?.Invoke(this, EventArgs.Empty);
-        }
 
         private static void OnPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

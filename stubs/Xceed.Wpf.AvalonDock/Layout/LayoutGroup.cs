@@ -33,9 +33,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
 
         IEnumerable<ILayoutElement> ILayoutContainer.Children { get { return this.Children.Cast<ILayoutElement>(); } }
 
-        /// <summary>Number of children</summary>
-        public int ChildrenCount { get { return this.Children.Count; } }
-
         /// <summary>Width in a horizontal panel (pixels or star)</summary>
         public GridLength DockWidth
         {
@@ -54,14 +51,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public virtual bool IsVisible
         {
             get { return this.Children.Any(x => !(x is ILayoutPanelElement p) || p.IsVisible); }
-        }
-
-        /// <summary>
-        /// Removes a child from the group
-        /// </summary>
-        public void RemoveChild(T child)
-        {
-            this.Children.Remove(child);
         }
 
         internal override void RemoveChild(ILayoutElement child)
@@ -92,7 +81,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
 
             this.OnChildrenChanged(e);
-            this.RaisePropertyChanged(nameof(ChildrenCount));
             this.NotifyLayoutChanged();
         }
 

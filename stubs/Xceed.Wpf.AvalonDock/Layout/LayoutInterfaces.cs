@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
@@ -24,8 +23,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     {
         /// <summary>The children</summary>
         IEnumerable<ILayoutElement> Children { get; }
-        /// <summary>Number of children</summary>
-        int ChildrenCount { get; }
     }
 
     /// <summary>
@@ -35,8 +32,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     {
         /// <summary>The docking manager showing the layout</summary>
         DockingManager Manager { get; }
-        /// <summary>The top panel</summary>
-        LayoutPanel RootPanel { get; }
     }
 
     /// <summary>
@@ -64,14 +59,5 @@ namespace Xceed.Wpf.AvalonDock.Layout
         GridLength DockWidth { get; set; }
         /// <summary>Height in a vertical panel (pixels or star)</summary>
         GridLength DockHeight { get; set; }
-    }
-
-    /// <summary>
-    /// A group that lays out its children side by side or one above the other
-    /// </summary>
-    public interface ILayoutOrientableGroup : ILayoutContainer
-    {
-        /// <summary>Direction of the layout</summary>
-        Orientation Orientation { get; set; }
     }
 }

@@ -23,27 +23,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private int lastSelectedIndex = -1;
         private bool selecting;
 
-        /// <summary>The selected content, null if none</summary>
-        public LayoutContent SelectedContent
-        {
-            get { return this.Children.FirstOrDefault(x => x.IsSelected); }
-        }
-
-        /// <summary>Index of the selected content, -1 if none; setting it selects that content</summary>
-        public int SelectedContentIndex
-        {
-            get
-            {
-                var selected = this.Children.FirstOrDefault(x => x.IsSelected);
-                return selected == null ? -1 : this.Children.IndexOf(selected);
-            }
-            set
-            {
-                if (value >= 0 && value < this.Children.Count)
-                    this.Children[value].IsSelected = true;
-            }
-        }
-
         void ISelectionHost.OnChildSelected(LayoutContent child)
         {
             if (this.selecting)
@@ -60,8 +39,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
             {
                 this.selecting = false;
             }
-            this.RaisePropertyChanged(nameof(SelectedContent));
-            this.RaisePropertyChanged(nameof(SelectedContentIndex));
         }
 
         /// <summary>

@@ -1,16 +1,27 @@
-// Stand-in for the outside docking library Xceed.Wpf.AvalonDock: panels and pane groups, which lay out their children
-// side by side or one above the other.
+// Stand-in for the outside docking library Xceed.Wpf.AvalonDock: panels, which lay out their children side by side or
+// one above the other.
 using System.Windows.Controls;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
     /// <summary>
-    /// Base of the groups that lay out their children in a row or a column, sized by their DockWidth/DockHeight and
-    /// separated by splitters.
+    /// A panel holding panes and other panels in a row or a column, sized by their DockWidth/DockHeight and separated
+    /// by splitters.
     /// </summary>
-    public abstract class LayoutOrientableGroup : LayoutGroup<ILayoutPanelElement>, ILayoutOrientableGroup
+    public class LayoutPanel : LayoutGroup<ILayoutPanelElement>
     {
         private Orientation orientation = Orientation.Horizontal;
+
+        /// <summary>Creates an empty panel</summary>
+        public LayoutPanel()
+        {
+        }
+
+        /// <summary>Creates a panel holding one element</summary>
+        public LayoutPanel(ILayoutPanelElement firstChild)
+        {
+            this.Children.Add(firstChild);
+        }
 
         /// <summary>Direction of the layout</summary>
         public Orientation Orientation
@@ -26,36 +37,5 @@ namespace Xceed.Wpf.AvalonDock.Layout
                 }
             }
         }
-    }
-
-    /// <summary>
-    /// A panel holding panes, pane groups and other panels
-    /// </summary>
-    public class LayoutPanel : LayoutOrientableGroup
-    {
-        /// <summary>Creates an empty panel</summary>
-        public LayoutPanel()
-        {
-        }
-
-        /// <summary>Creates a panel holding one element</summary>
-        public LayoutPanel(ILayoutPanelElement firstChild)
-        {
-            this.Children.Add(firstChild);
-        }
-    }
-
-    /// <summary>
-    /// A group of document panes
-    /// </summary>
-    public class LayoutDocumentPaneGroup : LayoutOrientableGroup
-    {
-    }
-
-    /// <summary>
-    /// A group of anchorable panes
-    /// </summary>
-    public class LayoutAnchorablePaneGroup : LayoutOrientableGroup
-    {
     }
 }

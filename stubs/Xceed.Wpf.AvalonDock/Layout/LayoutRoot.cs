@@ -56,9 +56,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
         }
 
-        /// <summary>1 with a root panel, else 0</summary>
-        public int ChildrenCount { get { return this.rootPanel == null ? 0 : 1; } }
-
         internal override void RemoveChild(ILayoutElement child)
         {
             if (child == this.rootPanel)

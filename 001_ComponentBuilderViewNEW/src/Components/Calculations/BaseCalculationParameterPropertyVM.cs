@@ -2,7 +2,6 @@ using ParameterStructure.Parameter;
 using ParameterStructure.Users;
 using SIMULTAN.UI;
 using SIMULTAN.Util;
-using System.Windows.Input;
 
 namespace ComponentBuilder.ViewNEW.Components.Calculations
 {
@@ -40,22 +39,10 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
                 {
                     this.targetParameter = value;
                     this.NotifyPropertyChanged();
-                    this.NotifyPropertyChanged(nameof(IsBound));
                     this.RemoveBindingCommand.RaiseExecuteChanged();
-                    this.GoToParameterCommand.RaiseExecuteChanged();
                 }
             }
         }
-
-        /// <summary>
-        /// True when the symbol is bound to a parameter
-        /// </summary>
-        public bool IsBound => this.targetParameter != null;
-
-        /// <summary>
-        /// The component list in which the parameters are looked up
-        /// </summary>
-        public ComponentListVM ComponentListVM { get; }
 
         /// <summary>
         /// The users manager (supplies the current user for access checks)
@@ -68,28 +55,21 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         public LCommand RemoveBindingCommand { get; }
 
         /// <summary>
-        /// Selects the bound parameter in the component list
-        /// </summary>
-        public LCommand GoToParameterCommand { get; }
-
-        /// <summary>
         /// Initializes the ViewModel
         /// </summary>
         /// <param name="calculation">The calculation</param>
         /// <param name="parameterName">The name of the calculation parameter</param>
         /// <param name="targetParameter">The parameter currently bound to the calculation parameter (may be null)</param>
-        /// <param name="componentListVM">The parent component list viewmodel</param>
+        /// <param name="componentListVM">The parent component list viewmodel (not needed here)</param>
         /// <param name="usersManager">The users manager</param>
         protected BaseCalculationParameterPropertyVM(Calculation calculation, string parameterName, Parameter targetParameter,
             ComponentListVM componentListVM, UsersManager usersManager)
         {
             this.Calculation = calculation;
             this.ParameterName = parameterName;
-            this.ComponentListVM = componentListVM;
             this.UsersManager = usersManager;
 
             this.RemoveBindingCommand = new LCommand(x => OnRemoveBindingCommand(), x => OnRemoveBindingCommand_CanExecute());
-            this.GoToParameterCommand = new LCommand(x => OnGoToParameterCommand(), x => this.TargetParameter != null && this.ComponentListVM != null);
 
             this.targetParameter = targetParameter;
         }
@@ -117,18 +97,5 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         /// Returns whether the <see cref="RemoveBindingCommand"/> may be executed
         /// </summary>
         protected abstract bool OnRemoveBindingCommand_CanExecute();
-
-        private void OnGoToParameterCommand()
-        {
-            var path = this.ComponentListVM.GetVMHierarchy(this.TargetParameter);
-            if (path != null)
-            {
-                this.ComponentListVM.DeselectAll();
-                for (int i = 0; i < path.Count - 1; i++)
-                    path[i].IsExpanded = true;
-                path[path.Count - 1].IsSelected = true;
-                path[path.Count - 1].BringIntoView();
-            }
-        }
     }
 }

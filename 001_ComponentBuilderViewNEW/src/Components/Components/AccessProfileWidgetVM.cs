@@ -1,7 +1,5 @@
 using ParameterStructure.Component;
-using SIMULTAN.UI;
 using SIMULTAN.UI.Services;
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -9,8 +7,7 @@ using System.Linq;
 namespace ComponentBuilder.ViewNEW.Components.Components
 {
     /// <summary>
-    /// Shows and edits the access profile of a component: one row per role with its access rights and its
-    /// last write, supervise and release access
+    /// Shows and edits the access profile of a component: one row per role with its access rights
     /// </summary>
     public class AccessProfileWidgetVM
     {
@@ -20,16 +17,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         public List<AccessProfileEntryVM> Entries { get; }
 
         /// <summary>
-        /// The role of the current user
-        /// </summary>
-        public ComponentManagerType CurrentRole { get; }
-
-        /// <summary>
-        /// The service provider
-        /// </summary>
-        public IServicesProvider ServicesProvider { get; }
-
-        /// <summary>
         /// Creates a new instance
         /// </summary>
         /// <param name="profile">The access profile of the component</param>
@@ -37,11 +24,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// <param name="servicesProvider">The service provider</param>
         public AccessProfileWidgetVM(ComponentAccessProfile profile, ComponentManagerType currentRole, IServicesProvider servicesProvider)
         {
-            if (profile == null)
-                throw new ArgumentNullException(nameof(profile));
-
-            this.CurrentRole = currentRole;
-            this.ServicesProvider = servicesProvider;
             this.Entries = ComponentAccessProfile.AllRoles.Where(x => x != ComponentManagerType.None)
                 .Select(x => new AccessProfileEntryVM(x, profile[x], x == currentRole)).ToList();
         }
@@ -83,19 +65,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// The role may release the component
         /// </summary>
         public bool CanRelease { get => Get(ComponentAccessType.Release); set => Set(ComponentAccessType.Release, value); }
-
-        /// <summary>
-        /// The last write access of the role
-        /// </summary>
-        public LastAccessVM LastWrite => new LastAccessVM(Role, tracker.LastAccess_Write);
-        /// <summary>
-        /// The last supervise access of the role
-        /// </summary>
-        public LastAccessVM LastSupervise => new LastAccessVM(Role, tracker.LastAccess_Supervize);
-        /// <summary>
-        /// The last release access of the role
-        /// </summary>
-        public LastAccessVM LastRelease => new LastAccessVM(Role, tracker.LastAccess_Release);
 
         /// <summary>
         /// Creates a new row

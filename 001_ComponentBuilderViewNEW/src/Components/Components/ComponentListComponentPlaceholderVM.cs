@@ -2,11 +2,9 @@ using ComponentBuilder.ViewNEW.Components.DeleteDialog;
 using ParameterStructure.Component;
 using ParameterStructure.Users;
 using SIMULTAN.UI.Services;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Input;
 using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.Components.Components
@@ -33,20 +31,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// </summary>
         public override string SortKey => Slot;
 
-        /// <summary>
-        /// True when the current user may not change the parent component
-        /// </summary>
-        public bool IsReadOnly => !ParentComponent.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write);
-
-        #endregion
-
-        #region Commands
-
-        /// <summary>
-        /// Deletes the selected items of the list
-        /// </summary>
-        public ICommand DeleteCommand => ComponentListVM.DeleteCommand;
-
         #endregion
 
         #region Constructor
@@ -55,7 +39,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         public override BaseComponentListVM Parent => parentComponent;
 
         private ComponentListComponentVM parentComponent;
-        private UsersManager usersManager;
 
         /// <summary>
         /// Creates a new ViewModel
@@ -63,26 +46,13 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// <param name="slot">The full slot of the empty entry</param>
         /// <param name="parentComponent">The ViewModel of the component containing the slot</param>
         /// <param name="componentListVM">The component list</param>
-        /// <param name="usersManager">The users manager</param>
+        /// <param name="usersManager">The users manager (not needed: delete checks the access of the deleting user)</param>
         /// <param name="serviceProvider">The service provider</param>
         public ComponentListComponentPlaceholderVM(string slot, ComponentListComponentVM parentComponent, ComponentListVM componentListVM,
             UsersManager usersManager, IServicesProvider serviceProvider) : base(componentListVM, serviceProvider)
         {
-            if (slot == null)
-                throw new ArgumentNullException(nameof(slot));
-            if (parentComponent == null)
-                throw new ArgumentNullException(nameof(parentComponent));
-
             this.Slot = slot;
             this.parentComponent = parentComponent;
-            this.usersManager = usersManager;
-
-            this.ParentComponent.AccessChanged += ParentComponent_AccessChanged;
-        }
-
-        private void ParentComponent_AccessChanged(object sender, EventArgs e)
-        {
-            this.NotifyPropertyChanged(nameof(IsReadOnly));
         }
 
         #endregion
@@ -138,16 +108,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// <inheritdoc/>
         protected override void OnErrorsChanged(bool notifyParent)
         {
-        }
-
-        /// <inheritdoc/>
-        protected override void Dispose(bool disposing)
-        {
-            if (!IsDisposed)
-            {
-                this.ParentComponent.AccessChanged -= ParentComponent_AccessChanged;
-            }
-            base.Dispose(disposing);
         }
 
         #endregion

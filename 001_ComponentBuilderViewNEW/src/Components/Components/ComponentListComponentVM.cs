@@ -956,7 +956,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                         if (resourceManager.GetResource(resource.Key) is ResourceFileEntry fileResource)
                         {
                             var rhinoGeom = viewerService.Open(fileResource,
-                                GeometryViewer.OpenMode.Primary,
+                                GeometryViewer.OpenMode.PrimaryAndLinked,
                                 this.ComponentListVM.MainWindowVM.ProjectData.GeometryCommunicator);
                             rhinoGeom?.Focus();
                         }

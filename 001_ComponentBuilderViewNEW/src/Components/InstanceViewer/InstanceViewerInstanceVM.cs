@@ -13,34 +13,20 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
         private static readonly Dictionary<string, List<string>> propertyTranslation = new Dictionary<string, List<string>>()
         {
             { nameof(GeometricRelationship.Name), new List<string> { nameof(Name) } },
-            { nameof(GeometricRelationship.State), new List<string> { nameof(State), nameof(IsRealized) } },
-            { nameof(GeometricRelationship.InstanceParameterValuesPersistent), new List<string> { nameof(ParameterValues) } },
+            { nameof(GeometricRelationship.State), new List<string> { nameof(State) } },
         };
 
-        /// <summary>
-        /// The represented instance
-        /// </summary>
-        public GeometricRelationship Relation { get; }
+        private GeometricRelationship relation;
 
         /// <summary>
         /// The name of the instance
         /// </summary>
-        public string Name => this.Relation.Name;
+        public string Name => this.relation.Name;
 
         /// <summary>
         /// The state of the instance
         /// </summary>
-        public GeometryRelationState State => this.Relation.State;
-
-        /// <summary>
-        /// True when the instance has a realized geometry
-        /// </summary>
-        public bool IsRealized => this.Relation.State.IsRealized;
-
-        /// <summary>
-        /// The parameter values of the instance
-        /// </summary>
-        public Dictionary<string, double> ParameterValues => this.Relation.InstanceParameterValuesPersistent;
+        public GeometryRelationState State => this.relation.State;
 
         /// <summary>
         /// Creates a new instance
@@ -48,8 +34,8 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
         /// <param name="relation">The represented instance</param>
         public InstanceViewerInstanceVM(GeometricRelationship relation)
         {
-            this.Relation = relation;
-            this.Relation.PropertyChanged += Relation_PropertyChanged;
+            this.relation = relation;
+            this.relation.PropertyChanged += Relation_PropertyChanged;
         }
 
         private void Relation_PropertyChanged(object sender, PropertyChangedEventArgs e)

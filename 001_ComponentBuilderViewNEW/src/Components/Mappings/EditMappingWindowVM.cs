@@ -25,15 +25,7 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
     /// </summary>
     public class EditMappingWindowVM : ViewModelBase
     {
-        /// <summary>
-        /// The edited mapping
-        /// </summary>
-        public CalculatorMapping Mapping { get; }
-
-        /// <summary>
-        /// The component that owns the mapping
-        /// </summary>
-        public Component DataComponent { get; }
+        private CalculatorMapping mapping;
 
         /// <summary>
         /// The tree of the data component (components and parameters)
@@ -72,8 +64,7 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
         public EditMappingWindowVM(CalculatorMapping mapping, Component dataComponent, SIMULTAN.Project.Project.HierarchicalProject rootProject,
             IServicesProvider serviceProvider)
         {
-            this.Mapping = mapping ?? throw new ArgumentNullException(nameof(mapping));
-            this.DataComponent = dataComponent ?? throw new ArgumentNullException(nameof(dataComponent));
+            this.mapping = mapping;
 
             var mainWindowVM = serviceProvider.GetService<MainWindowVM>();
             var usersManager = rootProject.AllProjectDataManagers.UsersManager;
@@ -247,17 +238,17 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
         {
             var complete = this.MappingLines.Where(x => x.DataParameter != null && x.CalculatorParameter != null).ToList();
 
-            this.Mapping.InputMapping.Clear();
+            this.mapping.InputMapping.Clear();
             foreach (var pair in this.hiddenInputs)
-                this.Mapping.InputMapping.Add(pair);
+                this.mapping.InputMapping.Add(pair);
             foreach (var line in complete.Where(x => x.Direction == MappingLineDirection.DataToCalculator))
-                this.Mapping.InputMapping.Add(new CalculatorParameterMapping(line.DataParameter.Parameter, line.CalculatorParameter.Parameter));
+                this.mapping.InputMapping.Add(new CalculatorParameterMapping(line.DataParameter.Parameter, line.CalculatorParameter.Parameter));
 
-            this.Mapping.OutputMapping.Clear();
+            this.mapping.OutputMapping.Clear();
             foreach (var pair in this.hiddenOutputs)
-                this.Mapping.OutputMapping.Add(pair);
+                this.mapping.OutputMapping.Add(pair);
             foreach (var line in complete.Where(x => x.Direction == MappingLineDirection.CalculatorToData))
-                this.Mapping.OutputMapping.Add(new CalculatorParameterMapping(line.DataParameter.Parameter, line.CalculatorParameter.Parameter));
+                this.mapping.OutputMapping.Add(new CalculatorParameterMapping(line.DataParameter.Parameter, line.CalculatorParameter.Parameter));
         }
 
         /// <inheritdoc/>

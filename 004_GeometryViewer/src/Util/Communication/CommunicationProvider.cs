@@ -74,11 +74,6 @@ namespace GeometryViewer.Util.Communication
         public MessageType Type { get; }
 
         /// <summary>
-        /// The time at which the message was created
-        /// </summary>
-        public DateTime Time { get; }
-
-        /// <summary>
         /// The actions the user can choose from (empty for plain messages)
         /// </summary>
         public ObservableCollection<CommunicationAction> Actions { get; }
@@ -98,7 +93,6 @@ namespace GeometryViewer.Util.Communication
         {
             this.Text = text;
             this.Type = type;
-            this.Time = DateTime.Now;
             this.Actions = actions == null ? new ObservableCollection<CommunicationAction>() : new ObservableCollection<CommunicationAction>(actions);
             this.VisibilityDuration = TimeSpan.FromSeconds(5);
 

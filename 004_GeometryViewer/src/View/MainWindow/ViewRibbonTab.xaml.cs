@@ -7,8 +7,7 @@ namespace GeometryViewer.View.MainWindow
     {
         public ViewRibbonTab() : base()
         {
-            // InitializeComponent loads the tab declared in the XAML, which adds no content of its
-            // own.
+            // InitializeComponent loads the tab declared in the XAML.
             InitializeComponent();
         }
     }

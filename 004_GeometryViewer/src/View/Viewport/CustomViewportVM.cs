@@ -150,6 +150,10 @@ namespace GeometryViewer.View.Viewport
         /// Command that zooms onto the selected geometry
         /// </summary>
         public ICommand ZoomSelectedCommand { get; }
+        /// <summary>
+        /// Command that zooms onto all visible geometry
+        /// </summary>
+        public ICommand ZoomAllCommand { get; }
 
         /// <summary>
         /// Creates a new viewport view model
@@ -202,6 +206,7 @@ namespace GeometryViewer.View.Viewport
             this.MoveOperation.TransformFinished += (s, e) => this.isMoving = false;
 
             this.ZoomSelectedCommand = new SIMULTAN.Util.LCommand(x => this.OnZoomSelected());
+            this.ZoomAllCommand = new SIMULTAN.Util.LCommand(x => this.ZoomOnto(null));
 
             foreach (var model in this.Models)
                 this.AddModel(model);
@@ -423,8 +428,15 @@ namespace GeometryViewer.View.Viewport
         /// </summary>
         public void OnZoomSelected()
         {
-            IEnumerable<BaseGeometry> geometry = this.SelectionModel.SelectedGeometry;
-            if (!geometry.Any())
+            this.ZoomOnto(this.SelectionModel.SelectedGeometry.Any() ? this.SelectionModel.SelectedGeometry : null);
+        }
+
+        /// <summary>
+        /// Zooms onto the given geometry, or onto all visible geometry when it is null
+        /// </summary>
+        private void ZoomOnto(IEnumerable<BaseGeometry> geometry)
+        {
+            if (geometry == null)
                 geometry = this.Models.SelectMany(x => x.Geometry.Geometries).Where(x => x.IsActuallyVisible);
 
             var positions = geometry.SelectMany(x => BaseGeometryAlgorithms.GetVertices(x)).Distinct().Select(x => x.Position).ToList();

@@ -205,19 +205,11 @@ namespace GeometryViewer.View.Viewport
     public abstract class DimensionInputWindowVM<T> : SIMULTAN.UI.ViewModelBase
     {
         /// <summary>
-        /// The viewport the transformation takes place in
-        /// </summary>
-        public Viewport3DX Viewport { get; }
-
-        /// <summary>
         /// The fields
         /// </summary>
         public DimensionInputVM Dimensions { get; }
 
-        /// <summary>
-        /// The modes the user can switch between
-        /// </summary>
-        public List<T> AvailableModes { get; }
+        private readonly List<T> availableModes;
 
         /// <summary>
         /// The current mode
@@ -256,19 +248,15 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Creates the view model
         /// </summary>
-        /// <param name="viewport">The viewport</param>
+        /// <param name="viewport">The viewport (not needed by the fields)</param>
         /// <param name="defaultValues">One initial value per field</param>
         /// <param name="availableModes">The available modes, the first one is active</param>
         /// <param name="modeNames">Name and tool tip per mode</param>
         protected DimensionInputWindowVM(Viewport3DX viewport, List<double> defaultValues, List<T> availableModes,
             Dictionary<T, (string, string, string)> modeNames)
         {
-            if (availableModes == null || availableModes.Count == 0)
-                throw new ArgumentException("At least one mode is needed", nameof(availableModes));
-
-            this.Viewport = viewport;
             this.Dimensions = new DimensionInputVM(defaultValues);
-            this.AvailableModes = availableModes;
+            this.availableModes = availableModes;
             this.modeNames = modeNames ?? new Dictionary<T, (string, string, string)>();
             this.mode = availableModes[0];
         }
@@ -296,7 +284,7 @@ namespace GeometryViewer.View.Viewport
             }
             if (key == Key.Space)
             {
-                Mode = AvailableModes[(AvailableModes.IndexOf(this.mode) + 1) % AvailableModes.Count];
+                Mode = availableModes[(availableModes.IndexOf(this.mode) + 1) % availableModes.Count];
                 args.Handled = true;
                 return;
             }

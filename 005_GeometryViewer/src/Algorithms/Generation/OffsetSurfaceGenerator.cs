@@ -35,10 +35,8 @@ namespace GeometryViewer.Algorithms.Generation
                     {
                         var faces = notFullyComputed.Where(f => f.IsInModel && f.ModelGeometry == offsetModel.Model).ToList();
                         notFullyComputed.Clear();
-                        var updated = WithNeighbors(faces);
-                        foreach (var f in updated)
+                        foreach (var f in WithNeighbors(faces))
                             Compute(f);
-                        offsetModel.OnOffsetSurfaceChanged(updated);
                     }
                 }
             }
@@ -66,14 +64,11 @@ namespace GeometryViewer.Algorithms.Generation
         /// <param name="changed">Changed geometry (including everything built on changed vertices)</param>
         public void Update(IEnumerable<BaseGeometry> added, IEnumerable<BaseGeometry> removed, IEnumerable<BaseGeometry> changed)
         {
-            var modified = new List<Face>();
-
             foreach (var face in removed.OfType<Face>())
             {
                 offsetModel.Faces.Remove((face, GeometricOrientation.NEG));
                 offsetModel.Faces.Remove((face, GeometricOrientation.POS));
                 notFullyComputed.Remove(face);
-                modified.Add(face);
             }
 
             // Faces whose loops or edges changed are contained in changed (through the dependent geometry)
@@ -83,10 +78,6 @@ namespace GeometryViewer.Algorithms.Generation
 
             foreach (var face in toUpdate)
                 Compute(face);
-            modified.AddRange(toUpdate);
-
-            if (modified.Count > 0)
-                offsetModel.OnOffsetSurfaceChanged(modified.Distinct().ToList());
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using GeometryViewer.Algorithms.Geometric;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,16 +11,13 @@ namespace GeometryViewer.Model.Geometry
     /// Constructors add the element to the model; <see cref="RemoveFromModel"/> and <see cref="AddToModel"/> take it out and
     /// put it back, e.g. for undo.
     /// </summary>
-    public abstract class BaseGeometry : INotifyPropertyChanged
+    public abstract class BaseGeometry : PropertyChangedBase
     {
         private string name;
         private Layer layer;
         private DerivedColor color;
         private bool isVisible = true;
         private GeometryReference parent;
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The id of the element, unique within its model
@@ -32,7 +30,7 @@ namespace GeometryViewer.Model.Geometry
         public string Name
         {
             get { return name; }
-            set { if (name != value) { name = value; NotifyPropertyChanged(nameof(Name)); } }
+            set { SetProperty(ref name, value); }
         }
 
         /// <summary>
@@ -102,10 +100,8 @@ namespace GeometryViewer.Model.Geometry
             get { return isVisible; }
             set
             {
-                if (isVisible != value)
+                if (SetProperty(ref isVisible, value))
                 {
-                    isVisible = value;
-                    NotifyPropertyChanged(nameof(IsVisible));
                     NotifyPropertyChanged(nameof(IsActuallyVisible));
                     NotifyGeometryChanged();
                 }
@@ -124,7 +120,7 @@ namespace GeometryViewer.Model.Geometry
         public GeometryReference Parent
         {
             get { return parent; }
-            set { if (parent != value) { parent = value; NotifyPropertyChanged(nameof(Parent)); } }
+            set { SetProperty(ref parent, value); }
         }
 
         /// <summary>
@@ -210,15 +206,6 @@ namespace GeometryViewer.Model.Geometry
         {
             if (IsInModel)
                 layer.Model.NotifyGeometryChanged(GeometryModelAlgorithms.GetDependentGeometry(this));
-        }
-
-        /// <summary>
-        /// Raises <see cref="PropertyChanged"/>
-        /// </summary>
-        /// <param name="prop">The name of the property</param>
-        protected void NotifyPropertyChanged(string prop)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
 
         private void Color_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -1,5 +1,5 @@
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
 using System.Windows.Media.Media3D;
 
 namespace GeometryViewer.Model.Geometry
@@ -7,12 +7,9 @@ namespace GeometryViewer.Model.Geometry
     /// <summary>
     /// Ties a vertex of the model to a position on the earth (X = longitude, Y = latitude in degrees, Z = height in meters)
     /// </summary>
-    public class GeoReference : INotifyPropertyChanged
+    public class GeoReference : PropertyChangedBase
     {
         private Point3D referencePoint;
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The referenced vertex
@@ -25,14 +22,7 @@ namespace GeometryViewer.Model.Geometry
         public Point3D ReferencePoint
         {
             get { return referencePoint; }
-            set
-            {
-                if (referencePoint != value)
-                {
-                    referencePoint = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ReferencePoint)));
-                }
-            }
+            set { SetProperty(ref referencePoint, value); }
         }
 
         /// <summary>

@@ -1,10 +1,10 @@
 using GeometryViewer.Algorithms.Geometric;
 using GeometryViewer.Model.OffsetSurface;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace GeometryViewer.Model.Geometry
@@ -22,7 +22,7 @@ namespace GeometryViewer.Model.Geometry
     /// Between <see cref="StartBatchOperation"/> and <see cref="EndBatchOperation"/> the events are collected and raised once
     /// when the outermost batch ends.
     /// </summary>
-    public class GeometryModelData : INotifyPropertyChanged
+    public class GeometryModelData : PropertyChangedBase
     {
         private ulong nextId = 1;
         private bool isVisible = true;
@@ -38,9 +38,6 @@ namespace GeometryViewer.Model.Geometry
         private readonly HashSet<BaseGeometry> batchChangedLookup = new HashSet<BaseGeometry>();
 
         #region Events
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Raised when geometry has been added to the model
@@ -140,12 +137,8 @@ namespace GeometryViewer.Model.Geometry
             get { return isVisible; }
             set
             {
-                if (isVisible != value)
-                {
-                    isVisible = value;
-                    NotifyPropertyChanged(nameof(IsVisible));
+                if (SetProperty(ref isVisible, value))
                     NotifyGeometryChanged(Geometries.ToList());
-                }
             }
         }
 
@@ -424,11 +417,6 @@ namespace GeometryViewer.Model.Geometry
             clone.isVisible = this.isVisible;
             GeometryModelAlgorithms.CopyContent(this, clone, null);
             return clone;
-        }
-
-        private void NotifyPropertyChanged(string prop)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
     }
 }

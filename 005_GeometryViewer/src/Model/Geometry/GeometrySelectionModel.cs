@@ -1,8 +1,8 @@
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace GeometryViewer.Model.Geometry
@@ -11,7 +11,7 @@ namespace GeometryViewer.Model.Geometry
     /// The selected geometry of a set of models, with one active (most recently picked) element.
     /// Geometry that is removed from its model, and all geometry of a replaced or removed model, is deselected.
     /// </summary>
-    public class GeometrySelectionModel : INotifyPropertyChanged
+    public class GeometrySelectionModel : PropertyChangedBase
     {
         /// <summary>
         /// Event arguments for <see cref="SelectionChanged"/>
@@ -47,9 +47,6 @@ namespace GeometryViewer.Model.Geometry
         /// </summary>
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
         /// The selected geometry in the order of selection
         /// </summary>
@@ -61,14 +58,7 @@ namespace GeometryViewer.Model.Geometry
         public BaseGeometry ActiveGeometry
         {
             get { return activeGeometry; }
-            private set
-            {
-                if (activeGeometry != value)
-                {
-                    activeGeometry = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActiveGeometry)));
-                }
-            }
+            private set { SetProperty(ref activeGeometry, value); }
         }
 
         /// <summary>
@@ -132,14 +122,6 @@ namespace GeometryViewer.Model.Geometry
         public void Select(GeometryModelData model, bool clearSelection)
         {
             Select(model.Geometries.ToList(), clearSelection);
-        }
-
-        /// <summary>
-        /// Deselects a geometry
-        /// </summary>
-        public void Deselect(BaseGeometry geometry)
-        {
-            Deselect(new BaseGeometry[] { geometry });
         }
 
         /// <summary>

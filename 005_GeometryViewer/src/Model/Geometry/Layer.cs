@@ -1,8 +1,8 @@
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
 
@@ -11,15 +11,12 @@ namespace GeometryViewer.Model.Geometry
     /// <summary>
     /// A layer of a <see cref="GeometryModelData"/>. Layers form a tree and hold the geometry assigned to them.
     /// </summary>
-    public class Layer : INotifyPropertyChanged
+    public class Layer : PropertyChangedBase
     {
         private string name;
         private DerivedColor color;
         private bool isVisible = true;
         private Layer parent;
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The id of the layer (unique among layers and geometry of the model)
@@ -37,7 +34,7 @@ namespace GeometryViewer.Model.Geometry
         public string Name
         {
             get { return name; }
-            set { if (name != value) { name = value; NotifyPropertyChanged(nameof(Name)); } }
+            set { SetProperty(ref name, value); }
         }
 
         /// <summary>
@@ -67,10 +64,8 @@ namespace GeometryViewer.Model.Geometry
             get { return isVisible; }
             set
             {
-                if (isVisible != value)
+                if (SetProperty(ref isVisible, value))
                 {
-                    isVisible = value;
-                    NotifyPropertyChanged(nameof(IsVisible));
                     NotifyPropertyChanged(nameof(IsActuallyVisible));
                     Model.NotifyGeometryChanged(AllElements().ToList());
                 }
@@ -88,14 +83,7 @@ namespace GeometryViewer.Model.Geometry
         public Layer Parent
         {
             get { return parent; }
-            internal set
-            {
-                if (parent != value)
-                {
-                    parent = value;
-                    NotifyPropertyChanged(nameof(Parent));
-                }
-            }
+            internal set { SetProperty(ref parent, value); }
         }
 
         /// <summary>
@@ -163,11 +151,6 @@ namespace GeometryViewer.Model.Geometry
             }
             if (touched.Count > 0)
                 Model.NotifyGeometryChanged(touched);
-        }
-
-        private void NotifyPropertyChanged(string prop)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(prop));
         }
 
         /// <inheritdoc />

@@ -8,13 +8,6 @@ namespace GeometryViewer.Model.Geometry
     public class Polyline : BaseEdgeContainer
     {
         /// <summary>
-        /// Creates a new polyline with a new id and adds it to the model
-        /// </summary>
-        /// <param name="layer">The layer</param>
-        /// <param name="edges">The edges in chain order</param>
-        public Polyline(Layer layer, IEnumerable<Edge> edges) : this(layer.Model.GetFreeId(), layer, null, edges) { }
-
-        /// <summary>
         /// Creates a new polyline with the given id and adds it to the model
         /// </summary>
         /// <param name="id">The id</param>

@@ -1,3 +1,4 @@
+using SIMULTAN.Util;
 using System;
 using System.ComponentModel;
 using System.Windows.Media;
@@ -31,8 +32,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <inheritdoc />
         public Color Map(double value)
         {
-            uint argb = this.MapArgb(value);
-            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+            return this.MapArgb(value).ArgbToColor();
         }
 
         /// <summary>

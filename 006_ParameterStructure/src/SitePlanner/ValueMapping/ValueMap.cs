@@ -1,14 +1,14 @@
+using SIMULTAN.Util;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 
 namespace ParameterStructure.SitePlanner.ValueMapping
 {
     /// <summary>
     /// The value mappings of a site planner project. When enabled, buildings are coloured by the active association.
     /// </summary>
-    public class ValueMap : INotifyPropertyChanged
+    public class ValueMap : PropertyChangedBase
     {
         /// <summary>
         /// Whether buildings are coloured by the value mapping
@@ -18,12 +18,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping
             get { return this.isEnabled; }
             set
             {
-                if (this.isEnabled != value)
-                {
-                    this.isEnabled = value;
-                    this.NotifyPropertyChanged(nameof(IsEnabled));
+                if (this.SetProperty(ref this.isEnabled, value))
                     this.OnValueMappingChanged();
-                }
             }
         }
         private bool isEnabled;
@@ -42,10 +38,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping
             get { return this.activeIndex; }
             set
             {
-                if (this.activeIndex != value)
+                if (this.SetProperty(ref this.activeIndex, value))
                 {
-                    this.activeIndex = value;
-                    this.NotifyPropertyChanged(nameof(ActiveParametersAssociationIndex));
                     this.NotifyPropertyChanged(nameof(ActiveParametersAssociation));
                     this.OnValueMappingChanged();
                 }
@@ -102,14 +96,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         private void OnValueMappingChanged()
         {
             this.ValueMappingChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

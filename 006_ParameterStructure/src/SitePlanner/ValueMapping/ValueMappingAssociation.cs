@@ -1,12 +1,12 @@
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
 
 namespace ParameterStructure.SitePlanner.ValueMapping
 {
     /// <summary>
     /// A named value mapping of a site planner project: a table with the settings that turn its values into colours
     /// </summary>
-    public class ValueMappingAssociation : INotifyPropertyChanged
+    public class ValueMappingAssociation : PropertyChangedBase
     {
         /// <summary>
         /// The name
@@ -14,14 +14,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         public string Name
         {
             get { return this.name; }
-            set
-            {
-                if (this.name != value)
-                {
-                    this.name = value;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name)));
-                }
-            }
+            set { this.SetProperty(ref this.name, value); }
         }
         private string name;
 
@@ -40,8 +33,5 @@ namespace ParameterStructure.SitePlanner.ValueMapping
             this.name = name;
             this.Parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
         }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

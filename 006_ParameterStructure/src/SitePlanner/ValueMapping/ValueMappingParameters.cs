@@ -1,10 +1,10 @@
 using ParameterStructure.SitePlanner.ValueMapping.Maps;
 using ParameterStructure.SitePlanner.ValueMapping.Prefilters;
 using ParameterStructure.Values;
+using SIMULTAN.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
 
@@ -16,7 +16,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping
     /// and the colour map that turns that value into a colour. All colour maps and prefilters that can be chosen are
     /// registered here, so switching back restores their settings.
     /// </summary>
-    public class ValueMappingParameters : INotifyPropertyChanged
+    public class ValueMappingParameters : PropertyChangedBase
     {
         #region Properties
 
@@ -33,12 +33,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping
             get { return this.componentIndexUsage; }
             set
             {
-                if (this.componentIndexUsage != value)
-                {
-                    this.componentIndexUsage = value;
-                    this.NotifyPropertyChanged(nameof(ComponentIndexUsage));
+                if (this.SetProperty(ref this.componentIndexUsage, value))
                     this.OnParametersChanged();
-                }
             }
         }
         private ComponentIndexUsage componentIndexUsage = ComponentIndexUsage.LinkedColumn;
@@ -188,14 +184,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         private void OnParametersChanged()
         {
             this.ParametersChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

@@ -13,9 +13,9 @@ namespace SitePlanner.Viewport.DynamicTiles
 {
     /// <summary>
     /// Loads the map tiles (web mercator, see <see cref="GlobalSphericalMercator"/>) around the camera from a tile
-    /// server, keeps them in a cache and reports each finished tile through <see cref="DataChanged"/> and the
-    /// <see cref="Tracker"/>. Tiles are only requested from <see cref="TileServerAddress"/>, which points at this
-    /// machine unless the setting is changed. Results arrive on worker threads.
+    /// server, keeps them in a cache and reports each finished tile through the <see cref="Tracker"/>. Tiles are only
+    /// requested from <see cref="TileServerAddress"/>, which points at this machine unless the setting is changed.
+    /// Results arrive on worker threads.
     /// </summary>
     public class TileManager : IDisposable
     {
@@ -35,11 +35,6 @@ namespace SitePlanner.Viewport.DynamicTiles
         private const double HalfWorld = GlobalSphericalMercator.HalfWorld;
 
         /// <summary>
-        /// The tiling of the map
-        /// </summary>
-        public ITileSchema Schema { get; }
-
-        /// <summary>
         /// The tiles loaded so far
         /// </summary>
         public MemoryCache<Tile> Cache { get; }
@@ -49,12 +44,8 @@ namespace SitePlanner.Viewport.DynamicTiles
         /// </summary>
         public TileTracker Tracker { get; }
 
-        /// <summary>
-        /// Raised for every tile request that ended (with the tile, or with the error)
-        /// </summary>
-        public event DataChangedEventHandler DataChanged;
-
-        private readonly IFetchStrategy fetchStrategy;
+        private readonly ITileSchema schema = new GlobalSphericalMercator();
+        private readonly IFetchStrategy fetchStrategy = new FetchStrategy();
         private readonly HashSet<TileIndex> pending = new HashSet<TileIndex>();
         private readonly object sync = new object();
         private bool isDisposed = false;
@@ -64,10 +55,8 @@ namespace SitePlanner.Viewport.DynamicTiles
         /// </summary>
         public TileManager()
         {
-            this.Schema = new GlobalSphericalMercator();
             this.Cache = new MemoryCache<Tile>();
             this.Tracker = new TileTracker(this.Cache);
-            this.fetchStrategy = new FetchStrategy();
         }
 
         /// <summary>
@@ -79,7 +68,7 @@ namespace SitePlanner.Viewport.DynamicTiles
         /// <param name="cameraCenterMercator">The point below the camera in web mercator meters</param>
         public void ViewChanged(Extent extent, int level, Point cameraCenterMercator)
         {
-            var wanted = fetchStrategy.GetTilesWanted(Schema, extent, level, cameraCenterMercator).Take(MaxTilesPerView);
+            var wanted = fetchStrategy.GetTilesWanted(schema, extent, level, cameraCenterMercator).Take(MaxTilesPerView);
 
             foreach (var info in wanted)
             {
@@ -98,7 +87,6 @@ namespace SitePlanner.Viewport.DynamicTiles
         private void Fetch(TileInfo info)
         {
             Tile tile = null;
-            Exception error = null;
             try
             {
                 byte[] data;
@@ -112,9 +100,9 @@ namespace SitePlanner.Viewport.DynamicTiles
                     tile = new Tile(info, new System.Drawing.Bitmap(System.Drawing.Image.FromStream(stream)), null);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                error = e;
+                // Tiles that cannot be loaded (no tile server at the address) stay missing
             }
 
             lock (sync)
@@ -126,7 +114,6 @@ namespace SitePlanner.Viewport.DynamicTiles
                     Cache.Add(info.Index, tile);
             }
 
-            DataChanged?.Invoke(this, new DataChangedEventArgs(error, false, tile));
             if (tile != null)
                 Tracker.TileFinished(info.Index);
         }

@@ -5,19 +5,17 @@ using System.ComponentModel;
 namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 {
     /// <summary>
-    /// Raised for every content of a layout being loaded: <see cref="Content"/> starts as the model of the content
-    /// with the same ContentId in the current layout (null if none) and may be replaced; Cancel (or a null Content)
-    /// leaves the content out of the loaded layout.
+    /// Raised for every content of a layout being loaded: the handler sets <see cref="Content"/> to the model the
+    /// content shows; Cancel (or a null Content) leaves the content out of the loaded layout.
     /// </summary>
     public class LayoutSerializationCallbackEventArgs : CancelEventArgs
     {
         /// <summary>
         /// Creates the arguments for a loaded content
         /// </summary>
-        public LayoutSerializationCallbackEventArgs(LayoutContent model, object previousContent)
+        public LayoutSerializationCallbackEventArgs(LayoutContent model)
         {
             this.Model = model;
-            this.Content = previousContent;
         }
 
         /// <summary>The loaded content (with its ContentId and Title)</summary>

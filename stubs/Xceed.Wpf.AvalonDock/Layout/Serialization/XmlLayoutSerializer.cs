@@ -1,8 +1,6 @@
 // Stand-in for the outside docking library Xceed.Wpf.AvalonDock: saves the layout of a docking manager as XML and loads
 // it again.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -14,12 +12,12 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
     /// <summary>
     /// Saves the layout of a <see cref="DockingManager"/> (panels, panes, sizes, and per content its ContentId, Title,
     /// selection and visibility) as XML, and loads such a file into the manager. Models are not saved: when loading,
-    /// each content gets the model of the content with the same ContentId in the current layout, which
-    /// <see cref="LayoutSerializationCallback"/> can replace.
+    /// <see cref="LayoutSerializationCallback"/> gives each content its model.
     /// </summary>
     public class XmlLayoutSerializer
     {
         private static readonly GridLengthConverter LengthConverter = new GridLengthConverter();
+        private readonly DockingManager manager;
 
         /// <summary>
         /// Creates a serializer for a docking manager
@@ -28,11 +26,8 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         {
             if (manager == null)
                 throw new ArgumentNullException(nameof(manager));
-            this.Manager = manager;
+            this.manager = manager;
         }
-
-        /// <summary>The docking manager whose layout is saved or loaded</summary>
-        public DockingManager Manager { get; private set; }
 
         /// <summary>Raised for every content of a layout being loaded, to give it its model</summary>
         public event EventHandler<LayoutSerializationCallbackEventArgs> LayoutSerializationCallback;
@@ -42,25 +37,18 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         /// <summary>Saves the layout into a file</summary>
         public void Serialize(string filepath)
         {
-            using (var stream = File.Create(filepath))
-                this.Serialize(stream);
-        }
-
-        /// <summary>Saves the layout into a stream</summary>
-        public void Serialize(Stream stream)
-        {
             XElement root = new XElement(nameof(LayoutRoot));
-            if (this.Manager.Layout != null && this.Manager.Layout.RootPanel != null)
-                root.Add(Write(this.Manager.Layout.RootPanel));
-            new XDocument(root).Save(stream);
+            if (this.manager.Layout != null && this.manager.Layout.RootPanel != null)
+                root.Add(Write(this.manager.Layout.RootPanel));
+            new XDocument(root).Save(filepath);
         }
 
         private static XElement Write(ILayoutElement element)
         {
             XElement xml = new XElement(element.GetType().Name);
 
-            if (element is ILayoutOrientableGroup group)
-                xml.SetAttributeValue(nameof(LayoutOrientableGroup.Orientation), group.Orientation.ToString());
+            if (element is LayoutPanel panel)
+                xml.SetAttributeValue(nameof(LayoutPanel.Orientation), panel.Orientation.ToString());
             if (element is ILayoutPositionableElement positionable)
             {
                 xml.SetAttributeValue(nameof(ILayoutPositionableElement.DockWidth), LengthConverter.ConvertToInvariantString(positionable.DockWidth));
@@ -71,7 +59,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 xml.SetAttributeValue(nameof(LayoutContent.ContentId), content.ContentId);
                 xml.SetAttributeValue(nameof(LayoutContent.Title), content.Title);
                 xml.SetAttributeValue(nameof(LayoutContent.IsSelected), content.IsSelected);
-                xml.SetAttributeValue(nameof(LayoutContent.CanClose), content.CanClose);
                 if (content is LayoutAnchorable anchorable)
                     xml.SetAttributeValue(nameof(LayoutAnchorable.IsVisible), anchorable.IsVisible);
             }
@@ -91,14 +78,7 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         /// <summary>Loads a layout from a file into the manager</summary>
         public void Deserialize(string filepath)
         {
-            using (var stream = File.OpenRead(filepath))
-                this.Deserialize(stream);
-        }
-
-        /// <summary>Loads a layout from a stream into the manager</summary>
-        public void Deserialize(Stream stream)
-        {
-            XElement root = XDocument.Load(stream).Root;
+            XElement root = XDocument.Load(filepath).Root;
             if (root == null || root.Name.LocalName != nameof(LayoutRoot))
                 throw new InvalidDataException("The file does not hold a docking layout");
 
@@ -107,12 +87,9 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             layout.RootPanel = panelXml == null ? new LayoutPanel() : (Read(panelXml) as LayoutPanel ?? new LayoutPanel());
 
             // Give the loaded contents their models
-            List<LayoutContent> current = this.Manager.Layout == null ? new List<LayoutContent>()
-                : this.Manager.Layout.Descendents().OfType<LayoutContent>().ToList();
             foreach (var content in layout.Descendents().OfType<LayoutContent>().ToList())
             {
-                LayoutContent previous = content.ContentId == null ? null : current.FirstOrDefault(x => x.ContentId == content.ContentId);
-                LayoutSerializationCallbackEventArgs args = new LayoutSerializationCallbackEventArgs(content, previous == null ? null : previous.Content);
+                LayoutSerializationCallbackEventArgs args = new LayoutSerializationCallbackEventArgs(content);
                 this.LayoutSerializationCallback?.Invoke(this, args);
 
                 if (args.Cancel || args.Content == null)
@@ -121,7 +98,7 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                     content.Content = args.Content;
             }
 
-            this.Manager.Layout = layout;
+            this.manager.Layout = layout;
         }
 
         private static ILayoutElement Read(XElement xml)
@@ -130,8 +107,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             switch (xml.Name.LocalName)
             {
                 case nameof(LayoutPanel): element = new LayoutPanel(); break;
-                case nameof(LayoutDocumentPaneGroup): element = new LayoutDocumentPaneGroup(); break;
-                case nameof(LayoutAnchorablePaneGroup): element = new LayoutAnchorablePaneGroup(); break;
                 case nameof(LayoutDocumentPane): element = new LayoutDocumentPane(); break;
                 case nameof(LayoutAnchorablePane): element = new LayoutAnchorablePane(); break;
                 case nameof(LayoutDocument): element = new LayoutDocument(); break;
@@ -139,11 +114,11 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 default: return null;
             }
 
-            if (element is LayoutOrientableGroup group)
+            if (element is LayoutPanel panel)
             {
                 Orientation orientation;
-                if (Enum.TryParse((string)xml.Attribute(nameof(LayoutOrientableGroup.Orientation)), out orientation))
-                    group.Orientation = orientation;
+                if (Enum.TryParse((string)xml.Attribute(nameof(LayoutPanel.Orientation)), out orientation))
+                    panel.Orientation = orientation;
             }
             if (element is ILayoutPositionableElement positionable)
             {
@@ -156,8 +131,8 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 ILayoutElement child = Read(childXml);
                 if (child == null)
                     continue;
-                if (element is LayoutOrientableGroup parentGroup && child is ILayoutPanelElement panelChild)
-                    parentGroup.Children.Add(panelChild);
+                if (element is LayoutPanel parentPanel && child is ILayoutPanelElement panelChild)
+                    parentPanel.Children.Add(panelChild);
                 else if (element is LayoutDocumentPane documentPane && child is LayoutContent content)
                     documentPane.Children.Add(content);
                 else if (element is LayoutAnchorablePane anchorablePane && child is LayoutAnchorable anchorable)
@@ -174,7 +149,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             {
                 loaded.ContentId = (string)xml.Attribute(nameof(LayoutContent.ContentId));
                 loaded.Title = (string)xml.Attribute(nameof(LayoutContent.Title));
-                loaded.CanClose = (bool?)xml.Attribute(nameof(LayoutContent.CanClose)) ?? loaded.CanClose;
                 if (loaded is LayoutAnchorable anchorable)
                     anchorable.IsVisible = (bool?)xml.Attribute(nameof(LayoutAnchorable.IsVisible)) ?? true;
             }

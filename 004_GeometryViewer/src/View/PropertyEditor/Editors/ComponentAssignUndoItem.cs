@@ -1,6 +1,5 @@
 using GeometryViewer.Model.Geometry;
 using SIMULTAN.DataExchange;
-using SIMULTAN.Util.UndoRedo;
 using System.Collections.Generic;
 using SimComponent = ParameterStructure.Component.Component;
 
@@ -10,12 +9,10 @@ namespace GeometryViewer.View.PropertyEditor.Editors
     /// Undo step that associates one component with geometries. The components associated with the geometries
     /// before are released, undo restores them.
     /// </summary>
-    public class ComponentAssignUndoItem : IUndoItem
+    public class ComponentAssignUndoItem : ComponentUnassignUndoItem
     {
         private List<BaseGeometry> geometries;
         private SimComponent component;
-        private Dictionary<BaseGeometry, List<SimComponent>> previousAssociations;
-        private IComponentGeometryExchange exchange;
 
         /// <summary>
         /// Creates a new undo step
@@ -27,52 +24,30 @@ namespace GeometryViewer.View.PropertyEditor.Editors
         /// <param name="exchange">The exchange that holds the associations</param>
         public ComponentAssignUndoItem(List<BaseGeometry> geometries, SimComponent component,
             Dictionary<BaseGeometry, List<SimComponent>> previousAssociations, IComponentGeometryExchange exchange)
+            : base(previousAssociations, exchange)
         {
             this.geometries = new List<BaseGeometry>(geometries);
             this.component = component;
-            this.previousAssociations = previousAssociations;
-            this.exchange = exchange;
-        }
-
-        /// <summary>
-        /// Associates the component
-        /// </summary>
-        public UndoExecutionResult Execute()
-        {
-            this.Redo();
-            return UndoExecutionResult.Success;
         }
 
         /// <summary>
         /// Releases the previous components and associates the component with all geometries
         /// </summary>
-        public void Redo()
+        public override void Redo()
         {
+            base.Redo();
             foreach (var geometry in this.geometries)
-            {
-                if (this.previousAssociations.TryGetValue(geometry, out var previous))
-                {
-                    foreach (var oldComponent in previous)
-                        this.exchange.Disassociate(oldComponent, geometry);
-                }
-                this.exchange.Associate(this.component, geometry);
-            }
+                this.Exchange.Associate(this.component, geometry);
         }
 
         /// <summary>
         /// Releases the component and associates the previous components again
         /// </summary>
-        public void Undo()
+        public override void Undo()
         {
             foreach (var geometry in this.geometries)
-            {
-                this.exchange.Disassociate(this.component, geometry);
-                if (this.previousAssociations.TryGetValue(geometry, out var previous))
-                {
-                    foreach (var oldComponent in previous)
-                        this.exchange.Associate(oldComponent, geometry);
-                }
-            }
+                this.Exchange.Disassociate(this.component, geometry);
+            base.Undo();
         }
     }
 }

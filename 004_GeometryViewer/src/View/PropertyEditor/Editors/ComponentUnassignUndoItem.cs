@@ -12,7 +12,10 @@ namespace GeometryViewer.View.PropertyEditor.Editors
     public class ComponentUnassignUndoItem : IUndoItem
     {
         private Dictionary<BaseGeometry, List<SimComponent>> associations;
-        private IComponentGeometryExchange exchange;
+        /// <summary>
+        /// The exchange that holds the associations
+        /// </summary>
+        protected IComponentGeometryExchange Exchange { get; }
 
         /// <summary>
         /// Creates a new undo step
@@ -22,7 +25,7 @@ namespace GeometryViewer.View.PropertyEditor.Editors
         public ComponentUnassignUndoItem(Dictionary<BaseGeometry, List<SimComponent>> associations, IComponentGeometryExchange exchange)
         {
             this.associations = associations;
-            this.exchange = exchange;
+            this.Exchange = exchange;
         }
 
         /// <summary>
@@ -37,21 +40,21 @@ namespace GeometryViewer.View.PropertyEditor.Editors
         /// <summary>
         /// Releases the components
         /// </summary>
-        public void Redo()
+        public virtual void Redo()
         {
             foreach (var entry in this.associations)
                 foreach (var component in entry.Value)
-                    this.exchange.Disassociate(component, entry.Key);
+                    this.Exchange.Disassociate(component, entry.Key);
         }
 
         /// <summary>
         /// Associates the components again
         /// </summary>
-        public void Undo()
+        public virtual void Undo()
         {
             foreach (var entry in this.associations)
                 foreach (var component in entry.Value)
-                    this.exchange.Associate(component, entry.Key);
+                    this.Exchange.Associate(component, entry.Key);
         }
     }
 }

@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using SIMULTAN.Util;
 using System.Windows.Media;
 
 namespace ParameterStructure.SitePlanner.ValueMapping.Maps
@@ -6,7 +6,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
     /// <summary>
     /// A value with a colour; marker based colour maps compute colours from their markers
     /// </summary>
-    public class ColorMapMarker : INotifyPropertyChanged
+    public class ColorMapMarker : PropertyChangedBase
     {
         /// <summary>
         /// The value
@@ -14,14 +14,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
         public double Value
         {
             get { return this.value; }
-            set
-            {
-                if (this.value != value)
-                {
-                    this.value = value;
-                    this.NotifyPropertyChanged(nameof(Value));
-                }
-            }
+            set { this.SetProperty(ref this.value, value); }
         }
         private double value;
 
@@ -30,8 +23,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
         /// </summary>
         public Color Color
         {
-            get { return Color.FromArgb((byte)(this.argb >> 24), (byte)(this.argb >> 16), (byte)(this.argb >> 8), (byte)this.argb); }
-            set { this.ColorArgb = ((uint)value.A << 24) | ((uint)value.R << 16) | ((uint)value.G << 8) | value.B; }
+            get { return this.argb.ArgbToColor(); }
+            set { this.ColorArgb = value.ToArgb(); }
         }
 
         /// <summary>
@@ -42,12 +35,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
             get { return this.argb; }
             set
             {
-                if (this.argb != value)
-                {
-                    this.argb = value;
-                    this.NotifyPropertyChanged(nameof(ColorArgb));
+                if (this.SetProperty(ref this.argb, value))
                     this.NotifyPropertyChanged(nameof(Color));
-                }
             }
         }
         private uint argb;
@@ -61,14 +50,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
         {
             this.value = value;
             this.argb = colorArgb;
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

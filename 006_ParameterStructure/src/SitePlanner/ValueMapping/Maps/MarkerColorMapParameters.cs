@@ -1,3 +1,4 @@
+using SIMULTAN.Util;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -10,7 +11,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
     /// The settings of marker based colour maps: the markers. Adding, removing or changing a marker is announced
     /// as a change of <see cref="Markers"/>.
     /// </summary>
-    public class MarkerColorMapParameters : INotifyPropertyChanged
+    public class MarkerColorMapParameters : PropertyChangedBase
     {
         /// <summary>
         /// The markers, in any order
@@ -57,14 +58,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
         private void Marker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             this.NotifyPropertyChanged(nameof(Markers));
-        }
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

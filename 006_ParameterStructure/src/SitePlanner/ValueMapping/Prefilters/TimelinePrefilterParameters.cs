@@ -1,12 +1,12 @@
+using SIMULTAN.Util;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 
 namespace ParameterStructure.SitePlanner.ValueMapping.Prefilters
 {
     /// <summary>
     /// The settings of a <see cref="TimelinePrefilter"/>: the time steps and the current one
     /// </summary>
-    public class TimelinePrefilterParameters : INotifyPropertyChanged
+    public class TimelinePrefilterParameters : PropertyChangedBase
     {
         /// <summary>
         /// The names of the time steps
@@ -28,23 +28,8 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Prefilters
         public int Current
         {
             get { return this.current; }
-            set
-            {
-                if (this.current != value)
-                {
-                    this.current = value;
-                    this.NotifyPropertyChanged(nameof(Current));
-                }
-            }
+            set { this.SetProperty(ref this.current, value); }
         }
         private int current = 0;
-
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string property)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
     }
 }
