@@ -1,6 +1,7 @@
 using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Calculations;
 using ParameterStructure.Component;
+using ParameterStructure.Mapping;
 using ParameterStructure.Parameter;
 using ParameterStructure.Values;
 using SIMULTAN.Util;
@@ -195,13 +196,42 @@ namespace Tests.Components
             Assert.True(calc.Calculate());
             Assert.Equal(new[] { 10.0, 12.0, 14.0 }, outs.Select(x => x.ValueCurrent).ToArray());
 
-            // Without randomization every iteration gives the same result: averaging keeps it, separate results sit side by side
+            // Without randomization every iteration gives the same result: averaging keeps it, separate results sit side by
+            // side (3 x 2), and the return parameters take the entries row by row
             calc.IterationCount = 2;
             Assert.True(calc.Calculate());
-            Assert.Equal(new double[,] { { 10 }, { 12 }, { 14 } }, calc.LastResult);
+            Assert.Equal(new[] { 10.0, 12.0, 14.0 }, outs.Select(x => x.ValueCurrent).ToArray());
             calc.ResultAggregation = ParameterStructure.SimObjects.ResultAggregationMethod.Separate;
             Assert.True(calc.Calculate());
-            Assert.Equal(new double[,] { { 10, 10 }, { 12, 12 }, { 14, 14 } }, calc.LastResult);
+            Assert.Equal(new[] { 10.0, 10.0, 12.0 }, outs.Select(x => x.ValueCurrent).ToArray());
+        }
+
+        [Fact]
+        public void CalculatorMapping_RunsTheCalculatorOnTheDataAndWritesTheResultBack()
+        {
+            var factory = NewFactory();
+            var room = Root(factory, "Room");
+            var area = Param(room, "A", 12.0);
+            var cost = Param(room, "Cost", 0.0);
+            var calculator = Root(factory, "Calculator");
+            var a = Param(calculator, "a", 0.0);
+            var c = Param(calculator, "c", 0.0);
+            var calc = ComponentCalculations.CreateEmptyCalculation(calculator, "price", Admin);
+            calc.Expression = "a * 10";
+            calc.InputParams["a"] = a;
+            calc.ReturnParams["out01"] = c;
+
+            var mapping = ComponentMapping.CreateMappingTo(room, "price", calculator);
+            mapping.InputMapping.Add(new CalculatorParameterMapping(area, a));
+            mapping.OutputMapping.Add(new CalculatorParameterMapping(cost, c));
+
+            Assert.Empty(ComponentMapping.EvaluateAllMappings(room, true));
+            Assert.Equal(120.0, cost.ValueCurrent);
+
+            // a component cannot be its own calculator: that mapping is reported and not run
+            var self = ComponentMapping.CreateMappingTo(room, "self", room);
+            Assert.Contains(CalculatorMappingErrors.SelfReference, self.GetErrors(room));
+            Assert.Equal(new[] { self }, ComponentMapping.EvaluateAllMappings(room, true));
         }
     }
 }

@@ -147,5 +147,21 @@ namespace Tests.Components
             Assert.Equal(4.0, copy.ContainedParameters.Values.Single().ValueCurrent);
             Assert.Equal(0.0, y.ValueCurrent);
         }
+
+        [Fact]
+        public void ImportantParameters_AreThoseWithAReservedName_WithTheirParentChains()
+        {
+            var factory = NewFactory();
+            var building = Root(factory, "Building");
+            var room = Child(factory, building, "Room_00", "Room");
+            var area = Param(room, "RP_AREA", 20.0);
+            Param(room, "area", 20.0);
+
+            ComponentFactoryManagementParameters.GetImportantParameters(factory, out var parameters, out var parents, out var visualizations);
+
+            Assert.Same(area, Assert.Single(parameters));
+            Assert.Equal(new[] { building, room }, Assert.Single(parents));
+            Assert.Equal("Area", Assert.Single(visualizations).Definition);
+        }
     }
 }

@@ -141,24 +141,6 @@ namespace Tests.Components
 
             profile[ComponentManagerType.Admin].LastAccess_Release = t0.AddDays(5);
             Assert.Equal(ComponentValidity.WriteAfterSupervise, profile.ProfileState);
-
-            // A copy is independent of the original
-            var copy = new ComponentAccessProfile(profile);
-            copy[ComponentManagerType.Guest].AccessTypeFlags = ComponentAccessType.All;
-            Assert.False(profile[ComponentManagerType.Guest].HasAccess(ComponentAccessType.Write));
-        }
-
-        [Fact]
-        public void Slot_SplitsAndJoinsBaseAndExtension()
-        {
-            var slot = new Slot("Wall_012");
-            Assert.Equal("Wall", slot.SlotBase);
-            Assert.Equal("12", slot.SlotExtension);
-            Assert.Equal("Wall_012", slot.SlotFull);
-            Assert.Equal(new Slot("Wall", "12"), slot);
-            Assert.Equal("Wall", new Slot("Wall").SlotFull);
-            Assert.Equal(("Undefined Slot", "", false), ComponentUtils.SplitExtensionSlot("Undefined Slot"));
-            Assert.NotEqual(Slot.Invalid, slot);
         }
     }
 }

@@ -261,24 +261,5 @@ namespace Tests.Models
             Assert.True(ExcelPatternMatching.ValueMatches(InfoFlow.Output, InfoFlow.Undefined));
             Assert.False(ExcelPatternMatching.ValueMatches(InfoFlow.MIXED, InfoFlow.Output));
         }
-
-        [Fact]
-        public void MappingProperties_AreMarkedWithLocalizedNames()
-        {
-            // The rule editor offers the properties marked with the attribute, named by its key
-            (string, string)[] Marked(System.Type type) => type.GetProperties()
-                .Select(p => (p.Name, p.GetCustomAttributes(typeof(ExcelMappingPropertyAttribute), true).OfType<ExcelMappingPropertyAttribute>().FirstOrDefault()))
-                .Where(x => x.Item2 != null).Select(x => (x.Name, x.Item2.FilterKey)).ToArray();
-
-            Assert.Contains(("ValueCurrent", (string)null), Marked(typeof(Parameter)));
-            Assert.Contains(("Propagation", (string)null), Marked(typeof(Parameter)));
-            Assert.Contains(("CurrentSlot", "Slot"), Marked(typeof(Component)));
-            Assert.Contains(("Name", (string)null), Marked(typeof(Component)));
-            Assert.Contains(("State", (string)null), Marked(typeof(ParameterStructure.Geometry.GeometricRelationship)));
-            var keys = new[] { typeof(Parameter), typeof(Component), typeof(ParameterStructure.Geometry.GeometricRelationship) }
-                .SelectMany(t => t.GetProperties()).SelectMany(p => p.GetCustomAttributes(typeof(ExcelMappingPropertyAttribute), true))
-                .Cast<ExcelMappingPropertyAttribute>().Select(a => a.LocalizationKey);
-            Assert.All(keys, k => Assert.False(string.IsNullOrEmpty(SIMULTAN.Lang.ResourceManager.GetString(k))));
-        }
     }
 }

@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Component;
 using ParameterStructure.FlowNetworks;
 using Xunit;
@@ -34,8 +35,7 @@ namespace Tests.Models
             Assert.Equal(new FlNetElement[] { a, b, c, ab, bc }, added);
             Assert.Same(net, a.Parent);
             Assert.Equal(new[] { ab }, a.Edges_Out);
-            Assert.Equal(new[] { ab }, b.Edges_In);
-            Assert.Equal(new[] { bc }, b.Edges_Out);
+            Assert.Equal(new[] { ab, bc }, b.GetConnectedEdges());
             Assert.Same(b, net.ContainedNodes[net.NodeEnd_ID]);
 
             // removing a node removes its edges first and clears its role as end node
@@ -47,7 +47,7 @@ namespace Tests.Models
             Assert.Equal(new FlNetElement[] { ab, bc, b }, deleted);
             Assert.Empty(net.ContainedEdges);
             Assert.Empty(a.Edges_Out);
-            Assert.Empty(c.Edges_In);
+            Assert.Empty(c.GetConnectedEdges());
             Assert.Null(b.Parent);
             Assert.Equal(-1, net.NodeEnd_ID);
             Assert.Equal(a.ID.LocalId, net.NodeStart_ID);
@@ -83,15 +83,17 @@ namespace Tests.Models
         [Fact]
         public void Copy_DuplicatesTheStructureWithNewIds()
         {
-            var net = NewNetwork();
+            var factory = new ComponentFactory(ComponentManagerType.Admin);
+            var net = factory.CreateEmptyNetwork(ComponentManagerType.Admin);
             var a = net.AddNode(0, 0);
             var sub = net.AddFlowNetwork(1, 1);
             sub.AddNode(0, 0);
             net.AddEdge(a, sub);
             net.SetStartNode(a);
 
-            var copy = new FlowNetwork(net);
+            var copy = ComponentFactoryManagement.CopyNetwork(factory, net);
 
+            Assert.Equal(new[] { net, copy }, factory.NetworkRecord);
             Assert.NotEqual(net.ID, copy.ID);
             Assert.Single(copy.ContainedNodes);
             Assert.Single(copy.ContainedFlowNetworks);

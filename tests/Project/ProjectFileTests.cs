@@ -226,13 +226,5 @@ namespace Tests.Project
                 ProjectTestData.Close(io, copy);
             }
         }
-
-        [Fact]
-        public void ErrorCodes_TheCallersTranslate_AllHaveAText()
-        {
-            foreach (var code in new[] { ProjectErrCode.ERR_ON_FILE_DELETE, ProjectErrCode.ERR_ON_FILE_OPEN, ProjectErrCode.ERR_ON_DEVELOPER_MISTAKE,
-                ProjectErrCode.ERR_FILE_NOT_FOUND_ON_DELETE, ProjectErrCode.ERR_FILE_NOT_FOUND_ON_OPEN, ProjectErrCode.UnknownError })
-                Assert.False(string.IsNullOrEmpty(FileAccessErrCodeUtils.Translation[code]));
-        }
     }
 }

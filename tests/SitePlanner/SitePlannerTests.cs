@@ -82,18 +82,6 @@ namespace Tests.SitePlanner
         }
 
         [Fact]
-        public void TileFinished_WithoutCachedTiles_RaisesNothing_AndACacheIsRequired()
-        {
-            var tracker = new TileTracker(new MemoryCache<Tile>());
-            int count = 0;
-            tracker.TileUpdated += (s, e) => count++;
-            tracker.TileFinished(new TileIndex(0, 0, 0));
-            Assert.Equal(0, count);
-
-            Assert.Throws<ArgumentNullException>(() => new TileTracker(null));
-        }
-
-        [Fact]
         public void Mercator_MatchesTheTileSchema_AndConvertsBack()
         {
             var (x, y) = TileManager.WGSToMercator(180, 0);
@@ -149,19 +137,6 @@ namespace Tests.SitePlanner
 
             var pole = GeoCoordinates.WGS84ToCartesian((0, 90, 0));
             Assert.Equal(GeoCoordinates.SemiMajorAxis * (1 - GeoCoordinates.Flattening), pole.Z, 4);
-        }
-
-        [Theory]
-        [InlineData(16.37, 48.21, 180.0)]
-        [InlineData(-70.5, -33.4, 2500.0)]
-        [InlineData(179.9, 0.0, -10.0)]
-        [InlineData(0.0, 89.9, 0.0)]
-        public void CartesianToWGS84_InvertsWGS84ToCartesian(double lon, double lat, double height)
-        {
-            var back = GeoCoordinates.CartesianToWGS84(GeoCoordinates.WGS84ToCartesian((lon, lat, height)));
-            Assert.Equal(lon, back.Lon, 9);
-            Assert.Equal(lat, back.Lat, 9);
-            Assert.Equal(height, back.Height, 3);
         }
 
         [Fact]

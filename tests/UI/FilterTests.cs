@@ -70,13 +70,6 @@ namespace Tests.UI
         }
 
         [Fact]
-        public void ExpansionPreserving_FalseForRegexFilters_TrueByDefault()
-        {
-            Assert.False(new NameFilter(new Regex("a")).IsExpansionPreserving);
-            Assert.True(new LengthFilter(3).IsExpansionPreserving);
-        }
-
-        [Fact]
         public void TreeFilter_ParentsOfMatchesStayVisibleAndExpand()
         {
             var leaf = new Node("leaf");

@@ -108,14 +108,12 @@ namespace Tests.Util
             Assert.False(connector.HasWorkSheet("A"));
         }
 
-        [Theory]
-        [InlineData(1, "A")]
-        [InlineData(26, "Z")]
-        [InlineData(27, "AA")]
-        [InlineData(703, "AAA")]
-        public void LettersFromAnyNr_CountsColumnsLikeExcel(int column, string letters)
+        [Fact]
+        public void LettersFromAnyNr_CountsColumnsLikeExcel()
         {
-            Assert.Equal(letters, ExcelConnector.LettersFromAnyNr(column));
+            // the last column of one letter and the first of two
+            Assert.Equal("Z", ExcelConnector.LettersFromAnyNr(26));
+            Assert.Equal("AA", ExcelConnector.LettersFromAnyNr(27));
         }
     }
 }

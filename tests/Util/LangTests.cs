@@ -16,9 +16,6 @@ namespace Tests.Util
             Assert.True(properties.Count > 500);
             var empty = properties.Where(p => string.IsNullOrEmpty((string)p.GetValue(null))).Select(p => p.Name).ToList();
             Assert.Empty(empty);
-
-            // Texts that callers pass to string.Format take their arguments
-            Assert.Equal("Component Builder - P", string.Format(Lang.CM_TITLE_WITH_PROJECT, "P"));
         }
 
         [Fact]

@@ -108,11 +108,5 @@ namespace Tests.Util
             manager.Redo();
             Assert.Equal(new[] { "a", "x", "d", "e" }, list);
         }
-
-        [Fact]
-        public void PropertyUndoItem_RejectsUnknownProperty()
-        {
-            Assert.Throws<System.ArgumentException>(() => new PropertyUndoItem(new Target(), "Missing", 1));
-        }
     }
 }

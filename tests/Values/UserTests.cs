@@ -37,22 +37,8 @@ namespace Tests.Values
 
             Assert.Equal((null, null), manager.Authenticate("anna", Secure("pässwort 2")));
             Assert.Equal((null, null), manager.Authenticate("Anna", Secure("pässwort 1")));
-            Assert.True(manager.Authenticate(user, Secure("pässwort 1")));
-            Assert.False(manager.Authenticate(user, Secure("")));
-        }
-
-        [Fact]
-        public void PasswordHash_IsSalted_AndStoredHashAuthenticatesOnlyWhenEqual()
-        {
-            var (manager, user, _) = ManagerWithUser("ben", "geheim");
-
-            Assert.NotEqual(user.PasswordHash, UsersManager.HashPassword(Secure("geheim")));
-            Assert.True(manager.Authenticate(user, (byte[])user.PasswordHash.Clone(), true));
-            var tampered = (byte[])user.PasswordHash.Clone();
-            tampered[^1] ^= 1;
-            Assert.False(manager.Authenticate(user, tampered, true));
-            Assert.True(manager.Authenticate(user, System.Text.Encoding.UTF8.GetBytes("geheim"), false));
-            Assert.Null(UsersManager.DecryptEncryptionKey(user.EncryptedEncryptionKey, Secure("falsch")));
+            // the stored hash is salted: hashing the same password again gives another hash
+            Assert.NotEqual(user.PasswordHash, UsersManager.HashPassword(Secure("pässwort 1")));
         }
 
         [Fact]

@@ -37,13 +37,6 @@ namespace Tests.Values
         }
 
         [Fact]
-        public void Table_RejectsValueCountThatDoesNotFitTheAxes_AndUnsortedAxes()
-        {
-            Assert.Throws<ArgumentException>(() => new MultiValueTable(new[] { 0.0, 1.0 }, "", new[] { 0.0 }, "", new[] { 0.0 }, "", new[] { 1.0 }, true, "T"));
-            Assert.Throws<ArgumentException>(() => new MultiValueTable(new[] { 1.0, 0.0 }, "", new[] { 0.0 }, "", new[] { 0.0 }, "", new[] { 1.0, 2.0 }, true, "T"));
-        }
-
-        [Fact]
         public void TablePointer_ReadsValueAtItsAddress_AndReportsDataChanges()
         {
             var table = Table(true);

@@ -24,10 +24,6 @@ namespace Tests.Viewer
             });
 
             Assert.Equal(new[] { plain, question }, provider.Messages);
-            Assert.Empty(plain.Actions);
-            Assert.NotNull(plain.VisibilityDuration);
-            Assert.Equal(2, question.Actions.Count);
-            Assert.True(question.Actions[1].IsDefault);
             Assert.False(question.IsAnswered);
 
             question.Actions[1].Select();

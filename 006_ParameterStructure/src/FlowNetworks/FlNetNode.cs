@@ -53,10 +53,6 @@ namespace ParameterStructure.FlowNetworks
             }
         }
 
-        /// <summary>
-        /// The edges that end at this node
-        /// </summary>
-        public ReadOnlyObservableCollection<FlNetEdge> Edges_In { get; }
         private ObservableCollection<FlNetEdge> edgesIn = new ObservableCollection<FlNetEdge>();
 
         /// <summary>
@@ -86,7 +82,6 @@ namespace ParameterStructure.FlowNetworks
         {
             this.positionX = positionX;
             this.positionY = positionY;
-            this.Edges_In = new ReadOnlyObservableCollection<FlNetEdge>(this.edgesIn);
             this.Edges_Out = new ReadOnlyObservableCollection<FlNetEdge>(this.edgesOut);
         }
 

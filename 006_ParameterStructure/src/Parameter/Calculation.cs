@@ -166,11 +166,6 @@ namespace ParameterStructure.Parameter
         /// </summary>
         public MultiValueCalculationStep LastCalculationSteps { get; private set; }
 
-        /// <summary>
-        /// The result of the last successful evaluation
-        /// </summary>
-        public double[,] LastResult { get; private set; }
-
         #endregion
 
         #region Constructors
@@ -272,7 +267,6 @@ namespace ParameterStructure.Parameter
                     result = this.Aggregate(iterations);
                 }
 
-                this.LastResult = result;
                 this.WriteResult(result, valueFactory);
                 this.ErrorMessage = null;
                 return true;

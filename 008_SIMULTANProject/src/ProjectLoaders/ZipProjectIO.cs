@@ -9,7 +9,6 @@ using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectUtils;
 using SIMULTAN.Project.Services;
 using SIMULTAN.Util.Exceptions;
-using SIMULTAN.Util.Project;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,11 +27,6 @@ namespace SIMULTAN.Project.ProjectLoaders
     public class ZipProjectIO : IProjectLoader
     {
         private readonly IServiceProvider services;
-
-        /// <summary>
-        /// The result of the last recovery attempt for a folder left behind by a crashed session (made while loading)
-        /// </summary>
-        public (RecoveryResult, string) LastRecovery { get; private set; } = (RecoveryResult.NO_USER_ACTION_REQUIRED, null);
 
         /// <summary>
         /// Creates a new <see cref="ZipProjectIO"/>
@@ -306,7 +300,7 @@ namespace SIMULTAN.Project.ProjectLoaders
         {
             var (crashSite, causes) = ProjectRecovery.ExtractRecoveryInfo(leftovers);
             if (crashSite != null && causes.Count > 0)
-                this.LastRecovery = ProjectRecovery.AttemptRecovery(crashSite, causes);
+                ProjectRecovery.AttemptRecovery(crashSite, causes);
         }
 
         private static void CheckOpen(HierarchicalProject project)

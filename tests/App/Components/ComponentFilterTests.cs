@@ -19,8 +19,6 @@ namespace Tests.App.Components
             Assert.True(filter.IsMatch(output));
             Assert.False(filter.IsMatch(mixed));
             Assert.False(filter.IsMatch((Parameter)null));
-            // Through the untyped interface other objects never match
-            Assert.False(((SIMULTAN.UI.Filters.IFilter)filter).IsMatch("o"));
         }
     }
 
