@@ -23,7 +23,7 @@ namespace SIMULTAN.UI
         /// <summary>
         /// Puts the view models into the docking manager (each wrapped in a <see cref="LayoutItemDataContainer"/>) and
         /// restores the saved arrangement. Later changes of the view model collections are followed. The titles of the
-        /// panes follow the Title of the view models, the content ids their ContentId (<see cref="BaseDockWidgetVM"/>).
+        /// panes follow the Title of the view models, the content ids their ContentId, the active pane their IsActive (<see cref="BaseDockWidgetVM"/>).
         /// A tool widget is shown while its view model is not closed; hiding its pane closes the view model.
         /// </summary>
         /// <param name="manager">The docking manager</param>
@@ -141,6 +141,12 @@ namespace SIMULTAN.UI
                     content.ContentId = ContentId(container.Data);
                     if (container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutContent.TitleProperty) == null)
                         BindingOperations.SetBinding(content, LayoutContent.TitleProperty, new Binding(nameof(BaseDockWidgetVM.Title)) { Source = container.Data });
+                    if (container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutContent.IsActiveProperty) == null)
+                        BindingOperations.SetBinding(content, LayoutContent.IsActiveProperty, new Binding(nameof(BaseDockWidgetVM.IsActive))
+                        {
+                            Source = container.Data,
+                            Mode = BindingMode.TwoWay,
+                        });
                     if (content is LayoutAnchorable && container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutAnchorable.IsVisibleProperty) == null)
                         BindingOperations.SetBinding(content, LayoutAnchorable.IsVisibleProperty, new Binding(nameof(BaseDockWidgetVM.IsClosed))
                         {
