@@ -4,6 +4,7 @@ using HelixToolkit.Wpf.SharpDX.Model.Scene;
 using HelixToolkit.Wpf.SharpDX.Utilities;
 using SIMULTAN.Util.Win32Interop;
 using System;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -41,21 +42,67 @@ namespace SitePlanner
         {
             InitializeComponent();
             DataContextChanged += SitePlannerViewportWidget_DataContextChanged;
+            Loaded += (s, e) => UpdateBuildingNames();
+            Unloaded += (s, e) => UpdateBuildingNames();
             dispatcher = Dispatcher.CurrentDispatcher;
         }
 
         private void SitePlannerViewportWidget_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is Viewport.SitePlannerViewportWidgetVM oldVM)
+                oldVM.PropertyChanged -= VM_PropertyChanged;
             if (DataContext is Viewport.SitePlannerViewportWidgetVM)
             {
                 VM.ViewportControl = this;
+                VM.PropertyChanged += VM_PropertyChanged;
 
                 VM.UpdateTileManager();
             }
 
+            UpdateBuildingNames();
+
             // This handler is subscribed again on every DataContext change, including to a non-VM
             // context, so repeated changes add duplicate subscriptions.
             this.DepthMeshGeometry.Communicator.ReturnNDCPoint += Communicator_ReturnNDCPoint;
+        }
+
+        private void VM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Viewport.SitePlannerViewportWidgetVM.DisplayBuildingNames))
+                UpdateBuildingNames();
+        }
+
+        /// <summary>
+        /// Shows the building names (placed anew each frame) while the view is loaded and the view model displays them,
+        /// otherwise removes them
+        /// </summary>
+        private void UpdateBuildingNames()
+        {
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            BuildingNamesCanvas.Children.Clear();
+            if (IsLoaded && DataContext is Viewport.SitePlannerViewportWidgetVM && VM.DisplayBuildingNames)
+                CompositionTarget.Rendering += CompositionTarget_Rendering;
+        }
+
+        private void CompositionTarget_Rendering(object sender, EventArgs e)
+        {
+            var names = VM.BuildingNamePositions().ToList();
+            while (BuildingNamesCanvas.Children.Count > names.Count)
+                BuildingNamesCanvas.Children.RemoveAt(BuildingNamesCanvas.Children.Count - 1);
+            while (BuildingNamesCanvas.Children.Count < names.Count)
+                BuildingNamesCanvas.Children.Add(new TextBlock { Foreground = Brushes.White, Background = new SolidColorBrush(Color.FromArgb(128, 0, 0, 0)) });
+
+            var camera = (HelixToolkit.Wpf.SharpDX.ProjectionCamera)ViewportControl.Camera;
+            for (int i = 0; i < names.Count; i++)
+            {
+                var label = (TextBlock)BuildingNamesCanvas.Children[i];
+                var screen = ViewportControl.Project(names[i].Position);
+                label.Text = names[i].Name;
+                // Names of buildings behind the camera are not shown
+                label.Visibility = Vector3D.DotProduct(names[i].Position - camera.Position, camera.LookDirection) > 0 ? Visibility.Visible : Visibility.Collapsed;
+                Canvas.SetLeft(label, screen.X);
+                Canvas.SetTop(label, screen.Y);
+            }
         }
 
         private void Communicator_ReturnNDCPoint(object sender, Point4D ndcPoint)

@@ -191,6 +191,16 @@ namespace SitePlanner.Viewport
         private CameraMode currentCameraMode = CameraMode.Pan;
 
         /// <summary>
+        /// Whether the name of each building is shown in the viewport
+        /// </summary>
+        public bool DisplayBuildingNames
+        {
+            get { return displayBuildingNames; }
+            set { displayBuildingNames = value; NotifyPropertyChanged(); }
+        }
+        private bool displayBuildingNames;
+
+        /// <summary>
         /// True while the camera is panned
         /// </summary>
         public bool IsPanning { get; private set; }
@@ -245,6 +255,8 @@ namespace SitePlanner.Viewport
 
             this.MoveOperation = new MoveOperation(this);
             this.RotateOperation = new RotateOperation(this);
+            this.MoveOperation.TransformFinished += Operation_TransformFinished;
+            this.RotateOperation.TransformFinished += Operation_TransformFinished;
 
             project.Buildings.CollectionChanged += Project_CollectionChanged;
             project.Maps.CollectionChanged += Project_CollectionChanged;
@@ -510,6 +522,20 @@ namespace SitePlanner.Viewport
             ownedModels.Remove(building);
         }
 
+        /// <summary>
+        /// Writes the geometry files of the buildings whose geo references a committed move or rotation has changed
+        /// </summary>
+        private void Operation_TransformFinished(object sender, GeometryTransformFinishedEventArgs e)
+        {
+            if (!e.IsCommitted)
+                return;
+
+            var references = e.AffectedGeoReferences.ToList();
+            foreach (var building in Buildings.Where(x => x.Models.Any(m => m.GeoReferences.Any(references.Contains))).ToList())
+                if (!SimGeoIO.Save(building.GeometryModel, building.GeometryModel.File, SimGeoIO.WriteMode.Merge))
+                    ServiceProvider.GetService<IMessageService>()?.ShowMessage(SIMULTAN.Lang.GEO_SAVE_OPERATION_FAILED, SIMULTAN.Lang.GEO_SAVE_OPERATION_FAILED);
+        }
+
         private void Building_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(SitePlannerBuilding.CustomColor))
@@ -617,6 +643,21 @@ namespace SitePlanner.Viewport
                 rotation[0, 1], rotation[1, 1], rotation[2, 1], 0,
                 rotation[0, 2], rotation[1, 2], rotation[2, 2], 0,
                 tc.X - rc[0], tc.Y - rc[1], tc.Z - rc[2], 1);
+        }
+
+        /// <summary>
+        /// The name of each placed building with the world space point above the center of its top where the name is shown
+        /// </summary>
+        public IEnumerable<(string Name, Point3D Position)> BuildingNamePositions()
+        {
+            foreach (var building in Buildings)
+            {
+                var bounds = Rect3D.Empty;
+                foreach (var mesh in building.Meshes.Where(x => x.Geometry != null && x.Geometry.Positions != null && x.Geometry.Positions.Count > 0))
+                    bounds.Union(TransformBounds(mesh.Geometry.Bound, mesh.Transform != null ? mesh.Transform.Value : Matrix3D.Identity));
+                if (!bounds.IsEmpty)
+                    yield return (building.Building.Name, new Point3D(bounds.X + bounds.SizeX / 2, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ / 2));
+            }
         }
 
         private static Rect3D TransformBounds(BoundingBox box, Matrix3D transform)
@@ -757,7 +798,9 @@ namespace SitePlanner.Viewport
             }
 
             mapGrids[mapVM] = vertices;
-            return new CustomMapMeshModel3D { Geometry = geometry, Material = new DiffuseMaterial(), DataContext = null };
+            var mesh = new CustomMapMeshModel3D { Geometry = geometry, Material = new DiffuseMaterial() };
+            mesh.DataContext = mesh;
+            return mesh;
         }
 
         /// <summary>
