@@ -12,19 +12,19 @@ namespace SIMULTAN.UI
     /// </summary>
     public sealed class UITheme
     {
-        /// <summary>The default theme</summary>
-        public static readonly UITheme Generic = new UITheme("Generic", Color.FromRgb(0x00, 0x7A, 0xCC));
         /// <summary>A light blue theme</summary>
         public static readonly UITheme LightBlue = new UITheme("LightBlue", Color.FromRgb(0x3C, 0xAE, 0xE6));
         /// <summary>An orange theme</summary>
         public static readonly UITheme Orange = new UITheme("Orange", Color.FromRgb(0xE6, 0x7E, 0x22));
         /// <summary>An orchid theme</summary>
         public static readonly UITheme Orchid = new UITheme("Orchid", Color.FromRgb(0xB0, 0x4F, 0xB8));
+        /// <summary>The default theme: the light blue one, which the options page offers</summary>
+        public static readonly UITheme Generic = LightBlue;
 
         /// <summary>
         /// All themes
         /// </summary>
-        public static IReadOnlyList<UITheme> All { get; } = new UITheme[] { Generic, LightBlue, Orange, Orchid };
+        public static IReadOnlyList<UITheme> All { get; } = new UITheme[] { LightBlue, Orange, Orchid };
 
         /// <summary>
         /// The name of the theme (stored in the settings)

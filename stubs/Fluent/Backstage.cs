@@ -11,8 +11,8 @@ namespace Fluent
 {
     /// <summary>
     /// The backstage: shown as a button (<see cref="Header"/>) in the ribbon's menu place. While <see cref="IsOpen"/>
-    /// its content (usually a <see cref="BackstageTabControl"/>) covers the window's content; a back button or Escape
-    /// closes it.
+    /// its content (usually a <see cref="BackstageTabControl"/>) covers the window's content; a back button, Escape
+    /// or a click on one of its ribbon <see cref="Button"/>s closes it.
     /// </summary>
     public class Backstage : ContentControl
     {
@@ -119,6 +119,12 @@ namespace Fluent
                         e.Handled = true;
                     }
                 };
+                // A ribbon button clicked in the backstage closes it before its command runs
+                this.child.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+                {
+                    if (e.OriginalSource is Button)
+                        backstage.IsOpen = false;
+                }));
                 this.AddVisualChild(this.child);
             }
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using ComponentBuilder.ViewNEW.AutoUpdate;
 using SIMULTAN.Plugins;
 using Xunit;
 
@@ -56,6 +57,20 @@ namespace Tests.Util
             {
                 root.Delete(true);
             }
+        }
+
+        [Fact]
+        public void Start_WithoutPluginsFolder_CreatesItAndCleansUp()
+        {
+            var folder = PluginManager.DefaultPluginDirectory;
+            if (folder.Exists)
+                folder.Delete(true);
+
+            // as App.OnStartup runs them on a plain build
+            PluginManager.Initialize(new TestPluginData(), new FileInfo[0]);
+            Updater.CleanupPluginDirectories();
+
+            Assert.True(Directory.Exists(folder.FullName));
         }
 
         [Fact]

@@ -451,6 +451,8 @@ namespace ComponentBuilder.ViewNEW.AutoUpdate
         /// </summary>
         public static void CleanupPluginDirectories()
         {
+            // A plain build has no plugins folder; it is created here, at start, before it is enumerated.
+            PluginManager.DefaultPluginDirectory.Create();
             // Only the immediate subdirectories of each plugin root are treated as plugin
             // directories.
             foreach (var dir in PluginManager.PluginDirectories)

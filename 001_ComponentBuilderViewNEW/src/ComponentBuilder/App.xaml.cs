@@ -4,6 +4,7 @@ using ComponentBuilder.ViewNEW.AutoUpdate;
 using ComponentBuilder.ViewNEW.MainWindowContent;
 using ComponentBuilder.ViewNEW.PluginManagers;
 using ComponentBuilder.ViewNEW.Services;
+using ComponentBuilder.ViewNEW.Services.ElevationProvider;
 using ComponentBuilder.ViewNEW.Terms;
 using GeometryViewer.Service;
 using Microsoft.Win32;
@@ -189,6 +190,8 @@ namespace ComponentBuilder
             // Plugins get the service provider, so every service has to be registered before this
             // call.
             PluginManager.Initialize(new PluginData(serviceProvider), AppSettings.Instance.DisabledPlugins);
+            // Its constructor scans the plugin assemblies, so it is created after they are loaded.
+            serviceProvider.AddService<IElevationProviderService>(new ElevationProviderService(serviceProvider));
 
             Updater.CleanupPluginDirectories();
 

@@ -26,7 +26,8 @@ namespace ParameterStructure.DXF
 
         /// <summary>
         /// True when the last call of <see cref="LoadFromFile"/> read the whole file and added its content to the record.
-        /// False before the first call and after a call that failed (then the record is unchanged).
+        /// False before the first call and after a call that failed (then the record is unchanged), e.g. for a file that
+        /// is no Excel tool library: the tool import checks this instead of catching.
         /// </summary>
         public bool HasValidData { get; private set; }
 
@@ -66,7 +67,8 @@ namespace ParameterStructure.DXF
         /// <param name="fileName">The path of the file</param>
         /// <param name="replaceExisting">True to remove the parameters (or tools) that the record holds before the read ones
         /// are added; false to add the read ones to those already there (an import)</param>
-        /// <exception cref="FormatException">The file is no file of the expected kind, or a value in it cannot be read</exception>
+        /// <exception cref="FormatException">The file is no parameter record, or a value in it cannot be read (the
+        /// parameter import shows this message)</exception>
         /// <exception cref="IOException">The file cannot be read</exception>
         public void LoadFromFile(string fileName, bool replaceExisting)
         {
@@ -89,9 +91,10 @@ namespace ParameterStructure.DXF
                     // Import reads all tools before it registers any of them
                     this.excelToolFactory.Import(text);
                 }
-                catch (Exception e) when (e is ArgumentException || e is OverflowException)
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
                 {
-                    throw new FormatException(e.Message, e);
+                    // No Excel tool library: reported through HasValidData
+                    return;
                 }
                 if (replaceExisting)
                     existing.ForEach(x => this.excelToolFactory.RemoveExcelTool(x));
