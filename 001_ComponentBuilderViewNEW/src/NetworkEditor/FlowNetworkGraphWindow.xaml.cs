@@ -4,6 +4,7 @@ using ComponentBuilder.ViewNEW.NetworkList;
 using ParameterStructure.Component;
 using ParameterStructure.FlowNetworks;
 using SIMULTAN.UI.Services;
+using SIMULTAN.UI.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -14,12 +15,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Component = ParameterStructure.Component.Component;
 
 namespace ComponentBuilder.ViewNEW.NetworkEditor
 {
     /// <summary>
     /// Editor window for one flow network: draws its nodes, contained networks and edges on a canvas at their
-    /// positions and lets the user add, connect, move and remove them. The editor of a network is registered in
+    /// positions and lets the user add, connect, move and remove them; a component dragged from the component list onto a
+    /// node or edge becomes the element's content. The editor of a network is registered in
     /// <see cref="NetworkListVM.OpenEditors"/> by its opener and leaves it again when the window closes.
     /// </summary>
     public partial class FlowNetworkGraphWindow : Window
@@ -29,6 +32,7 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
         private const double NetworkHeight = 24.0;
 
         private FlowNetwork network;
+        private ComponentListVM componentListVM;
         private IServicesProvider servicesProvider;
 
         private FlNetElement selectedElement;
@@ -82,6 +86,7 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
         /// <param name="servicesProvider">The services of the application</param>
         public FlowNetworkGraphWindow(ComponentListVM componentListVM, NetworkListVM networkListVM, IServicesProvider servicesProvider)
         {
+            this.componentListVM = componentListVM;
             this.servicesProvider = servicesProvider;
             this.Owner = servicesProvider?.GetService<Window>();
             InitializeComponent();
@@ -369,6 +374,40 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
                 this.PART_Canvas.ReleaseMouseCapture();
                 this.Redraw();
             }
+        }
+
+        /// <summary>
+        /// The node or edge under the mouse and the first component dragged from the component list (a List of
+        /// components, see ComponentListWidget); (null, null) when the drop is not for this network
+        /// </summary>
+        private (FlNetElement target, Component component) DropTarget(DragEventArgs e)
+        {
+            if (this.network == null || !DragDropUtils.IsFromCurrentApplication(e.Data) || !e.Data.GetDataPresent(typeof(List<Component>)))
+                return (null, null);
+
+            var target = (e.OriginalSource as FrameworkElement)?.Tag as FlNetElement;
+            var component = ((List<Component>)e.Data.GetData(typeof(List<Component>))).FirstOrDefault();
+            // Only components of the project that holds the network can be placed in it
+            if (target == null || component == null || !this.componentListVM.Project.IsInProject(component))
+                return (null, null);
+            return (target, component);
+        }
+
+        private void Canvas_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effects = this.DropTarget(e).target != null ? DragDropUtils.FindBestEffect(DragDropEffects.Link, e) : DragDropEffects.None;
+            e.Handled = true;
+        }
+
+        private void Canvas_Drop(object sender, DragEventArgs e)
+        {
+            var (target, component) = this.DropTarget(e);
+            if (target != null)
+            {
+                target.Content = component;
+                this.Select(target);
+            }
+            e.Handled = true;
         }
 
         private void Window_Closed(object sender, EventArgs e)
