@@ -67,6 +67,8 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
             var failed = new List<string>();
             foreach (var calculation in calculations)
             {
+                // Run as a vector calculation: inputs with value tables contribute their ranges as matrices
+                calculation.IsMultiValueCalculation = true;
                 if (!calculation.Calculate(this.random, this.MVFactory))
                     failed.Add(string.Format("{0}: {1}", calculation.Name, calculation.ErrorMessage));
             }
@@ -93,7 +95,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
 
         private void Help_Click(object sender, RoutedEventArgs e)
         {
-            new VectorCalcHelpWindow() { Owner = this }.Show();
+            new MultiValueCalculationHelpWindow() { Owner = this }.Show();
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
