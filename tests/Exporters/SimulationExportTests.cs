@@ -1,6 +1,5 @@
 using ParameterStructure.Component;
 using ParameterStructure.FlowNetworks;
-using ParameterStructure.Geometry;
 using ParameterStructure.SpecializedExporters;
 using ParameterStructure.Values;
 using SIMULTAN;
@@ -82,9 +81,7 @@ namespace Tests.Exporters
             var ab = net.AddEdge(a, b, "AB");
             ab.Content = pipe;
             // the edge's own share overrides the value of the pipe component
-            var instance = new GeometricRelationship("i", GeometryRelationType.Segment, ab.ID);
-            instance.InstanceParameterValuesPersistent["Anteil"] = 0.25;
-            pipe.GeometryInstances.Add(instance);
+            ab.GetUpdatedInstance().InstanceParameterValuesPersistent["Anteil"] = 0.25;
             Assert.Empty(ExportForSimulation.CheckCoolingNetworkErros(net, system));
 
             var table = Table("Load/1", new[] { 1.5, 2.0 });

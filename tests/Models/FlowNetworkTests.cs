@@ -1,6 +1,7 @@
 using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Component;
 using ParameterStructure.FlowNetworks;
+using ParameterStructure.Geometry;
 using Xunit;
 
 namespace Tests.Models
@@ -102,6 +103,27 @@ namespace Tests.Models
             Assert.Same(copy.ContainedFlowNetworks.Values.Single(), edge.End);
             Assert.Single(copy.ContainedFlowNetworks.Values.Single().ContainedNodes);
             Assert.DoesNotContain(copy.GetNestedNodes(), x => net.GetNestedNodes().Contains(x));
+        }
+
+        [Fact]
+        public void Content_IsPlacedAtTheElementByAnInstance()
+        {
+            var factory = new ComponentFactory(ComponentManagerType.Admin);
+            var net = factory.CreateEmptyNetwork(ComponentManagerType.Admin);
+            var node = net.AddNode(0, 0);
+            var pipe = factory.CreateEmptyComponent(false, true, null);
+            var valve = factory.CreateEmptyComponent(false, true, null);
+
+            node.Content = pipe;
+            var instance = Assert.Single(pipe.GeometryInstances);
+            Assert.Equal(node.ID, instance.InstanceNWElementID);
+            Assert.Equal(GeometryRelationType.Node, instance.State.Type);
+            Assert.Same(instance, node.GetUpdatedInstance());
+
+            // a replaced content is no longer placed here
+            node.Content = valve;
+            Assert.Empty(pipe.GeometryInstances);
+            Assert.Equal(node.ID, Assert.Single(valve.GeometryInstances).InstanceNWElementID);
         }
     }
 }

@@ -2,6 +2,7 @@ using ParameterStructure.Geometry;
 using ParameterStructure.Component;
 using SIMULTAN.Util;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
@@ -80,15 +81,23 @@ namespace ParameterStructure.FlowNetworks
         private string description;
 
         /// <summary>
-        /// The component placed at this element, or null when the element is empty.
+        /// The component placed at this element, or null when the element is empty. The content gets a geometric
+        /// relationship pointing at this element (its instance here); a replaced content loses it.
         /// </summary>
         public Component.Component Content
         {
             get { return this.content; }
             set
             {
+                var previous = this.content;
                 if (this.SetProperty(ref this.content, value))
+                {
+                    foreach (var instance in previous?.GeometryInstances.Where(x => x.InstanceNWElementID == this.ID).ToList() ?? new List<GeometricRelationship>())
+                        previous.GeometryInstances.Remove(instance);
+                    if (value != null && this.GetUpdatedInstance() == null)
+                        value.GeometryInstances.Add(new GeometricRelationship(this.Name, this.InstanceRelationType, this.ID));
                     this.UpdateValidity();
+                }
             }
         }
         private Component.Component content;
