@@ -333,10 +333,13 @@ namespace GeometryViewer.View
             this.Models.CollectionChanged += this.Models_CollectionChanged;
 
             GeometryModel geometry = null;
+            List<GeometryModel> loadReferences = new List<GeometryModel>();
 
             if (modelFile.Exists)
             {
+                var storedBefore = geometryService.Models.ToList();
                 geometry = SimGeoIO.Load(modelFile, instance, geometryService, OffsetAlgorithm.Simgeo);
+                loadReferences = SimGeoIO.LoadReferences(geometry, storedBefore);
             }
             else
             {
@@ -358,6 +361,9 @@ namespace GeometryViewer.View
             // Registering adds the model and, recursively, all of its linked models to Models, the
             // geometry service and the instance.
             this.RegisterModel(geometry);
+            // The window holds the references RegisterModel takes, which closing gives back; the ones
+            // loading took are given back here, so that the models leave the store when the window closes.
+            loadReferences.ForEach(m => geometryService.RemoveGeometryModel(m));
 
             // RootModel is set only after registration, and setting it also raises a change for
             // WindowTitle, which reads RootModel.File.
@@ -711,10 +717,14 @@ namespace GeometryViewer.View
             {
                 bool isSaved = false;
 
+                //save at the root file
+                // The models are written to their files first, so that the project save below
+                // packs the edited geometry as well.
+                bool isGeometrySaved = SimGeoIO.Save(this.Models[0], this.Models[0].File, SimGeoIO.WriteMode.Merge);
 
                 var projSrc = this.ServiceProvider.GetService<IProjectService>();
-                // Saving through the project service comes first, and the direct file save is only
-                // tried when it is missing or fails.
+                // The project is saved next; the geometry-only message is shown when the project
+                // service is missing or fails.
                 if (projSrc != null)
                 {
                     isSaved = projSrc.Save();
@@ -724,12 +734,11 @@ namespace GeometryViewer.View
                         CommunicationProvider.Instance.ShowMessage(Lang.GEO_SAVE_OPERATION_FAILED, MessageType.Warning);
                 }
 
-                //save at the root file
                 if (!isSaved)
                 {
-                    // The fallback writes only the first model, which is the root because it was
-                    // registered first, back to its own file in merge mode.
-                    isSaved = SimGeoIO.Save(this.Models[0], this.Models[0].File, SimGeoIO.WriteMode.Merge);
+                    // The first model is the root because it was registered first; it was written
+                    // back to its own file in merge mode above.
+                    isSaved = isGeometrySaved;
                     if (isSaved)
                         CommunicationProvider.Instance.ShowMessage(string.Format(Lang.GEO_SAVE_GEO_AT, DateTime.Now.ToString(Lang.GEO_TIME_FORMAT)), MessageType.Information);
                     else

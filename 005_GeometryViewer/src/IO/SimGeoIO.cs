@@ -87,6 +87,29 @@ namespace GeometryViewer.IO
         }
 
         /// <summary>
+        /// The references <see cref="Load"/> has taken on the store, one entry per reference: the returned model, and below each model
+        /// the load created itself, the models it links to. The caller gives them back with <see cref="IGeometryModelStore.RemoveGeometryModel"/>.
+        /// </summary>
+        /// <param name="model">The model returned by <see cref="Load"/></param>
+        /// <param name="storedBefore">The models that were in the store before <see cref="Load"/> was called</param>
+        /// <returns>The models, a model once per reference</returns>
+        public static List<GeometryModel> LoadReferences(GeometryModel model, ICollection<GeometryModel> storedBefore)
+        {
+            var references = new List<GeometryModel>();
+            var created = new HashSet<GeometryModel>();
+            void Collect(GeometryModel m)
+            {
+                references.Add(m);
+                // A model taken from the store, or one created earlier in the same load, was not loaded again
+                if (!storedBefore.Contains(m) && created.Add(m))
+                    foreach (var linked in m.LinkedModels)
+                        Collect(linked);
+            }
+            Collect(model);
+            return references;
+        }
+
+        /// <summary>
         /// Creates the layers, geometry and geo references of a record in an empty model
         /// </summary>
         internal static void Fill(GeometryModelData data, SimGeoModelRecord record, IGeometryModelStore modelStore)

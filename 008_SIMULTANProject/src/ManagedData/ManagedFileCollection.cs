@@ -178,12 +178,14 @@ namespace SIMULTAN.Project.ManagedData
         #region Saving
 
         /// <summary>
-        /// Writes the data of all managers into their files
+        /// Writes the data of all managers into their files, and the open geometry models into their geometry files
         /// </summary>
         internal void SaveAll()
         {
             foreach (var file in this.DataFiles())
                 file.Save();
+            foreach (var geometry in this.geometryEntries)
+                geometry.Save();
             this.ComponentEntry.Save();
             this.ValueEntry.Save();
         }

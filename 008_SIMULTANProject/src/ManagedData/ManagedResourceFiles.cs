@@ -1,3 +1,4 @@
+using GeometryViewer.IO;
 using ParameterStructure.Assets;
 using ParameterStructure.SitePlanner;
 using SIMULTAN.DataExchange;
@@ -49,6 +50,20 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         public ManagedGeometryFile(ManagedFileCollection owner, ResourceFileEntry resource, ComponentGeometryExchange dataManager)
             : base(owner, resource, dataManager) { }
+
+        /// <summary>
+        /// Writes the geometry model that is open for this file (the one in the model store of <see cref="ManagedFile{T}.DataManager"/>)
+        /// into the file. Nothing is written when no model of the file is open.
+        /// </summary>
+        /// <exception cref="IOException">The file cannot be written</exception>
+        /// <exception cref="GeometryViewer.Model.ModelInconsistentException">The model refers to geometry it does not contain</exception>
+        public void Save()
+        {
+            var store = this.DataManager.ModelStore;
+            if (store != null && store.TryGetGeometryModel(this.File, out var model, false)
+                && !SimGeoIO.Save(model, this.File, SimGeoIO.WriteMode.NoSaveModel))
+                throw new IOException(string.Format("The geometry file \"{0}\" could not be written", this.File.FullName));
+        }
     }
 
     /// <summary>

@@ -646,9 +646,13 @@ namespace GeometryViewer.View.GeometryManager
                     return;
                 }
 
+                var storedBefore = this.parentVM.GeometryService.Models.ToList();
                 var model = IO.SimGeoIO.Load(linkedFile, this.parentVM.Instance, this.parentVM.GeometryService, OffsetAlgorithm.FromPolyline);
+                var loadReferences = IO.SimGeoIO.LoadReferences(model, storedBefore);
                 // The model is added through an undo item, so the link can be undone.
                 UndoManager.Register(SIMULTAN.Util.UndoRedo.CollectionUndoItem.Add(parentVM.RootModel.LinkedModels, model));
+                // Linking registered the models with the window; the references loading took are given back
+                loadReferences.ForEach(m => this.parentVM.GeometryService.RemoveGeometryModel(m));
             }
         }
 

@@ -177,8 +177,12 @@ namespace GeometryViewer.View.MainWindow
                 return;
             }
 
+            var storedBefore = this.parentVM.GeometryService.Models.ToList();
             var model = IO.SimGeoIO.Load(file, this.parentVM.Instance, this.parentVM.GeometryService, OffsetAlgorithm.FromPolyline);
+            var loadReferences = IO.SimGeoIO.LoadReferences(model, storedBefore);
             this.parentVM.UndoManager.Register(SIMULTAN.Util.UndoRedo.CollectionUndoItem.Add(this.parentVM.RootModel.LinkedModels, model));
+            // Linking registered the models with the window; the references loading took are given back
+            loadReferences.ForEach(m => this.parentVM.GeometryService.RemoveGeometryModel(m));
         }
     }
 }

@@ -82,9 +82,9 @@ namespace GeometryViewer.View.Viewport
                             if (hit.Distance< minDistance)
                             {
                                 closestResult = hit;
-                                // The hit Tag is used as an index into the owning model's edge
-                                // list.
-                                closestEdge = model.Geometry.Edges[(int)hit.Tag];
+                                // The hit Tag is an index into the drawn (visible) edges of this
+                                // line model.
+                                closestEdge = edges[(int)hit.Tag];
                                 minDistance = hit.Distance;
                             }
                         }

@@ -114,9 +114,11 @@ namespace GeometryViewer.Model.Geometry
         {
             if (IsInModel)
             {
+                // A loop that has left the model keeps its list of faces (as every removed element keeps the lists of its users),
+                // so that a delete can walk that list while it takes the loop out of its faces
                 if (e.OldItems != null)
                     foreach (EdgeLoop l in e.OldItems)
-                        if (!Holes.Contains(l) && l != boundary)
+                        if (l.IsInModel && !Holes.Contains(l) && l != boundary)
                             l.Faces.Remove(this);
                 RegisterReferences();
             }
