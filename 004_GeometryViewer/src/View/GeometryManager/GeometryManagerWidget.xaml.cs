@@ -12,6 +12,7 @@ using SIMULTAN.UI.Utils;
 using GeometryViewer.View.Filter;
 using SIMULTAN.UI.Controls.FastTreeView;
 using SIMULTAN.UI.Controls.Overlays;
+using SIMULTAN.UI.Controls.Behaviours;
 using GeometryViewer.Model.Geometry;
 
 namespace GeometryViewer.View.GeometryManager
@@ -19,12 +20,17 @@ namespace GeometryViewer.View.GeometryManager
     /// <summary>
     /// Interaction logic for the GeometryManagerWidget.xaml
     /// </summary>
-    public partial class GeometryManagerWidget : UserControl
+    public partial class GeometryManagerWidget : UserControl, IDragCommandSource
     {
         /// <summary>
         /// Gets the Command called when the drag operation is started
         /// </summary>
         public ICommand DragStartCommand { get; private set; }
+
+        /// <summary>
+        /// The layer tree starts its drags through this command (see <see cref="IDragCommandSource"/>)
+        /// </summary>
+        ICommand IDragCommandSource.StartDragCommand => this.DragStartCommand;
 
         private AdornerManager dropAdornerManager;
 
