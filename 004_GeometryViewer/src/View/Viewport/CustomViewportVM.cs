@@ -116,6 +116,10 @@ namespace GeometryViewer.View.Viewport
         /// </summary>
         public RotateOperation RotateOperation { get; }
         /// <summary>
+        /// Scales geometry
+        /// </summary>
+        public ScaleOperation ScaleOperation { get; }
+        /// <summary>
         /// Extrudes geometry
         /// </summary>
         public ExtrudeOperation ExtrudeOperation { get; }
@@ -194,6 +198,7 @@ namespace GeometryViewer.View.Viewport
             this.SelectOperation = new SelectOperation(this);
             this.MoveOperation = new MoveOperation(this);
             this.RotateOperation = new RotateOperation(this);
+            this.ScaleOperation = new ScaleOperation(this);
             this.ExtrudeOperation = new ExtrudeOperation(this);
             this.DeleteOperation = new DeleteOperation(this);
             this.CopyPasteOperation = new CopyPasteOperation(this);
@@ -462,6 +467,7 @@ namespace GeometryViewer.View.Viewport
             if (this.isMoving)
                 this.MoveOperation.Transform(p, this.ViewportControl);
             this.RotateOperation.Transform(p, this.ViewportControl);
+            this.ScaleOperation.Transform(p, this.ViewportControl);
             this.SplitOperation.Move(p, this.ViewportControl);
             this.UnsplitOperation.Move(p, this.ViewportControl);
         }
@@ -475,6 +481,8 @@ namespace GeometryViewer.View.Viewport
             if (!e.Handled)
                 this.RotateOperation.MouseDown(e);
             if (!e.Handled)
+                this.ScaleOperation.MouseDown(e);
+            if (!e.Handled)
                 this.SplitOperation.MouseDown(p, this.ViewportControl, e);
             if (!e.Handled)
                 this.UnsplitOperation.MouseDown(p, this.ViewportControl, e);
@@ -485,6 +493,8 @@ namespace GeometryViewer.View.Viewport
             this.MoveOperation.MouseUp(e, this.ViewportControl);
             if (!e.Handled)
                 this.RotateOperation.MouseUp(e, this.ViewportControl);
+            if (!e.Handled)
+                this.ScaleOperation.MouseUp(e, this.ViewportControl);
             if (!e.Handled)
                 this.SplitOperation.MouseUp(e);
             if (!e.Handled)
@@ -503,6 +513,8 @@ namespace GeometryViewer.View.Viewport
             this.MoveOperation.KeyDown(e);
             if (!e.Handled)
                 this.RotateOperation.KeyDown(e);
+            if (!e.Handled)
+                this.ScaleOperation.KeyDown(e);
             if (!e.Handled)
                 this.DrawPolylineOperation.KeyDown(e);
             if (!e.Handled)
@@ -524,6 +536,8 @@ namespace GeometryViewer.View.Viewport
                 this.MoveOperation.Start(vc);
             else if (UserSettings.RotateGesture.Matches(vc, e))
                 this.RotateOperation.Start(vc);
+            else if (UserSettings.ScaleGesture.Matches(vc, e))
+                this.ScaleOperation.Start(vc);
             else if (UserSettings.ExtrudeGesture.Matches(vc, e))
                 this.ExtrudeOperation.Start(vc);
             else if (UserSettings.DeleteGesture.Matches(vc, e))
@@ -555,6 +569,8 @@ namespace GeometryViewer.View.Viewport
             this.MoveOperation.KeyUp(e);
             if (!e.Handled)
                 this.RotateOperation.KeyUp(e);
+            if (!e.Handled)
+                this.ScaleOperation.KeyUp(e);
         }
 
         #endregion

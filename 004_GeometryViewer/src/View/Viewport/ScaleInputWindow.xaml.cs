@@ -1,0 +1,18 @@
+using SIMULTAN.UI.Controls.MouseFollowWindow;
+
+namespace GeometryViewer.View.Viewport
+{
+    /// <summary>
+    /// The window that follows the mouse during a scale operation; its DataContext is a <see cref="ScaleInputWindowVM"/>
+    /// </summary>
+    public partial class ScaleInputWindow : MouseFollowWindowBase
+    {
+        /// <summary>
+        /// Creates the window
+        /// </summary>
+        public ScaleInputWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
