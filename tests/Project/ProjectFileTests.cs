@@ -1,5 +1,7 @@
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Assets;
 using ParameterStructure.Component;
+using ParameterStructure.EXCEL;
 using ParameterStructure.Parameter;
 using ParameterStructure.Values;
 using SIMULTAN.Project.ProjectData;
@@ -224,6 +226,41 @@ namespace Tests.Project
                 var (copy, _) = t.Open(io, target);
                 Assert.Equal(project.GlobalID, copy.GlobalID);
                 ProjectTestData.Close(io, copy);
+            }
+        }
+
+        [Fact]
+        public void ExcelMappings_OfComponents_ComeBackWithTheRulesOfTheirTool()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var building = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                building.Name = "Building";
+                building.ContainedComponents.Add("Room_01", data.ComponentAndNetworkManager.CreateEmptyComponent(false, true, null));
+                var tool = data.ExcelToolMappingManager.CreateEmpty();
+                tool.InputRules.Add(ExcelMappingNode.Default_Rule(null));
+                var root = ExcelMappingNode.Default_Rule(null);
+                tool.InputRules.Add(root);
+                var child = ExcelMappingNode.Default_Rule(root);
+
+                // as the mapping dialog stores them: the building and its room (at their paths) to the second rule and its child
+                var rows = tool.GetMappings(new List<Component> { building }, tool.MaxLevel, tool.MaxRefLevel, long.MaxValue).mappings;
+                ComponentMapping.AddComponent2ExcelMappingRule(rows[0].MappedComponent, Component2ExcelMappingDisplay.GetPath(rows, rows[0]), tool, root, true);
+                ComponentMapping.AddComponent2ExcelMappingRule(rows[1].MappedComponent, Component2ExcelMappingDisplay.GetPath(rows, rows[1]), tool, child, true);
+
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                var (again, data2) = t.Open(io);
+                var tool2 = Assert.Single(data2.ExcelToolMappingManager.RegisteredTools);
+                var building2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Building");
+                var rows2 = tool2.GetMappings(new List<Component> { building2 }, tool2.MaxLevel, tool2.MaxRefLevel, long.MaxValue).mappings;
+                Assert.Same(tool2.InputRules[2], rows2[0].SelectedRule);
+                Assert.Same(tool2.InputRules[2].Children[0], rows2[1].SelectedRule);
+
+                ProjectTestData.Close(io, again);
             }
         }
     }

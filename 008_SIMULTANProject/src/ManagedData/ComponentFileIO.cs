@@ -1,4 +1,5 @@
 using ParameterStructure.Component;
+using ParameterStructure.EXCEL;
 using ParameterStructure.FlowNetworks;
 using ParameterStructure.Geometry;
 using ParameterStructure.Parameter;
@@ -19,8 +20,9 @@ namespace SIMULTAN.Project.ManagedData
 {
     /// <summary>
     /// Reads and writes component files (extensions codxf and codxfp) and parameter library files (padxf): XML documents
-    /// with the components (their parameters, calculations, references, geometry instances, access rights and
-    /// sub-components) and the networks of a project. Parameters point into value fields by the value field's id.
+    /// with the components (their parameters, calculations, references, geometry instances, access rights, the rules of
+    /// Excel tools they are mapped to and sub-components) and the networks of a project. Parameters point into value fields
+    /// by the value field's id, Excel mappings name the tool and the position of the rule in the tool's rule tree.
     /// </summary>
     public static class ComponentFileIO
     {
@@ -35,10 +37,11 @@ namespace SIMULTAN.Project.ManagedData
         /// <param name="file">The file (replaced when it exists)</param>
         /// <param name="components">The top-level components</param>
         /// <param name="networks">The top-level networks</param>
-        public static void Save(FileInfo file, IEnumerable<Component> components, IEnumerable<FlowNetwork> networks)
+        /// <param name="tools">The Excel tools whose rules the components are mapped to; null writes no Excel mappings</param>
+        public static void Save(FileInfo file, IEnumerable<Component> components, IEnumerable<FlowNetwork> networks, ExcelToolFactory tools = null)
         {
             if (file == null) throw new ArgumentNullException(nameof(file));
-            XmlFileIO.Write(file, ToXml(components, networks));
+            XmlFileIO.Write(file, ToXml(components, networks, tools));
         }
 
         /// <summary>
@@ -53,16 +56,16 @@ namespace SIMULTAN.Project.ManagedData
         }
 
         /// <summary>
-        /// The XML of components and networks
+        /// The XML of components and networks (with the Excel mappings of the components to rules of the given tools)
         /// </summary>
-        internal static XElement ToXml(IEnumerable<Component> components, IEnumerable<FlowNetwork> networks)
+        internal static XElement ToXml(IEnumerable<Component> components, IEnumerable<FlowNetwork> networks, ExcelToolFactory tools = null)
         {
             return new XElement(RootName,
-                (components ?? Enumerable.Empty<Component>()).Where(x => x != null).Select(ComponentToXml),
+                (components ?? Enumerable.Empty<Component>()).Where(x => x != null).Select(x => ComponentToXml(x, tools)),
                 (networks ?? Enumerable.Empty<FlowNetwork>()).Where(x => x != null).Select(NetworkToXml));
         }
 
-        private static XElement ComponentToXml(Component component)
+        private static XElement ComponentToXml(Component component, ExcelToolFactory tools)
         {
             var element = new XElement("Component",
                 new XAttribute("Id", component.ID.LocalId),
@@ -91,10 +94,34 @@ namespace SIMULTAN.Project.ManagedData
                 new XAttribute("GlobalId", r.Reference != null ? r.Reference.ID.GlobalId : r.ReferenceGlobalId),
                 new XAttribute("OtherProject", r.Reference != null ? r.Reference.Factory != component.Factory : r.ReferenceLocalId != -1))));
             element.Add(component.GeometryInstances.Select(InstanceToXml));
+            element.Add(component.MappingsPerExcelTool.SelectMany(t => t.Value.Select(x => ExcelMappingToXml(t.Key, x.Key, x.Value, tools))));
             element.Add(component.ContainedComponents.Select(x => new XElement("Child",
                 new XAttribute("Slot", x.Key),
-                x.Value == null ? null : ComponentToXml(x.Value))));
+                x.Value == null ? null : ComponentToXml(x.Value, tools))));
             return element;
+        }
+
+        /// <summary>
+        /// The XML of an Excel mapping of a component: the tool, the path of the occurrence (see
+        /// <see cref="Component2ExcelMappingDisplay.GetPath"/>) and the position of the rule in the tool's rule tree (the
+        /// index in <see cref="ExcelTool.InputRules"/>, then the indices of the children down to the rule, e.g. "1/0");
+        /// null when the tool is not among the tools or the rule is not one of its rules
+        /// </summary>
+        private static XElement ExcelMappingToXml(string toolName, string path, ExcelMappingNode rule, ExcelToolFactory tools)
+        {
+            var position = new List<int>();
+            for (; rule != null && rule.Parent != null; rule = rule.Parent)
+                position.Insert(0, rule.Parent.Children.IndexOf(rule));
+            var tool = tools?.RegisteredTools.FirstOrDefault(x => x.Name == toolName);
+            int root = tool == null ? -1 : tool.InputRules.IndexOf(rule);
+            if (root < 0)
+                return null;
+            position.Insert(0, root);
+
+            return new XElement("ExcelMapping",
+                new XAttribute("Tool", toolName),
+                new XAttribute("Path", path),
+                new XAttribute("Rule", string.Join("/", position.Select(x => x.ToString(CultureInfo.InvariantCulture)))));
         }
 
         private static XElement ParameterToXml(Parameter parameter)
@@ -281,6 +308,68 @@ namespace SIMULTAN.Project.ManagedData
         }
 
         /// <summary>
+        /// Connects the Excel mappings read with the components to the rules of the tools, once the tools are read. Mappings
+        /// to a tool or a rule that does not exist are removed.
+        /// </summary>
+        /// <param name="factory">The components</param>
+        /// <param name="tools">The tools</param>
+        /// <exception cref="FormatException">A rule position is no list of numbers</exception>
+        internal static void RestoreExcelMappings(ComponentFactory factory, ExcelToolFactory tools)
+        {
+            foreach (var component in factory.GetAllComponents())
+            {
+                foreach (var toolName in component.MappingsPerExcelTool.Keys.ToList())
+                {
+                    var rules = component.MappingsPerExcelTool[toolName];
+                    var tool = tools.RegisteredTools.FirstOrDefault(x => x.Name == toolName);
+                    foreach (var stored in rules.Where(x => x.Value is StoredExcelRule).ToList())
+                    {
+                        var rule = tool == null ? null : RuleAt(tool, ((StoredExcelRule)stored.Value).Position);
+                        if (rule != null)
+                            rules[stored.Key] = rule;
+                        else
+                            rules.Remove(stored.Key);
+                    }
+                    if (rules.Count == 0)
+                        component.MappingsPerExcelTool.Remove(toolName);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The rule at a position in the rule tree of a tool (see <see cref="ExcelMappingToXml"/>), null when there is none
+        /// </summary>
+        private static ExcelMappingNode RuleAt(ExcelTool tool, string position)
+        {
+            IList<ExcelMappingNode> level = tool.InputRules;
+            ExcelMappingNode rule = null;
+            foreach (var index in position.Split('/').Select(x => int.Parse(x, CultureInfo.InvariantCulture)))
+            {
+                if (index < 0 || index >= level.Count)
+                    return null;
+                rule = level[index];
+                level = rule.Children;
+            }
+            return rule;
+        }
+
+        /// <summary>
+        /// A rule read with a component: it stands for the rule at <see cref="Position"/> of the tool until the tools are
+        /// read (see <see cref="RestoreExcelMappings"/>). It is inactive, so it writes nothing.
+        /// </summary>
+        private sealed class StoredExcelRule : ExcelMappingNode
+        {
+            internal string Position { get; }
+
+            internal StoredExcelRule(string position)
+                : base(null, position, string.Empty, MappingSubject.Component, null, ExcelMappingRange.SingleValue, true, null,
+                      0, 0, 0, 0, TraversalStrategy.None, false)
+            {
+                this.Position = position;
+            }
+        }
+
+        /// <summary>
         /// The name of the root element of an XML file, null when the file is no XML file
         /// </summary>
         internal static string RootNameOf(FileInfo file)
@@ -418,6 +507,17 @@ namespace SIMULTAN.Project.ManagedData
 
                 foreach (var i in element.Elements("Instance"))
                     component.GeometryInstances.Add(ReadInstance(i));
+
+                foreach (var m in element.Elements("ExcelMapping"))
+                {
+                    var toolName = XmlFileIO.Attr(m, "Tool");
+                    if (!component.MappingsPerExcelTool.TryGetValue(toolName, out var rules))
+                    {
+                        rules = new Dictionary<string, ExcelMappingNode>();
+                        component.MappingsPerExcelTool.Add(toolName, rules);
+                    }
+                    rules[XmlFileIO.Attr(m, "Path")] = new StoredExcelRule(XmlFileIO.Attr(m, "Rule"));
+                }
 
                 foreach (var child in element.Elements("Child"))
                 {

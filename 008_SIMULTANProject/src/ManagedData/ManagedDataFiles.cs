@@ -93,7 +93,7 @@ namespace SIMULTAN.Project.ManagedData
         /// <inheritdoc />
         internal override void Save()
         {
-            ComponentFileIO.Save(this.File, this.DataManager.ComponentRecord, this.DataManager.NetworkRecord);
+            ComponentFileIO.Save(this.File, this.DataManager.ComponentRecord, this.DataManager.NetworkRecord, this.Owner.DataManagers.ExcelToolMappingManager);
             ComponentFileIO.Save(this.PublicFile, PublicComponents(this.DataManager), Enumerable.Empty<ParameterStructure.FlowNetworks.FlowNetwork>());
         }
 
@@ -219,6 +219,7 @@ namespace SIMULTAN.Project.ManagedData
             {
                 this.DataManager.Import(System.IO.File.ReadAllText(this.File.FullName, Encoding.UTF8));
                 this.DataManager.RestoreDependencies(this.Owner.DataManagers.ComponentAndNetworkManager);
+                ComponentFileIO.RestoreExcelMappings(this.Owner.DataManagers.ComponentAndNetworkManager, this.DataManager);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is FormatException)
             {
