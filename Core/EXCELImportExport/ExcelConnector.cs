@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
+using VBIDE = Microsoft.Vbe.Interop;
 
 namespace EXCELImportExport
 {
@@ -61,13 +62,21 @@ namespace EXCELImportExport
         /// <returns>True when the sheet exists, False when it does not or no workbook is open</returns>
         public bool HasWorkSheet(string sheetName)
         {
-            return this.workbook != null && this.workbook.Worksheets.Any(x => x.Name == sheetName);
+            if (this.workbook == null)
+                return false;
+            foreach (Excel.Worksheet sheet in this.workbook.Worksheets)
+            {
+                if (sheet.Name == sheetName)
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
-        /// Returns whether the open workbook contains a macro of the given name
+        /// Returns whether the open workbook contains a macro of the given name, looked up in the procedures of the
+        /// workbook's macro project (Excel has to trust access to the VBA project object model)
         /// </summary>
-        /// <param name="macroName">The name of the macro</param>
+        /// <param name="macroName">The name of the macro, with or without the name of its module ("Module1.Run")</param>
         /// <returns>True when the macro exists</returns>
         public bool MacroExists(string macroName)
         {
@@ -75,7 +84,17 @@ namespace EXCELImportExport
                 return false;
             if (!this.workbook.HasVBProject)
                 return false;
-            return this.workbook.GetMacroNames().Contains(macroName);
+            foreach (VBIDE.VBComponent component in this.workbook.VBProject.VBComponents)
+            {
+                var code = component.CodeModule;
+                for (int line = code.CountOfDeclarationLines + 1; line <= code.CountOfLines; line++)
+                {
+                    string procedure = code.get_ProcOfLine(line, out VBIDE.vbext_ProcKind kind);
+                    if (procedure == macroName || component.Name + "." + procedure == macroName)
+                        return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -120,7 +139,7 @@ namespace EXCELImportExport
             if (data == null)
                 return;
 
-            var cells = this.workbook.Worksheets[sheetName].Cells;
+            var cells = ((Excel.Worksheet)this.workbook.Worksheets[sheetName]).Cells;
             for (int i = 0; i < data.Count; i++)
             {
                 if (data[i] == null)
@@ -129,7 +148,7 @@ namespace EXCELImportExport
                 {
                     int r = rowWise ? row + i : row + j;
                     int c = rowWise ? column + j : column + i;
-                    cells[r, c].Value2 = data[i][j];
+                    ((Excel.Range)cells[r, c]).Value2 = data[i][j];
                 }
             }
         }
@@ -154,7 +173,7 @@ namespace EXCELImportExport
             if (!HasWorkSheet(sheetName))
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "The workbook has no sheet \"{0}\"", sheetName));
 
-            var cells = this.workbook.Worksheets[sheetName].Cells;
+            var cells = ((Excel.Worksheet)this.workbook.Worksheets[sheetName]).Cells;
             var result = new List<List<T>>();
             int outer = rowWise ? rowCount : columnCount;
             int inner = rowWise ? columnCount : rowCount;
@@ -165,7 +184,7 @@ namespace EXCELImportExport
                 {
                     int r = rowWise ? row + i : row + j;
                     int c = rowWise ? column + j : column + i;
-                    line.Add(ConvertValue<T>(cells[r, c].Value2, r, c));
+                    line.Add(ConvertValue<T>(((Excel.Range)cells[r, c]).Value2, r, c));
                 }
                 result.Add(line);
             }

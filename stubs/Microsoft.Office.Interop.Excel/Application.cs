@@ -1,6 +1,7 @@
 // Stand-in for the Excel application that the program drives (a host program that is not available here). Workbooks are
 // opened from their files and their cells are read for real; written cells stay in memory. What only Excel can do
-// (running or listing macros, saving) throws NotSupportedException.
+// (running macros, reading the macro project, saving) throws NotSupportedException. The members have the names and
+// shapes of Excel's interop library: untyped collections and indexers that return object.
 using System;
 
 namespace Microsoft.Office.Interop.Excel
@@ -28,14 +29,13 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Runs a macro. Only Microsoft Excel can run macros.
         /// </summary>
-        /// <param name="macro">Name of the macro</param>
-        /// <param name="arguments">Arguments of the macro</param>
+        /// <param name="Macro">Name of the macro</param>
         /// <returns>Never returns</returns>
         /// <exception cref="NotSupportedException">Always</exception>
-        public object Run(string macro, params object[] arguments)
+        public object Run(object Macro)
         {
             throw new NotSupportedException(string.Format(
-                "The macro \"{0}\" cannot be run: running Excel macros needs Microsoft Excel, which is not available here.", macro));
+                "The macro \"{0}\" cannot be run: running Excel macros needs Microsoft Excel, which is not available here.", Macro));
         }
 
         /// <summary>

@@ -10,35 +10,30 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly Worksheet sheet;
 
-        /// <summary>
-        /// The row of the (first) cell, starting at 1
-        /// </summary>
-        public int Row { get; }
-
-        /// <summary>
-        /// The column of the (first) cell, starting at 1
-        /// </summary>
-        public int Column { get; }
+        private readonly int row;
+        private readonly int column;
 
         internal Range(Worksheet sheet, int row, int column)
         {
             this.sheet = sheet;
-            this.Row = row;
-            this.Column = column;
+            this.row = row;
+            this.column = column;
         }
 
         /// <summary>
-        /// The cell at a position relative to this range: [1, 1] is the first cell of the range
+        /// The cell (a <see cref="Range"/>) at a position relative to this range: [1, 1] is the first cell of the range
         /// </summary>
-        /// <param name="row">Row offset, starting at 1</param>
-        /// <param name="column">Column offset, starting at 1</param>
-        public Range this[int row, int column]
+        /// <param name="RowIndex">Row offset, starting at 1</param>
+        /// <param name="ColumnIndex">Column offset, starting at 1</param>
+        public object this[object RowIndex, object ColumnIndex]
         {
             get
             {
+                int row = Convert.ToInt32(RowIndex, System.Globalization.CultureInfo.InvariantCulture);
+                int column = Convert.ToInt32(ColumnIndex, System.Globalization.CultureInfo.InvariantCulture);
                 if (row < 1 || column < 1)
-                    throw new ArgumentOutOfRangeException(row < 1 ? nameof(row) : nameof(column), "Rows and columns start at 1");
-                return new Range(this.sheet, this.Row + row - 1, this.Column + column - 1);
+                    throw new ArgumentOutOfRangeException(row < 1 ? nameof(RowIndex) : nameof(ColumnIndex), "Rows and columns start at 1");
+                return new Range(this.sheet, this.row + row - 1, this.column + column - 1);
             }
         }
 
@@ -48,12 +43,12 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object Value2
         {
-            get { return this.sheet.GetValue(this.Row, this.Column); }
+            get { return this.sheet.GetValue(this.row, this.column); }
             set
             {
                 if (value != null && !(value is string) && !(value is bool))
                     value = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
-                this.sheet.SetValue(this.Row, this.Column, value);
+                this.sheet.SetValue(this.row, this.column, value);
             }
         }
     }

@@ -7,9 +7,9 @@ using System.Linq;
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
-    /// The worksheets of a <see cref="Workbook"/>
+    /// The worksheets of a <see cref="Workbook"/>; enumerating gives <see cref="Worksheet"/>s
     /// </summary>
-    public class Sheets : IEnumerable<Worksheet>
+    public class Sheets : IEnumerable
     {
         private readonly List<Worksheet> sheets;
 
@@ -19,30 +19,25 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Returns a worksheet by its name
+        /// Returns a worksheet (a <see cref="Worksheet"/>) by its name
         /// </summary>
-        /// <param name="name">The name of the sheet</param>
+        /// <param name="Index">The name of the sheet</param>
         /// <exception cref="ArgumentException">When the workbook has no sheet of this name</exception>
-        public Worksheet this[string name]
+        public object this[object Index]
         {
             get
             {
-                var sheet = this.sheets.FirstOrDefault(x => x.Name == name);
+                var sheet = this.sheets.FirstOrDefault(x => x.Name == Index as string);
                 if (sheet == null)
-                    throw new ArgumentException(string.Format("The workbook has no sheet \"{0}\"", name), nameof(name));
+                    throw new ArgumentException(string.Format("The workbook has no sheet \"{0}\"", Index), nameof(Index));
                 return sheet;
             }
         }
 
         /// <inheritdoc/>
-        public IEnumerator<Worksheet> GetEnumerator()
+        public IEnumerator GetEnumerator()
         {
             return this.sheets.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

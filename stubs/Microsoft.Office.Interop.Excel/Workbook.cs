@@ -83,24 +83,26 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Returns the names of the macros in the workbook. Only Microsoft Excel can read the macro project.
+        /// The macro project of the workbook. Only Microsoft Excel can read the macro project.
         /// </summary>
-        /// <returns>Never returns</returns>
         /// <exception cref="NotSupportedException">Always</exception>
-        public IEnumerable<string> GetMacroNames()
+        public Microsoft.Vbe.Interop.VBProject VBProject
         {
-            throw new NotSupportedException(string.Format(
-                "The macros of \"{0}\" cannot be listed: reading the macro project needs Microsoft Excel, which is not available here.", this.Name));
+            get
+            {
+                throw new NotSupportedException(string.Format(
+                    "The macros of \"{0}\" cannot be listed: reading the macro project needs Microsoft Excel, which is not available here.", this.Name));
+            }
         }
 
         /// <summary>
         /// Closes the workbook without writing the changes. Saving needs Microsoft Excel.
         /// </summary>
-        /// <param name="saveChanges">Has to be false</param>
-        /// <exception cref="NotSupportedException">When <paramref name="saveChanges"/> is true</exception>
-        public void Close(bool saveChanges)
+        /// <param name="SaveChanges">Has to be false</param>
+        /// <exception cref="NotSupportedException">When <paramref name="SaveChanges"/> is true</exception>
+        public void Close(object SaveChanges)
         {
-            if (saveChanges)
+            if (SaveChanges is bool save && save)
                 throw new NotSupportedException(string.Format(
                     "\"{0}\" cannot be saved: writing workbooks needs Microsoft Excel, which is not available here.", this.Name));
             this.owner.Remove(this);
