@@ -55,6 +55,11 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
         public List<KeyValuePair<Component, ExcelMappingNode>> OutputMap { get; private set; }
 
+        /// <summary>
+        /// The rules each entry can be mapped to: the root rules of the tool, the first of which stands for "no rule"
+        /// </summary>
+        public IEnumerable<ExcelMappingNode> AvailableRules => this.tool.InputRules;
+
         public ExcelToolsMappingDialog(ExcelTool tool, List<Component> affectedComponents, IServicesProvider servicesProvider) :
             base()
         {

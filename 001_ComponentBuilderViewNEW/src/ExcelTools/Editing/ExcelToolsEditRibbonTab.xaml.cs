@@ -11,7 +11,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing
     {
         public ExcelToolsEditRibbonTab()
         {
-            // Loads the empty ribbon tab from its XAML.
+            // Loads the ribbon tab with its rule buttons from its XAML.
             InitializeComponent();
         }
     }
