@@ -9,7 +9,7 @@ namespace ComponentBuilder.ViewNEW.PropertyEditor
     public partial class PropertyEditorWidget : UserControl
     {
         /// <summary>
-        /// Hosts the property editor view. The XAML contains only an empty grid.
+        /// Hosts the property editor view: a PropertyEditorControl showing the groups of the PropertyEditorVM.
         /// </summary>
         public PropertyEditorWidget()
         {

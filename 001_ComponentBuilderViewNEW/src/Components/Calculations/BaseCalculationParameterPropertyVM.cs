@@ -1,3 +1,4 @@
+using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using ParameterStructure.Users;
 using SIMULTAN.UI;
@@ -53,6 +54,12 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         /// Removes the parameter binding of the symbol
         /// </summary>
         public LCommand RemoveBindingCommand { get; }
+
+        /// <summary>
+        /// True when the current user may not write the component of the calculation: then no parameter can be bound to
+        /// the symbol and its binding cannot be removed
+        /// </summary>
+        public bool IsReadOnly => !this.Calculation.Component.HasAccess(this.UsersManager.CurrentUser, ComponentAccessType.Write);
 
         /// <summary>
         /// Initializes the ViewModel

@@ -1,0 +1,75 @@
+using ComponentBuilder.ViewNEW.Components.Calculations;
+using ParameterStructure.Algorithms.Component;
+using ParameterStructure.Users;
+using System.Resources;
+using System.Text;
+using Xunit;
+using static Tests.Components.ComponentTestData;
+
+namespace Tests.App.Components
+{
+    /// <summary>
+    /// The property editor of components and calculations: its template dictionaries, and the symbols of a calculation,
+    /// to which parameters are bound by dropping them onto a symbol while the symbol is not read-only
+    /// </summary>
+    public class PropertyEditorTests
+    {
+        [Fact]
+        public void TemplateDictionaries_AreBuiltUnderTheResourceNamesTheirCallersUse()
+        {
+            // The EditorTemplate attributes name .../ViewNEW/Components/PropertyEditorTemplates.xaml and
+            // .../ViewNEW/ExcelTools/Editing/PropertyEditorTemplates.xaml
+            var assembly = typeof(InputParameterPropertyVM).Assembly;
+            using (var reader = new ResourceReader(assembly.GetManifestResourceStream("ComponentBuilder.g.resources")))
+            {
+                reader.GetResourceData("viewnew/components/propertyeditortemplates.baml", out _, out byte[] components);
+                reader.GetResourceData("viewnew/exceltools/editing/propertyeditortemplates.baml", out _, out byte[] excel);
+
+                Assert.Contains("EditorTemplate_InputParameter", Encoding.UTF8.GetString(components));
+                Assert.Contains("EditorTemplate_RowColumnIndex", Encoding.UTF8.GetString(excel));
+            }
+        }
+
+        [Fact]
+        public void SymbolsOfAWritableComponent_AreBound_AndCalculateGivesTheResult()
+        {
+            var building = Root(NewFactory(), "Building");
+            var a = Param(building, "a", 2.0);
+            var b = Param(building, "b", 3.0);
+            var area = Param(building, "area", 0.0);
+            var calculation = ComponentCalculations.CreateEmptyCalculation(building, "area", Admin);
+            // The new calculation has the unbound symbols x, y and out01
+            calculation.Expression = "x * y";
+            var users = new UsersManager { CurrentUser = Admin };
+
+            var symbols = new BaseCalculationParameterPropertyVM[]
+            {
+                new InputParameterPropertyVM(calculation, "x", null, users),
+                new InputParameterPropertyVM(calculation, "y", null, users),
+                new ReturnParameterPropertyVM(calculation, "out01", 0, null, users),
+            };
+            var parameters = new[] { a, b, area };
+            for (int i = 0; i < symbols.Length; i++)
+            {
+                // What the editor control does on a drop
+                Assert.False(symbols[i].IsReadOnly);
+                Assert.True(symbols[i].CanAssignParameter(parameters[i], out _));
+                symbols[i].AssignParameter(parameters[i]);
+            }
+
+            Assert.Empty(ComponentCalculations.ExecuteAllCalculationChains(building, true));
+            Assert.Equal(6.0, area.ValueCurrent);
+        }
+
+        [Fact]
+        public void Symbols_AreReadOnly_WithoutWriteAccessToTheComponent()
+        {
+            var component = Root(NewFactory(), "c");
+            var calculation = ComponentCalculations.CreateEmptyCalculation(component, "calc", Admin);
+            calculation.Expression = "x";
+            var users = new UsersManager { CurrentUser = Guest };
+
+            Assert.True(new InputParameterPropertyVM(calculation, "x", null, users).IsReadOnly);
+        }
+    }
+}
