@@ -25,6 +25,51 @@ namespace Tests.Project
         }
 
         [Fact]
+        public void SeparateFilesForManagement_ListsThePublicPathsOfSubFolders()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var sub = t.Folder.CreateSubdirectory("data").CreateSubdirectory("sub");
+                File.WriteAllText(Path.Combine(sub.FullName, "Test.ppaths"), "");
+                File.WriteAllText(Path.Combine(sub.FullName, "plan.txt"), "");
+
+                var (_, resources, folders, publicPaths) = FileUtils.SeparateFilesForManagement(new[] { sub.Parent });
+                Assert.Equal("Test.ppaths", Assert.Single(publicPaths).Name);
+                Assert.Equal("plan.txt", Assert.Single(resources).Name);
+                Assert.Equal(new[] { "data", "sub" }, folders.Select(x => x.Name));
+            }
+        }
+
+        [Fact]
+        public void DeleteFilesSkipIn_KeepsFilesOfAKeptExtension_WhateverDotsTheirNameHas()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var dir = t.Folder.CreateSubdirectory("work");
+                File.WriteAllText(Path.Combine(dir.FullName, "report.v2.simuser"), "");
+                File.WriteAllText(Path.Combine(dir.FullName, "users.simuser.txt"), "");
+
+                FileUtils.DeleteFilesSkipIn(dir, new[] { "simuser" });
+                Assert.Equal(new[] { "report.v2.simuser" }, dir.GetFiles().Select(x => x.Name));
+            }
+        }
+
+        [Fact]
+        public void CheckingTheIdOfAnOpenProject_KeepsItsFolder_SoThatItCanBeSaved()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, _) = t.Open(io);
+
+                Assert.True(ProjectSearch.ProjectHasExpectedId(project.GlobalID, t.File));
+                Assert.True(Directory.Exists(project.ProjectUnpackFolder.FullName));
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+            }
+        }
+
+        [Fact]
         public void LoadAfterCrash_WithDeveloperMistake_SavesARecoveryProject_OtherCausesOnlyRemoveTheFolder()
         {
             using (var t = new ProjectTestData())
@@ -35,13 +80,17 @@ namespace Tests.Project
                 var crashId = crashed.GlobalID;
                 File.WriteAllText(Path.Combine(crashed.ProjectUnpackFolder.FullName, "extra.txt"), "kept");
                 ExceptionToFileWriter.WriteErrorLog(crashed.ProjectUnpackFolder.FullName, new Exception("crash"), new[] { (int)ProjectErrCode.ERR_ON_DEVELOPER_MISTAKE });
+                // the session ends without unloading: its folder stays behind, used by no loaded project
+                var leftover = new DirectoryInfo(Path.Combine(t.Folder.FullName, "~~Test.simultan"));
+                Directory.Move(crashed.ProjectUnpackFolder.FullName, leftover.FullName);
+                ProjectTestData.Close(io, crashed);
 
                 // loading the project again finds the folder and saves its content beside the project file
                 var recovery = new FileInfo(Path.Combine(t.Folder.FullName, "Test_RECOVERY.simultan"));
                 var reloadIO = new ZipProjectIO(null);
                 var (reloaded, _) = t.Open(reloadIO);
                 Assert.True(recovery.Exists);
-                Assert.False(crashed.ProjectUnpackFolder.Exists);
+                Assert.False(Directory.Exists(leftover.FullName));
                 ProjectTestData.Close(reloadIO, reloaded);
 
                 var (recovered, _) = t.Open(io, recovery);

@@ -74,10 +74,11 @@ namespace SIMULTAN.Project.ProjectData {
 		/// <param name="_values"></param>
 		public ProjectData(List<Component> _components, List<FlowNetwork> _networks, List<Parameter> _important_parameters,
 			List<List<Component>> _important_parameter_parents, List<ImportantParamVis> _important_parameter_vis, List<MultiValue> _values) {
-			// Only components, networks and values are kept. The parameter, parent-list and display
-			// arguments are ignored, so ImportantParameterList stays null.
 			ComponentList = _components;
 			NetworkList = _networks;
+			ImportantParameterList = _important_parameters;
+			ImportantParameterParentList = _important_parameter_parents;
+			ImportantParameterVisualizationList = _important_parameter_vis;
 			ValuesList = _values;
 			ApplyUserDefinedVisibilityToComponents = false;
 		}

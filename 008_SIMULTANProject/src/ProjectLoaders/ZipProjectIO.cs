@@ -22,11 +22,16 @@ namespace SIMULTAN.Project.ProjectLoaders
     /// resources (geometry, site planner, geo map and any other files, in their folders).
     /// While a project is loaded, its file is unpacked into a hidden folder next to it (see <see cref="FileUtils"/>).
     /// A folder left behind by a crashed session is found when the project is loaded again and handed to
-    /// <see cref="ProjectRecovery"/>.
+    /// <see cref="ProjectRecovery"/>; the folders of projects loaded right now are no leftovers.
     /// </summary>
     public class ZipProjectIO : IProjectLoader
     {
         private readonly IServiceProvider services;
+
+        /// <summary>
+        /// The folders the loaded projects (of every loader in this program) are unpacked to
+        /// </summary>
+        private static readonly HashSet<string> loadedFolders = new HashSet<string>();
 
         /// <summary>
         /// Creates a new <see cref="ZipProjectIO"/>
@@ -134,6 +139,8 @@ namespace SIMULTAN.Project.ProjectLoaders
             {
                 throw new ProjectIOException(projectFile.DirectoryName, e.Message, ProjectErrCode.ERR_ON_FILE_OPEN, false, e);
             }
+            lock (loadedFolders)
+                leftovers.RemoveAll(x => loadedFolders.Contains(x.FullName));
             if (leftovers.Count > 0)
                 this.Recover(leftovers);
 
@@ -146,6 +153,8 @@ namespace SIMULTAN.Project.ProjectLoaders
 
                 ProjectDataExtractor.ExtractPostLoad(project);
                 project.IsLoaded = true;
+                lock (loadedFolders)
+                    loadedFolders.Add(folder.FullName);
                 return project;
             }
             catch (Exception e)
@@ -272,6 +281,8 @@ namespace SIMULTAN.Project.ProjectLoaders
 
             project.UnloadChildProjects();
             project.IsLoaded = false;
+            lock (loadedFolders)
+                loadedFolders.Remove(project.ProjectUnpackFolder.FullName);
             ProjectDataExtractor.DeletePostUnload(project, project.ManagedFiles.Displayables);
         }
 

@@ -265,12 +265,11 @@ namespace SIMULTAN.Project.ProjectUtils {
                 else if (Directory.Exists(control_path)) {
 					DirectoryInfo edir = new DirectoryInfo(control_path);
 					folders.Add(edir);
-					// The recursion merges only the first three lists. Any ppaths files inside
-					// subfolders are dropped from the result.
 					var content = SeparateFilesForManagement(edir.GetFileSystemInfos());
 					project_relevant_files.AddRange(content.Item1);
 					resource_files.AddRange(content.Item2);
 					folders.AddRange(content.Item3); //Add the subfolders
+					public_paths.AddRange(content.Item4);
 				}
 			}
 
@@ -291,11 +290,8 @@ namespace SIMULTAN.Project.ProjectUtils {
 
             foreach (FileInfo file in GetFilesRecursive(_dir))
 			{
-                // The extension here is everything after the first dot, so "a.b.txt" yields
-                // "b.txt". A name with no dot yields the whole name. The comparison with
-                // _extensions is case-sensitive.
-                int first_dot_index = file.Name.IndexOf('.');
-                string resulted_extension = file.Name.Substring(first_dot_index + 1);
+                // The file's own extension, without the dot. The comparison with _extensions is case-sensitive.
+                string resulted_extension = file.Extension.TrimStart('.');
                 if (!_extensions.Contains(resulted_extension)) {
 					try
 					{
