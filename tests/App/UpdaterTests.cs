@@ -3,6 +3,7 @@ using SIMULTAN;
 using SIMULTAN.AutoUpdate.Client;
 using SIMULTAN.Util;
 using System.IO.Compression;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
@@ -29,18 +30,18 @@ namespace Tests.App
             public void Report(T value) => this.Reports.Add(value);
         }
 
-        /// <summary>The update server as the program reads it from the shipped defaults (see AppSettingsIO)</summary>
-        private static string DefaultUpdateServer()
+        /// <summary>The update server and branch as the program reads them from the shipped defaults (see AppSettingsIO)</summary>
+        private static (string Server, string Branch) DefaultUpdateSettings()
         {
             var document = new XmlDocument();
             document.Load(Path.Combine(AppContext.BaseDirectory, "defaultsettings.xml"));
             var settings = document.SelectSingleNode("/UserSettings");
             Assert.NotNull(settings);
 
-            string server = null;
+            string server = null, branch = null;
             Assert.True(settings.LoadInnerText("Updater/Server", x => server = x));
-            Assert.True(settings.LoadInnerText("Updater/Branch", x => Assert.False(string.IsNullOrWhiteSpace(x))));
-            return server;
+            Assert.True(settings.LoadInnerText("Updater/Branch", x => branch = x));
+            return (server, branch);
         }
 
         private FileInfo File(string relativePath, string content = "x")
@@ -52,9 +53,13 @@ namespace Tests.App
         }
 
         [Fact]
-        public void DefaultSettings_PointTheUpdateServerAtThisMachine()
+        public void ApplicationUpdateCheck_WithoutReachableServer_FailsAtItsRequest()
         {
-            Assert.True(new Uri(DefaultUpdateServer()).IsLoopback);
+            var (server, branch) = DefaultUpdateSettings();
+
+            // UpdatesAvailable asks this first and reports no update when it fails
+            var e = Assert.Throws<AggregateException>(() => Updater.LatestVersion(new UpdateService(server), branch));
+            Assert.IsType<WebException>(e.InnerException);
         }
 
         [Fact]
@@ -64,7 +69,7 @@ namespace Tests.App
             var plugin = File(Path.Combine("plugin", "plugin.dll"));
             var progress = new ListProgress<(double, string, bool)>();
 
-            var task = new PluginUpdaterTask(pluginDirectory, new UpdateService(DefaultUpdateServer()), "plugin", "My Plugin", new Version(2, 0, 0), "stable");
+            var task = new PluginUpdaterTask(pluginDirectory, new UpdateService(DefaultUpdateSettings().Server), "plugin", "My Plugin", new Version(2, 0, 0), "stable");
 
             Assert.False(task.Run(progress));
             Assert.True(task.ContinueOnError);

@@ -35,7 +35,8 @@ namespace Tests.Components
             areaCalc.InputParams["b"] = b;
             areaCalc.ReturnParams["out01"] = area;
 
-            var failed = ComponentCalculations.CalculateAll(building, true, null, null);
+            // the overload without dispatcher (whose type does not exist on .NET 10) runs the same chains as the component list's
+            var failed = ComponentCalculations.ExecuteAllCalculationChains(building, true);
 
             Assert.Empty(failed);
             Assert.Equal(6.0, area.ValueCurrent);

@@ -2,6 +2,7 @@ using System.Collections.Specialized;
 using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Component;
+using ParameterStructure.Mapping;
 using ParameterStructure.Parameter;
 using Xunit;
 using static Tests.Components.ComponentTestData;
@@ -162,6 +163,35 @@ namespace Tests.Components
             Assert.Same(area, Assert.Single(parameters));
             Assert.Equal(new[] { building, room }, Assert.Single(parents));
             Assert.Equal("Area", Assert.Single(visualizations).Definition);
+        }
+
+        [Fact]
+        public void StructureMatch_FindsTheSubtreesWithTheSameSlots_InAnyOrder_AtTheSameDepth()
+        {
+            var factory = NewFactory();
+            ComponentType Building(string name, params string[][] rooms)
+            {
+                var building = Root(factory, name);
+                for (int i = 0; i < rooms.Length; i++)
+                {
+                    var room = Child(factory, building, "Room_0" + i, name + " room " + i);
+                    for (int j = 0; j < rooms[i].Length; j++)
+                        Child(factory, room, rooms[i][j] + "_0" + j, "part");
+                }
+                return building;
+            }
+            var a = Building("A", new[] { "Wall", "Window" }, new[] { "Wall" });
+            var b = Building("B", new[] { "Window", "Wall" });
+            var c = Building("C", new[] { "Wall", "Wall" }, new[] { "Window" });
+
+            // pattern: A's first room with one level below it; the rooms are at level 1 of the candidate trees
+            var pattern = StructureNode.CreateFromFlattened(a.ContainedComponents["Room_00"], 0, 1, null, "tool");
+            var candidates = new[] { a, b, c }.Select(x => StructureNode.CreateFromFlattened(x, 0, 2, null, "tool")).ToList();
+            var found = StructureNode.FindStructureMatchFor(pattern, candidates);
+
+            Assert.Equal(new[] { a.ContainedComponents["Room_00"].ID.LocalId, b.ContainedComponents["Room_00"].ID.LocalId },
+                found.Select(x => x.IDAsLong));
+            Assert.Null(StructureNode.CreateFromFlattened(null, 0, 1, null, "tool"));
         }
     }
 }

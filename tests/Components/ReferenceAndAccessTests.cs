@@ -3,6 +3,8 @@ using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using ParameterStructure.Referencing;
+using SIMULTAN.Project.ProjectLoaders;
+using Tests.Project;
 using Xunit;
 using static Tests.Components.ComponentTestData;
 using ComponentType = ParameterStructure.Component.Component;
@@ -141,6 +143,42 @@ namespace Tests.Components
 
             profile[ComponentManagerType.Admin].LastAccess_Release = t0.AddDays(5);
             Assert.Equal(ComponentValidity.WriteAfterSupervise, profile.ProfileState);
+        }
+
+        [Fact]
+        public void ReferenceIntoAnotherProject_KeepsTheTargetIds_ThroughSaveAndLoad()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                room.Name = "Room";
+
+                // a component of another project with the same local id as the room: the loaded reference must not bind to the room
+                var otherFactory = NewFactory();
+                ComponentType foreign;
+                do foreign = otherFactory.CreateEmptyComponent(true, true, null);
+                while (foreign.ID.LocalId < room.ID.LocalId);
+                Assert.Equal(room.ID.LocalId, foreign.ID.LocalId);
+                room.ReferencedComponents.Add(new ComponentReference(room, foreign, new Slot("Wall_01")));
+
+                for (int i = 0; i < 2; i++) // the kept ids survive a second save as well
+                {
+                    io.Save(project, false);
+                    ProjectTestData.Close(io, project);
+                    (project, data) = t.Open(io);
+                }
+
+                var reference = Assert.Single(data.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Room").ReferencedComponents);
+                Assert.Null(reference.Reference);
+                Assert.Equal((foreign.ID.GlobalId, foreign.ID.LocalId, ReferenceLocation.OTHER_PROJECT),
+                    (reference.ReferenceGlobalId, reference.ReferenceLocalId, reference.Location));
+                Assert.True(reference.RestoreReference(foreign));
+                Assert.Same(foreign, reference.Reference);
+
+                ProjectTestData.Close(io, project);
+            }
         }
     }
 }

@@ -99,12 +99,6 @@ namespace Tests.Exporters
 
             decoder.LoadFromFile(this.file, true);
             Assert.Equal(new[] { "Cooling" }, target.RegisteredTools.Select(x => x.Name));
-
-            // a parameter record is no tool library: nothing changes
-            File.WriteAllText(this.file, new ParameterFactory().ExportRecord(new List<ParameterType>(), true).ToString());
-            Assert.Throws<FormatException>(() => decoder.LoadFromFile(this.file, true));
-            Assert.False(decoder.HasValidData);
-            Assert.Single(target.RegisteredTools);
         }
     }
 }

@@ -249,17 +249,21 @@ namespace Tests.Models
         [Fact]
         public void Patterns_MatchTextWildcardsSlotsNumbersAndFlags()
         {
-            Assert.True(ExcelPatternMatching.ValueMatches("Wall_01", "Wall"));
-            Assert.False(ExcelPatternMatching.ValueMatches("Wallpaper", "Wall"));
-            Assert.True(ExcelPatternMatching.ValueMatches("Room 12", "Room*"));
-            Assert.True(ExcelPatternMatching.ValueMatches("anything", ""));
-            Assert.True(ExcelPatternMatching.ValueMatches(2L, 2));
-            Assert.False(ExcelPatternMatching.ValueMatches("2", 2));
-            Assert.True(ExcelPatternMatching.ValueMatches(Category.Heating | Category.Cooling, Category.Cooling));
-            Assert.False(ExcelPatternMatching.ValueMatches(Category.Heating, Category.Cooling | Category.Heating));
+            var wall = new Parameter("Wall_01", "-", 2, ParameterOperations.All) { Category = Category.Heating | Category.Cooling, Propagation = InfoFlow.MIXED };
+            bool Matches(string property, object pattern) => ExcelPatternMatching.Matches(wall, new[] { (property, pattern) });
+
+            Assert.True(Matches("Name", "Wall"));
+            Assert.False(Matches("Name", "Wal"));
+            Assert.True(Matches("Name", "W*_01"));
+            Assert.True(Matches("Name", ""));
+            Assert.True(Matches("ValueCurrent", 2));
+            Assert.False(Matches("Name", 2));
+            Assert.True(Matches("Category", Category.Cooling));
+            Assert.False(Matches("Category", Category.Cooling | Category.Geometry));
             // an undefined (0) enum pattern restricts nothing; other enums match equal values
-            Assert.True(ExcelPatternMatching.ValueMatches(InfoFlow.Output, InfoFlow.Undefined));
-            Assert.False(ExcelPatternMatching.ValueMatches(InfoFlow.MIXED, InfoFlow.Output));
+            Assert.True(Matches("Propagation", InfoFlow.Undefined));
+            Assert.False(Matches("Propagation", InfoFlow.Output));
+            Assert.False(Matches("NoSuchProperty", ""));
         }
     }
 }

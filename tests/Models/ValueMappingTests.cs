@@ -2,6 +2,9 @@ using ParameterStructure.SitePlanner.ValueMapping;
 using ParameterStructure.SitePlanner.ValueMapping.Maps;
 using ParameterStructure.SitePlanner.ValueMapping.Prefilters;
 using ParameterStructure.Values;
+using SIMULTAN.UI.Services;
+using SitePlanner.ValueMapping;
+using SitePlanner.ValueMapping.Prefilters;
 using Xunit;
 
 namespace Tests.Models
@@ -24,47 +27,42 @@ namespace Tests.Models
         }
 
         [Fact]
-        public void ValuesToColours_ThroughTimelineAndAggregationPrefilters()
+        public void Widget_MapsTheValuesOfTheChosenPrefilterToColours()
         {
-            var parameters = new ValueMappingParameters(Table());
-            var timeline = parameters.RegisteredValuePrefilters.OfType<TimelinePrefilter>().Single();
-            var gradient = (MultiLinearGradientColorMap)parameters.RegisteredColorMaps.Single(x => x is MultiLinearGradientColorMap);
-            Assert.Same(timeline, parameters.ValuePreFilter);
-            Assert.Same(gradient, parameters.ValueToColorMap);
-            int changes = 0;
-            parameters.ParametersChanged += (s, e) => changes++;
+            // as the value mapping tool shows the value map of the active site plan
+            var map = new ValueMap();
+            map.ParametersAssociations.Add(new ValueMappingAssociation("Demand", new ValueMappingParameters(Table())));
+            var widget = new ValueMappingWidgetVM(new ServicesProvider(), map);
+            var parameters = map.ActiveParametersAssociation.Parameters;
+            var gradient = (MultiLinearGradientColorMap)widget.ValueToColorMapVM.ValueToColorMap;
 
-            // the timeline picks the value of the current time step of the building's row
-            timeline.SetRange(new List<string> { "t0", "t1", "t2" });
-            timeline.DerivedParameters.Current = 1;
+            // the timeline runs over the column headers; the building's row gives the value of the current time step
+            var timeline = (TimelinePrefilterVM)widget.ValuePrefilterVM;
+            Assert.True(widget.IsTimelineAvailable);
+            Assert.Equal(new[] { "t0", "t1", "t2" }, timeline.Headers);
+            timeline.Current = 1;
             Assert.Equal(40.0, parameters.GetValue(0));
-            Assert.Equal(100.0, parameters.GetValue(1));
             Assert.True(double.IsNaN(parameters.GetValue(2)));
             // default markers: blue at 0, yellow at 50, red at 100; 40 lies 80% of the way from blue to yellow
             Assert.Equal(0xFFCCCC33u, gradient.MapArgb(parameters.GetValue(0)));
             Assert.Equal(0xFFFF0000u, gradient.MapArgb(parameters.GetValue(1)));
 
-            // fewer time steps move the current step to the last one
-            timeline.SetRange(new List<string> { "t0" });
-            Assert.Equal(0, timeline.DerivedParameters.Current);
-            Assert.Equal(10.0, parameters.GetValue(0));
-
             // aggregations skip missing values
-            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<MaximumPrefilter>().Single();
-            Assert.Equal(40.0, parameters.GetValue(0));
-            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<MinimumPrefilter>().Single();
-            Assert.Equal(0.0, parameters.GetValue(1));
-            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.OfType<AveragePrefilter>().Single();
+            widget.ValuePrefilterVM = widget.Prefilters.Single(x => x.ValuePreFilter is AveragePrefilter);
+            Assert.False(widget.IsTimelineAvailable);
             Assert.Equal(50.0, parameters.GetValue(1));
-            Assert.True(changes >= 5);
+            widget.ValueToColorMapVM = widget.ColorMaps.Single(x => x.ValueToColorMap is MultiThresholdColorMap);
+            Assert.Same(widget.ValueToColorMapVM.ValueToColorMap, parameters.ValueToColorMap);
 
-            // the component index picks a column when the rows are the time line
-            parameters.ComponentIndexUsage = ComponentIndexUsage.LinkedRow;
+            // with the rows as time line the building's index picks a column, and the timeline shows the row headers
+            widget.ValuePrefilterVM = timeline;
+            widget.ActiveParametersAssociation.ComponentIndexUsage = ComponentIndexUsage.LinkedRow;
+            Assert.Equal(new[] { "b0", "b1" }, timeline.Headers);
             Assert.Equal(new[] { 40.0, 100.0 }, parameters.GetValues(1));
-            Assert.Equal(70.0, parameters.GetValue(1));
-            Assert.Empty(parameters.GetValues(3));
 
-            Assert.Throws<ArgumentException>(() => parameters.ValuePreFilter = new AveragePrefilter());
+            widget.DeleteAssociationCommand.Execute(null);
+            Assert.Empty(map.ParametersAssociations);
+            Assert.False(widget.IsValueMappingAvailable);
         }
 
         [Fact]

@@ -15,14 +15,45 @@ namespace Tests.Project
     public class ProjectFileTests
     {
         [Fact]
-        public void NewProject_FilledSavedClosed_OpensAgainWithSameContent()
+        public void NewProject_SavedWithBackupClosed_OpensAgainWithSameContent()
         {
             using (var t = new ProjectTestData())
             {
                 var io = new ZipProjectIO(null);
                 var (project, data) = t.Open(io);
                 var projectId = project.GlobalID;
-                Assert.NotEqual(Guid.Empty, projectId);
+                var wall = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                wall.Name = "Wall";
+                var d = new Parameter("d", "m", 0.25, ParameterOperations.All);
+                wall.ContainedParameters.Add(d.ID, d);
+
+                // as the save command saves: the backup keeps the file as it was before
+                project.UpdateBackupFile();
+                io.Save(project, false);
+                Assert.False(project.ContainsUnsavedChanges);
+                ProjectTestData.Close(io, project);
+                Assert.False(Directory.Exists(project.ProjectUnpackFolder.FullName));
+
+                var (again, data2) = t.Open(io);
+                Assert.Equal(projectId, again.GlobalID);
+                var wall2 = Assert.Single(data2.ComponentAndNetworkManager.ComponentRecord);
+                Assert.Equal(("Wall", 0.25), (wall2.Name, Assert.Single(wall2.ContainedParameters.Values).ValueCurrent));
+                ProjectTestData.Close(io, again);
+
+                var (backup, backupData) = t.Open(io, project.BackupFile);
+                Assert.Equal(projectId, backup.GlobalID);
+                Assert.Empty(backupData.ComponentAndNetworkManager.ComponentRecord);
+                ProjectTestData.Close(io, backup);
+            }
+        }
+
+        [Fact]
+        public void SaveAndLoad_KeepsTheLinksBetweenComponentsValueFieldsAndNetworks()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
 
                 // value field, components with parameters, a pointer, a calculation, a sub-component and a reference
                 var table = data.ValueManager.CreateValueTable(project, new List<double> { 0, 1 }, "m", new List<double> { 0 }, "-",
@@ -50,23 +81,9 @@ namespace Tests.Project
                 var b = network.AddNode(10, 5, "B");
                 network.AddEdge(a, b, "AB").Content = room;
 
-                // resources: a folder with a copied file
-                var folder = (ResourceDirectoryEntry)project.CreateResourceDirIn("Docs", project.ProjectUnpackFolder);
-                var source = new FileInfo(Path.Combine(t.Folder.FullName, "note.txt"));
-                File.WriteAllText(source.FullName, "hello");
-                var note = project.CopyResourceAsContainedFileEntry(source, new DirectoryInfo(folder.CurrentFullPath));
-                data.AssetManager.CreateAsset(wall.ID.LocalId, note.Key, "page 1");
-
                 io.Save(project, false);
-                Assert.False(project.ContainsUnsavedChanges);
-                var unpackFolder = project.ProjectUnpackFolder;
                 ProjectTestData.Close(io, project);
-                Assert.False(unpackFolder.Exists);
-                Assert.False(project.IsLoaded);
-
                 var (again, data2) = t.Open(io);
-                Assert.Equal(projectId, again.GlobalID);
-                Assert.Equal("admin", Assert.Single(data2.UsersManager.Users).Name);
 
                 var field = Assert.Single(data2.ValueManager.ValueRecord);
                 Assert.Equal("Thickness", field.Name);
@@ -74,7 +91,6 @@ namespace Tests.Project
                 var room2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Room");
                 Assert.Equal(ComponentVisibility.Public, wall2.Visibility);
                 Assert.Same(again, wall2.ID.GlobalLocation);
-                Assert.True(again.IsInProject(wall2));
                 var d2 = wall2.ContainedParameters.Values.Single(x => x.Name == "d");
                 Assert.Same(field, d2.MultiValuePointer.ValueField);
                 Assert.Equal(3.5, d2.ValueCurrent);
@@ -89,13 +105,6 @@ namespace Tests.Project
                 var edge = Assert.Single(network2.ContainedEdges.Values);
                 Assert.Equal(("A", "B"), (edge.Start.Name, edge.End.Name));
                 Assert.Same(room2, edge.Content);
-
-                var folder2 = (ResourceDirectoryEntry)Assert.Single(data2.AssetManager.Resources);
-                var note2 = Assert.Single(folder2.Children);
-                Assert.Equal(note.Key, note2.Key);
-                Assert.Equal("hello", File.ReadAllText(note2.CurrentFullPath));
-                var asset = Assert.Single(wall2.ReferencedAssets);
-                Assert.Equal((note2.Key, "page 1"), (asset.ResourceKey, asset.ContainedObjectId));
 
                 ProjectTestData.Close(io, again);
             }
@@ -236,6 +245,32 @@ namespace Tests.Project
                 var (copy, _) = t.Open(io, target);
                 Assert.Equal(project.GlobalID, copy.GlobalID);
                 ProjectTestData.Close(io, copy);
+            }
+        }
+
+        [Fact]
+        public void IsInProject_CalculationsResourcesAndValueFields_OfThisProjectOnly()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+
+                var wall = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                var calc = new Calculation("double", "x*2");
+                wall.ContainedCalculations.Add(calc);
+                var field = data.ValueManager.CreateValueTable(project, new List<double> { 0 }, "-", new List<double> { 0 }, "-",
+                    new List<double> { 0 }, "-", new List<double> { 1 }, true, "Field");
+                var folder = project.CreateResourceDirIn("Docs", project.ProjectUnpackFolder);
+                Assert.True(project.IsInProject(calc) && project.IsInProject(field) && project.IsInProject(folder));
+
+                var otherAssets = new AssetManager { WorkingDirectory = t.Folder };
+                Assert.False(project.IsInProject(new Calculation("double", "x")));
+                Assert.False(project.IsInProject(new MultiValueFactory().CreateValueTable(null, new List<double> { 0 }, "-",
+                    new List<double> { 0 }, "-", new List<double> { 0 }, "-", new List<double> { 1 }, true, "Other")));
+                Assert.False(project.IsInProject(otherAssets.AddResourceDirectory("Other", null, ComponentManagerType.Admin)));
+
+                ProjectTestData.Close(io, project);
             }
         }
     }

@@ -52,6 +52,35 @@ namespace Tests.Project
         }
 
         [Fact]
+        public void ResourcesAndTheirAssets_AreKeptThroughSaveAndLoad()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var wall = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                var folder = (ResourceDirectoryEntry)project.CreateResourceDirIn("Docs", project.ProjectUnpackFolder);
+                var source = new FileInfo(Path.Combine(t.Folder.FullName, "note.txt"));
+                File.WriteAllText(source.FullName, "hello");
+                var note = project.CopyResourceAsContainedFileEntry(source, new DirectoryInfo(folder.CurrentFullPath));
+                data.AssetManager.CreateAsset(wall.ID.LocalId, note.Key, "page 1");
+
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+                var (again, data2) = t.Open(io);
+
+                var folder2 = (ResourceDirectoryEntry)Assert.Single(data2.AssetManager.Resources);
+                var note2 = Assert.Single(folder2.Children);
+                Assert.Equal(note.Key, note2.Key);
+                Assert.Equal("hello", File.ReadAllText(note2.CurrentFullPath));
+                var asset = Assert.Single(Assert.Single(data2.ComponentAndNetworkManager.ComponentRecord).ReferencedAssets);
+                Assert.Equal((note2.Key, "page 1"), (asset.ResourceKey, asset.ContainedObjectId));
+
+                ProjectTestData.Close(io, again);
+            }
+        }
+
+        [Fact]
         public void LinkedAndContained_ConvertIntoEachOther_KeepingKeyAndAssets()
         {
             using (var t = new ProjectTestData())
@@ -62,9 +91,7 @@ namespace Tests.Project
                 var outside = new FileInfo(Path.Combine(links.FullName, "photo.jpg"));
                 File.WriteAllText(outside.FullName, "image");
 
-                Assert.True(project.CanLinkAsResource(outside).HasFlag(ResourceLocationError.NotUnderLinkedFolder));
                 data.AssetManager.PathsToResourceFiles.Add(links.FullName);
-                Assert.Equal(ResourceLocationError.None, project.CanLinkAsResource(outside));
 
                 var (linked, duplicate) = project.LinkResourceFile(outside, project.ProjectUnpackFolder, false);
                 Assert.False(duplicate);

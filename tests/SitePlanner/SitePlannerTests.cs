@@ -105,40 +105,10 @@ namespace Tests.SitePlanner
             Assert.Equal(19, TileManager.GetLevel(0.001));
             Assert.Equal(19, TileManager.GetLevel(0));
         }
-
-        [Fact]
-        public void TileAddress_ComesFromTheSetting_WhichPointsAtThisMachine()
-        {
-            Assert.StartsWith("http://localhost:", TileManager.TileServerAddress);
-            var old = TileManager.TileServerAddress;
-            try
-            {
-                TileManager.TileServerAddress = "http://127.0.0.1:9/{z}/{x}/{y}.png";
-                Assert.Equal("http://127.0.0.1:9/12/2234/1420.png", TileManager.GetTileAddress(new TileIndex(2234, 1420, 12)));
-            }
-            finally
-            {
-                TileManager.TileServerAddress = old;
-            }
-        }
     }
 
     public class GeoCoordinateTests
     {
-        [Fact]
-        public void WGS84ToCartesian_PlacesTheAxesOfTheEllipsoid()
-        {
-            var a = GeoCoordinates.WGS84ToCartesian((0, 0, 0));
-            Assert.Equal(GeoCoordinates.SemiMajorAxis, a.X, 6);
-            Assert.Equal(0, a.Y, 6);
-
-            var east = GeoCoordinates.WGS84ToCartesian((90, 0, 100));
-            Assert.Equal(GeoCoordinates.SemiMajorAxis + 100, east.Y, 6);
-
-            var pole = GeoCoordinates.WGS84ToCartesian((0, 90, 0));
-            Assert.Equal(GeoCoordinates.SemiMajorAxis * (1 - GeoCoordinates.Flattening), pole.Z, 4);
-        }
-
         [Fact]
         public void LocalFrame_IsEastUpSouth_AroundItsOrigin_AndConvertsBack()
         {

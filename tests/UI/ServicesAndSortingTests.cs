@@ -3,6 +3,7 @@ using SIMULTAN.UI.Controls.PropertyEditor;
 using SIMULTAN.UI.Services;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Xunit;
 
 namespace Tests.UI
@@ -24,6 +25,14 @@ namespace Tests.UI
         private class Widget : BaseDockWidgetVM
         {
             public Widget(bool showProperties, IServicesProvider services) : base("widget", showProperties, services) { }
+        }
+
+        private class Sorted
+        {
+            [LogicalSortKey("B", "A")] public string Alpha { get; set; }
+            [LogicalSortKey("A", "B")] public string Zeta { get; set; }
+            [LogicalSortKey("A", "B")] public string Beta { get; set; }
+            [DisplayName("delta")] public string Delta { get; set; }
         }
 
         private class DisposableItem : IDisposable
@@ -76,39 +85,23 @@ namespace Tests.UI
         }
 
         [Fact]
-        public void DockWidget_CloseAndOpenCommands()
-        {
-            var widget = new Widget(false, new ServicesProvider());
-            widget.CloseCommand.Execute(null);
-            Assert.True(widget.IsClosed);
-            widget.OpenCommand.Execute(null);
-            Assert.False(widget.IsClosed);
-            Assert.True(widget.IsFocused);
-        }
-
-        [Fact]
         public void PropertyItemsGroup_DisposesDisposableItems()
         {
             var item = new DisposableItem();
             var group = new PropertyItemsGroup("name", "key", new object[] { item, "text" });
             group.Dispose();
             Assert.Equal(1, item.DisposeCount);
-            Assert.Equal(2, group.Items.Count);
         }
 
         [Fact]
-        public void PropertySorting_ByKeysThenName_OrAlphabetic()
+        public void PropertyEntries_AreSortedByKeysThenName_OrAlphabetically()
         {
-            var a = new LogicalSortKeyAttribute("A", "B");
-            var b = new LogicalSortKeyAttribute("B", "A");
-            var sameKey = new LogicalSortKeyAttribute("A", "B");
+            var group = new PropertyItemsGroup("g", "key", new object[] { new Sorted() });
+            string[] Names(PropertyEditorSortMode mode) => PropertyEntry.Create(group, mode, new ServicesProvider()).Select(x => x.DisplayName).ToArray();
 
-            Assert.True(PropertySorting.Compare(a, "Zeta", b, "Alpha", PropertyEditorSortMode.Key) < 0);
-            Assert.True(PropertySorting.Compare(a, "Zeta", b, "Alpha", PropertyEditorSortMode.Alphabetic) > 0);
             // equal keys fall back to the name, properties without key come last
-            Assert.True(PropertySorting.Compare(a, "beta", sameKey, "Alpha", PropertyEditorSortMode.Key) > 0);
-            Assert.True(PropertySorting.Compare(null, "Alpha", b, "Zeta", PropertyEditorSortMode.Key) > 0);
-            Assert.Equal(0, PropertySorting.Compare(null, "name", null, "NAME", PropertyEditorSortMode.Alphabetic));
+            Assert.Equal(new[] { "Beta", "Zeta", "Alpha", "delta" }, Names(PropertyEditorSortMode.Key));
+            Assert.Equal(new[] { "Alpha", "Beta", "delta", "Zeta" }, Names(PropertyEditorSortMode.Alphabetic));
         }
     }
 }

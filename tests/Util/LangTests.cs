@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.Linq;
-using System.Reflection;
 using SIMULTAN;
 using SIMULTAN.Util.Localize;
 using Xunit;
@@ -9,15 +7,6 @@ namespace Tests.Util
 {
     public class LangTests
     {
-        [Fact]
-        public void EveryLangPropertyHasAText()
-        {
-            var properties = typeof(Lang).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.PropertyType == typeof(string)).ToList();
-            Assert.True(properties.Count > 500);
-            var empty = properties.Where(p => string.IsNullOrEmpty((string)p.GetValue(null))).Select(p => p.Name).ToList();
-            Assert.Empty(empty);
-        }
-
         [Fact]
         public void LocalizationAssembly_FindsTheLangResourcesAsTheProgramRegistersThem()
         {

@@ -20,6 +20,7 @@ namespace Tests.Util
         }
     }
 
+    [Collection("Plugins")]
     public class PluginManagerTests
     {
         private class TestPluginData : IPluginData { }

@@ -99,10 +99,10 @@ namespace Tests.Values
             var pointer = new MultiValueFunction.MultiValueFunctionPointer(function, "g1", 0.75, 0);
             Assert.Equal(1.5, pointer.GetValue(), 9);
 
-            Assert.Equal(new[] { 0.0, 0.3, 0.6, 1.0 }, MultiValueFunction.SamplePositions(0, 1, 0.3).Select(x => Math.Round(x, 9)));
-            var (rows, names) = function.Sample(0, 1, 0.5);
+            // the last step is shortened to end at the maximum
+            var (rows, names) = function.Sample(0, 1, 0.3);
             Assert.Equal(new[] { "g0", "g1" }, names);
-            Assert.Equal(new[] { 0.0, 5.0, 10.0 }, rows[0]);
+            Assert.Equal(new[] { 0.0, 3.0, 6.0, 10.0 }, rows[0].Select(x => Math.Round(x, 9)));
             Assert.True(double.IsNaN(rows[1][0]));
             var (layer1, layer1Names) = function.Sample(0, 1, 0.5, 1);
             Assert.Equal(new[] { "g1" }, layer1Names);
@@ -145,14 +145,12 @@ namespace Tests.Values
                 new[] { new MultiValueBigTableHeader("r0", "s"), new MultiValueBigTableHeader("r1", "h") },
                 new[] { new[] { 1.5, -2.0 }, new[] { 0.25, 1e6 } });
 
-            var text = BigTableToCSVExporter.ExportToString(table, ";", ",", "", true, true, true, false);
-            Assert.Equal(new[] { ";a;b", ";m;kg", "r0;1,5;-2", "r1;0,25;1000000", "" }, text.Split(Environment.NewLine));
-
             var settings = new CSVToValueFieldImporterSettings { Name = "I", Delimiter = ";", DecimalSeparator = ",", HasColumnHeaders = true, HasColumnUnits = true, HasRowHeaders = true };
             var file = new FileInfo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv"));
             try
             {
                 BigTableToCSVExporter.ExportToCSV(table, file.FullName, ";", ",", "", true, true, true, false);
+                Assert.Equal(new[] { ";a;b", ";m;kg", "r0;1,5;-2", "r1;0,25;1000000" }, File.ReadAllLines(file.FullName));
                 var factory = new MultiValueFactory();
                 var imported = (MultiValueBigTable)CSVToValueFieldImporter.Import(factory, null, file, settings, out var error);
                 Assert.Null(error);

@@ -13,8 +13,8 @@ namespace Tests.Viewer
         [Fact]
         public void ShowMessage_AddsTheMessageAndItsAnswers()
         {
-            var provider = new CommunicationProvider();
-            int kept = 0, deleted = 0;
+            var provider = CommunicationProvider.Instance;
+            int shown = provider.Messages.Count, kept = 0, deleted = 0;
 
             var plain = provider.ShowMessage("saved", MessageType.Information);
             var question = provider.ShowMessage("delete?", MessageType.Confirmation, new[]
@@ -23,7 +23,7 @@ namespace Tests.Viewer
                 new CommunicationAction("Delete", () => deleted++, true),
             });
 
-            Assert.Equal(new[] { plain, question }, provider.Messages);
+            Assert.Equal(new[] { plain, question }, provider.Messages.Skip(shown));
             Assert.False(question.IsAnswered);
 
             question.Actions[1].Select();

@@ -68,7 +68,7 @@ namespace GeometryViewer.Plugins
         /// Creates and initializes the GeometryViewer plugins of an assembly. Each assembly is scanned only once
         /// </summary>
         /// <param name="assembly">The assembly</param>
-        public void AddAssembly(Assembly assembly)
+        private void AddAssembly(Assembly assembly)
         {
             if (assembly == null)
                 throw new ArgumentNullException(nameof(assembly));

@@ -68,7 +68,7 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Compares a property value with a pattern (see the class description)
         /// </summary>
-        public static bool ValueMatches(object value, object pattern)
+        private static bool ValueMatches(object value, object pattern)
         {
             switch (pattern)
             {

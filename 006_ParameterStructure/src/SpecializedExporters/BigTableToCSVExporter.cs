@@ -44,7 +44,7 @@ namespace ParameterStructure.SpecializedExporters
         /// Creates the CSV text that <see cref="ExportToCSV"/> writes
         /// </summary>
         /// <returns>The CSV text, lines separated by <see cref="Environment.NewLine"/></returns>
-        public static string ExportToString(MultiValueBigTable table, string delimiter, string decimalSeparator, string textQualifier,
+        private static string ExportToString(MultiValueBigTable table, string delimiter, string decimalSeparator, string textQualifier,
             bool columnHeaders, bool rowHeaders, bool columnUnits, bool rowUnits)
         {
             var format = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();

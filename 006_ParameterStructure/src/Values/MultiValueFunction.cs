@@ -143,7 +143,7 @@ namespace ParameterStructure.Values
         /// <param name="maxX">The last position</param>
         /// <param name="step">The distance between positions, greater than 0</param>
         /// <returns>The positions</returns>
-        public static List<double> SamplePositions(double minX, double maxX, double step)
+        private static List<double> SamplePositions(double minX, double maxX, double step)
         {
             if (!(step > 0.0) || double.IsInfinity(step))
                 throw new ArgumentOutOfRangeException(nameof(step), "The step has to be greater than 0");

@@ -11,11 +11,11 @@ namespace SitePlanner.Algorithms
         /// <summary>
         /// Semi-major axis of the WGS84 ellipsoid in meters
         /// </summary>
-        public const double SemiMajorAxis = 6378137.0;
+        private const double SemiMajorAxis = 6378137.0;
         /// <summary>
         /// Flattening of the WGS84 ellipsoid
         /// </summary>
-        public const double Flattening = 1.0 / 298.257223563;
+        private const double Flattening = 1.0 / 298.257223563;
 
         private static readonly double EccentricitySquared = Flattening * (2 - Flattening);
         private static readonly double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
@@ -25,7 +25,7 @@ namespace SitePlanner.Algorithms
         /// </summary>
         /// <param name="wgs">Longitude (degrees), latitude (degrees), height (meters)</param>
         /// <returns>X towards longitude 0 on the equator, Y towards longitude 90 on the equator, Z towards the north pole</returns>
-        public static (double X, double Y, double Z) WGS84ToCartesian((double Lon, double Lat, double Height) wgs)
+        internal static (double X, double Y, double Z) WGS84ToCartesian((double Lon, double Lat, double Height) wgs)
         {
             double lon = wgs.Lon * Math.PI / 180.0;
             double lat = wgs.Lat * Math.PI / 180.0;

@@ -266,7 +266,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// <param name="yName">The display name of the second property</param>
         /// <param name="sortMode">The sort mode</param>
         /// <returns>Less than zero when x comes first, zero when equal, greater than zero when y comes first</returns>
-        public static int Compare(LogicalSortKeyAttribute xKey, string xName, LogicalSortKeyAttribute yKey, string yName, PropertyEditorSortMode sortMode)
+        private static int Compare(LogicalSortKeyAttribute xKey, string xName, LogicalSortKeyAttribute yKey, string yName, PropertyEditorSortMode sortMode)
         {
             if (sortMode == PropertyEditorSortMode.Key)
             {

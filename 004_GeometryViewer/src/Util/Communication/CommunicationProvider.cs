@@ -26,7 +26,7 @@ namespace GeometryViewer.Util.Communication
         /// <summary>
         /// Creates a new provider without messages
         /// </summary>
-        public CommunicationProvider()
+        private CommunicationProvider()
         {
             this.Messages = new ObservableCollection<CommunicationMessage>();
         }

@@ -309,7 +309,7 @@ namespace ParameterStructure.Algorithms.Component
         /// Executes calculations in the order of their dependencies
         /// </summary>
         /// <returns>The calculations that failed</returns>
-        public static List<Calculation> CalculateAll(ComponentType component, bool recursive, Random random, MultiValueFactory valueFactory)
+        private static List<Calculation> CalculateAll(ComponentType component, bool recursive, Random random, MultiValueFactory valueFactory)
         {
             if (component == null) throw new ArgumentNullException(nameof(component));
             if (random == null) random = new Random();

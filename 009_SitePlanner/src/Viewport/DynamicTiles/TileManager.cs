@@ -121,7 +121,7 @@ namespace SitePlanner.Viewport.DynamicTiles
         /// <summary>
         /// The address of a tile on the tile server
         /// </summary>
-        public static string GetTileAddress(TileIndex index)
+        private static string GetTileAddress(TileIndex index)
         {
             return TileServerAddress
                 .Replace("{z}", index.Level.ToString(CultureInfo.InvariantCulture))

@@ -1,10 +1,11 @@
+using ComponentBuilder.ViewNEW.Users;
 using ParameterStructure.Component;
 using ParameterStructure.Users;
 using System.Security;
 using System.Security.Cryptography;
 using Xunit;
 
-namespace Tests.Values
+namespace Tests.Users
 {
     public class UserTests
     {
@@ -27,18 +28,38 @@ namespace Tests.Values
         }
 
         [Fact]
-        public void Login_WithRightPassword_ReturnsUserAndProjectKey_WrongPasswordOrNameFails()
+        public void NewUser_LogsInWithTheRightPasswordOnly_AndResetsIt()
         {
-            var (manager, user, key) = ManagerWithUser("anna", "pässwort 1");
+            var key = Enumerable.Range(1, 32).Select(x => (byte)x).ToArray();
+            var manager = new UsersManager { EncryptionKey = key };
 
-            var (found, decrypted) = manager.Authenticate("anna", Secure("pässwort 1"));
-            Assert.Same(user, found);
-            Assert.Equal(key, decrypted);
+            // the user list adds the user that the new user dialog has validated
+            var create = new NewUserDialogVM(manager) { Username = "anna", Role = ComponentManagerType.Guest };
+            Assert.False(create.Validate(Secure("pässwort 1"), Secure("pässwort 2")));
+            Assert.False(create.IsPasswordValid);
+            Assert.True(create.Validate(Secure("pässwort 1"), Secure("pässwort 1")));
+            var anna = new User(Guid.NewGuid(), create.Username, create.PasswordHash, create.EncryptedEncryptionKey, create.Role.Value);
+            manager.Users.Add(anna);
+            Assert.False(new NewUserDialogVM(manager) { Username = "anna", Role = ComponentManagerType.Guest }.Validate(Secure("x"), Secure("x")));
 
-            Assert.Equal((null, null), manager.Authenticate("anna", Secure("pässwort 2")));
-            Assert.Equal((null, null), manager.Authenticate("Anna", Secure("pässwort 1")));
-            // the stored hash is salted: hashing the same password again gives another hash
-            Assert.NotEqual(user.PasswordHash, UsersManager.HashPassword(Secure("pässwort 1")));
+            var login = new UserAuthenticationDialogVM(manager) { Username = "anna" };
+            Assert.False(login.Authenticate(Secure("pässwort 2")));
+            Assert.Null(login.EncryptionKey);
+            Assert.True(login.Authenticate(Secure("pässwort 1")));
+            Assert.Same(anna, login.AuthenticatedUser);
+            Assert.Equal(key, login.EncryptionKey);
+
+            // a user who is no admin needs the old password to set a new one
+            manager.CurrentUser = anna;
+            var reset = new ResetPasswordDialogVM(anna, manager);
+            Assert.False(reset.Validate(Secure("falsch"), Secure("neu"), Secure("neu")));
+            Assert.False(reset.IsOldPasswordValid);
+            Assert.True(reset.Validate(Secure("pässwort 1"), Secure("neu"), Secure("neu")));
+            anna.PasswordHash = reset.PasswordHash;
+            anna.EncryptedEncryptionKey = reset.EncryptedEncryptionKey;
+            Assert.False(login.Authenticate(Secure("pässwort 1")));
+            Assert.True(login.Authenticate(Secure("neu")));
+            Assert.Equal(key, login.EncryptionKey);
         }
 
         [Fact]

@@ -2,7 +2,7 @@ using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using Xunit;
 
-namespace Tests.Values
+namespace Tests.Project
 {
     public class AssetTests : IDisposable
     {

@@ -6,7 +6,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using EXCELImportExport;
 using Xunit;
 
-namespace Tests.Util
+namespace Tests.Models
 {
     public class ExcelConnectorTests
     {
@@ -55,41 +55,30 @@ namespace Tests.Util
         }
 
         [Fact]
-        public void Connector_ReadsRangesFromTheFileAndWritesRangesIntoTheWorkbook()
+        public void Connector_ReadsAndWritesRangesRowOrColumnWise_AndConvertsTheCells()
         {
             var file = CreateWorkbook();
             var connector = new ExcelConnector();
             try
             {
-                var (missingOk, missing) = connector.EstablishConnectionTo(file, new List<string> { "Input", "Results" });
-                Assert.False(missingOk);
+                var (ok, missing) = connector.EstablishConnectionTo(file, new List<string> { "Input", "Results" });
+                Assert.False(ok);
                 Assert.Equal(new[] { "Results" }, missing);
 
-                var (ok, none) = connector.EstablishConnectionTo(file, new List<string> { "Input", "Output" });
-                Assert.True(ok);
-                Assert.Empty(none);
-
-                // Column 2 (B), row 2, 2 columns, 1 row of text; then 2 x 2 numbers below
-                Assert.Equal(new[] { new List<string> { "Length", "Width" } }, connector.GetValuesFrom<string>("Output", 2, 2, 2, 1, true));
-                var numbers = connector.GetValuesFrom<double>("Output", 2, 3, 2, 2, true);
-                Assert.Equal(new[] { new List<double> { 1.5, 2 }, new List<double> { 3, 4.25 } }, numbers);
-                // Read column by column
+                // Column 2 (B), row 3, 2 columns, 2 rows: row by row, then column by column
+                Assert.Equal(new[] { new List<double> { 1.5, 2 }, new List<double> { 3, 4.25 } }, connector.GetValuesFrom<double>("Output", 2, 3, 2, 2, true));
                 Assert.Equal(new[] { new List<double> { 1.5, 3 }, new List<double> { 2, 4.25 } }, connector.GetValuesFrom<double>("Output", 2, 3, 2, 2, false));
-
-                connector.SendRangeToExcel("Input", new List<List<double>> { new List<double> { 10, 20, 30 } }, true, out string result, 1, 5);
-                Assert.Null(result);
-                connector.SendRangeToExcel("Input", new List<List<string>> { new List<string> { "a", "b" } }, false, out result, 4, 1);
-                Assert.Null(result);
-
-                Assert.Equal(new[] { new List<double> { 10, 20, 30 } }, connector.GetValuesFrom<double>("Input", 1, 5, 3, 1, true));
-                Assert.Equal(new[] { new List<string> { "a" }, new List<string> { "b" } }, connector.GetValuesFrom<string>("Input", 4, 1, 1, 2, true));
-                // Empty cells read as empty text and as 0
+                // Empty cells read as empty text and as 0; a text cell is no number
                 Assert.Equal(new[] { new List<string> { "" } }, connector.GetValuesFrom<string>("Input", 9, 9, 1, 1, true));
                 Assert.Equal(new[] { new List<double> { 0 } }, connector.GetValuesFrom<double>("Input", 9, 9, 1, 1, true));
+                Assert.Contains("B2", Assert.Throws<System.FormatException>(() => connector.GetValuesFrom<double>("Output", 2, 2, 1, 1, true)).Message);
 
+                // One list written as a column
+                connector.SendRangeToExcel("Input", new List<List<string>> { new List<string> { "a", "b" } }, false, out string result, 4, 1);
+                Assert.Null(result);
+                Assert.Equal(new[] { new List<string> { "a" }, new List<string> { "b" } }, connector.GetValuesFrom<string>("Input", 4, 1, 1, 2, true));
                 connector.SendRangeToExcel("Missing", new List<List<double>>(), true, out result, 1, 1);
                 Assert.NotNull(result);
-                Assert.Throws<System.FormatException>(() => connector.GetValuesFrom<double>("Output", 2, 2, 1, 1, true));
             }
             finally
             {
