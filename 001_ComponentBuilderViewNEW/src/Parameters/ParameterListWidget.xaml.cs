@@ -1,4 +1,5 @@
 using SIMULTAN.UI.Controls;
+using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Controls.FastTreeView;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace ComponentBuilder.ViewNEW.Parameters
     /// <summary>
     /// Interaction logic for ParameterListWidget.xaml
     /// </summary>
-    public partial class ParameterListWidget : UserControl
+    public partial class ParameterListWidget : UserControl, IDragCommandSource
     {
         /// <summary>
         /// Command for starting a drag

@@ -3,6 +3,7 @@ using ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM;
 using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using SIMULTAN.UI;
+using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Controls.FastTreeView;
 using SIMULTAN.UI.Controls.Overlays;
 using SIMULTAN.UI.Services;
@@ -20,10 +21,11 @@ using TreeView = SIMULTAN.UI.Controls.FastTreeView.FastTreeView;
 
 namespace ComponentBuilder.ViewNEW.ProjectExplorer
 {
-    public partial class ResourceListWidget : UserControl
+    public partial class ResourceListWidget : UserControl, IDragCommandSource
     {
         private AdornerManager treeAdornerManager;
         private AdornerManager listAdornerManager;
+        private Point? listDragStartPoint = null;
 
         private ProjectExplorerVM VM
         {
@@ -90,6 +92,11 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
         public ICommand StartDragCommand { get; private set; }
         public ICommand TreeStartDragCommand { get; private set; }
+        /// <summary>
+        /// The project tree starts its drags through the <see cref="IDragCommandSource"/> it finds above it: the folder drag.
+        /// The resource list starts <see cref="StartDragCommand"/> itself (<see cref="PART_ResourceList_PreviewMouseMove"/>).
+        /// </summary>
+        ICommand IDragCommandSource.StartDragCommand => TreeStartDragCommand;
 
         public event EventHandler ProjectSelectionChanged;
         public event EventHandler ResourceSelectionChanged;
@@ -146,6 +153,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
             // Hit-test and walk up the visual tree to tell a click on a row from a click on empty
             // list space; reaching the ListView or null means no row was hit.
             DependencyObject originalSource = VisualTreeHelper.HitTest(this, e.GetPosition(this)).VisualHit;
+            listDragStartPoint = null;
             while (!(originalSource is ListView) && !(originalSource is ListViewItem) && originalSource != null)
             {
                 originalSource = VisualTreeHelper.GetParent(originalSource);
@@ -153,6 +161,9 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
             if (originalSource is ListViewItem item)
             {
+                // A press into the name box of a renamed resource selects text instead of dragging
+                if (!(item.Content is BaseResourceVM renamed && renamed.IsEditing))
+                    listDragStartPoint = e.GetPosition(this);
                 // Only a double click on a resource row is handled. Folders and non-file entries
                 // always go through OpenCommand, and that path marks the event handled.
                 if (e.ClickCount == 2 && item.Content is BaseResourceVM baseres)
@@ -185,6 +196,41 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                     ResourceSelectionChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
+        }
+
+        private void PART_ResourceList_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            // A drag of the selected resources starts once the mouse has moved far enough with the
+            // left button held down since it was pressed on a row.
+            if (listDragStartPoint == null || e.LeftButton != MouseButtonState.Pressed)
+                return;
+            var delta = e.GetPosition(this) - listDragStartPoint.Value;
+            if (Math.Abs(delta.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(delta.Y) < SystemParameters.MinimumVerticalDragDistance)
+                return;
+
+            listDragStartPoint = null;
+            if (StartDragCommand.CanExecute(null))
+                StartDragCommand.Execute(null);
+        }
+
+        private void NameBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // The name box is shown while the resource is renamed (RenameCommand); it takes the
+            // keyboard at once.
+            if ((bool)e.NewValue && sender is TextBox box)
+            {
+                box.Focus();
+                box.SelectAll();
+            }
+        }
+
+        private void NameBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            // Leaving the name box writes the new name to the resource and ends the renaming.
+            var box = (TextBox)sender;
+            box.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+            if (box.DataContext is BaseResourceVM resource)
+                resource.IsEditing = false;
         }
 
         #endregion

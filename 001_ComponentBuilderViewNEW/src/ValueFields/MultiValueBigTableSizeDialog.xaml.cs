@@ -35,6 +35,8 @@ namespace ComponentBuilder.ViewNEW.ValueFields
 
         private void DTInputDialog_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            this.PART_Textbox_Columns.Focus();
+            this.PART_Textbox_Columns.SelectAll();
         }
     }
 }

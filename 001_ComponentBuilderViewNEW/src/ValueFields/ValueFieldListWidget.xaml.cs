@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using SIMULTAN.UI.Controls;
+using SIMULTAN.UI.Controls.Behaviours;
 using SIMULTAN.UI.Filters;
 using SIMULTAN.Util;
 
@@ -17,7 +18,7 @@ namespace ComponentBuilder.ViewNEW.ValueFields
   /// <summary>
   /// Interaction logic for ValueFieldListWidget.xaml
   /// </summary>
-  public partial class ValueFieldListWidget : UserControl
+  public partial class ValueFieldListWidget : UserControl, IDragCommandSource
   {
     /// <summary>
     /// Null when the DataContext is not a ValueFieldListVM, so callers must use null-conditional

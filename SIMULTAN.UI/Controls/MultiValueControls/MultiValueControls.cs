@@ -1,6 +1,7 @@
 using ParameterStructure.Values;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,12 +15,29 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
     /// </summary>
     public class MultiValueRow
     {
+        private readonly List<double> values;
+        private readonly Action<int, int, double> write;
+
         /// <summary>The row header</summary>
         public string Header { get; }
         /// <summary>The index of the row</summary>
         public int Index { get; }
         /// <summary>The values of the row</summary>
-        public IReadOnlyList<double> Values { get; }
+        public IReadOnlyList<double> Values => this.values;
+
+        /// <summary>
+        /// The value in a column. Setting it (an edited cell) writes the value to the value field.
+        /// </summary>
+        /// <param name="column">The index of the column</param>
+        public double this[int column]
+        {
+            get { return this.values[column]; }
+            set
+            {
+                this.values[column] = value;
+                this.write(this.Index, column, value);
+            }
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MultiValueRow"/> class
@@ -27,20 +45,27 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         /// <param name="header">The row header</param>
         /// <param name="index">The index of the row</param>
         /// <param name="values">The values of the row</param>
-        public MultiValueRow(string header, int index, IReadOnlyList<double> values)
+        /// <param name="write">Writes an edited value (row, column, value) to the value field</param>
+        public MultiValueRow(string header, int index, IEnumerable<double> values, Action<int, int, double> write)
         {
             this.Header = header;
             this.Index = index;
-            this.Values = values;
+            this.values = values.ToList();
+            this.write = write;
         }
     }
 
     /// <summary>
-    /// Base class of the read-only grids that show value fields. Derived classes create the rows and columns.
-    /// The selected cell is available as <see cref="SelectedRow"/> and <see cref="SelectedColumn"/>.
+    /// Base class of the grids that show value fields. Derived classes create the rows and columns. The grid follows
+    /// changes of its field; it is read-only unless <see cref="DataGrid.IsReadOnly"/> is set to false, then edited cells
+    /// are written to the field. The selected cell is available as <see cref="SelectedRow"/> and <see cref="SelectedColumn"/>.
     /// </summary>
     public abstract class MultiValueGridBase : DataGrid
     {
+        private MultiValue followedField = null;
+        private List<INotifyPropertyChanged> followedHeaders = new List<INotifyPropertyChanged>();
+        private bool isWritingValue = false;
+
         /// <summary>
         /// The row of the selected cell (-1 when none is selected)
         /// </summary>
@@ -80,11 +105,78 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             this.AutoGenerateColumns = false;
             this.IsReadOnly = true;
             this.CanUserAddRows = false;
+            this.CanUserDeleteRows = false;
             this.CanUserSortColumns = false;
             this.SelectionUnit = DataGridSelectionUnit.Cell;
             this.SelectionMode = DataGridSelectionMode.Single;
             this.EnableColumnVirtualization = true;
             this.EnableRowVirtualization = true;
+
+            // Only a shown grid follows its field, so a closed editor is not kept alive by the field
+            this.Loaded += (s, e) => this.Rebuild();
+            this.Unloaded += (s, e) => this.Follow(null, new INotifyPropertyChanged[0]);
+        }
+
+        /// <summary>
+        /// Shows the current content of the field
+        /// </summary>
+        protected abstract void Rebuild();
+
+        /// <summary>
+        /// Writes an edited value to the field
+        /// </summary>
+        /// <param name="row">The row of the cell</param>
+        /// <param name="column">The column of the cell (without the header column)</param>
+        /// <param name="value">The new value</param>
+        protected abstract void WriteValue(int row, int column, double value);
+
+        /// <summary>
+        /// Rebuilds the grid when the values of the field or one of the given headers change
+        /// </summary>
+        /// <param name="field">The field shown, or null</param>
+        /// <param name="headers">The headers shown</param>
+        protected void Follow(MultiValue field, IEnumerable<INotifyPropertyChanged> headers)
+        {
+            if (this.followedField != null)
+                this.followedField.ValueChanged -= this.Field_ValueChanged;
+            this.followedHeaders.ForEach(x => x.PropertyChanged -= this.Header_PropertyChanged);
+
+            this.followedField = field;
+            this.followedHeaders = headers.ToList();
+            if (field != null)
+                field.ValueChanged += this.Field_ValueChanged;
+            this.followedHeaders.ForEach(x => x.PropertyChanged += this.Header_PropertyChanged);
+        }
+
+        private void Field_ValueChanged(object sender, EventArgs e)
+        {
+            // A value edited in this grid is shown already
+            if (!this.isWritingValue)
+                this.Rebuild();
+        }
+
+        private void Header_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            this.Rebuild();
+        }
+
+        /// <summary>
+        /// Writes a value edited in this grid to the field (see <see cref="WriteValue"/>)
+        /// </summary>
+        /// <param name="row">The row of the cell</param>
+        /// <param name="column">The column of the cell (without the header column)</param>
+        /// <param name="value">The new value</param>
+        protected void WriteCell(int row, int column, double value)
+        {
+            this.isWritingValue = true;
+            try
+            {
+                this.WriteValue(row, column, value);
+            }
+            finally
+            {
+                this.isWritingValue = false;
+            }
         }
 
         /// <summary>
@@ -95,9 +187,9 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         protected void Fill(IReadOnlyList<string> columnHeaders, IEnumerable<MultiValueRow> rows)
         {
             this.Columns.Clear();
-            this.Columns.Add(new DataGridTextColumn() { Header = string.Empty, Binding = new Binding(nameof(MultiValueRow.Header)) });
+            this.Columns.Add(new DataGridTextColumn() { Header = string.Empty, Binding = new Binding(nameof(MultiValueRow.Header)), IsReadOnly = true });
             for (int i = 0; i < columnHeaders.Count; i++)
-                this.Columns.Add(new DataGridTextColumn() { Header = columnHeaders[i], Binding = new Binding(nameof(MultiValueRow.Values) + "[" + i + "]") });
+                this.Columns.Add(new DataGridTextColumn() { Header = columnHeaders[i], Binding = new Binding("[" + i + "]") });
             this.ItemsSource = rows.ToList();
         }
 
@@ -155,18 +247,27 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             this.SetBinding(SelectedColumnProperty, new Binding("SelectedColumn") { Mode = BindingMode.TwoWay });
         }
 
-        private void Rebuild()
+        /// <inheritdoc />
+        protected override void Rebuild()
         {
             var table = this.Table;
             if (table == null)
             {
+                this.Follow(null, new INotifyPropertyChanged[0]);
                 this.Fill(new string[0], new MultiValueRow[0]);
                 return;
             }
 
+            this.Follow(table, table.ColumnHeaders.Concat(table.RowHeaders));
             var columns = table.ColumnHeaders.Select(x => x.Name).ToList();
-            var rows = table.RowHeaders.Select((header, r) => new MultiValueRow(header.Name, r, table.GetRow(r)));
+            var rows = table.RowHeaders.Select((header, r) => new MultiValueRow(header.Name, r, table.GetRow(r), this.WriteCell));
             this.Fill(columns, rows);
+        }
+
+        /// <inheritdoc />
+        protected override void WriteValue(int row, int column, double value)
+        {
+            this.Table[row, column] = value;
         }
     }
 
@@ -188,9 +289,11 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             DependencyProperty.Register(nameof(Table), typeof(MultiValueTable), typeof(MultiValueTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueTableControl)d).Rebuild()));
 
-        private void Rebuild()
+        /// <inheritdoc />
+        protected override void Rebuild()
         {
             var table = this.Table;
+            this.Follow(table, new INotifyPropertyChanged[0]);
             if (table == null || table.ZAxis.Count == 0)
             {
                 this.Fill(new string[0], new MultiValueRow[0]);
@@ -199,8 +302,14 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
 
             var columns = table.XAxis.Select(x => x.ToString()).ToList();
             var rows = table.YAxis.Select((y, yi) => new MultiValueRow(y.ToString(), yi,
-                Enumerable.Range(0, table.XAxis.Count).Select(xi => table[xi, yi, 0]).ToList()));
+                Enumerable.Range(0, table.XAxis.Count).Select(xi => table[xi, yi, 0]), this.WriteCell));
             this.Fill(columns, rows);
+        }
+
+        /// <inheritdoc />
+        protected override void WriteValue(int row, int column, double value)
+        {
+            this.Table[column, row, 0] = value;
         }
     }
 }
