@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace SIMULTAN.UI.Controls.MultiValueControls
 {
@@ -65,6 +66,7 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         private MultiValue followedField = null;
         private List<INotifyPropertyChanged> followedHeaders = new List<INotifyPropertyChanged>();
         private bool isWritingValue = false;
+        private bool rebuildPending = false;
 
         /// <summary>
         /// The row of the selected cell (-1 when none is selected)
@@ -152,12 +154,25 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         {
             // A value edited in this grid is shown already
             if (!this.isWritingValue)
-                this.Rebuild();
+                this.ScheduleRebuild();
         }
 
         private void Header_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            this.Rebuild();
+            this.ScheduleRebuild();
+        }
+
+        private void ScheduleRebuild()
+        {
+            // Many changes in a row (e.g. all headers edited at once) rebuild the grid once
+            if (this.rebuildPending)
+                return;
+            this.rebuildPending = true;
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.rebuildPending = false;
+                this.Rebuild();
+            }), DispatcherPriority.DataBind);
         }
 
         /// <summary>
