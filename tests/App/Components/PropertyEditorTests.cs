@@ -1,6 +1,9 @@
 using ComponentBuilder.ViewNEW.Components.Calculations;
+using ComponentBuilder.ViewNEW.Components.Parameters;
 using ParameterStructure.Algorithms.Component;
+using ParameterStructure.Parameter;
 using ParameterStructure.Users;
+using ParameterStructure.Values;
 using System.Resources;
 using System.Text;
 using Xunit;
@@ -70,6 +73,23 @@ namespace Tests.App.Components
             var users = new UsersManager { CurrentUser = Guest };
 
             Assert.True(new InputParameterPropertyVM(calculation, "x", null, users).IsReadOnly);
+        }
+
+        [Fact]
+        public void ValueField_DroppedOnAParameterOfTheParameterList_BecomesItsPointer()
+        {
+            // A parameter of the parameter list belongs to no component
+            var parameter = new Parameter("d", "m", 0.0, ParameterOperations.All);
+            var field = new MultiValueFactory().CreateValueTable(null, new List<double> { 0, 1 }, "m", new List<double> { 0 }, "-",
+                new List<double> { 0 }, "-", new List<double> { 4, 5 }, true, "Field");
+            var value = new ParameterValuePropertyVM(parameter, null, new UsersManager { CurrentUser = Guest });
+
+            // What the value editor does on a drop
+            Assert.True(value.CanAssignValueField());
+            value.AssignValueField(field);
+
+            Assert.Same(field, parameter.MultiValuePointer.ValueField);
+            Assert.True(value.IsValueReadonly);
         }
     }
 }

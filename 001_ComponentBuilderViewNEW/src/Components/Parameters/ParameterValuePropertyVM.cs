@@ -93,8 +93,8 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
 
         public bool CanAssignValueField()
         {
-            // Requires Edit access for the current user on the owning component.
-            return this.parameter.Component.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Edit);
+            // Requires Edit access for the current user on the owning component; a parameter of the parameter list has none.
+            return this.parameter.Component == null || this.parameter.Component.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Edit);
         }
 
         protected override void Dispose(bool disposing)
