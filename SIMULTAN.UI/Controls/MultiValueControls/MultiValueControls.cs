@@ -23,8 +23,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         public string Header { get; }
         /// <summary>The index of the row</summary>
         public int Index { get; }
-        /// <summary>The values of the row</summary>
-        public IReadOnlyList<double> Values => this.values;
 
         /// <summary>
         /// The value in a column. Setting it (an edited cell) writes the value to the value field.
