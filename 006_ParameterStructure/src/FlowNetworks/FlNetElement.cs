@@ -2,7 +2,6 @@ using ParameterStructure.Geometry;
 using ParameterStructure.Component;
 using SIMULTAN.Util;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
@@ -92,8 +91,9 @@ namespace ParameterStructure.FlowNetworks
                 var previous = this.content;
                 if (this.SetProperty(ref this.content, value))
                 {
-                    foreach (var instance in previous?.GeometryInstances.Where(x => x.InstanceNWElementID == this.ID).ToList() ?? new List<GeometricRelationship>())
-                        previous.GeometryInstances.Remove(instance);
+                    if (previous != null)
+                        foreach (var instance in previous.GeometryInstances.Where(x => x.InstanceNWElementID == this.ID).ToList())
+                            previous.GeometryInstances.Remove(instance);
                     if (value != null && this.GetUpdatedInstance() == null)
                         value.GeometryInstances.Add(new GeometricRelationship(this.Name, this.InstanceRelationType, this.ID));
                     this.UpdateValidity();
