@@ -89,7 +89,7 @@ namespace EXCELImportExport
                 var code = component.CodeModule;
                 for (int line = code.CountOfDeclarationLines + 1; line <= code.CountOfLines; line++)
                 {
-                    string procedure = code.get_ProcOfLine(line, out VBIDE.vbext_ProcKind kind);
+                    string procedure = code.get_ProcOfLine(line, out _);
                     if (procedure == macroName || component.Name + "." + procedure == macroName)
                         return true;
                 }

@@ -65,13 +65,5 @@ namespace Microsoft.Vbe.Interop
     /// </summary>
     public enum vbext_ProcKind
     {
-        /// <summary>Sub or Function</summary>
-        vbext_pk_Proc = 0,
-        /// <summary>Property Let</summary>
-        vbext_pk_Let = 1,
-        /// <summary>Property Set</summary>
-        vbext_pk_Set = 2,
-        /// <summary>Property Get</summary>
-        vbext_pk_Get = 3,
     }
 }

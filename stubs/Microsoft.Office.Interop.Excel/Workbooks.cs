@@ -15,12 +15,12 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Opens a workbook file (.xlsx or .xlsm)
         /// </summary>
-        /// <param name="filename">Path of the file</param>
+        /// <param name="Filename">Path of the file</param>
         /// <returns>The workbook</returns>
         /// <exception cref="FileNotFoundException">When the file does not exist</exception>
-        public Workbook Open(string filename)
+        public Workbook Open(string Filename)
         {
-            var workbook = new Workbook(this, Path.GetFullPath(filename));
+            var workbook = new Workbook(this, Path.GetFullPath(Filename));
             this.workbooks.Add(workbook);
             return workbook;
         }
@@ -28,7 +28,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Closes all workbooks without saving
         /// </summary>
-        public void Close()
+        internal void Close()
         {
             foreach (var workbook in this.workbooks.ToList())
                 workbook.Close(false);
