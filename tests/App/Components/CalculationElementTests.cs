@@ -4,9 +4,7 @@ using ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements;
 using ParameterStructure.Calculations;
 using ParameterStructure.Component;
 using ParameterStructure.Parameter;
-using ParameterStructure.SimObjects;
 using ParameterStructure.Values;
-using SIMULTAN.Util;
 using Xunit;
 using ComponentType = ParameterStructure.Component.Component;
 
