@@ -717,14 +717,10 @@ namespace GeometryViewer.View
             {
                 bool isSaved = false;
 
-                //save at the root file
-                // The models are written to their files first, so that the project save below
-                // packs the edited geometry as well.
-                bool isGeometrySaved = SimGeoIO.Save(this.Models[0], this.Models[0].File, SimGeoIO.WriteMode.Merge);
 
                 var projSrc = this.ServiceProvider.GetService<IProjectService>();
-                // The project is saved next; the geometry-only message is shown when the project
-                // service is missing or fails.
+                // Saving through the project service comes first, and the direct file save is only
+                // tried when it is missing or fails.
                 if (projSrc != null)
                 {
                     isSaved = projSrc.Save();
@@ -734,11 +730,12 @@ namespace GeometryViewer.View
                         CommunicationProvider.Instance.ShowMessage(Lang.GEO_SAVE_OPERATION_FAILED, MessageType.Warning);
                 }
 
+                //save at the root file
                 if (!isSaved)
                 {
-                    // The first model is the root because it was registered first; it was written
-                    // back to its own file in merge mode above.
-                    isSaved = isGeometrySaved;
+                    // The fallback writes only the first model, which is the root because it was
+                    // registered first, back to its own file in merge mode.
+                    isSaved = SimGeoIO.Save(this.Models[0], this.Models[0].File, SimGeoIO.WriteMode.Merge);
                     if (isSaved)
                         CommunicationProvider.Instance.ShowMessage(string.Format(Lang.GEO_SAVE_GEO_AT, DateTime.Now.ToString(Lang.GEO_TIME_FORMAT)), MessageType.Information);
                     else
