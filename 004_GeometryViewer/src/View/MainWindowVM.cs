@@ -768,6 +768,7 @@ namespace GeometryViewer.View
                 var finfo = new FileInfo(openFileDlg.FileName);
 
                 GeometryModel newModel = null;
+                var storedBefore = this.GeometryService.Models.ToList();
 
                 try
                 {
@@ -805,9 +806,9 @@ namespace GeometryViewer.View
                     // make sure the temporary GeometryModel was correctly unregistered
                     if (newModel != null)
                     {
-                        // The loaded model registers itself with the geometry service on load, so
-                        // it is removed here on success, failure or a missing permission.
-                        this.GeometryService.RemoveGeometryModel(newModel);
+                        // The loaded model (with the models it links to) registers itself with the geometry
+                        // service on load, so it is removed here on success, failure or a missing permission.
+                        SimGeoIO.LoadReferences(newModel, storedBefore).ForEach(m => this.GeometryService.RemoveGeometryModel(m));
                     }
                 }
 
