@@ -473,12 +473,11 @@ namespace SitePlanner.Viewport
             var store = ServiceProvider.GetService<IGeometryViewerService>();
 
             GeometryModel model;
-            bool wasLoaded = false;
+            var storedBefore = store?.Models.ToList() ?? new List<GeometryModel>();
             try
             {
                 // Takes the model from the store when it is loaded already (counting this building as a user),
-                // otherwise loads it and its linked models into the store; ReleaseBuilding gives them back
-                wasLoaded = store != null && store.TryGetGeometryModel(file, out _, false);
+                // otherwise loads it and its linked models into the store; ReleaseBuilding gives back the references the load took
                 model = SimGeoIO.Load(file, new TemporaryGeometryViewerInstance(geometryCommunicator), store, OffsetAlgorithm.Simgeo);
             }
             catch (Exception ex)
@@ -497,7 +496,7 @@ namespace SitePlanner.Viewport
                 data.GeometryChanged += (s, g) => dirtyBuildings.Add(vm);
             }
             building.PropertyChanged += Building_PropertyChanged;
-            ownedModels[vm] = wasLoaded ? new List<GeometryModel> { model } : geometryModels;
+            ownedModels[vm] = SimGeoIO.LoadReferences(model, storedBefore);
             return vm;
         }
 
