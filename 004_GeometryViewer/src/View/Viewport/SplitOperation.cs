@@ -76,7 +76,6 @@ namespace GeometryViewer.View.Viewport
                         lineGeometry.HitTest(parentVM.ViewportControl.RenderContext, linemodel.TotalModelMatrix, ref r, ref hitTestList, linemodel.SceneNode.WrapperSource, 3);
 
                         Edge[] edges = (Edge[])linemodel.DataContext;
-                        var model = (GeometryModel)linemodel.Tag;
                         foreach (var hit in hitTestList)
                         {
                             if (hit.Distance< minDistance)
