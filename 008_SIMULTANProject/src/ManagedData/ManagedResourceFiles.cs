@@ -57,7 +57,7 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         /// <exception cref="IOException">The file cannot be written</exception>
         /// <exception cref="GeometryViewer.Model.ModelInconsistentException">The model refers to geometry it does not contain</exception>
-        public void Save()
+        internal void Save()
         {
             var store = this.DataManager.ModelStore;
             if (store != null && store.TryGetGeometryModel(this.File, out var model, false)
