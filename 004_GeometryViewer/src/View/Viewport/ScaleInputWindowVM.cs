@@ -1,5 +1,4 @@
 using HelixToolkit.Wpf.SharpDX;
-using SIMULTAN.UI.Controls.MouseFollowWindow;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,13 +35,15 @@ namespace GeometryViewer.View.Viewport
             Dimensions.Items.ElementAt(2).Foreground = Colors.LightBlue;
             UpdateFieldVisibility();
 
-            Dimensions.DimensionChanged += Dimensions_DimensionChanged;
             ModeChanged += ScaleInputWindowVM_ModeChanged;
         }
 
         private void ScaleInputWindowVM_ModeChanged(object sender, EventArgs e)
         {
             UpdateFieldVisibility();
+            //Hidden fields can not be edited
+            if (Dimensions.ActiveDimension > 0 && Mode != ScaleModeEnum.NonUniform)
+                Dimensions.ActiveDimension = 0;
             Transform(factor);
         }
 
@@ -54,13 +55,6 @@ namespace GeometryViewer.View.Viewport
             var visibility = Mode == ScaleModeEnum.NonUniform ? Visibility.Visible : Visibility.Collapsed;
             Dimensions.Items.ElementAt(1).Visibility = visibility;
             Dimensions.Items.ElementAt(2).Visibility = visibility;
-        }
-
-        private void Dimensions_DimensionChanged(object sender, DimensionChangedEventArgs e)
-        {
-            //Hidden fields can not be edited
-            if (e.ActiveDimension > 0 && Mode != ScaleModeEnum.NonUniform)
-                Dimensions.ActiveDimension = 0;
         }
 
         /// <summary>
