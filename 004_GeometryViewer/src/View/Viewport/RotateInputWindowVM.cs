@@ -1,5 +1,4 @@
 using HelixToolkit.Wpf.SharpDX;
-using SIMULTAN.UI.Controls.MouseFollowWindow;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,13 +43,15 @@ namespace GeometryViewer.View.Viewport
             Dimensions.Items.ElementAt(3).Foreground = Colors.LightBlue;
             UpdateFieldVisibility();
 
-            Dimensions.DimensionChanged += Dimensions_DimensionChanged;
             ModeChanged += RotateInputWindowVM_ModeChanged;
         }
 
         private void RotateInputWindowVM_ModeChanged(object sender, EventArgs e)
         {
             UpdateFieldVisibility();
+            //Hidden axis fields can not be edited
+            if (Dimensions.ActiveDimension > 0 && Mode != RotateModeEnum.Absolute)
+                Dimensions.ActiveDimension = 0;
             Transform(angleInDeg, rotationAxis, referencePoint);
         }
 
@@ -63,13 +64,6 @@ namespace GeometryViewer.View.Viewport
             Dimensions.Items.ElementAt(1).Visibility = axisVisibility;
             Dimensions.Items.ElementAt(2).Visibility = axisVisibility;
             Dimensions.Items.ElementAt(3).Visibility = axisVisibility;
-        }
-
-        private void Dimensions_DimensionChanged(object sender, DimensionChangedEventArgs e)
-        {
-            //Hidden axis fields can not be edited
-            if (e.ActiveDimension > 0 && Mode != RotateModeEnum.Absolute)
-                Dimensions.ActiveDimension = 0;
         }
 
         /// <summary>
