@@ -66,6 +66,14 @@ namespace Tests.Project
                 Assert.True(Directory.Exists(project.ProjectUnpackFolder.FullName));
                 io.Save(project, false);
                 ProjectTestData.Close(io, project);
+
+                // another running program has the project loaded: it holds the lock file beside its folder
+                var otherFolder = t.Folder.CreateSubdirectory("~Test.simultan");
+                using (new FileStream(otherFolder.FullName + ".lock", FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.True(ProjectSearch.ProjectHasExpectedId(project.GlobalID, t.File));
+                    Assert.True(Directory.Exists(otherFolder.FullName));
+                }
             }
         }
 

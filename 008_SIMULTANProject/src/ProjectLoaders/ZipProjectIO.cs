@@ -22,16 +22,17 @@ namespace SIMULTAN.Project.ProjectLoaders
     /// resources (geometry, site planner, geo map and any other files, in their folders).
     /// While a project is loaded, its file is unpacked into a hidden folder next to it (see <see cref="FileUtils"/>).
     /// A folder left behind by a crashed session is found when the project is loaded again and handed to
-    /// <see cref="ProjectRecovery"/>; the folders of projects loaded right now are no leftovers.
+    /// <see cref="ProjectRecovery"/>. The folders of projects loaded right now, by this or another running program, are no
+    /// leftovers: while a project is loaded, a hidden lock file beside its folder is held open.
     /// </summary>
     public class ZipProjectIO : IProjectLoader
     {
         private readonly IServiceProvider services;
 
         /// <summary>
-        /// The folders the loaded projects (of every loader in this program) are unpacked to
+        /// The folders the loaded projects (of every loader in this program) are unpacked to, with their held lock files
         /// </summary>
-        private static readonly HashSet<string> loadedFolders = new HashSet<string>();
+        private static readonly Dictionary<string, FileStream> loadedFolders = new Dictionary<string, FileStream>();
 
         /// <summary>
         /// Creates a new <see cref="ZipProjectIO"/>
@@ -131,16 +132,17 @@ namespace SIMULTAN.Project.ProjectLoaders
 
             DirectoryInfo folder;
             List<DirectoryInfo> leftovers;
+            FileStream folderLock;
             try
             {
                 (folder, leftovers) = FileUtils.CreateUnpackingDirectoryWRecovery(projectFile);
+                folderLock = LockFolder(folder);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 throw new ProjectIOException(projectFile.DirectoryName, e.Message, ProjectErrCode.ERR_ON_FILE_OPEN, false, e);
             }
-            lock (loadedFolders)
-                leftovers.RemoveAll(x => loadedFolders.Contains(x.FullName));
+            leftovers.RemoveAll(IsLoaded);
             if (leftovers.Count > 0)
                 this.Recover(leftovers);
 
@@ -154,7 +156,7 @@ namespace SIMULTAN.Project.ProjectLoaders
                 ProjectDataExtractor.ExtractPostLoad(project);
                 project.IsLoaded = true;
                 lock (loadedFolders)
-                    loadedFolders.Add(folder.FullName);
+                    loadedFolders.Add(folder.FullName, folderLock);
                 return project;
             }
             catch (Exception e)
@@ -165,6 +167,7 @@ namespace SIMULTAN.Project.ProjectLoaders
                     ManagedFileCollection.DeleteFolder(folder);
                 }
                 catch (Exception) { }
+                folderLock.Dispose();
 
                 if (e is ProjectIOException)
                     throw;
@@ -281,9 +284,19 @@ namespace SIMULTAN.Project.ProjectLoaders
 
             project.UnloadChildProjects();
             project.IsLoaded = false;
-            lock (loadedFolders)
-                loadedFolders.Remove(project.ProjectUnpackFolder.FullName);
-            ProjectDataExtractor.DeletePostUnload(project, project.ManagedFiles.Displayables);
+            try
+            {
+                ProjectDataExtractor.DeletePostUnload(project, project.ManagedFiles.Displayables);
+            }
+            finally
+            {
+                lock (loadedFolders)
+                {
+                    if (loadedFolders.TryGetValue(project.ProjectUnpackFolder.FullName, out var folderLock))
+                        folderLock.Dispose();
+                    loadedFolders.Remove(project.ProjectUnpackFolder.FullName);
+                }
+            }
         }
 
         #endregion
@@ -313,6 +326,41 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (crashSite != null && causes.Count > 0)
                 ProjectRecovery.AttemptRecovery(crashSite, causes);
         }
+
+        /// <summary>
+        /// Creates and holds the lock file of a project's folder; it is deleted when it is let go
+        /// </summary>
+        private static FileStream LockFolder(DirectoryInfo folder)
+        {
+            var folderLock = new FileStream(folder.FullName + LockFileSuffix, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose);
+            File.SetAttributes(folderLock.Name, FileAttributes.Hidden);
+            return folderLock;
+        }
+
+        /// <summary>
+        /// Whether a project is loaded from the folder, by this or another running program: its lock file is held.
+        /// A lock file left behind by a crashed session is deleted.
+        /// </summary>
+        private static bool IsLoaded(DirectoryInfo folder)
+        {
+            var lockFile = folder.FullName + LockFileSuffix;
+            if (!File.Exists(lockFile))
+                return false;
+            try
+            {
+                using (new FileStream(lockFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose)) { }
+                return false;
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The lock file of a project's folder is named after the folder with this suffix
+        /// </summary>
+        private const string LockFileSuffix = ".lock";
 
         private static void CheckOpen(HierarchicalProject project)
         {
