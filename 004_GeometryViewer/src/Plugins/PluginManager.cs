@@ -70,8 +70,6 @@ namespace GeometryViewer.Plugins
         /// <param name="assembly">The assembly</param>
         private void AddAssembly(Assembly assembly)
         {
-            if (assembly == null)
-                throw new ArgumentNullException(nameof(assembly));
             if (!this.scannedAssemblies.Add(assembly))
                 return;
 

@@ -35,7 +35,7 @@ namespace GeometryViewer.View.Viewport
         {
             this.originalPosition = originalPosition;
             this.transformRange = transformRange;
-            this.originalProxyRotations = originalProxyRotations ?? new Dictionary<Vertex, IList<Quaternion>>();
+            this.originalProxyRotations = originalProxyRotations;
             this.referencePoint = referencePoint;
             this.angleInDeg = angleInDeg;
             this.rotationAxis = rotationAxis;
