@@ -1,5 +1,4 @@
 using HelixToolkit.Wpf.SharpDX;
-using SIMULTAN.UI.Controls.MouseFollowWindow;
 using System;
 using System.Collections.Generic;
 using System.Linq;
