@@ -49,6 +49,9 @@ namespace GeometryViewer.View.Viewport
         private void PositionInputWindowVM_ModeChanged(object sender, EventArgs e)
         {
             UpdateFieldVisibility();
+            //The hidden depth field can not be edited
+            if (Dimensions.ActiveDimension == 2 && Mode == PositionModeEnum.Relative2D)
+                Dimensions.ActiveDimension = 0;
             Transform(moveVector, referencePoint, viewMatrix);
         }
 
