@@ -141,7 +141,7 @@ namespace SIMULTAN.AutoUpdate.Client
         {
             if (version == null)
                 throw new ArgumentNullException(nameof(version));
-            return version.ToString(Math.Min(3, version.Build < 0 ? 2 : 3));
+            return version.ToString(version.Build < 0 ? 2 : 3);
         }
 
         private static IEnumerable<string> Lines(string text)
