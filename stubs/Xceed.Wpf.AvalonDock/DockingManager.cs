@@ -243,12 +243,13 @@ namespace Xceed.Wpf.AvalonDock
                             splitter.Width = 4;
                         else
                             splitter.Height = 4;
-                        splitter.DragCompleted += (s, e) => StoreSizes(grid, parts, horizontal);
+                        if (horizontal)
+                            splitter.DragCompleted += (s, e) => StoreWidths(grid, parts);
                         this.AddToGrid(grid, splitter, GridLength.Auto, horizontal);
                     }
 
                     ILayoutPositionableElement positionable = parts[i].Key as ILayoutPositionableElement;
-                    GridLength size = positionable == null ? new GridLength(1.0, GridUnitType.Star) : (horizontal ? positionable.DockWidth : positionable.DockHeight);
+                    GridLength size = positionable == null || !horizontal ? new GridLength(1.0, GridUnitType.Star) : positionable.DockWidth;
                     this.AddToGrid(grid, parts[i].Value, size, horizontal);
                 }
                 return grid;
@@ -273,20 +274,15 @@ namespace Xceed.Wpf.AvalonDock
         }
 
         /// <summary>
-        /// Writes the sizes the user has dragged back into the layout, so that they are saved with it
+        /// Writes the widths the user has dragged back into the layout, so that they are saved with it
         /// </summary>
-        private static void StoreSizes(Grid grid, List<KeyValuePair<ILayoutElement, UIElement>> parts, bool horizontal)
+        private static void StoreWidths(Grid grid, List<KeyValuePair<ILayoutElement, UIElement>> parts)
         {
             for (int i = 0; i < parts.Count; i++)
             {
+                // Every second column is a splitter
                 if (parts[i].Key is ILayoutPositionableElement positionable)
-                {
-                    // Every second column/row is a splitter
-                    if (horizontal)
-                        positionable.DockWidth = grid.ColumnDefinitions[2 * i].Width;
-                    else
-                        positionable.DockHeight = grid.RowDefinitions[2 * i].Height;
-                }
+                    positionable.DockWidth = grid.ColumnDefinitions[2 * i].Width;
             }
         }
 

@@ -22,7 +22,7 @@ namespace Xceed.Wpf.AvalonDock.Controls
         }
 
         /// <summary>The layout content hosted</summary>
-        public LayoutContent Model { get; private set; }
+        internal LayoutContent Model { get; private set; }
 
         /// <summary>The item standing for the content</summary>
         public LayoutItem LayoutItem { get; internal set; }

@@ -17,7 +17,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     public abstract class LayoutGroup<T> : LayoutElement, ILayoutContainer, ILayoutPositionableElement where T : class, ILayoutElement
     {
         private GridLength dockWidth = new GridLength(1.0, GridUnitType.Star);
-        private GridLength dockHeight = new GridLength(1.0, GridUnitType.Star);
 
         /// <summary>
         /// Creates an empty group
@@ -38,13 +37,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         {
             get { return this.dockWidth; }
             set { if (this.dockWidth != value) { this.dockWidth = value; this.RaisePropertyChanged(nameof(DockWidth)); } }
-        }
-
-        /// <summary>Height in a vertical panel (pixels or star)</summary>
-        public GridLength DockHeight
-        {
-            get { return this.dockHeight; }
-            set { if (this.dockHeight != value) { this.dockHeight = value; this.RaisePropertyChanged(nameof(DockHeight)); } }
         }
 
         /// <summary>Whether the group takes space in its panel: when one of its children does</summary>

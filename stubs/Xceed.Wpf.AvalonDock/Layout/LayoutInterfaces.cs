@@ -57,7 +57,5 @@ namespace Xceed.Wpf.AvalonDock.Layout
     {
         /// <summary>Width in a horizontal panel (pixels or star)</summary>
         GridLength DockWidth { get; set; }
-        /// <summary>Height in a vertical panel (pixels or star)</summary>
-        GridLength DockHeight { get; set; }
     }
 }

@@ -5,8 +5,8 @@ using System.Windows.Controls;
 namespace Xceed.Wpf.AvalonDock.Layout
 {
     /// <summary>
-    /// A panel holding panes and other panels in a row or a column, sized by their DockWidth/DockHeight and separated
-    /// by splitters.
+    /// A panel holding panes and other panels in a row (sized by their DockWidth) or a column (of equal heights),
+    /// separated by splitters.
     /// </summary>
     public class LayoutPanel : LayoutGroup<ILayoutPanelElement>
     {

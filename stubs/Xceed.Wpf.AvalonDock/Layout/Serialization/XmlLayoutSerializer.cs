@@ -52,7 +52,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             if (element is ILayoutPositionableElement positionable)
             {
                 xml.SetAttributeValue(nameof(ILayoutPositionableElement.DockWidth), LengthConverter.ConvertToInvariantString(positionable.DockWidth));
-                xml.SetAttributeValue(nameof(ILayoutPositionableElement.DockHeight), LengthConverter.ConvertToInvariantString(positionable.DockHeight));
             }
             if (element is LayoutContent content)
             {
@@ -123,7 +122,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             if (element is ILayoutPositionableElement positionable)
             {
                 positionable.DockWidth = ReadLength(xml, nameof(ILayoutPositionableElement.DockWidth), positionable.DockWidth);
-                positionable.DockHeight = ReadLength(xml, nameof(ILayoutPositionableElement.DockHeight), positionable.DockHeight);
             }
 
             foreach (var childXml in xml.Elements())
