@@ -8,7 +8,6 @@ namespace HelixToolkit.Wpf.SharpDX
     public class Vector3Collection : List<Vector3>
     {
         public Vector3Collection() { }
-        public Vector3Collection(int capacity) : base(capacity) { }
         public Vector3Collection(IEnumerable<Vector3> items) : base(items) { }
     }
 
@@ -16,7 +15,6 @@ namespace HelixToolkit.Wpf.SharpDX
     public class Vector2Collection : List<Vector2>
     {
         public Vector2Collection() { }
-        public Vector2Collection(int capacity) : base(capacity) { }
         public Vector2Collection(IEnumerable<Vector2> items) : base(items) { }
     }
 
@@ -25,14 +23,12 @@ namespace HelixToolkit.Wpf.SharpDX
     {
         public Color4Collection() { }
         public Color4Collection(int capacity) : base(capacity) { }
-        public Color4Collection(IEnumerable<Color4> items) : base(items) { }
     }
 
     /// <summary>Vertex indices of a geometry (three per triangle, two per line).</summary>
     public class IntCollection : List<int>
     {
         public IntCollection() { }
-        public IntCollection(int capacity) : base(capacity) { }
         public IntCollection(IEnumerable<int> items) : base(items) { }
     }
 }

@@ -9,13 +9,10 @@ namespace HelixToolkit.Wpf.SharpDX
     /// <summary>Pipeline stage of a shader.</summary>
     public enum ShaderStage
     {
-        None,
         Vertex,
         Hull,
         Domain,
-        Geometry,
         Pixel,
-        Compute,
     }
 
     /// <summary>

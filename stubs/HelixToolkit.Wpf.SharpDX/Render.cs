@@ -1,5 +1,5 @@
 // Stand-in for the outside library HelixToolkit.Wpf.SharpDX: wrappers of Direct3D objects. The stand-in creates no
-// device, so these only carry what a renderer would hand over.
+// device, so none of them is ever made; they are the types that a render core's code names.
 namespace HelixToolkit.Wpf.SharpDX.Render
 {
     /// <summary>
@@ -7,12 +7,6 @@ namespace HelixToolkit.Wpf.SharpDX.Render
     /// </summary>
     public class DeviceContextProxy
     {
-        public DeviceContextProxy(global::SharpDX.Direct3D11.DeviceContext context)
-        {
-            Context = context;
-        }
-
-        public global::SharpDX.Direct3D11.DeviceContext Context { get; }
     }
 
     /// <summary>
@@ -28,11 +22,6 @@ namespace HelixToolkit.Wpf.SharpDX.Render
     /// </summary>
     public class ShaderResourceViewProxy
     {
-        public ShaderResourceViewProxy(global::SharpDX.Direct3D11.Resource resource)
-        {
-            Resource = resource;
-        }
-
         public global::SharpDX.Direct3D11.Resource Resource { get; }
     }
 }

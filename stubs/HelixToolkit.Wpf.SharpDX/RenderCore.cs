@@ -12,12 +12,8 @@ namespace HelixToolkit.Wpf.SharpDX.Core
         /// <summary>The Direct3D device; null, since the stand-in creates none.</summary>
         public global::SharpDX.Direct3D11.Device Device { get; protected set; }
 
-        /// <summary>The technique given at attach.</summary>
-        public IRenderTechnique EffectTechnique { get; private set; }
-
         protected virtual bool OnAttach(IRenderTechnique technique)
         {
-            EffectTechnique = technique;
             return true;
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for the outside library HelixToolkit.Wpf.SharpDX: descriptions of shaders, passes and techniques. They
-// are kept as given; the built-in shader byte codes are blank placeholders (nothing is compiled or drawn).
+// Stand-in for the outside library HelixToolkit.Wpf.SharpDX: descriptions of shaders, passes and techniques. Techniques
+// and passes are kept as given; nothing is compiled or drawn, so shaders and input layouts keep nothing, and the built-in
+// shader byte codes are blank placeholders.
 using System.Collections.Generic;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
@@ -19,16 +20,7 @@ namespace HelixToolkit.Wpf.SharpDX.Shaders
     {
         public ShaderDescription(string name, ShaderStage type, ShaderReflector reflector, byte[] byteCode)
         {
-            Name = name;
-            ShaderType = type;
-            Reflector = reflector;
-            ByteCode = byteCode;
         }
-
-        public string Name { get; }
-        public ShaderStage ShaderType { get; }
-        public ShaderReflector Reflector { get; }
-        public byte[] ByteCode { get; }
     }
 
     /// <summary>
@@ -38,14 +30,7 @@ namespace HelixToolkit.Wpf.SharpDX.Shaders
     {
         public InputLayoutDescription(byte[] shaderByteCode, InputElement[] elements, string name)
         {
-            ShaderByteCode = shaderByteCode;
-            InputElements = elements;
-            Name = name;
         }
-
-        public byte[] ShaderByteCode { get; }
-        public InputElement[] InputElements { get; }
-        public string Name { get; }
     }
 
     /// <summary>
@@ -55,10 +40,8 @@ namespace HelixToolkit.Wpf.SharpDX.Shaders
     {
         public ShaderPassDescription(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public IList<ShaderDescription> ShaderList { get; set; }
         public BlendStateDescription? BlendStateDescription { get; set; }
         public DepthStencilStateDescription? DepthStencilStateDescription { get; set; }

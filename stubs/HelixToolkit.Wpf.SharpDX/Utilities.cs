@@ -4,20 +4,9 @@ using System;
 namespace HelixToolkit.Wpf.SharpDX.Utilities
 {
     /// <summary>
-    /// Carries an exception that happened while rendering.
+    /// Data of a render error. The stand-in draws nothing, so none is raised.
     /// </summary>
     public class RelayExceptionEventArgs : EventArgs
     {
-        public RelayExceptionEventArgs(Exception exception)
-        {
-            Exception = exception;
-        }
-
-        public Exception Exception { get; }
-
-        public override string ToString()
-        {
-            return Exception != null ? Exception.ToString() : base.ToString();
-        }
     }
 }
