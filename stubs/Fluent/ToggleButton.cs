@@ -15,13 +15,10 @@ namespace Fluent
         }
 
         public static readonly DependencyProperty HeaderProperty = RibbonProperties.HeaderProperty.AddOwner(typeof(ToggleButton));
-        public static readonly DependencyProperty SizeProperty = RibbonProperties.SizeProperty.AddOwner(typeof(ToggleButton));
         public static readonly DependencyProperty SizeDefinitionProperty = RibbonProperties.SizeDefinitionProperty.AddOwner(typeof(ToggleButton));
 
         /// <summary>Caption of the control</summary>
         public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
-        /// <summary>Current display size</summary>
-        public RibbonControlSize Size { get { return (RibbonControlSize)GetValue(SizeProperty); } set { SetValue(SizeProperty, value); } }
         /// <summary>Sizes of the control, e.g. "Large, Middle, Small"; the first one is used</summary>
         public string SizeDefinition { get { return (string)GetValue(SizeDefinitionProperty); } set { SetValue(SizeDefinitionProperty, value); } }
     }

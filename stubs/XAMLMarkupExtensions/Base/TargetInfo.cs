@@ -16,7 +16,7 @@ namespace XAMLMarkupExtensions.Base
         /// <param name="targetObject">The object whose property receives the value</param>
         /// <param name="targetProperty">The property: a <see cref="DependencyProperty"/> or a <see cref="System.Reflection.PropertyInfo"/></param>
         /// <param name="targetPropertyType">The type of the property</param>
-        public TargetInfo(object targetObject, object targetProperty, Type targetPropertyType)
+        internal TargetInfo(object targetObject, object targetProperty, Type targetPropertyType)
         {
             this.TargetObject = targetObject;
             this.TargetProperty = targetProperty;
@@ -26,11 +26,11 @@ namespace XAMLMarkupExtensions.Base
         /// <summary>
         /// The object whose property receives the value
         /// </summary>
-        public object TargetObject { get; private set; }
+        internal object TargetObject { get; private set; }
         /// <summary>
         /// The property that receives the value
         /// </summary>
-        public object TargetProperty { get; private set; }
+        internal object TargetProperty { get; private set; }
         /// <summary>
         /// The type of the property
         /// </summary>
