@@ -1,26 +1,13 @@
+using SIMULTAN.Util;
 using System;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace SIMULTAN.UI
 {
     /// <summary>
-    /// Base class for view models: raises <see cref="PropertyChanged"/> and supports the dispose pattern
+    /// Base class for view models: raises <see cref="PropertyChangedBase.PropertyChanged"/> and supports the dispose pattern
     /// </summary>
-    public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
+    public abstract class ViewModelBase : PropertyChangedBase, IDisposable
     {
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// Raises the <see cref="PropertyChanged"/> event
-        /// </summary>
-        /// <param name="property">Name of the property that has changed. Defaults to the calling member</param>
-        protected void NotifyPropertyChanged([CallerMemberName] string property = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
-
         #region Dispose
 
         /// <summary>

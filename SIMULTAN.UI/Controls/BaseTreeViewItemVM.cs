@@ -1,10 +1,9 @@
 using SIMULTAN.UI.Controls.FastTreeView;
 using SIMULTAN.UI.Filters;
+using SIMULTAN.Util;
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace SIMULTAN.UI.Controls
@@ -13,24 +12,12 @@ namespace SIMULTAN.UI.Controls
     /// Base class for the view models of the items shown in a <see cref="FastTreeView.FastTreeView"/>.
     /// Holds the selection, expansion and editing state of the item and applies filters to the item and its children.
     /// </summary>
-    public abstract class BaseTreeViewItemVM : INotifyPropertyChanged, IFastTreeViewVM
+    public abstract class BaseTreeViewItemVM : PropertyChangedBase, IFastTreeViewVM
     {
-        /// <inheritdoc />
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
         /// Raised by <see cref="BringIntoView"/>. The sender is the item that wants to be shown.
         /// </summary>
         public static event EventHandler BringIntoViewRequested;
-
-        /// <summary>
-        /// Raises the <see cref="PropertyChanged"/> event
-        /// </summary>
-        /// <param name="property">Name of the property that has changed. Defaults to the calling member</param>
-        protected void NotifyPropertyChanged([CallerMemberName] string property = null)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
-        }
 
         /// <summary>
         /// Gets or sets whether the item is selected
