@@ -1,4 +1,5 @@
 using SIMULTAN.UI.Controls.Behaviours;
+using SIMULTAN.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -457,7 +458,7 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
-            var container = FindContainer(e.OriginalSource as DependencyObject);
+            var container = (e.OriginalSource as DependencyObject).FindParent<FastTreeViewListBoxItem>();
             if (container != null)
             {
                 this.dragStartPoint = e.GetPosition(this);
@@ -490,13 +491,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             var command = source?.StartDragCommand;
             if (command != null && command.CanExecute(item))
                 command.Execute(item);
-        }
-
-        private static FastTreeViewListBoxItem FindContainer(DependencyObject element)
-        {
-            while (element != null && !(element is FastTreeViewListBoxItem))
-                element = element is Visual || element is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
-            return element as FastTreeViewListBoxItem;
         }
 
         private static IDragCommandSource FindDragCommandSource(DependencyObject element)
