@@ -233,7 +233,7 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
     }
 
     /// <summary>
-    /// Shows a <see cref="MultiValueBigTable"/>. Without a <see cref="Table"/>, the Table property of the data context is shown.
+    /// Shows a <see cref="MultiValueBigTable"/>
     /// </summary>
     public class MultiValueBigTableControl : MultiValueGridBase
     {
@@ -249,16 +249,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         public static readonly DependencyProperty TableProperty =
             DependencyProperty.Register(nameof(Table), typeof(MultiValueBigTable), typeof(MultiValueBigTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueBigTableControl)d).Rebuild()));
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueBigTableControl"/> class
-        /// </summary>
-        public MultiValueBigTableControl()
-        {
-            this.SetBinding(TableProperty, new Binding("Table"));
-            this.SetBinding(SelectedRowProperty, new Binding("SelectedRow") { Mode = BindingMode.TwoWay });
-            this.SetBinding(SelectedColumnProperty, new Binding("SelectedColumn") { Mode = BindingMode.TwoWay });
-        }
 
         /// <inheritdoc />
         protected override void Rebuild()
