@@ -252,24 +252,10 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// <returns>Less than zero when x comes first, zero when equal, greater than zero when y comes first</returns>
         public static int Compare(PropertyDescriptor x, PropertyDescriptor y, PropertyEditorSortMode sortMode)
         {
-            var xKey = x.Attributes[typeof(LogicalSortKeyAttribute)] as LogicalSortKeyAttribute;
-            var yKey = y.Attributes[typeof(LogicalSortKeyAttribute)] as LogicalSortKeyAttribute;
-            return Compare(xKey, x.DisplayName, yKey, y.DisplayName, sortMode);
-        }
-
-        /// <summary>
-        /// Compares two properties by their sort keys and display names (see <see cref="Compare(PropertyDescriptor, PropertyDescriptor, PropertyEditorSortMode)"/>)
-        /// </summary>
-        /// <param name="xKey">The sort key of the first property, or null</param>
-        /// <param name="xName">The display name of the first property</param>
-        /// <param name="yKey">The sort key of the second property, or null</param>
-        /// <param name="yName">The display name of the second property</param>
-        /// <param name="sortMode">The sort mode</param>
-        /// <returns>Less than zero when x comes first, zero when equal, greater than zero when y comes first</returns>
-        private static int Compare(LogicalSortKeyAttribute xKey, string xName, LogicalSortKeyAttribute yKey, string yName, PropertyEditorSortMode sortMode)
-        {
             if (sortMode == PropertyEditorSortMode.Key)
             {
+                var xKey = x.Attributes[typeof(LogicalSortKeyAttribute)] as LogicalSortKeyAttribute;
+                var yKey = y.Attributes[typeof(LogicalSortKeyAttribute)] as LogicalSortKeyAttribute;
                 int result = string.CompareOrdinal(xKey?.CategoryKey ?? MissingKey, yKey?.CategoryKey ?? MissingKey);
                 if (result != 0)
                     return result;
@@ -277,7 +263,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 if (result != 0)
                     return result;
             }
-            return string.Compare(xName, yName, StringComparison.CurrentCultureIgnoreCase);
+            return string.Compare(x.DisplayName, y.DisplayName, StringComparison.CurrentCultureIgnoreCase);
         }
     }
 }
