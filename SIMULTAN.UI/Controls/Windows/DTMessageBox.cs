@@ -90,7 +90,7 @@ namespace SIMULTAN.UI.Controls.Windows
         {
             var box = new DTMessageBox(text, caption, buttons, image, defaultResult);
             box.Topmost = topmost;
-            if (owner != null && owner != box)
+            if (owner != null)
                 box.Owner = owner;
             else
                 box.WindowStartupLocation = WindowStartupLocation.CenterScreen;
