@@ -89,7 +89,8 @@ namespace SIMULTAN.UI.Controls
         public bool SupportsReopen { get; protected set; } = false;
 
         /// <summary>
-        /// Name of the pane the widget is placed in when it is shown for the first time, or null for the default pane
+        /// Name of the pane the widget asks to be placed in, or null for the default pane. The docking areas have one
+        /// tool pane each, so no docking area reads it and tool widgets go to that pane.
         /// </summary>
         public string PreferredPane
         {
