@@ -186,11 +186,11 @@ namespace SIMULTAN.DataExchange
                 return existing;
 
             var role = this.componentFactory.CalculatorRole;
-            var working = this.assetManager.WorkingDirectory;
-            if (working != null && AssetManager.IsSameOrInside(ResourcePathCollection.Normalize(file.FullName), ResourcePathCollection.Normalize(working.FullName)))
+            var location = this.assetManager.CanLinkAsResource(file);
+            if (location.HasFlag(ResourceLocationError.InOutputFolder))
             {
                 ResourceDirectoryEntry parent = null;
-                if (!ResourcePathCollection.SamePath(file.DirectoryName, working.FullName))
+                if (!ResourcePathCollection.SamePath(file.DirectoryName, this.assetManager.WorkingDirectory.FullName))
                 {
                     parent = this.assetManager.GetAllResources().OfType<ResourceDirectoryEntry>()
                         .FirstOrDefault(x => ResourcePathCollection.SamePath(x.CurrentFullPath, file.DirectoryName));
@@ -200,7 +200,7 @@ namespace SIMULTAN.DataExchange
                 return this.assetManager.AddContainedResourceFile(file, parent, role).Key;
             }
 
-            if (this.assetManager.CanLinkAsResource(file).HasFlag(ResourceLocationError.NotUnderLinkedFolder))
+            if (location.HasFlag(ResourceLocationError.NotUnderLinkedFolder))
                 this.assetManager.PathsToResourceFiles.Add(file.DirectoryName);
             return this.assetManager.AddLinkedResourceFile(file, null, role).Key;
         }
