@@ -5,6 +5,7 @@ using GeometryViewer.Model.Geometry.SimGeo;
 using GeometryViewer.Model.OffsetSurface;
 using SIMULTAN.DataExchange;
 using SIMULTAN.Util;
+using SIMULTAN.Util.Files;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -271,7 +272,11 @@ namespace GeometryViewer.IO
             };
 
             foreach (var linked in model.LinkedModels)
-                record.Links.Add(new SimGeoLinkRecord { ModelId = linked.Id, Path = RelativePath(file, linked.File) });
+                record.Links.Add(new SimGeoLinkRecord
+                {
+                    ModelId = linked.Id,
+                    Path = linked.File == null ? "" : FileSystemNavigation.GetRelativePath(file.DirectoryName, linked.File.FullName),
+                });
 
             foreach (var l in data.AllLayers())
                 record.Layers.Add(new SimGeoLayerRecord
@@ -343,18 +348,6 @@ namespace GeometryViewer.IO
                 });
 
             return record;
-        }
-
-        private static string RelativePath(FileInfo from, FileInfo to)
-        {
-            if (to == null)
-                return "";
-            var baseUri = new Uri(from.DirectoryName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
-            var targetUri = new Uri(to.FullName);
-            if (baseUri.Scheme != targetUri.Scheme)
-                return to.FullName;
-            var relative = Uri.UnescapeDataString(baseUri.MakeRelativeUri(targetUri).ToString());
-            return relative.Replace('/', Path.DirectorySeparatorChar);
         }
 
         /// <summary>
