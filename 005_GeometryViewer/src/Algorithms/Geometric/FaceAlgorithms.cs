@@ -289,18 +289,6 @@ namespace GeometryViewer.Algorithms.Geometric
             return a / 2;
         }
 
-        internal static double SignedArea(IList<(double X, double Y)> polygon)
-        {
-            double a = 0;
-            for (int i = 0; i < polygon.Count; i++)
-            {
-                var c = polygon[i];
-                var n = polygon[(i + 1) % polygon.Count];
-                a += c.X * n.Y - n.X * c.Y;
-            }
-            return a / 2;
-        }
-
         private static double Cross((double X, double Y) a, (double X, double Y) b, (double X, double Y) c)
         {
             return (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
@@ -519,7 +507,7 @@ namespace GeometryViewer.Algorithms.Geometric
             var p2 = Project(all.Select(v => v.Position).ToList(), normal);
 
             var outerRing = outer.Select(v => index[v]).ToList();
-            if (SignedArea(outerRing.Select(i => p2[i]).ToList()) < 0)
+            if (SignedArea(outerRing, p2) < 0)
             {
                 outer = Enumerable.Reverse(outer).ToList();
                 outerRing.Reverse();
@@ -527,7 +515,7 @@ namespace GeometryViewer.Algorithms.Geometric
             var holeRings = holes.Select(h => h.Select(v => index[v]).ToList()).ToList();
             for (int i = 0; i < holes.Count; i++)
             {
-                if (SignedArea(holeRings[i].Select(x => p2[x]).ToList()) > 0)
+                if (SignedArea(holeRings[i], p2) > 0)
                 {
                     holes[i] = Enumerable.Reverse(holes[i]).ToList();
                     holeRings[i].Reverse();
