@@ -397,7 +397,7 @@ namespace GeometryViewer.Model.Geometry
                     l.Parent = null;
             }
 
-            // Geometry in layers that were added or removed changes its visibility
+            // Geometry in added layers (e.g. moved here from another parent layer) may change its visibility
             var touched = new List<BaseGeometry>();
             if (e.NewItems != null)
                 foreach (Layer l in e.NewItems)
