@@ -117,9 +117,8 @@ namespace SIMULTAN.DataExchange
 
         private void Disassociate(SitePlannerBuilding building)
         {
-            if (!this.associations.TryGetValue(building, out var component))
+            if (!this.associations.Remove(building))
                 return;
-            this.associations.Remove(building);
 
             foreach (var key in this.watched.Keys.ToList())
             {
