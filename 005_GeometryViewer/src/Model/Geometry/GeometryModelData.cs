@@ -203,20 +203,7 @@ namespace GeometryViewer.Model.Geometry
         /// <param name="id">The id</param>
         public Layer LayerFromId(ulong id)
         {
-            return LayerFromId(id, this.Layers);
-        }
-
-        private static Layer LayerFromId(ulong id, IEnumerable<Layer> layers)
-        {
-            foreach (var l in layers)
-            {
-                if (l.Id == id)
-                    return l;
-                var sub = LayerFromId(id, l.Layers);
-                if (sub != null)
-                    return sub;
-            }
-            return null;
+            return AllLayers().FirstOrDefault(x => x.Id == id);
         }
 
         /// <summary>
