@@ -160,7 +160,7 @@ namespace SIMULTAN.DataExchange
             if (file == null)
                 return -1;
             var entry = this.assetManager.GetAllResources().OfType<ResourceFileEntry>()
-                .FirstOrDefault(x => string.Equals(x.CurrentFullPath, file.FullName, StringComparison.InvariantCultureIgnoreCase));
+                .FirstOrDefault(x => ResourcePathCollection.SamePath(x.CurrentFullPath, file.FullName));
             return entry == null ? -1 : entry.Key;
         }
 
