@@ -1,10 +1,11 @@
+using GeometryViewer.Algorithms.Geometric;
 using System;
 
 namespace SitePlanner.Algorithms
 {
     /// <summary>
-    /// Conversions between WGS84 positions (longitude, latitude in degrees, height in meters) and earth-centered
-    /// cartesian coordinates (ECEF, meters).
+    /// Conversion of earth-centered cartesian coordinates (ECEF, meters) to WGS84 positions (longitude, latitude in degrees,
+    /// height in meters). The other way is <see cref="GeoReferenceAlgorithms"/>.WGS84ToCart.
     /// </summary>
     public static class GeoCoordinates
     {
@@ -21,24 +22,7 @@ namespace SitePlanner.Algorithms
         private static readonly double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
 
         /// <summary>
-        /// Converts a WGS84 position to earth-centered cartesian coordinates
-        /// </summary>
-        /// <param name="wgs">Longitude (degrees), latitude (degrees), height (meters)</param>
-        /// <returns>X towards longitude 0 on the equator, Y towards longitude 90 on the equator, Z towards the north pole</returns>
-        internal static (double X, double Y, double Z) WGS84ToCartesian((double Lon, double Lat, double Height) wgs)
-        {
-            double lon = wgs.Lon * Math.PI / 180.0;
-            double lat = wgs.Lat * Math.PI / 180.0;
-            double sinLat = Math.Sin(lat);
-            double n = SemiMajorAxis / Math.Sqrt(1 - EccentricitySquared * sinLat * sinLat);
-
-            return ((n + wgs.Height) * Math.Cos(lat) * Math.Cos(lon),
-                    (n + wgs.Height) * Math.Cos(lat) * Math.Sin(lon),
-                    (n * (1 - EccentricitySquared) + wgs.Height) * sinLat);
-        }
-
-        /// <summary>
-        /// Converts earth-centered cartesian coordinates to a WGS84 position (inverse of <see cref="WGS84ToCartesian"/>)
+        /// Converts earth-centered cartesian coordinates to a WGS84 position (inverse of <see cref="GeoReferenceAlgorithms"/>.WGS84ToCart)
         /// </summary>
         /// <param name="cart">Earth-centered cartesian coordinates</param>
         /// <returns>Longitude (degrees), latitude (degrees), height (meters)</returns>
@@ -90,7 +74,7 @@ namespace SitePlanner.Algorithms
         public LocalGeoFrame((double Lon, double Lat, double Height) origin)
         {
             this.Origin = origin;
-            this.originCart = GeoCoordinates.WGS84ToCartesian(origin);
+            this.originCart = GeoReferenceAlgorithms.WGS84ToCart(origin);
 
             double lon = origin.Lon * Math.PI / 180.0, lat = origin.Lat * Math.PI / 180.0;
             east = new double[] { -Math.Sin(lon), Math.Cos(lon), 0 };
@@ -103,7 +87,7 @@ namespace SitePlanner.Algorithms
         /// </summary>
         public (double X, double Y, double Z) ToLocal((double Lon, double Lat, double Height) wgs)
         {
-            var c = GeoCoordinates.WGS84ToCartesian(wgs);
+            var c = GeoReferenceAlgorithms.WGS84ToCart(wgs);
             double dx = c.X - originCart.X, dy = c.Y - originCart.Y, dz = c.Z - originCart.Z;
 
             double e = dx * east[0] + dy * east[1] + dz * east[2];

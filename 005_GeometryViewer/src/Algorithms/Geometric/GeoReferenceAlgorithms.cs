@@ -110,14 +110,20 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <param name="lonLatHeight">Longitude and latitude in degrees, height in meters</param>
         public static Point3D WGS84ToCart(Point3D lonLatHeight)
         {
-            double lon = lonLatHeight.X * DegToRad;
-            double lat = lonLatHeight.Y * DegToRad;
-            double h = lonLatHeight.Z;
+            var cart = WGS84ToCart((lonLatHeight.X, lonLatHeight.Y, lonLatHeight.Z));
+            return new Point3D(cart.X, cart.Y, cart.Z);
+        }
+
+        /// <inheritdoc cref="WGS84ToCart(Point3D)"/>
+        public static (double X, double Y, double Z) WGS84ToCart((double Lon, double Lat, double Height) lonLatHeight)
+        {
+            double lon = lonLatHeight.Lon * DegToRad;
+            double lat = lonLatHeight.Lat * DegToRad;
+            double h = lonLatHeight.Height;
             double e2 = F * (2 - F);
             double n = A / Math.Sqrt(1 - e2 * Math.Sin(lat) * Math.Sin(lat));
 
-            return new Point3D(
-                (n + h) * Math.Cos(lat) * Math.Cos(lon),
+            return ((n + h) * Math.Cos(lat) * Math.Cos(lon),
                 (n + h) * Math.Cos(lat) * Math.Sin(lon),
                 (n * (1 - e2) + h) * Math.Sin(lat));
         }
