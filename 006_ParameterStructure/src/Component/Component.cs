@@ -351,7 +351,7 @@ namespace ParameterStructure.Component
         {
             this.Name = string.Empty;
             this.AccessLocal = new ComponentAccessProfile();
-            this.DeleteChildenFromAssociationWGeometry = new ComponentCommand(x => (x as Component ?? this).RemoveDisconnectedInstances());
+            this.DeleteChildenFromAssociationWGeometry = new LCommand(x => (x as Component ?? this).RemoveDisconnectedInstances());
 
             this.ContainedComponents.CollectionChanged += this.ContainedComponents_CollectionChanged;
             this.ContainedParameters.CollectionChanged += this.ContainedParameters_CollectionChanged;
@@ -484,8 +484,7 @@ namespace ParameterStructure.Component
             if (parameter.Propagation == InfoFlow.REF_IN)
                 this.PullReferencedValue(parameter);
             this.UpdateParameterStates();
-            foreach (var referencing in this.ReferencedBy.Distinct().ToList())
-                referencing.UpdateReferencedParameters();
+            this.NotifyReferencingComponents();
         }
 
         /// <summary>
@@ -587,22 +586,6 @@ namespace ParameterStructure.Component
         public override string ToString()
         {
             return string.Format("{0} [{1}]", this.Name, this.ID.LocalId);
-        }
-
-        private class ComponentCommand : ICommand
-        {
-            private readonly Action<object> execute;
-
-            public ComponentCommand(Action<object> execute)
-            {
-                this.execute = execute;
-            }
-
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-
-            public bool CanExecute(object parameter) { return true; }
-
-            public void Execute(object parameter) { this.execute(parameter); }
         }
     }
 }
