@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Assets;
 using ParameterStructure.FlowNetworks;
 using ParameterStructure.Referencing;
@@ -168,14 +169,7 @@ namespace ParameterStructure.Component
         /// </summary>
         public IEnumerable<Component> GetAllComponents()
         {
-            var stack = new Stack<Component>(this.ComponentRecord.Reverse());
-            while (stack.Count > 0)
-            {
-                var current = stack.Pop();
-                yield return current;
-                foreach (var child in current.ContainedComponents.Values.Where(x => x != null).Reverse())
-                    stack.Push(child);
-            }
+            return this.ComponentRecord.SelectMany(ComponentStructure.GetSubtree);
         }
 
         /// <summary>
