@@ -91,7 +91,6 @@ namespace ParameterStructure.Algorithms.Component
                 return null;
 
             var copy = new Calculation(calculation, p => ComponentStructure.IsInSubtree(p.Component, target) ? p : null);
-            copy.Name = calculation.Name;
             target.ContainedCalculations.Add(copy);
             target.AccessLocal.RecordWriteAccess(role);
             return copy;
