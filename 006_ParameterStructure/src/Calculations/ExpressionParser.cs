@@ -248,11 +248,9 @@ namespace ParameterStructure.Calculations
                     Expect(')');
                 }
 
-                if ((unaryFunctions.TryGetValue(name, out var unary) || Enum.TryParse(name, false, out unary)) && arguments.Count == 1
-                    && !int.TryParse(name, out _))
+                if ((unaryFunctions.TryGetValue(name, out var unary) || Enum.TryParse(name, false, out unary)) && arguments.Count == 1)
                     return new MultiValueExpressionUnary(unary, arguments[0]);
-                if ((binaryFunctions.TryGetValue(name, out var binary) || Enum.TryParse(name, false, out binary)) && arguments.Count == 2
-                    && !int.TryParse(name, out _))
+                if ((binaryFunctions.TryGetValue(name, out var binary) || Enum.TryParse(name, false, out binary)) && arguments.Count == 2)
                     return new MultiValueExpressionBinary(binary, arguments[0], arguments[1]);
 
                 throw new ExpressionParseException(string.Format(CultureInfo.InvariantCulture,
