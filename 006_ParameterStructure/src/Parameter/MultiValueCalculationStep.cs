@@ -62,7 +62,7 @@ namespace ParameterStructure.Parameter
         }
 
         /// <summary>
-        /// Adds this step and all steps below it to the list, every step after the steps it contains (the order of
+        /// Adds this step and all steps below it to the list, every step before the steps it contains (the order of
         /// evaluation reversed: this step first, then the operands' steps from the last operand to the first).
         /// A null list is created.
         /// </summary>
