@@ -117,9 +117,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                     ComponentType target = null;
                     if (reference.Reference != null && !componentMap.TryGetValue(reference.Reference, out target))
                         target = reference.Reference;
-                    copy.ReferencedComponents.Add(target == null
-                        ? new ComponentReference(copy, new Slot(reference.ReferenceFunction.SlotBase, reference.ReferenceFunction.SlotExtension))
-                        : new ComponentReference(copy, target, new Slot(reference.ReferenceFunction.SlotBase, reference.ReferenceFunction.SlotExtension)));
+                    copy.ReferencedComponents.Add(new ComponentReference(copy, target, reference.ReferenceFunction));
                 }
 
                 foreach (var asset in source.ReferencedAssets)
