@@ -18,11 +18,7 @@ namespace ParameterStructure.FlowNetworks
         public double PositionX
         {
             get { return this.positionX; }
-            set
-            {
-                if (this.SetProperty(ref this.positionX, value))
-                    this.NotifyPropertyChanged(nameof(Position));
-            }
+            set { this.SetProperty(ref this.positionX, value); }
         }
         private double positionX;
 
@@ -32,26 +28,9 @@ namespace ParameterStructure.FlowNetworks
         public double PositionY
         {
             get { return this.positionY; }
-            set
-            {
-                if (this.SetProperty(ref this.positionY, value))
-                    this.NotifyPropertyChanged(nameof(Position));
-            }
+            set { this.SetProperty(ref this.positionY, value); }
         }
         private double positionY;
-
-        /// <summary>
-        /// The position of the node in the network editor
-        /// </summary>
-        public System.Windows.Point Position
-        {
-            get { return new System.Windows.Point(this.positionX, this.positionY); }
-            set
-            {
-                this.PositionX = value.X;
-                this.PositionY = value.Y;
-            }
-        }
 
         private ObservableCollection<FlNetEdge> edgesIn = new ObservableCollection<FlNetEdge>();
 
