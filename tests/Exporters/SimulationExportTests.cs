@@ -60,6 +60,10 @@ namespace Tests.Exporters
                 string.Format(Lang.CM_EXPORTERS_COOLING_ERR_NO_CONTENT, "S", "Sub"),
             }, ExportForSimulation.CheckCoolingNetworkErros(net, a.Content));
             Assert.Equal(new[] { Lang.CM_EXPORTERS_COOLING_ERR_NO_NETWORK }, ExportForSimulation.CheckCoolingNetworkErros(null, a.Content));
+
+            // a contained network may be the start node too
+            net.SetStartNode(sub);
+            Assert.DoesNotContain(string.Format(Lang.CM_EXPORTERS_COOLING_ERR_NO_START, "Net"), ExportForSimulation.CheckCoolingNetworkErros(net, a.Content));
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace ParameterStructure.SpecializedExporters
                 foreach (var element in net.ContainedNodes.Values.Cast<FlNetElement>().Concat(net.ContainedEdges.Values).Where(x => x.Content == null))
                     errors.Add(string.Format(Lang.CM_EXPORTERS_COOLING_ERR_NO_CONTENT, element.Name, net.Name));
 
-                if (!net.ContainedNodes.TryGetValue(net.NodeStart_ID, out var start))
+                if (!net.TryGetNode(net.NodeStart_ID, out var start))
                 {
                     errors.Add(string.Format(Lang.CM_EXPORTERS_COOLING_ERR_NO_START, net.Name));
                     continue;
