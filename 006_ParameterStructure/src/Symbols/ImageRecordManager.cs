@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Media;
 
 namespace ParameterStructure.Symbols
 {
     /// <summary>
-    /// The symbols of a project. <see cref="ImagesForDisplay"/> always starts with the "no symbol" entry (id -1), followed by
-    /// the symbols in the order they were added.
+    /// The symbols of a project. <see cref="ImagesForDisplay"/> starts with the "no symbol" entry (id -1); a project loads no
+    /// symbols, so it is the only entry.
     /// </summary>
     public class ImageRecordManager
     {
@@ -16,19 +13,12 @@ namespace ParameterStructure.Symbols
         /// </summary>
         public const long NO_SYMBOL_ID = -1;
 
-        private readonly List<ImageRecord> images = new List<ImageRecord>();
-
         /// <summary>
-        /// The "no symbol" entry followed by all symbols
+        /// The entries to choose from: the "no symbol" entry
         /// </summary>
         public List<ImageRecord> ImagesForDisplay
         {
-            get
-            {
-                var result = new List<ImageRecord> { new ImageRecord(NO_SYMBOL_ID, string.Empty, null) };
-                result.AddRange(this.images);
-                return result;
-            }
+            get { return new List<ImageRecord> { new ImageRecord(NO_SYMBOL_ID, string.Empty, null) }; }
         }
     }
 }
