@@ -111,54 +111,37 @@ namespace ParameterStructure.DXF
         /// </summary>
         private List<ParameterType> ReadParameterRecord(string text)
         {
-            var pairs = ReadPairs(text);
-            if (pairs.Count < 2 || pairs[0].Code != ParameterFactory.CODE_ENTITY_START || pairs[0].Value != "SECTION" ||
-                pairs[1].Code != ParameterFactory.CODE_SECTION_NAME || pairs[1].Value != ParameterFactory.SECTION_PARAMETERS)
+            var entities = DXFEntity.Parse(text, x => x);
+            if (entities.Count == 0 || entities[0].Kind != "SECTION" ||
+                entities[0].Get(ParameterFactory.CODE_SECTION_NAME) != ParameterFactory.SECTION_PARAMETERS)
                 throw new FormatException("The file holds no parameter record");
 
             var result = new List<ParameterType>();
-            bool ended = false;
-            int i = 2;
-            while (i < pairs.Count && !ended)
+            foreach (var entity in entities.Skip(1))
             {
-                var entity = pairs[i];
-                if (entity.Code != ParameterFactory.CODE_ENTITY_START)
-                    throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Line {0}: an entity was expected", entity.Line));
-
-                // the entries of the entity run up to the next entity start
-                int next = i + 1;
-                while (next < pairs.Count && pairs[next].Code != ParameterFactory.CODE_ENTITY_START)
-                    next++;
-
-                if (entity.Value == ParameterFactory.ENTITY_PARAMETER)
-                    result.Add(this.ReadParameter(pairs, i + 1, next));
-                else if (entity.Value == "ENDSEC")
-                    ended = true;
-                else
-                    throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Line {0}: unknown entity {1}", entity.Line, entity.Value));
-                i = next;
+                if (entity.Kind == "ENDSEC")
+                    return result;
+                if (entity.Kind != ParameterFactory.ENTITY_PARAMETER)
+                    throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Unknown entity {0}", entity.Kind));
+                result.Add(this.ReadParameter(entity));
             }
-
-            if (!ended)
-                throw new FormatException("The parameter record has no end");
-            return result;
+            throw new FormatException("The parameter record has no end");
         }
 
-        private ParameterType ReadParameter(List<CodePair> pairs, int start, int end)
+        private ParameterType ReadParameter(DXFEntity entity)
         {
             var parameter = new ParameterType(string.Empty, string.Empty, 0.0, ParameterOperations.All);
             long valueFieldId = -1;
 
-            for (int i = start; i < end; i++)
+            foreach (var pair in entity.Entries)
             {
-                var pair = pairs[i];
-                switch (pair.Code)
+                switch (pair.code)
                 {
                     case ParameterFactory.CODE_NAME:
-                        parameter.Name = pair.Value;
+                        parameter.Name = pair.value;
                         break;
                     case ParameterFactory.CODE_UNIT:
-                        parameter.Unit = pair.Value;
+                        parameter.Unit = pair.value;
                         break;
                     case ParameterFactory.CODE_CATEGORY:
                         parameter.Category = (Category)ParseInt(pair);
@@ -182,14 +165,14 @@ namespace ParameterStructure.DXF
                         valueFieldId = ParseLong(pair);
                         break;
                     case ParameterFactory.CODE_TEXT_VALUE:
-                        parameter.TextValue = pair.Value.Replace("\\n", "\n");
+                        parameter.TextValue = pair.value.Replace("\\n", "\n");
                         break;
                     case ParameterFactory.CODE_ID:
                         // checked, but not kept: the parameter has a new id
                         ParseLong(pair);
                         break;
                     default:
-                        throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Line {0}: unknown group code {1}", pair.Line, pair.Code));
+                        throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Unknown group code {0} in parameter {1}", pair.code, parameter.Name));
                 }
             }
 
@@ -204,60 +187,32 @@ namespace ParameterStructure.DXF
 
         #endregion
 
-        #region Code/value pairs
+        #region Values
 
-        private struct CodePair
+        private static int ParseInt((int code, string value) pair)
         {
-            public int Code;
-            public string Value;
-            public int Line;
-        }
-
-        /// <summary>
-        /// Splits the text into pairs of lines (code, value). Empty lines at the end are left out.
-        /// </summary>
-        private static List<CodePair> ReadPairs(string text)
-        {
-            var lines = text.Replace("\r\n", "\n").Split('\n').ToList();
-            while (lines.Count > 0 && lines[lines.Count - 1].Length == 0)
-                lines.RemoveAt(lines.Count - 1);
-            if (lines.Count % 2 != 0)
-                throw new FormatException("The file ends with a group code without value");
-
-            var pairs = new List<CodePair>(lines.Count / 2);
-            for (int i = 0; i < lines.Count; i += 2)
-            {
-                if (!int.TryParse(lines[i].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int code))
-                    throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Line {0}: invalid group code", i + 1));
-                pairs.Add(new CodePair { Code = code, Value = lines[i + 1], Line = i + 1 });
-            }
-            return pairs;
-        }
-
-        private static int ParseInt(CodePair pair)
-        {
-            if (!int.TryParse(pair.Value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value))
+            if (!int.TryParse(pair.value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value))
                 throw InvalidValue(pair);
             return value;
         }
 
-        private static long ParseLong(CodePair pair)
+        private static long ParseLong((int code, string value) pair)
         {
-            if (!long.TryParse(pair.Value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long value))
+            if (!long.TryParse(pair.value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long value))
                 throw InvalidValue(pair);
             return value;
         }
 
-        private static double ParseDouble(CodePair pair)
+        private static double ParseDouble((int code, string value) pair)
         {
-            if (!double.TryParse(pair.Value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+            if (!double.TryParse(pair.value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                 throw InvalidValue(pair);
             return value;
         }
 
-        private static FormatException InvalidValue(CodePair pair)
+        private static FormatException InvalidValue((int code, string value) pair)
         {
-            return new FormatException(string.Format(CultureInfo.InvariantCulture, "Line {0}: invalid value \"{1}\"", pair.Line, pair.Value));
+            return new FormatException(string.Format(CultureInfo.InvariantCulture, "Group code {0}: invalid value \"{1}\"", pair.code, pair.value));
         }
 
         #endregion
