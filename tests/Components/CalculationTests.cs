@@ -67,7 +67,7 @@ namespace Tests.Components
                 calc.Expression = expression;
                 foreach (var symbol in calc.InputParams.Keys.ToList())
                     calc.InputParams[symbol] = x;
-                Assert.True(calc.Calculate(), expression);
+                Assert.True(calc.Calculate(null, null), expression);
                 Assert.Equal(expected, result.ValueCurrent, 10);
             }
         }
@@ -88,7 +88,7 @@ namespace Tests.Components
             Assert.True(calc.State.HasFlag(CalculationValidity.InvalidExpression));
             Assert.NotNull(calc.ErrorMessage);
             Assert.Null(calc.MultiValueCalculation);
-            Assert.False(calc.Calculate());
+            Assert.False(calc.Calculate(null, null));
             Assert.Equal(42.0, result.ValueCurrent);
             // The bindings of the last valid expression stay
             Assert.Same(a, calc.InputParams["a"]);
@@ -106,7 +106,7 @@ namespace Tests.Components
             Assert.Equal(new[] { "a", "c" }, calc.InputParams.Keys.ToArray());
             Assert.Same(a, calc.InputParams["a"]);
             Assert.Null(calc.InputParams["c"]);
-            Assert.False(calc.Calculate());
+            Assert.False(calc.Calculate(null, null));
             Assert.Contains("c", calc.ErrorMessage);
         }
 
@@ -194,16 +194,16 @@ namespace Tests.Components
             for (int i = 0; i < 3; i++)
                 calc.ReturnParams.Add("out0" + (i + 1), outs[i]);
 
-            Assert.True(calc.Calculate());
+            Assert.True(calc.Calculate(null, null));
             Assert.Equal(new[] { 10.0, 12.0, 14.0 }, outs.Select(x => x.ValueCurrent).ToArray());
 
             // Without randomization every iteration gives the same result: averaging keeps it, separate results sit side by
             // side (3 x 2), and the return parameters take the entries row by row
             calc.IterationCount = 2;
-            Assert.True(calc.Calculate());
+            Assert.True(calc.Calculate(null, null));
             Assert.Equal(new[] { 10.0, 12.0, 14.0 }, outs.Select(x => x.ValueCurrent).ToArray());
             calc.ResultAggregation = ParameterStructure.SimObjects.ResultAggregationMethod.Separate;
-            Assert.True(calc.Calculate());
+            Assert.True(calc.Calculate(null, null));
             Assert.Equal(new[] { 10.0, 10.0, 12.0 }, outs.Select(x => x.ValueCurrent).ToArray());
         }
 

@@ -144,7 +144,7 @@ namespace Tests.Components
             Assert.Same(childCopy.ContainedParameters.Values.Single(), calcCopy.InputParams["x"]);
             Assert.Same(copy.ContainedParameters.Values.Single(), calcCopy.ReturnParams["out01"]);
 
-            Assert.True(calcCopy.Calculate());
+            Assert.True(calcCopy.Calculate(null, null));
             Assert.Equal(4.0, copy.ContainedParameters.Values.Single().ValueCurrent);
             Assert.Equal(0.0, y.ValueCurrent);
         }

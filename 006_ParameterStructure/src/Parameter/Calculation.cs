@@ -220,20 +220,11 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Evaluates the expression and writes the result into the return parameters.
         /// </summary>
-        /// <returns>True on success; false when the expression is invalid, a symbol is unbound or the operands do not
-        /// fit (see <see cref="ErrorMessage"/>)</returns>
-        public bool Calculate()
-        {
-            return this.Calculate(new Random(), null);
-        }
-
-        /// <summary>
-        /// Evaluates the expression and writes the result into the return parameters.
-        /// </summary>
-        /// <param name="random">Random source for randomized inputs</param>
+        /// <param name="random">Random source for randomized inputs; null for a new one</param>
         /// <param name="valueFactory">Receives a new value table for a matrix result when <see cref="OverrideResult"/> is set and
         /// the return parameter points into no table; may be null</param>
-        /// <returns>True on success</returns>
+        /// <returns>True on success; false when the expression is invalid, a symbol is unbound or the operands do not
+        /// fit (see <see cref="ErrorMessage"/>)</returns>
         public bool Calculate(Random random, MultiValueFactory valueFactory)
         {
             if (random == null)
