@@ -30,12 +30,6 @@ namespace ParameterStructure.SitePlanner
         public MultiValueFactory ValueFactory { get; }
 
         /// <summary>
-        /// The global id of the project (set by the project once it is known); resources added to site planner files are
-        /// referenced under this id
-        /// </summary>
-        public Guid ProjectId { get; set; }
-
-        /// <summary>
         /// The registered site planner projects
         /// </summary>
         public ObservableCollection<SitePlannerProject> SitePlannerProjects { get; } = new ObservableCollection<SitePlannerProject>();

@@ -166,8 +166,7 @@ namespace SitePlanner.GeoReferenceMap
             var file = ServiceProvider.GetService<IProjectService>()?.OpenFile(SIMULTAN.Lang.SP_GEOMAP_FILE, "Images (*.png;*.jpg;*.jpeg;*.bmp;*.tif;*.tiff)|*.png;*.jpg;*.jpeg;*.bmp;*.tif;*.tiff");
             if (file != null)
             {
-                var assetService = ServiceProvider.GetService<IAssetManagerService>();
-                geoMap.MapImageRes = new ResourceReference(assetService != null ? assetService.CurrentProjectGuid : manager.ProjectId, file);
+                geoMap.MapImageRes = new ResourceReference(ServiceProvider.GetService<IAssetManagerService>().CurrentProjectGuid, file);
             }
         }
 
