@@ -319,9 +319,7 @@ namespace ParameterStructure.SitePlanner
 
         private static bool SamePath(ResourceFileEntry resource, FileInfo file)
         {
-            if (resource == null || file == null || resource.CurrentFullPath == ResourceEntry.UnknownPath)
-                return false;
-            return string.Equals(Path.GetFullPath(resource.CurrentFullPath), file.FullName, StringComparison.OrdinalIgnoreCase);
+            return resource != null && file != null && ResourcePathCollection.SamePath(resource.CurrentFullPath, file.FullName);
         }
     }
 }
