@@ -243,7 +243,7 @@ namespace ParameterStructure.SitePlanner
 
         private static string ColorToText(Color color)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", color.A, color.R, color.G, color.B);
+            return color.ToArgb().ToString("X8", CultureInfo.InvariantCulture);
         }
 
         private static Color TextToColor(string text)
