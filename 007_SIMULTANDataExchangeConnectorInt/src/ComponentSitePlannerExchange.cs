@@ -99,7 +99,7 @@ namespace SIMULTAN.DataExchange
                 return false;
 
             this.Disassociate(building);
-            building.SetAssociatedComponentId(-1);
+            building.AssociatedComponentId = -1;
             this.BuildingAssociationChanged?.Invoke(this, new[] { building });
             return true;
         }
@@ -108,7 +108,7 @@ namespace SIMULTAN.DataExchange
         {
             this.Disassociate(building);
             this.associations[building] = component;
-            building.SetAssociatedComponentId(component.ID.LocalId);
+            building.AssociatedComponentId = component.ID.LocalId;
 
             this.Watch(component, building);
             foreach (var parameter in component.ContainedParameters.Values.Where(x => x != null))

@@ -55,14 +55,5 @@ namespace ParameterStructure.SitePlanner
             this.ID = id;
             this.GeometryModelRes = geometryModelRes;
         }
-
-        /// <summary>
-        /// Sets the id of the linked component (used when loading and by the component exchange)
-        /// </summary>
-        /// <param name="componentId">The local id of the component, -1 for none</param>
-        public void SetAssociatedComponentId(long componentId)
-        {
-            this.AssociatedComponentId = componentId;
-        }
     }
 }

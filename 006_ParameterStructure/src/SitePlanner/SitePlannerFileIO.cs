@@ -103,7 +103,7 @@ namespace ParameterStructure.SitePlanner
                             var building = new SitePlannerBuilding(ulong.Parse(entity.Get(C_ID), CultureInfo.InvariantCulture),
                                 ReadReference(entity, assetManager));
                             building.CustomColor = TextToColor(entity.Get(C_COLOR));
-                            building.SetAssociatedComponentId(long.Parse(entity.Get(C_COMPONENT, "-1"), CultureInfo.InvariantCulture));
+                            building.AssociatedComponentId = long.Parse(entity.Get(C_COMPONENT, "-1"), CultureInfo.InvariantCulture);
                             project.Buildings.Add(building);
                             break;
                         }
