@@ -149,7 +149,7 @@ namespace ParameterStructure.Assets
         {
             if (entry == null || entry.Manager != this || !IsValidName(newName))
                 return false;
-            return !this.Siblings(entry.Parent).Any(x => x != entry && string.Equals(x.Name, newName, StringComparison.InvariantCultureIgnoreCase));
+            return !this.SiblingList(entry.Parent).Any(x => x != entry && string.Equals(x.Name, newName, StringComparison.InvariantCultureIgnoreCase));
         }
 
         #endregion
@@ -291,7 +291,7 @@ namespace ParameterStructure.Assets
             for (var p = target; p != null; p = p.Parent)
                 if (p == entry)
                     throw new ArgumentException("A folder cannot be moved into itself", nameof(target));
-            if (this.Siblings(target).Any(x => string.Equals(x.Name, entry.Name, StringComparison.InvariantCultureIgnoreCase)))
+            if (this.SiblingList(target).Any(x => string.Equals(x.Name, entry.Name, StringComparison.InvariantCultureIgnoreCase)))
                 throw new ArgumentException("The target folder already contains an entry with this name", nameof(target));
 
             if (!(entry is LinkedResourceFileEntry) && entry.Exists)
@@ -468,11 +468,6 @@ namespace ParameterStructure.Assets
                 throw new ArgumentException("The parent entry belongs to another manager", nameof(parent));
         }
 
-        private IEnumerable<ResourceEntry> Siblings(ResourceDirectoryEntry parent)
-        {
-            return this.SiblingList(parent);
-        }
-
         private ObservableCollection<ResourceEntry> SiblingList(ResourceDirectoryEntry parent)
         {
             return parent == null ? this.resources : parent.ChildrenList;
@@ -491,7 +486,7 @@ namespace ParameterStructure.Assets
 
         private void Register(ResourceEntry entry, ResourceDirectoryEntry parent, int key)
         {
-            if (this.Siblings(parent).Any(x => string.Equals(x.Name, entry.Name, StringComparison.InvariantCultureIgnoreCase)))
+            if (this.SiblingList(parent).Any(x => string.Equals(x.Name, entry.Name, StringComparison.InvariantCultureIgnoreCase)))
                 throw new ArgumentException(string.Format("The folder already contains an entry named \"{0}\"", entry.Name));
             if (key >= 0 && this.entriesByKey.ContainsKey(key))
                 throw new ArgumentException(string.Format("The key {0} is already in use", key), nameof(key));
