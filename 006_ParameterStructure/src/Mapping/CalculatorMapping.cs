@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
 using SIMULTAN.Util;
 using System;
@@ -112,7 +113,8 @@ namespace ParameterStructure.Mapping
                 yield break;
             }
 
-            if (dataComponent != null && (this.Calculator == dataComponent || IsAncestor(this.Calculator, dataComponent) || IsAncestor(dataComponent, this.Calculator)))
+            if (dataComponent != null && (this.Calculator == dataComponent || ComponentStructure.IsDirectOrIndirectChildOf(dataComponent, this.Calculator)
+                || ComponentStructure.IsDirectOrIndirectChildOf(this.Calculator, dataComponent)))
                 yield return CalculatorMappingErrors.SelfReference;
 
             if (this.OutputMapping.Count == 0)
@@ -146,14 +148,6 @@ namespace ParameterStructure.Mapping
         private static bool IsWritable(ParameterType parameter)
         {
             return parameter.Propagation == InfoFlow.Target || parameter.Propagation == InfoFlow.TargetFromSource;
-        }
-
-        private static bool IsAncestor(ComponentType ancestor, ComponentType component)
-        {
-            for (var current = component.Parent; current != null; current = current.Parent)
-                if (current == ancestor)
-                    return true;
-            return false;
         }
     }
 }
