@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.Component;
 using SIMULTAN;
 using System;
 using System.Collections.Generic;
@@ -268,24 +269,13 @@ namespace ParameterStructure.Values
             if (components == null)
                 return result;
 
-            var stack = new Stack<ComponentType>(components.Where(x => x != null));
-            var visited = new HashSet<ComponentType>();
-            while (stack.Count > 0)
+            foreach (var component in components.SelectMany(ComponentStructure.GetSubtree))
             {
-                var component = stack.Pop();
-                if (!visited.Add(component))
-                    continue;
-
                 foreach (var parameter in component.ContainedParameters.Values)
                 {
                     var field = parameter?.MultiValuePointer?.ValueField;
                     if (field != null)
                         result.Add(field);
-                }
-                foreach (var child in component.ContainedComponents.Values)
-                {
-                    if (child != null)
-                        stack.Push(child);
                 }
             }
             return result;
