@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.Component;
 using SIMULTAN.Util;
 using System;
 using System.Collections;
@@ -319,7 +320,7 @@ namespace ParameterStructure.EXCEL
                         case TraversalStrategy.Children:
                             return component.ContainedComponents.Values.Where(x => x != null);
                         case TraversalStrategy.Ancestors:
-                            return Ancestors(component);
+                            return Enumerable.Reverse(ComponentStructure.GetPathFromRoot(component)).Skip(1);
                         default:
                             return new object[] { component };
                     }
@@ -337,16 +338,6 @@ namespace ParameterStructure.EXCEL
                     return new object[] { component.ContainedComponents.Values.Where(x => x != null).Select(x => x.Name).ToList() };
                 default:
                     return Enumerable.Empty<object>();
-            }
-        }
-
-        private static IEnumerable<object> Ancestors(Component component)
-        {
-            var parent = component.Parent as Component;
-            while (parent != null)
-            {
-                yield return parent;
-                parent = parent.Parent as Component;
             }
         }
 
