@@ -103,7 +103,7 @@ namespace ParameterStructure.SitePlanner
                             var building = new SitePlannerBuilding(ulong.Parse(entity.Get(C_ID), CultureInfo.InvariantCulture),
                                 ReadReference(entity, assetManager));
                             building.CustomColor = TextToColor(entity.Get(C_COLOR));
-                            building.SetAssociatedComponentId(long.Parse(entity.Get(C_COMPONENT, "-1"), CultureInfo.InvariantCulture));
+                            building.AssociatedComponentId = long.Parse(entity.Get(C_COMPONENT, "-1"), CultureInfo.InvariantCulture);
                             project.Buildings.Add(building);
                             break;
                         }
@@ -243,7 +243,7 @@ namespace ParameterStructure.SitePlanner
 
         private static string ColorToText(Color color)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", color.A, color.R, color.G, color.B);
+            return color.ToArgb().ToString("X8", CultureInfo.InvariantCulture);
         }
 
         private static Color TextToColor(string text)

@@ -30,12 +30,6 @@ namespace ParameterStructure.SitePlanner
         public MultiValueFactory ValueFactory { get; }
 
         /// <summary>
-        /// The global id of the project (set by the project once it is known); resources added to site planner files are
-        /// referenced under this id
-        /// </summary>
-        public Guid ProjectId { get; set; }
-
-        /// <summary>
         /// The registered site planner projects
         /// </summary>
         public ObservableCollection<SitePlannerProject> SitePlannerProjects { get; } = new ObservableCollection<SitePlannerProject>();
@@ -325,9 +319,7 @@ namespace ParameterStructure.SitePlanner
 
         private static bool SamePath(ResourceFileEntry resource, FileInfo file)
         {
-            if (resource == null || file == null || resource.CurrentFullPath == ResourceEntry.UnknownPath)
-                return false;
-            return string.Equals(Path.GetFullPath(resource.CurrentFullPath), file.FullName, StringComparison.OrdinalIgnoreCase);
+            return resource != null && file != null && ResourcePathCollection.SamePath(resource.CurrentFullPath, file.FullName);
         }
     }
 }
