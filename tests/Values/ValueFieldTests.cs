@@ -1,6 +1,7 @@
 using ParameterStructure.Importer;
 using ParameterStructure.SpecializedExporters;
 using ParameterStructure.Values;
+using Tests.Components;
 using Xunit;
 
 namespace Tests.Values
@@ -135,6 +136,13 @@ namespace Tests.Values
             Assert.Null(created.Factory);
             Assert.Null(factory.GetByID(created.ID));
             Assert.False(factory.Remove(created));
+
+            // Remove Unused keeps a field that a sub-component's parameter points into
+            var components = ComponentTestData.NewFactory();
+            var wall = ComponentTestData.Child(components, ComponentTestData.Root(components, "Room"), "Wall", "Wall");
+            ComponentTestData.Param(wall, "d", 0).MultiValuePointer = copy.CreateNewPointer();
+            Assert.Equal(new[] { function }, factory.RemoveUnused(components, null));
+            Assert.Equal(new MultiValue[] { copy }, factory.ValueRecord);
         }
 
         [Fact]
