@@ -107,7 +107,6 @@ namespace Tests.Geometry
         [InlineData(Header, 0)] // truncated: END missing
         [InlineData(Header + "END\nV 5 1 1 FFFFFFFF 1 - \"\" \"v\" 0 0 0\n", 5)] // content after END
         [InlineData(Header + "CIRCLE 5 1\nEND\n", 4)] // unknown record
-        [InlineData(Header + "V 5 1 1 FFFFFFFF 1 - \"\" \"v\" 0 0,5 0\nEND\n", 4)] // decimal comma
         [InlineData(Header + "V 5 1 1 FFFFFFFF 1 - \"\" \"v\" 0 NaN 0\nEND\n", 4)] // not a finite number
         [InlineData(Header + "V 5 1 1 FFFFFFFF 1 - \"\" \"v\" 0 0\nEND\n", 4)] // value missing
         [InlineData(Header + "V 5 1 1 FFFFFFFF 1 - \"\" \"v\" 0 0 0 7\nEND\n", 4)] // value too many

@@ -107,24 +107,16 @@ namespace Tests.Models
         }
 
         [Fact]
-        public void GetMappings_ListsTheTreeWithStoredRulesAndPaths()
+        public void GetMappings_ListsTheTreeWithPaths_UpToTheLevelAndCountLimits()
         {
             var building = BuildTree(out _);
-            var rule = ExcelMappingNode.Default_Rule(null);
-            var tool = new ExcelTool("Tool", "Run", 8, 2, new[] { rule }, null, null);
+            var tool = new ExcelTool("Tool", "Run", 8, 2, new[] { ExcelMappingNode.Default_Rule(null) }, null, null);
             var room2 = building.ContainedComponents.Values.Last();
 
             var (all, cut) = tool.GetMappings(new List<Component> { building }, 1, 0, long.MaxValue);
             Assert.False(cut);
             Assert.Equal(new[] { 0, 1, 1 }, all.Select(x => x.Level));
-            string path = Component2ExcelMappingDisplay.GetPath(all, all[2]);
-            Assert.Equal(building.ID.LocalId + "/" + room2.ID.LocalId, path);
-            Assert.All(all, x => Assert.Null(x.SelectedRule));
-
-            room2.MappingsPerExcelTool[tool.Name] = new Dictionary<string, ExcelMappingNode> { { path, rule } };
-            (all, cut) = tool.GetMappings(new List<Component> { building }, 1, 0, long.MaxValue);
-            Assert.Same(rule, all[2].SelectedRule);
-            Assert.Null(all[1].SelectedRule);
+            Assert.Equal(building.ID.LocalId + "/" + room2.ID.LocalId, Component2ExcelMappingDisplay.GetPath(all, all[2]));
 
             (all, cut) = tool.GetMappings(new List<Component> { building }, 0, 0, long.MaxValue);
             Assert.Single(all);

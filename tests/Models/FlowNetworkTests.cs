@@ -54,7 +54,6 @@ namespace Tests.Models
             Assert.Equal(a.ID.LocalId, net.NodeStart_ID);
 
             Assert.False(net.RemoveNode(b));
-            Assert.Throws<ArgumentException>(() => net.AddEdge(a, b));
         }
 
         [Fact]

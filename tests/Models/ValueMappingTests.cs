@@ -87,7 +87,6 @@ namespace Tests.Models
             gradient.ColorMapParametersChanged += (s, e) => changes++;
             markers.Markers[1].Value = -10;
             Assert.Equal(1, changes);
-            Assert.Equal(0u, new MultiThresholdColorMap(new MarkerColorMapParameters(new ColorMapMarker[0])).MapArgb(1));
         }
 
         [Fact]

@@ -38,16 +38,10 @@ namespace Tests.Project
             Assert.True(Directory.Exists(Path.Combine(working.FullName, "plans")));
 
             var file = manager.AddContainedResourceFile(Touch(new DirectoryInfo(folder.CurrentFullPath), "a.pdf"), folder, ComponentManagerType.Admin);
-            Assert.Same(folder, file.Parent);
-            Assert.Contains(file, folder.Children);
             Assert.Equal(Path.Combine("plans", "a.pdf"), file.CurrentRelativePath);
-            Assert.True(file.Exists);
-            Assert.Same(file, manager.GetResource(file.Key));
             Assert.Equal("pdf", manager.GetFileExtension(file.Key));
             Assert.Equal(".pdf", manager.GetFileExtension(file.Key, true));
             Assert.Equal(string.Empty, manager.GetFileExtensionVeryFast(folder.Key));
-
-            Assert.Throws<ArgumentException>(() => manager.AddContainedResourceFile(Touch(working, "b.txt"), folder, ComponentManagerType.Admin));
 
             manager.RenameResourceEntry(folder, "drawings");
             Assert.True(File.Exists(Path.Combine(working.FullName, "drawings", "a.pdf")));

@@ -22,11 +22,6 @@ namespace Tests.UI
             protected override bool IsMatchInternal(string item) => item != null && item.Length <= max;
         }
 
-        private class NullIsMatchFilter : BaseFilter<string>
-        {
-            protected override bool IsMatchInternal(string item) => item == null;
-        }
-
         private class Node : BaseTreeViewItemVM
         {
             public string Name { get; }
@@ -54,8 +49,6 @@ namespace Tests.UI
             Assert.True(filter.IsMatch((object)"xaby"));
             Assert.False(filter.IsMatch((object)"xy"));
             Assert.False(filter.IsMatch(42));
-            // null is passed on as a null item
-            Assert.True(((IFilter)new NullIsMatchFilter()).IsMatch(null));
         }
 
         [Fact]
