@@ -1,32 +1,14 @@
 using ComponentBuilder.ViewNEW.Users;
 using ParameterStructure.Component;
 using ParameterStructure.Users;
-using System.Security;
 using System.Security.Cryptography;
 using Xunit;
+using static Tests.Project.ProjectTestData;
 
 namespace Tests.Users
 {
     public class UserTests
     {
-        private static SecureString Secure(string text)
-        {
-            var s = new SecureString();
-            foreach (var c in text)
-                s.AppendChar(c);
-            return s;
-        }
-
-        private static (UsersManager, User, byte[]) ManagerWithUser(string name, string password)
-        {
-            var key = Enumerable.Range(1, 32).Select(x => (byte)x).ToArray();
-            var manager = new UsersManager { EncryptionKey = key };
-            var user = new User(Guid.NewGuid(), name, UsersManager.HashPassword(Secure(password)),
-                UsersManager.EncryptEncryptionKey(manager.EncryptionKey, Secure(password)), ComponentManagerType.Admin);
-            manager.Users.Add(user);
-            return (manager, user, key);
-        }
-
         [Fact]
         public void NewUser_LogsInWithTheRightPasswordOnly_AndResetsIt()
         {
@@ -65,13 +47,14 @@ namespace Tests.Users
         [Fact]
         public void UserFile_RoundTripsUsers_AndRejectsAnotherKeyOrChangedFile()
         {
-            var (manager, user, _) = ManagerWithUser("carla", "x");
-            manager.Users.Add(new User(Guid.NewGuid(), "system", new byte[0], new byte[0], ComponentManagerType.ResourceList));
+            var user = new User(Guid.NewGuid(), "carla", UsersManager.HashPassword(Secure("x")),
+                UsersManager.EncryptEncryptionKey(new byte[32], Secure("x")), ComponentManagerType.Admin);
+            var users = new List<User> { user, new User(Guid.NewGuid(), "system", new byte[0], new byte[0], ComponentManagerType.ResourceList) };
             var fileKey = Enumerable.Range(100, 32).Select(x => (byte)x).ToArray();
             var file = new FileInfo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".simuser"));
             try
             {
-                UserFileIO.Save(file, manager.Users, fileKey);
+                UserFileIO.Save(file, users, fileKey);
                 var raw = File.ReadAllBytes(file.FullName);
                 Assert.DoesNotContain("carla", System.Text.Encoding.UTF8.GetString(raw));
                 Assert.DoesNotContain(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("carla")), System.Text.Encoding.ASCII.GetString(raw));

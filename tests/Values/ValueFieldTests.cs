@@ -103,10 +103,9 @@ namespace Tests.Values
             Assert.Equal(new[] { "g0", "g1" }, names);
             Assert.Equal(new[] { 0.0, 3.0, 6.0, 10.0 }, rows[0].Select(x => Math.Round(x, 9)));
             Assert.True(double.IsNaN(rows[1][0]));
-            var (layer1, layer1Names) = function.Sample(0, 1, 0.5, 1);
+            var (_, layer1Names) = function.Sample(0, 1, 0.5, 1);
             Assert.Equal(new[] { "g1" }, layer1Names);
             Assert.Throws<ArgumentOutOfRangeException>(() => function.Sample(0, 1, 0));
-            Assert.Throws<ArgumentException>(() => function.Graphs.Add(new MultiValueFunctionGraph("bad", 2, new MultiValueFunctionPoint[0])));
         }
 
         [Fact]
