@@ -7,6 +7,7 @@ using SIMULTAN.Project.ManagedData;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
 using SIMULTAN.Project.ProjectUtils;
+using SIMULTAN.Util.Files;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -245,7 +246,7 @@ namespace SIMULTAN.Project
                 this.Children.Add(child);
 
                 if (child.ReferenceFile != null)
-                    this.ManagedFiles.MetaDataEntry.DataManager.ChildProjects[child.GlobalID] = RelativePath(this.ReferenceFolder, child.ReferenceFile);
+                    this.ManagedFiles.MetaDataEntry.DataManager.ChildProjects[child.GlobalID] = FileSystemNavigation.GetRelativePath(this.ReferenceFolder.FullName, child.ReferenceFile.FullName);
                 if (recordChange)
                     this.ContainsUnsavedChanges = true;
             }
@@ -278,7 +279,7 @@ namespace SIMULTAN.Project
 
                 foreach (var entry in this.ManagedFiles.MetaDataEntry.DataManager.ChildProjects.ToList())
                 {
-                    var file = new FileInfo(Path.IsPathRooted(entry.Value) ? entry.Value : Path.Combine(this.ReferenceFolder.FullName, entry.Value));
+                    var file = new FileInfo(Path.Combine(this.ReferenceFolder.FullName, entry.Value));
                     var child = this.CanAddChildProject(file);
                     if (child == null || child.GlobalID != entry.Key)
                     {
@@ -322,17 +323,6 @@ namespace SIMULTAN.Project
                             stack.Push(pp);
                 }
                 return result;
-            }
-
-            private static string RelativePath(DirectoryInfo folder, FileInfo file)
-            {
-                var root = Path.GetFullPath(folder.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                var fileUri = new Uri(Path.GetFullPath(file.FullName));
-                var rootUri = new Uri(root);
-                if (!string.Equals(fileUri.Scheme, rootUri.Scheme, StringComparison.InvariantCultureIgnoreCase) ||
-                    !string.Equals(Path.GetPathRoot(root), Path.GetPathRoot(file.FullName), StringComparison.InvariantCultureIgnoreCase))
-                    return file.FullName;
-                return Uri.UnescapeDataString(rootUri.MakeRelativeUri(fileUri).ToString()).Replace('/', Path.DirectorySeparatorChar);
             }
 
             #endregion
