@@ -73,8 +73,17 @@ namespace SIMULTAN.Project.ManagedData
         /// <returns>The fields by the id they had in the file</returns>
         public static Dictionary<long, MultiValue> LoadInto(FileInfo file, MultiValueFactory factory)
         {
+            return AddTo(Load(file), factory);
+        }
+
+        /// <summary>
+        /// Adds value fields read from a file to a factory. A field keeps its id unless the id is taken in the factory already.
+        /// </summary>
+        /// <returns>The fields by the id they had in the file</returns>
+        internal static Dictionary<long, MultiValue> AddTo(IEnumerable<MultiValue> fields, MultiValueFactory factory)
+        {
             var result = new Dictionary<long, MultiValue>();
-            foreach (var field in Load(file))
+            foreach (var field in fields)
             {
                 var fileId = field.ID;
                 factory.Add(field);

@@ -58,7 +58,7 @@ namespace SIMULTAN.Project.ProjectUtils
             var data = project.AllProjectDataManagers;
             try
             {
-                var fields = AddValueFields(ValueFieldFileIO.FromXml(root.Element(ValueFieldFileIO.RootName) ?? new XElement(ValueFieldFileIO.RootName)), data.ValueManager);
+                var fields = ValueFieldFileIO.AddTo(ValueFieldFileIO.FromXml(root.Element(ValueFieldFileIO.RootName) ?? new XElement(ValueFieldFileIO.RootName)), data.ValueManager);
                 return ComponentFileIO.FromXml(root.Element(ComponentFileIO.RootName) ?? new XElement(ComponentFileIO.RootName),
                     data.ComponentAndNetworkManager, id => fields.TryGetValue(id, out var field) ? field : null, false);
             }
@@ -94,18 +94,6 @@ namespace SIMULTAN.Project.ProjectUtils
         {
             if (project == null) throw new ArgumentNullException(nameof(project));
             return ValueFieldFileIO.LoadInto(file, project.AllProjectDataManagers.ValueManager).Values.ToList();
-        }
-
-        private static Dictionary<long, MultiValue> AddValueFields(IEnumerable<MultiValue> fields, MultiValueFactory factory)
-        {
-            var result = new Dictionary<long, MultiValue>();
-            foreach (var field in fields)
-            {
-                var fileId = field.ID;
-                factory.Add(field);
-                result[fileId] = field;
-            }
-            return result;
         }
 
         #endregion
