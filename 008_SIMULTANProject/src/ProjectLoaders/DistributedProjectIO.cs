@@ -76,20 +76,13 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (localFolder.Exists && localFolder.EnumerateFileSystemInfos().Any())
                 throw new ArgumentException("The folder for a new repository has to be empty", nameof(localFolder));
 
-            var login = services?.GetService(typeof(IDistributedServerLoginService)) as IDistributedServerLoginService;
-            if (login == null)
-                throw new InvalidOperationException("No login service available");
-            var credentials = login.Authenticate(remote.Host, string.Empty);
-            if (credentials.canceled)
-                throw new OperationCanceledException("The login was cancelled");
+            var credentials = Login(services, remote);
 
             localFolder.Create();
             WriteRepositoryFile(localFolder, remote, null);
 
             var project = CreateProject(localFolder);
-            project.Username = credentials.username;
-            project.Password = credentials.password;
-            project.StoreCredentials = credentials.saveCredentials;
+            (project.Username, project.Password, project.StoreCredentials) = credentials;
 
             Fetch(project);
             return project;
@@ -127,20 +120,25 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (project == null) throw new ArgumentNullException(nameof(project));
 
             if (string.IsNullOrEmpty(project.Username))
-            {
-                var login = services?.GetService(typeof(IDistributedServerLoginService)) as IDistributedServerLoginService;
-                if (login == null)
-                    throw new InvalidOperationException("No login service available");
-                var credentials = login.Authenticate(project.RemoteUri.Host, string.Empty);
-                if (credentials.canceled)
-                    throw new OperationCanceledException("The login was cancelled");
-                project.Username = credentials.username;
-                project.Password = credentials.password;
-                project.StoreCredentials = credentials.saveCredentials;
-            }
+                (project.Username, project.Password, project.StoreCredentials) = Login(services, project.RemoteUri);
 
             Fetch(project);
             WriteRepositoryFile(project.LocalFolder, project.RemoteUri, user);
+        }
+
+        /// <summary>
+        /// Asks the user for the credentials of the server through the <see cref="IDistributedServerLoginService"/>
+        /// </summary>
+        /// <exception cref="OperationCanceledException">The user cancelled the login</exception>
+        private static (string username, string password, bool saveCredentials) Login(IServiceProvider services, Uri remote)
+        {
+            var login = services?.GetService(typeof(IDistributedServerLoginService)) as IDistributedServerLoginService;
+            if (login == null)
+                throw new InvalidOperationException("No login service available");
+            var credentials = login.Authenticate(remote.Host, string.Empty);
+            if (credentials.canceled)
+                throw new OperationCanceledException("The login was cancelled");
+            return (credentials.username, credentials.password, credentials.saveCredentials);
         }
 
         /// <summary>
