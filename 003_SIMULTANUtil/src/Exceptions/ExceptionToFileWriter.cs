@@ -54,16 +54,6 @@ namespace SIMULTAN.Util.Exceptions
                 text.AppendLine();
                 text.AppendLine(exception.ToString());
 
-                if (exception is AggregateException aggregate)
-                {
-                    foreach (var inner in aggregate.Flatten().InnerExceptions)
-                    {
-                        text.AppendLine();
-                        text.AppendLine("Inner exception:");
-                        text.AppendLine(inner.ToString());
-                    }
-                }
-
                 lock (writeLock)
                 {
                     var directory = LogDirectory;
