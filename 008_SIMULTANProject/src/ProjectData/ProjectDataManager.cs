@@ -105,7 +105,6 @@ namespace SIMULTAN.Project.ProjectData
             this.ParameterLibraryManager.ClearRecord();
             this.ExcelToolMappingManager.ClearRecord();
             this.SitePlannerManager.ClearRecord();
-            this.AssetManager.Clear();
             this.AssetManager.WorkingDirectory = null;
 
             this.UsersManager.CurrentUser = null;
