@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Globalization;
 using System.Windows.Input;
 
 namespace SIMULTAN.Util
@@ -9,7 +7,7 @@ namespace SIMULTAN.Util
     /// Converts input gestures from and to culture independent texts. Texts with modifiers ("Ctrl+Shift+A") become a
     /// <see cref="KeyGesture"/>, texts of a single key ("M", "Delete") a <see cref="SingleKeyGesture"/>.
     /// </summary>
-    public class CustomGestureConverter : TypeConverter
+    public class CustomGestureConverter
     {
         private static readonly KeyGestureConverter keyGestureConverter = new KeyGestureConverter();
         private static readonly KeyConverter keyConverter = new KeyConverter();
@@ -52,34 +50,6 @@ namespace SIMULTAN.Util
             if (gesture is SingleKeyGesture single)
                 return keyConverter.ConvertToInvariantString(single.Key);
             throw new NotSupportedException(string.Format("Gestures of type {0} cannot be converted", gesture?.GetType().Name ?? "null"));
-        }
-
-        /// <inheritdoc/>
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-        {
-            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-        }
-
-        /// <inheritdoc/>
-        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
-        {
-            return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
-        }
-
-        /// <inheritdoc/>
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-        {
-            if (value is string text)
-                return FromInvariantString(text);
-            return base.ConvertFrom(context, culture, value);
-        }
-
-        /// <inheritdoc/>
-        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
-        {
-            if (destinationType == typeof(string) && value is InputGesture gesture)
-                return ToInvariantString(gesture);
-            return base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }
