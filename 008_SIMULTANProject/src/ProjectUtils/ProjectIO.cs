@@ -2,6 +2,7 @@ using ParameterStructure.Component;
 using ParameterStructure.Values;
 using SIMULTAN.Project.ManagedData;
 using SIMULTAN.Util.Exceptions;
+using SIMULTAN.Util.Files;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,8 +38,7 @@ namespace SIMULTAN.Project.ProjectUtils
                 if (string.Equals(file.Name, ExceptionToFileWriter.ErrorLogFileName, StringComparison.InvariantCultureIgnoreCase))
                     continue;
 
-                bool topLevel = string.Equals(file.DirectoryName.TrimEnd(Path.DirectorySeparatorChar), folder.FullName.TrimEnd(Path.DirectorySeparatorChar),
-                    StringComparison.InvariantCultureIgnoreCase);
+                bool topLevel = FileSystemNavigation.IsSubdirectoryOf(folder.FullName, file.FullName, false);
                 if (topLevel && extensions.Any(x => string.Equals(file.Extension, "." + x, StringComparison.InvariantCultureIgnoreCase)))
                     projectFiles.Add(file);
                 else
@@ -65,7 +65,7 @@ namespace SIMULTAN.Project.ProjectUtils
 
             var folder = Path.GetDirectoryName(Path.GetFullPath(masterFile));
             var files = (dataFiles ?? Enumerable.Empty<string>()).Where(x => !string.IsNullOrEmpty(x))
-                .Select(x => new FileInfo(Path.IsPathRooted(x) ? x : Path.Combine(folder, x)))
+                .Select(x => new FileInfo(Path.Combine(folder, x)))
                 .Where(x => x.Exists).ToList();
 
             var values = new MultiValueFactory();
