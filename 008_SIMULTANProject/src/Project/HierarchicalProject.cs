@@ -302,12 +302,8 @@ namespace SIMULTAN.Project
                 {
                     this.Children.Remove(child);
                     child.ParentProjects.Remove(this);
-                    if (child.ParentProjects.Count == 0)
-                    {
-                        child.UnloadChildProjects();
-                        if (child.IsLoaded)
-                            new ZipProjectIO(null).Unload(child);
-                    }
+                    if (child.ParentProjects.Count == 0 && child.IsLoaded)
+                        new ZipProjectIO(null).Unload(child);
                 }
             }
 
