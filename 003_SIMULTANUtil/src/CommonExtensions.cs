@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Media.Media3D;
 
 namespace SIMULTAN.Util

@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Markup;
 using System.Windows.Media;
 using XAMLMarkupExtensions.Base;

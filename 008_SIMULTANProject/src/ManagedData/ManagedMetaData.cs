@@ -3,7 +3,6 @@ using ParameterStructure.Component;
 using ParameterStructure.Project;
 using SIMULTAN.Project.ProjectUtils;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;

@@ -1,5 +1,4 @@
 using ParameterStructure.Assets;
-using ParameterStructure.Component;
 using ParameterStructure.Parameter;
 using ParameterStructure.Referencing;
 using ParameterStructure.Values;
