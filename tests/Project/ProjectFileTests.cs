@@ -1,4 +1,5 @@
 using ParameterStructure.Algorithms.Component;
+using ParameterStructure.Algorithms.ComponentFactory;
 using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using ParameterStructure.EXCEL;
@@ -184,6 +185,17 @@ namespace Tests.Project
                 Assert.False(loadedChild.IsLoaded);
                 ProjectTestData.Close(io, again);
             }
+        }
+
+        [Fact]
+        public void ProjectData_KeepsTheImportantParameters_WithTheirParentsAndDisplaySettings()
+        {
+            var parameters = new List<Parameter> { new Parameter("d", "m", 0.0, ParameterOperations.All) };
+            var parents = new List<List<Component>> { new List<Component> { new Component() } };
+            var display = new List<ImportantParamVis>();
+
+            var data = new SIMULTAN.Project.ProjectData.ProjectData(new List<Component>(), null, parameters, parents, display, new List<MultiValue>());
+            Assert.Equal((parameters, parents, display), (data.ImportantParameterList, data.ImportantParameterParentList, data.ImportantParameterVisualizationList));
         }
 
         [Fact]
