@@ -35,10 +35,10 @@ namespace ParameterStructure.FlowNetworks
 
         /// <summary>
         /// Makes sure that ids handed out by <see cref="NextLocalId"/> are larger than the given id.
-        /// Loaders call this for every id they read.
+        /// Every new element calls this for its id, so ids read by loaders are reserved as well.
         /// </summary>
         /// <param name="usedLocalId">An id that is in use</param>
-        public static void ReserveLocalId(long usedLocalId)
+        private static void ReserveLocalId(long usedLocalId)
         {
             long current = Interlocked.Read(ref lastLocalId);
             while (usedLocalId > current)

@@ -629,11 +629,7 @@ namespace SIMULTAN.Project.ManagedData
             private long ElementId(XElement element)
             {
                 long fileId = XmlFileIO.AttrLong(element, "Id");
-                long id = fileId;
-                if (this.keepIds)
-                    FlNetElement.ReserveLocalId(fileId);
-                else
-                    id = FlNetElement.NextLocalId();
+                long id = this.keepIds ? fileId : FlNetElement.NextLocalId();
                 this.elementIds[fileId] = id;
                 return id;
             }
