@@ -35,6 +35,13 @@ namespace Tests.UI
             [DisplayName("delta")] public string Delta { get; set; }
         }
 
+        private class Counter : INotifyPropertyChanged
+        {
+            private int count;
+            public int Count { get => count; set { count = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count))); } }
+            public event PropertyChangedEventHandler PropertyChanged;
+        }
+
         private class DisposableItem : IDisposable
         {
             public int DisposeCount { get; private set; }
@@ -102,6 +109,19 @@ namespace Tests.UI
             // equal keys fall back to the name, properties without key come last
             Assert.Equal(new[] { "Beta", "Zeta", "Alpha", "delta" }, Names(PropertyEditorSortMode.Key));
             Assert.Equal(new[] { "Alpha", "Beta", "delta", "Zeta" }, Names(PropertyEditorSortMode.Alphabetic));
+        }
+
+        [Fact]
+        public void PropertyEntry_ReportsValuesAgainWhenAnItemChanges()
+        {
+            var counter = new Counter();
+            var entry = PropertyEntry.Create(new PropertyItemsGroup("g", "key", new object[] { counter }), PropertyEditorSortMode.Key, new ServicesProvider()).Single();
+            var raised = new List<string>();
+            entry.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            counter.Count = 3;
+            // editors of all objects (e.g. the parent geometry editor) bind Values
+            Assert.Contains(nameof(PropertyEntry.Values), raised);
         }
     }
 }

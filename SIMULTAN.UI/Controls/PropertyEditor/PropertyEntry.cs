@@ -142,7 +142,10 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == this.Name)
+            {
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Values)));
+            }
         }
 
         /// <summary>
