@@ -123,5 +123,16 @@ namespace Tests.UI
             // editors of all objects (e.g. the parent geometry editor) bind Values
             Assert.Contains(nameof(PropertyEntry.Values), raised);
         }
+
+        [Fact]
+        public void PropertyEntry_ConvertsTextFromAnEditorToThePropertyType()
+        {
+            var counter = new Counter();
+            var entry = PropertyEntry.Create(new PropertyItemsGroup("g", "key", new object[] { counter }), PropertyEditorSortMode.Key, new ServicesProvider()).Single();
+
+            // a TextBox bound to Value hands over a string
+            entry.Value = "7";
+            Assert.Equal(7, counter.Count);
+        }
     }
 }

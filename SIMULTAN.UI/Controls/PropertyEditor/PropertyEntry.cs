@@ -100,6 +100,9 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             {
                 if (this.IsReadOnly)
                     return;
+                // Text editors hand over text (the binding sees Value as object), in the format the binding shows values in
+                if (value is string text && !this.PropertyType.IsInstanceOfType(text))
+                    value = TypeDescriptor.GetConverter(this.PropertyType).ConvertFromInvariantString(text);
                 foreach (var target in this.targets)
                     target.descriptor.SetValue(target.item, value);
             }
