@@ -504,6 +504,7 @@ namespace GeometryViewer.View
                     {
                         //register to all replaced models
                         newModel.Replaced += this.GeometryModel_Replaced;
+                        newModel.PropertyChanged += this.GeometryModel_PropertyChanged;
                         // Passing null as the old model makes this a no-op for the layer
                         // remapping, since no layer belongs to a null model.
                         this.GeometryModelReplaced(null, newModel.Geometry);
@@ -513,6 +514,7 @@ namespace GeometryViewer.View
                     foreach (GeometryModel oldModel in e.OldItems)
                     {
                         oldModel.Replaced -= this.GeometryModel_Replaced;
+                        oldModel.PropertyChanged -= this.GeometryModel_PropertyChanged;
                         this.GeometryModelReplaced(oldModel.Geometry, null);
                     }
                     break;
@@ -526,6 +528,13 @@ namespace GeometryViewer.View
         private void GeometryModel_Replaced(object sender, GeometryModelReplacedEventArgs e)
         {
             this.GeometryModelReplaced(e.OldGeometry, e.NewGeometry);
+        }
+
+        private void GeometryModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // The project renames the file of an open model (IGeometryModelStore.FileRenamed)
+            if (sender == this.RootModel && e.PropertyName == nameof(GeometryModel.File))
+                this.NotifyPropertyChanged(nameof(WindowTitle));
         }
 
         private void SelectionModel_SelectionChanged(object sender, GeometrySelectionModel.SelectionChangedEventArgs args)
