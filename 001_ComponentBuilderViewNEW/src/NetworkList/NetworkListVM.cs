@@ -23,8 +23,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
     public class NetworkListVM : BaseDockWidgetVM
     {
         /// <summary>
-        /// Static, but every constructor call replaces it with a new empty dictionary, so editors
-        /// registered through an earlier instance are no longer reachable here.
+        /// Static and shared by every list (also the read-only lists of the selection dialogs); made by the first one
         /// </summary>
         public static Dictionary<ParameterStructure.FlowNetworks.FlowNetwork, FlowNetworkGraphWindow> OpenEditors { get; private set; }
         public BulkObservableCollection<NetworkListNetworkVM> Networks { get; private set; }
@@ -103,7 +102,8 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             // attached, so no network is added twice.
             this.InitializeChildren();
 
-            OpenEditors = new Dictionary<ParameterStructure.FlowNetworks.FlowNetwork, FlowNetworkGraphWindow>();
+            if (OpenEditors == null)
+                OpenEditors = new Dictionary<ParameterStructure.FlowNetworks.FlowNetwork, FlowNetworkGraphWindow>();
 
             this.MainWindowVM.ProjectChanged += MainWindowVM_ProjectChanged;
 
