@@ -35,6 +35,7 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
         private MainWindowVM parentVM;
         ProjectDataManager projectData;
         private IServicesProvider serviceProvider;
+        internal IServicesProvider ServiceProvider => serviceProvider;
 
         public System.Windows.Input.ICommand BrowseCommand { get; private set; }
         public System.Windows.Input.ICommand ConnectCommand { get; private set; }

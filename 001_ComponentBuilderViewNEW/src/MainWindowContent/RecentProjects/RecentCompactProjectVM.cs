@@ -35,7 +35,17 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent.RecentProjects
 
         private void OnOpenCommand()
         {
-            this.parentVM.OpenProject(this.file);
+            // A listed file may have been moved, deleted or damaged since; like Browse, the failure is logged and shown
+            try
+            {
+                this.parentVM.OpenProject(this.file);
+            }
+            catch (Exception ex)
+            {
+                var logFile = SIMULTAN.Util.Exceptions.ExceptionToFileWriter.Write(ex);
+                this.parentVM.ServiceProvider.GetService<SIMULTAN.UI.Services.IMessageService>().ShowMessage(String.Format(SIMULTAN.Lang.CM_OPEN_FAILED, logFile.FullName),
+                    SIMULTAN.Lang.CM_OPEN_FAILED_TITLE, SIMULTAN.UI.Services.MessageType.Error);
+            }
         }
         #endregion
 
