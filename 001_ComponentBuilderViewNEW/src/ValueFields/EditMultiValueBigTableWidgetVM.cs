@@ -77,8 +77,7 @@ namespace ComponentBuilder.ViewNEW.ValueFields
             var wnd = new BulkEditColandRowHeadersDialog() { DataContext = vm, Owner = ServiceProvider.GetService<MainWindow>() };
 
             wnd.ShowWindowDialog();
-            // Both false and null (closed without choice) must not be treated as cancel here, so
-            // only an explicit false returns; any other result applies the edits.
+            // Cancel and closing the window both give false, so only OK applies the edits.
             if (wnd.WindowDialogResult == false)
                 return;
 

@@ -15,9 +15,9 @@ namespace SIMULTAN.UI.Controls.Windows
         }
 
         /// <summary>
-        /// The result of the dialog: true when accepted, false when cancelled, null when closed otherwise
+        /// The result of the dialog: true when accepted, false when cancelled or closed otherwise
         /// </summary>
-        public bool? WindowDialogResult { get; set; } = null;
+        public bool? WindowDialogResult { get; set; } = false;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DTBaseDialog"/> class
@@ -34,7 +34,7 @@ namespace SIMULTAN.UI.Controls.Windows
         /// <returns>The <see cref="WindowDialogResult"/> after the window has closed</returns>
         public bool? ShowWindowDialog()
         {
-            this.WindowDialogResult = null;
+            this.WindowDialogResult = false;
             this.ShowDialog();
             return this.WindowDialogResult;
         }
