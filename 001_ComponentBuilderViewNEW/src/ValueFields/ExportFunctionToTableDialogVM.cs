@@ -331,10 +331,12 @@ namespace ComponentBuilder.ViewNEW.ValueFields
             var mainWindowVM = this.ServiceProvider.GetService<MainWindowVM>();
 
             var vm = new SelectValueFieldDialogVM(this.factory, new ValueFieldTypeFilter(new[] { ParameterStructure.Values.MultiValueType.BIGTABLE }), ServiceProvider);
-            vm.Groups[0].IsExpanded = true;
+            // A project without big tables gives the picker no group.
+            if (vm.Groups.Count > 0)
+                vm.Groups[0].IsExpanded = true;
 
             // Preselects the current table in the picker when it is listed in the first group.
-            if (this.table != null)
+            if (this.table != null && vm.Groups.Count > 0)
             {
                 var item = vm.Groups[0].Fields.FirstOrDefault(x => x.Field == table);
                 if (item != null)
