@@ -70,8 +70,8 @@ namespace ComponentBuilder.ViewNEW.PropertyEditor
         /// </summary>
         public void SetItems(IReadOnlyCollection<PropertyItemsGroup> items, bool dispose = true)
         {
-            this.disposeItems = dispose;
             this.Items = items;
+            this.disposeItems = dispose;
         }
     }
 }

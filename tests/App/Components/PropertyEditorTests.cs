@@ -91,5 +91,25 @@ namespace Tests.App.Components
             Assert.Same(field, parameter.MultiValuePointer.ValueField);
             Assert.True(value.IsValueReadonly);
         }
+        private class DisposableItem : System.IDisposable
+        {
+            public bool IsDisposed { get; private set; }
+            public void Dispose() => IsDisposed = true;
+        }
+
+        [Fact]
+        public void Editor_DisposesReplacedGroupsOnlyWhenTheirOwnerHandedThemOver()
+        {
+            // The Excel tool editor keeps its rule groups (dispose false) and shows them again later
+            var editor = new ComponentBuilder.ViewNEW.PropertyEditor.PropertyEditorVM(new SIMULTAN.UI.Services.ServicesProvider());
+            var kept = new DisposableItem();
+            var handedOver = new DisposableItem();
+            editor.SetItems(new[] { new SIMULTAN.UI.Controls.PropertyEditor.PropertyItemsGroup("kept", "key", new object[] { kept }) }, false);
+            editor.SetItems(new[] { new SIMULTAN.UI.Controls.PropertyEditor.PropertyItemsGroup("other", "key", new object[] { handedOver }) }, true);
+            Assert.False(kept.IsDisposed);
+
+            editor.ClearItems();
+            Assert.True(handedOver.IsDisposed);
+        }
     }
 }
