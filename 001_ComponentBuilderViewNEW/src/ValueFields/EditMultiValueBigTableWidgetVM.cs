@@ -74,7 +74,7 @@ namespace ComponentBuilder.ViewNEW.ValueFields
         private void OnEditColumnRowHeadersCommand()
         {
             var vm = new BulkEditColandRowHeadersDialogVM(this.Table);
-            var wnd = new BulkEditColandRowHeadersDialog() { DataContext = vm, Owner = ServiceProvider.GetService<MainWindow>() };
+            var wnd = new BulkEditColandRowHeadersDialog() { DataContext = vm, Owner = ServiceProvider.GetService<Window>() };
 
             wnd.ShowWindowDialog();
             // Cancel and closing the window both give false, so only OK applies the edits.
