@@ -41,13 +41,16 @@ namespace SIMULTAN.UI.Controls.Windows
 
         /// <summary>
         /// Sets <see cref="WindowDialogResult"/> and closes the window. When a handler of <see cref="Window.Closing"/>
-        /// cancels the closing, the window stays open.
+        /// cancels the closing, the window stays open with its earlier result.
         /// </summary>
         /// <param name="result">The result of the dialog</param>
         public void CloseWithResult(bool? result)
         {
+            var earlier = this.WindowDialogResult;
             this.WindowDialogResult = result;
             this.Close();
+            if (this.IsVisible)
+                this.WindowDialogResult = earlier;
         }
     }
 }
