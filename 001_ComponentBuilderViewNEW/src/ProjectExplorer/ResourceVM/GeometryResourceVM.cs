@@ -27,9 +27,16 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
             base(resource, projectexplorerVM, project, serviceProvider, true)
         {
             this.componentList = componentList;
-            // A geometry entry must have a managed file with the same full path; construction
-            // fails otherwise.
-            this.managedFile = project.ManagedFiles.GeometryEntries.FirstOrDefault(x => ((ManagedFile)x).File.FullName == resource.CurrentFullPath);
+        }
+
+        /// <summary>
+        /// A geometry entry must have a managed file with the same full path; opening fails otherwise. It is looked up
+        /// when the entry is opened: the view model of a resource added to the shown folder is made while the asset
+        /// manager adds the resource, before the project adds its managed file.
+        /// </summary>
+        private void FindManagedFile()
+        {
+            this.managedFile = this.Project.ManagedFiles.GeometryEntries.FirstOrDefault(x => ((ManagedFile)x).File.FullName == this.Resource.CurrentFullPath);
             if (this.managedFile == null)
             {
                 throw new Exception("Unable to find managed file for Geometry Asset");
@@ -58,6 +65,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
         {
             if (this.Resource.Exists)
             {
+                if (this.managedFile == null)
+                    FindManagedFile();
                 GeometryViewerInstance instance = null;
                 IGeometryViewerService geomViewerService = this.ServiceProvider.GetService<IGeometryViewerService>();
                 // Async updates are switched off only when the viewer is not yet open for this
