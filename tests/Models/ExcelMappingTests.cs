@@ -107,6 +107,21 @@ namespace Tests.Models
         }
 
         [Fact]
+        public void ChangingTheSubject_StartsTheRuleWithoutTheOldPropertiesAndPatterns()
+        {
+            var rule = Rule(null, MappingSubject.Component, TraversalStrategy.None, "CurrentSlot", typeof(string), 0, 0, ("Name", "Building"));
+            var changed = new List<string>();
+            rule.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            rule.Subject = MappingSubject.Parameter;
+
+            // the rule editor takes the properties offered for the new subject from the Properties change
+            Assert.Equal(new[] { "Properties", "Subject" }, changed);
+            Assert.Empty(rule.Properties);
+            Assert.Empty(rule.PatternsToMatchInProperty);
+        }
+
+        [Fact]
         public void GetMappings_ListsTheTreeWithPaths_UpToTheLevelAndCountLimits()
         {
             var building = BuildTree(out _);

@@ -49,12 +49,22 @@ namespace ParameterStructure.EXCEL
         private string sheetName;
 
         /// <summary>
-        /// What the rule writes
+        /// What the rule writes. A new subject starts with no properties and no patterns, since those of the old subject
+        /// name members the new one may not have; <see cref="Properties"/> is replaced by an empty dictionary.
         /// </summary>
         public MappingSubject Subject
         {
             get { return this.subject; }
-            set { this.SetProperty(ref this.subject, value); }
+            set
+            {
+                if (this.subject != value)
+                {
+                    this.subject = value;
+                    this.PatternsToMatchInProperty.Clear();
+                    this.Properties = new ObservableDictionary<string, Type>();
+                    this.NotifyPropertyChanged(nameof(Subject));
+                }
+            }
         }
         private MappingSubject subject;
 
