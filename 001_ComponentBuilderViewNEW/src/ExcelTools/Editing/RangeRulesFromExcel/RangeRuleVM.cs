@@ -100,9 +100,9 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.RangeRulesFromExcel
 
         private void OnDuplicateCommand()
         {
-            // New rules are located by position, starting at this count. This relies on RangeRules
-            // growing in step with OutputRangeRules.
-            int oldCount = controlVM.Tool.OutputRangeRules.Count;
+            // New rules are located by position, starting at this count: each copied pair adds one
+            // entry at the end of RangeRules.
+            int oldCount = controlVM.RangeRules.Count;
 
             // Text and value mappings are copied from the same selection, so copies[i] and
             // copiesValues[i] belong to the same rule.
