@@ -273,9 +273,8 @@ namespace GeometryViewer.View.GeometryManager
                 else
                 {
                     // Layer VMs of the old geometry are disposed here so they drop their event
-                    // handlers and lookup entries; linked model VMs are disposed too, yet still
-                    // re-added.
-                    this.ChildElements.ForEach(x => x.Dispose());
+                    // handlers and lookup entries; linked model VMs stay alive, they are re-added.
+                    this.ChildElements.Where(x => x is LayerVM).ForEach(x => x.Dispose());
                     this.ChildElements.Clear();
                     this.ChildElements.AddRange(this.ChildModels);
                 }
