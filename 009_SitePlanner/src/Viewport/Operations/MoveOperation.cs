@@ -106,10 +106,6 @@ namespace SitePlanner.Viewport.Operations
         /// <param name="viewport">The current viewport</param>
         public void Start(Viewport3DX viewport, IEnumerable<BuildingVM> buildings, Point3D referencePoint, List<RotateModeEnum> availableModes)
         {
-            // IsStarted is set even when no buildings are given; then Mode stays None, no window
-            // opens and no event fires, but IsStarted stays true.
-            this.StartOperation();
-
             var mgr = buildings;
 
             tfBuildings.Clear();
@@ -120,6 +116,7 @@ namespace SitePlanner.Viewport.Operations
             // leave the operation without a window.
             if (mgr != null && mgr.Count() > 0)
             {
+                this.StartOperation();
                 this.referencePoint = referencePoint;
 
                 foreach (var b in mgr)
@@ -487,9 +484,6 @@ namespace SitePlanner.Viewport.Operations
         /// <param name="referencePoint">The reference point for the move operation (NYI)</param>
         public void Start(Viewport3DX viewport, IEnumerable<BuildingVM> movingBuildings, Point3D referencePoint, List<PositionModeEnum> availableModes)
         {
-            // As in rotate, IsStarted stays true when nothing can be moved.
-            this.StartOperation();
-
             var mgr = movingBuildings;
 
             tfBuildings.Clear();
@@ -498,6 +492,7 @@ namespace SitePlanner.Viewport.Operations
 
             if (mgr != null && mgr.Count() > 0)
             {
+                this.StartOperation();
                 this.referencePoint = referencePoint;
 
                 foreach (var building in mgr)
