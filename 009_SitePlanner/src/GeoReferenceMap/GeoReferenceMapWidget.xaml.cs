@@ -139,9 +139,8 @@ namespace SitePlanner.GeoReferenceMap
                     var viewBox = PART_MapViewBox;
                     Point p = e.GetPosition(viewBox);
 
-                    // The delta is taken from the fixed start point, not the previous move, so
-                    // each move adds the full distance from the press point to the scroll offsets
-                    // again.
+                    // The delta is taken from the fixed start point: scrolling by it brings the
+                    // pressed point of the image back under the mouse.
                     Vector delta = this.panningStartPoint - p;
                     PanDelta(delta);
                 }
@@ -247,14 +246,12 @@ namespace SitePlanner.GeoReferenceMap
         }
         
 
-        /// <summary>
-        /// Only the bound scroll properties change here; the viewer offsets follow only through
-        /// whatever binds to them.
-        /// </summary>
         private void PanDelta(Vector delta)
         {
             this.HorizontalScroll += delta.X;
             this.VerticalScroll += delta.Y;
+            this.PART_ScrollViewer.ScrollToHorizontalOffset(this.PART_ScrollViewer.HorizontalOffset + delta.X);
+            this.PART_ScrollViewer.ScrollToVerticalOffset(this.PART_ScrollViewer.VerticalOffset + delta.Y);
         }
 
         private Point ClipCursorPos(Point cursorPos, Point min, Point max)
