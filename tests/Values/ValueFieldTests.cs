@@ -58,6 +58,16 @@ namespace Tests.Values
             Assert.True(moved.IsSamePointer(pointer));
             Assert.False(table.CreateNewPointer().IsSamePointer(pointer));
             Assert.Equal(0.0, table.CreateNewPointer().GetValue());
+
+            // Create Pointer Parameters: an offset parameter in the component shifts the address the parameter reads
+            var components = ComponentTestData.NewFactory();
+            var room = ComponentTestData.Root(components, "Room");
+            var d = ComponentTestData.Param(room, "d", 0);
+            d.MultiValuePointer = new MultiValueTable.MultiValueTablePointer(table, 0, 0, 0);
+            d.MultiValuePointer.CreateValuePointerParameters(ComponentTestData.Admin);
+            var offsetZ = room.ContainedParameters.Values.Single(x => x.Name == d.MultiValuePointer.GetOffsetParameterName(d.MultiValuePointer.OffsetAxes[2]));
+            offsetZ.ValueCurrent = 2;
+            Assert.Equal(2000.0, d.ValueCurrent, 9);
         }
 
         [Fact]
