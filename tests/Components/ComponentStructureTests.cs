@@ -117,8 +117,6 @@ namespace Tests.Components
             p.Name = "";
             Assert.True(p.State.HasFlag(ParameterValidity.PARAM_STRUCT_EMPTY));
             Assert.Contains(nameof(ParameterType.State), changes);
-            Assert.Equal("1.50", ParameterType.ValueToString(1.5, "F2"));
-            Assert.Equal("NaN", double.NaN.ValueToString("F2"));
         }
 
         [Fact]

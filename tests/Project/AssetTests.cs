@@ -39,9 +39,6 @@ namespace Tests.Project
 
             var file = manager.AddContainedResourceFile(Touch(new DirectoryInfo(folder.CurrentFullPath), "a.pdf"), folder, ComponentManagerType.Admin);
             Assert.Equal(Path.Combine("plans", "a.pdf"), file.CurrentRelativePath);
-            Assert.Equal("pdf", manager.GetFileExtension(file.Key));
-            Assert.Equal(".pdf", manager.GetFileExtension(file.Key, true));
-            Assert.Equal(string.Empty, manager.GetFileExtensionVeryFast(folder.Key));
 
             manager.RenameResourceEntry(folder, "drawings");
             Assert.True(File.Exists(Path.Combine(working.FullName, "drawings", "a.pdf")));

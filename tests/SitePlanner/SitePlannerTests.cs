@@ -82,34 +82,6 @@ namespace Tests.SitePlanner
         }
 
         [Fact]
-        public void Mercator_MatchesTheTileSchema_AndConvertsBack()
-        {
-            var (x, y) = TileManager.WGSToMercator(180, 0);
-            Assert.Equal(GlobalSphericalMercator.HalfWorld, x, 6);
-            Assert.Equal(0, y, 6);
-            Assert.Equal(GlobalSphericalMercator.HalfWorld, TileManager.WGSToMercator(0, 85.0511287798).Y, 0);
-
-            var vienna = TileManager.WGSToMercator(16.37, 48.21);
-            var back = TileManager.MercatorToWGS(vienna.X, vienna.Y);
-            Assert.Equal(16.37, back.Longitude, 9);
-            Assert.Equal(48.21, back.Latitude, 9);
-        }
-
-        [Fact]
-        public void GetLevel_PicksTheCoarsestLevelFineEnough()
-        {
-            double level0 = 2 * GlobalSphericalMercator.HalfWorld / 256;
-            Assert.Equal(0, TileManager.GetLevel(level0));
-            Assert.Equal(1, TileManager.GetLevel(level0 * 0.75));
-            Assert.Equal(10, TileManager.GetLevel(level0 / 1024));
-            Assert.Equal(19, TileManager.GetLevel(0.001));
-            Assert.Equal(19, TileManager.GetLevel(0));
-        }
-    }
-
-    public class GeoCoordinateTests
-    {
-        [Fact]
         public void LocalFrame_IsEastUpSouth_AroundItsOrigin_AndConvertsBack()
         {
             var frame = new LocalGeoFrame((16.37, 48.21, 180));

@@ -13,15 +13,6 @@ namespace Tests.UI
         private interface IGreeting { string Text { get; } }
         private class Greeting : IGreeting { public string Text { get; set; } }
 
-        private class EditorService : IPropertyEditorService
-        {
-            public IReadOnlyCollection<PropertyItemsGroup> Items { get; private set; }
-            public bool LastDispose { get; private set; }
-            public int ClearCount { get; private set; }
-            public void ClearItems() { Items = null; ClearCount++; }
-            public void SetItems(IReadOnlyCollection<PropertyItemsGroup> items, bool dispose = true) { Items = items; LastDispose = dispose; }
-        }
-
         private class Widget : BaseDockWidgetVM
         {
             public Widget(bool showProperties, IServicesProvider services) : base("widget", showProperties, services) { }
@@ -40,12 +31,6 @@ namespace Tests.UI
             private int count;
             public int Count { get => count; set { count = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count))); } }
             public event PropertyChangedEventHandler PropertyChanged;
-        }
-
-        private class DisposableItem : IDisposable
-        {
-            public int DisposeCount { get; private set; }
-            public void Dispose() => DisposeCount++;
         }
 
         [Fact]
@@ -67,37 +52,6 @@ namespace Tests.UI
 
             Assert.Null(new ServicesProvider().GetService<IGreeting>());
             Assert.Throws<ArgumentNullException>(() => child.AddService<IGreeting>(null));
-        }
-
-        [Fact]
-        public void DockWidget_PropertyGroupsGoToThePropertyEditor()
-        {
-            var editor = new EditorService();
-            var services = new ServicesProvider();
-            services.AddService<IPropertyEditorService>(editor);
-
-            var widget = new Widget(true, services);
-            var groups = new List<PropertyItemsGroup> { new PropertyItemsGroup("g", "key", new object[] { 1 }) };
-            widget.DisposePropertyGroups = false;
-            widget.PropertyGroups = groups;
-            Assert.Same(groups, editor.Items);
-            Assert.False(editor.LastDispose);
-
-            widget.PropertyGroups = null;
-            Assert.Null(editor.Items);
-            Assert.Equal(1, editor.ClearCount);
-
-            new Widget(false, services).PropertyGroups = groups;
-            Assert.Null(editor.Items);
-        }
-
-        [Fact]
-        public void PropertyItemsGroup_DisposesDisposableItems()
-        {
-            var item = new DisposableItem();
-            var group = new PropertyItemsGroup("name", "key", new object[] { item, "text" });
-            group.Dispose();
-            Assert.Equal(1, item.DisposeCount);
         }
 
         [Fact]

@@ -419,39 +419,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
 
         #endregion
 
-        #region Keyboard
-
-        /// <inheritdoc />
-        protected override void OnKeyDown(KeyEventArgs e)
-        {
-            if (this.SelectedItems.Count == 1 && this.SelectedItem is IFastTreeViewVM vm)
-            {
-                var node = this.NodeFromItem(this.SelectedItem);
-                if (e.Key == Key.Right && node != null && node.HasChildren && !vm.IsExpanded)
-                {
-                    vm.IsExpanded = true;
-                    e.Handled = true;
-                    return;
-                }
-                if (e.Key == Key.Left && node != null)
-                {
-                    if (node.HasChildren && vm.IsExpanded)
-                        vm.IsExpanded = false;
-                    else if (node.Parent != null)
-                    {
-                        this.SelectedItems.Clear();
-                        this.SelectedItem = node.Parent.Item;
-                        this.ScrollIntoView(node.Parent.Item);
-                    }
-                    e.Handled = true;
-                    return;
-                }
-            }
-            base.OnKeyDown(e);
-        }
-
-        #endregion
-
         #region Drag
 
         /// <inheritdoc />

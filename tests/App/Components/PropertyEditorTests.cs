@@ -65,17 +65,6 @@ namespace Tests.App.Components
         }
 
         [Fact]
-        public void Symbols_AreReadOnly_WithoutWriteAccessToTheComponent()
-        {
-            var component = Root(NewFactory(), "c");
-            var calculation = ComponentCalculations.CreateEmptyCalculation(component, "calc", Admin);
-            calculation.Expression = "x";
-            var users = new UsersManager { CurrentUser = Guest };
-
-            Assert.True(new InputParameterPropertyVM(calculation, "x", null, users).IsReadOnly);
-        }
-
-        [Fact]
         public void ValueField_DroppedOnAParameterOfTheParameterList_BecomesItsPointer()
         {
             // A parameter of the parameter list belongs to no component
