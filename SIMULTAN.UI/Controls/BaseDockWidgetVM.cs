@@ -66,7 +66,7 @@ namespace SIMULTAN.UI.Controls
         private bool isFocused = false;
 
         /// <summary>
-        /// Gets or sets whether the widget is the active content of the docking area
+        /// Gets or sets whether the widget is the active content of the docking area. Losing it clears <see cref="IsFocused"/>.
         /// </summary>
         public bool IsActive
         {
@@ -77,6 +77,8 @@ namespace SIMULTAN.UI.Controls
                 {
                     this.isActive = value;
                     this.NotifyPropertyChanged(nameof(IsActive));
+                    if (!value)
+                        this.IsFocused = false;
                 }
             }
         }

@@ -92,6 +92,17 @@ namespace Tests.UI
         }
 
         [Fact]
+        public void DockWidget_LosingActiveContentClearsFocus_SoFocusingAgainIsRaised()
+        {
+            var widget = new Widget(false, new ServicesProvider()) { IsFocused = true, IsActive = true };
+            int raised = 0;
+            widget.PropertyChanged += (s, e) => raised += e.PropertyName == nameof(BaseDockWidgetVM.IsFocused) && widget.IsFocused ? 1 : 0;
+            widget.IsActive = false;
+            widget.IsFocused = true;
+            Assert.Equal(1, raised);
+        }
+
+        [Fact]
         public void PropertyItemsGroup_DisposesDisposableItems()
         {
             var item = new DisposableItem();
