@@ -27,7 +27,7 @@ namespace ComponentBuilder.ViewNEW.Parameters
         {
             this.Title = "Reserved Parrrrrameters";
 
-            // Prepare the Data of the reserved parameter => auto columns
+            // Prepare the Data of the reserved parameter
             this.ReservedParameters = new List<ParameterReservedNameRecordVM>();
             foreach (var item in reservedParameters)
             {
@@ -43,8 +43,8 @@ namespace ComponentBuilder.ViewNEW.Parameters
                 }
             }
 
-            // The grid binds to this default view, and its columns are generated from the
-            // properties of ParameterReservedNameRecordVM.
+            // The grid binds to this default view and shows the Name and Definition of each
+            // ParameterReservedNameRecordVM.
             this.ReservedParametersView = CollectionViewSource.GetDefaultView(this.ReservedParameters);
 
         }
