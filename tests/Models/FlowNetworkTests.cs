@@ -124,5 +124,23 @@ namespace Tests.Models
             Assert.Empty(pipe.GeometryInstances);
             Assert.Equal(node.ID, Assert.Single(valve.GeometryInstances).InstanceNWElementID);
         }
+
+        [Fact]
+        public void Content_MarksTheComponentBoundWhileItIsPlaced()
+        {
+            var factory = new ComponentFactory(ComponentManagerType.Admin);
+            var net = factory.CreateEmptyNetwork(ComponentManagerType.Admin);
+            var a = net.AddNode(0, 0);
+            var b = net.AddNode(1, 0);
+            var pipe = factory.CreateEmptyComponent(false, true, null);
+
+            a.Content = pipe;
+            b.Content = pipe;
+            Assert.True(pipe.IsBoundInNW);
+            a.Content = null;
+            Assert.True(pipe.IsBoundInNW);
+            b.Content = null;
+            Assert.False(pipe.IsBoundInNW);
+        }
     }
 }

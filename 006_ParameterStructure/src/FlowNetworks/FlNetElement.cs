@@ -96,6 +96,8 @@ namespace ParameterStructure.FlowNetworks
                             previous.GeometryInstances.Remove(instance);
                     if (value != null && this.GetUpdatedInstance() == null)
                         value.GeometryInstances.Add(new GeometricRelationship(this.Name, this.InstanceRelationType, this.ID));
+                    foreach (var component in new[] { previous, value }.Where(x => x != null))
+                        component.IsBoundInNW = component.GeometryInstances.Any(x => x.InstanceNWElementID != SimObjectId.Empty);
                     this.UpdateValidity();
                 }
             }
