@@ -337,6 +337,10 @@ namespace ComponentBuilder.ViewNEW.NetworkEditor
                             this.network.RemoveElement(hit);
                         }
                         break;
+                    case ManagementState.DISASSOC_COMP:
+                        if (hit != null)
+                            hit.Content = null;
+                        break;
                     case ManagementState.DEFINE_SOURCE:
                         if (hit is FlNetNode source)
                             this.network.SetStartNode(source);
