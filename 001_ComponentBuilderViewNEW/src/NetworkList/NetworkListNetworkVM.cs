@@ -136,7 +136,6 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             // Only top-level networks (no parent) can be deleted.
             DeleteCommand = new LCommand(x => this.OnRemoveCommand(), x => Network.Parent == null && !this.NetworkListVM.IsReadOnlyList);
             OpenNetworkGeometryCommand = new LCommand(x => this.OnOpenNetworkGeometryCommand(), x => NetworkGeometryState.HasGeometricRep);
-            ExportAggregatedCommand = new LCommand(x => this.NetworkListVM.ExportAggregatedCommand.Execute(x));
         }
 
         private void ChildrenNetworks_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

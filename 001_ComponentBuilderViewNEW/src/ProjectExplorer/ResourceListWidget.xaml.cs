@@ -213,26 +213,6 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                 StartDragCommand.Execute(null);
         }
 
-        private void NameBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
-        {
-            // The name box is shown while the resource is renamed (RenameCommand); it takes the
-            // keyboard at once.
-            if ((bool)e.NewValue && sender is TextBox box)
-            {
-                box.Focus();
-                box.SelectAll();
-            }
-        }
-
-        private void NameBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
-        {
-            // Leaving the name box writes the new name to the resource and ends the renaming.
-            var box = (TextBox)sender;
-            box.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
-            if (box.DataContext is BaseResourceVM resource)
-                resource.IsEditing = false;
-        }
-
         #endregion
 
         #region Drag and Drop
