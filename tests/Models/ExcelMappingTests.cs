@@ -1,7 +1,10 @@
+using ComponentBuilder.ViewNEW.ExcelTools.Editing;
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
 using ParameterStructure.EXCEL;
 using ParameterStructure.Parameter;
 using ParameterStructure.Values;
+using SIMULTAN.UI.Services;
 using Xunit;
 using Component = ParameterStructure.Component.Component;
 using Parameter = ParameterStructure.Parameter.Parameter;
@@ -138,6 +141,21 @@ namespace Tests.Models
             (all, cut) = tool.GetMappings(new List<Component> { building }, 1, 0, 2);
             Assert.True(cut);
             Assert.Equal(2, all.Count);
+        }
+
+        [Fact]
+        public void RenamingAToolInItsEditor_KeepsTheComponentsMappings()
+        {
+            var building = BuildTree(out var components);
+            var tool = new ExcelTool("Tool", "Run");
+            var rule = ExcelMappingNode.Default_Rule(null);
+            var rows = tool.GetMappings(new List<Component> { building }, 0, 0, long.MaxValue).mappings;
+            ComponentMapping.AddComponent2ExcelMappingRule(building, Component2ExcelMappingDisplay.GetPath(rows, rows[0]), tool, rule, true);
+            var services = new ServicesProvider();
+            services.AddService(components);
+
+            new ExcelToolsEditWidgetVM(tool, services).Name = "Renamed";
+            Assert.Same(rule, tool.GetMappings(new List<Component> { building }, 0, 0, long.MaxValue).mappings[0].SelectedRule);
         }
 
         [Fact]

@@ -153,6 +153,7 @@ namespace ComponentBuilder
             // Several services take mainWindow as owner, so the window must exist before they are
             // registered.
             serviceProvider.AddService(viewModel);
+            serviceProvider.AddService(projectData.ComponentAndNetworkManager);
             serviceProvider.AddService<IAssetManagerService>(viewModel);
             serviceProvider.AddService<IMessageService>(new MessageBoxMessageService(mainWindow));
             serviceProvider.AddService<IOpenFileService>(new OpenFileService());

@@ -36,7 +36,14 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing
         public string Name
         {
             get => Tool.Name;
-            set => Tool.Name = value;
+            set
+            {
+                // The components keep their mappings per tool name, so they move to the new name
+                foreach (var c in ServiceProvider.GetService<ComponentFactory>().GetAllComponents())
+                    if (c.MappingsPerExcelTool.TryGetValue(Tool.Name, out var rules) && c.MappingsPerExcelTool.Remove(Tool.Name))
+                        c.MappingsPerExcelTool[value] = rules;
+                Tool.Name = value;
+            }
         }
         public string MacroName
         {
