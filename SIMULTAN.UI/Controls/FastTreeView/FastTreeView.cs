@@ -425,8 +425,10 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
-            var container = (e.OriginalSource as DependencyObject).FindParent<FastTreeViewListBoxItem>();
-            if (container != null)
+            var source = e.OriginalSource as DependencyObject;
+            var container = source.FindParent<FastTreeViewListBoxItem>();
+            // A press into a name box that is edited selects text instead of dragging
+            if (container != null && source.FindParent<TextBox>() == null)
             {
                 this.dragStartPoint = e.GetPosition(this);
                 this.dragStartItem = container.Content;
