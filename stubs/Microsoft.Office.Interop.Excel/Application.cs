@@ -39,11 +39,10 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Closes all workbooks without saving and ends the application
+        /// Ends the application; nothing is saved
         /// </summary>
         public void Quit()
         {
-            this.Workbooks.Close();
         }
     }
 }

@@ -15,8 +15,6 @@ namespace Microsoft.Office.Interop.Excel
     /// </summary>
     public class Workbook
     {
-        private readonly Workbooks owner;
-
         /// <summary>
         /// Full path of the file
         /// </summary>
@@ -37,12 +35,11 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public bool HasVBProject { get; }
 
-        internal Workbook(Workbooks owner, string path)
+        internal Workbook(string path)
         {
             if (!File.Exists(path))
                 throw new FileNotFoundException("The workbook file does not exist", path);
 
-            this.owner = owner;
             this.FullName = path;
 
             var sheets = new List<Worksheet>();
@@ -105,7 +102,6 @@ namespace Microsoft.Office.Interop.Excel
             if (SaveChanges is bool save && save)
                 throw new NotSupportedException(string.Format(
                     "\"{0}\" cannot be saved: writing workbooks needs Microsoft Excel, which is not available here.", this.Name));
-            this.owner.Remove(this);
         }
 
         private static object ReadValue(OpenXmlCell cell, List<string> sharedStrings)
