@@ -20,8 +20,6 @@ namespace HelixToolkit.Wpf.SharpDX
     /// </summary>
     public interface IRenderTechnique
     {
-        string Name { get; }
-        TechniqueDescription Description { get; }
     }
 
     /// <summary>
@@ -31,7 +29,6 @@ namespace HelixToolkit.Wpf.SharpDX
     {
         /// <summary>The technique registered under the name; throws when there is none.</summary>
         IRenderTechnique this[string name] { get; }
-        void AddTechnique(TechniqueDescription description);
     }
 
     /// <summary>
@@ -58,18 +55,11 @@ namespace HelixToolkit.Wpf.SharpDX
         {
             if (description == null)
                 throw new ArgumentNullException(nameof(description));
-            techniques[description.Name] = new Technique(description);
+            techniques[description.Name] = new Technique();
         }
 
         private class Technique : IRenderTechnique
         {
-            public Technique(TechniqueDescription description)
-            {
-                Description = description;
-            }
-
-            public string Name { get { return Description.Name; } }
-            public TechniqueDescription Description { get; }
         }
     }
 }

@@ -100,10 +100,8 @@ namespace HelixToolkit.Wpf.SharpDX
     public class LineGeometryModel3D : GeometryModel3D
     {
         public Media.Color Color { get; set; } = Media.Colors.Black;
-        /// <summary>Line width in pixels.</summary>
-        public double Thickness { get; set; } = 1.0;
 
-        protected override float HitThickness { get { return (float)Thickness; } }
+        protected override float HitThickness { get { return 1; } }
     }
 
     /// <summary>

@@ -18,7 +18,6 @@ namespace HelixToolkit.Wpf.SharpDX
     /// <summary>Unlit colour (or texture) only.</summary>
     public class DiffuseMaterial : Material
     {
-        public Color4 DiffuseColor { get; set; } = new Color4(1, 1, 1, 1);
     }
 
     /// <summary>Look of lines.</summary>

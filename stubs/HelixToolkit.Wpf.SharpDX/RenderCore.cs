@@ -10,7 +10,7 @@ namespace HelixToolkit.Wpf.SharpDX.Core
     public class RenderCore
     {
         /// <summary>The Direct3D device; null, since the stand-in creates none.</summary>
-        public global::SharpDX.Direct3D11.Device Device { get; protected set; }
+        public global::SharpDX.Direct3D11.Device Device { get; }
 
         protected virtual bool OnAttach(IRenderTechnique technique)
         {

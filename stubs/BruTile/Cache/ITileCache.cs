@@ -6,7 +6,6 @@ namespace BruTile.Cache
     /// </summary>
     public interface ITileCache<T>
     {
-        void Add(TileIndex index, T tile);
         /// <summary>The tile stored for the index, or default(T) when there is none.</summary>
         T Find(TileIndex index);
     }
