@@ -92,14 +92,12 @@ namespace Xceed.Wpf.AvalonDock
         /// <summary>The view of the layout</summary>
         protected override Visual GetVisualChild(int index) { return this.rootBorder; }
 
-        /// <summary>Measures the view of the layout</summary>
         protected override Size MeasureOverride(Size constraint)
         {
             this.rootBorder.Measure(constraint);
             return this.rootBorder.DesiredSize;
         }
 
-        /// <summary>Arranges the view of the layout</summary>
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
             this.rootBorder.Arrange(new Rect(arrangeBounds));
@@ -295,7 +293,7 @@ namespace Xceed.Wpf.AvalonDock
             if (this.items.TryGetValue(content, out item))
                 return item;
 
-            LayoutContentControl view = content is LayoutAnchorable ? (LayoutContentControl)new LayoutAnchorableControl(content) : new LayoutDocumentControl(content);
+            LayoutContentControl view = content is LayoutAnchorable ? new LayoutContentControl(content) : new LayoutDocumentControl(content);
             view.SetBinding(ContentControl.ContentProperty, new Binding(nameof(LayoutContent.Content)) { Source = content });
 
             item = new LayoutItem(content, view);

@@ -9,9 +9,6 @@ namespace Xceed.Wpf.AvalonDock
     /// </summary>
     public class DocumentClosedEventArgs : EventArgs
     {
-        /// <summary>
-        /// Creates the arguments for a document
-        /// </summary>
         public DocumentClosedEventArgs(LayoutDocument document)
         {
             this.Document = document;
@@ -20,6 +17,6 @@ namespace Xceed.Wpf.AvalonDock
         /// <summary>
         /// The document that has been closed
         /// </summary>
-        public LayoutDocument Document { get; private set; }
+        public LayoutDocument Document { get; }
     }
 }

@@ -9,9 +9,6 @@ namespace Xceed.Wpf.AvalonDock
     /// </summary>
     public class DocumentClosingEventArgs : CancelEventArgs
     {
-        /// <summary>
-        /// Creates the arguments for a document
-        /// </summary>
         public DocumentClosingEventArgs(LayoutDocument document)
         {
             this.Document = document;
@@ -20,6 +17,6 @@ namespace Xceed.Wpf.AvalonDock
         /// <summary>
         /// The document that is about to close
         /// </summary>
-        public LayoutDocument Document { get; private set; }
+        public LayoutDocument Document { get; }
     }
 }

@@ -10,19 +10,16 @@ namespace Xceed.Wpf.AvalonDock.Controls
     /// Hosts the view of a <see cref="LayoutContent"/>: shows its Content. A click or keyboard focus inside activates
     /// the content. The host is made once per content, so the view survives tab switches.
     /// </summary>
-    public abstract class LayoutContentControl : ContentControl
+    public class LayoutContentControl : ContentControl
     {
-        /// <summary>
-        /// Creates the host of a content
-        /// </summary>
-        protected LayoutContentControl(LayoutContent model)
+        internal LayoutContentControl(LayoutContent model)
         {
             this.Model = model;
             this.Focusable = false;
         }
 
         /// <summary>The layout content hosted</summary>
-        internal LayoutContent Model { get; private set; }
+        internal LayoutContent Model { get; }
 
         /// <summary>The item standing for the content</summary>
         public LayoutItem LayoutItem { get; internal set; }
@@ -51,19 +48,7 @@ namespace Xceed.Wpf.AvalonDock.Controls
     /// </summary>
     public class LayoutDocumentControl : LayoutContentControl
     {
-        /// <summary>Creates the host of a document</summary>
         public LayoutDocumentControl(LayoutContent model) : base(model)
-        {
-        }
-    }
-
-    /// <summary>
-    /// Hosts the view of a <see cref="LayoutAnchorable"/>
-    /// </summary>
-    public class LayoutAnchorableControl : LayoutContentControl
-    {
-        /// <summary>Creates the host of an anchorable</summary>
-        public LayoutAnchorableControl(LayoutContent model) : base(model)
         {
         }
     }

@@ -39,7 +39,7 @@ namespace Xceed.Wpf.AvalonDock.Controls
             this.Children.Add(new Border { Child = this.body, BorderBrush = LineBrush, BorderThickness = new Thickness(1, 0, 1, 1) });
         }
 
-        public ILayoutPane Pane { get; private set; }
+        public ILayoutPane Pane { get; }
 
         /// <summary>
         /// Shows the current contents of the pane

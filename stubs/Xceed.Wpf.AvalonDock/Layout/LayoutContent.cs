@@ -1,23 +1,16 @@
 // Stand-in for the outside docking library Xceed.Wpf.AvalonDock: the base of documents and anchorables, the things that
 // the docking host shows.
 using System.Windows;
-using System.Windows.Markup;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
     /// <summary>
-    /// Something shown by the docking host: its <see cref="Content"/> (an element, or a model shown through the
-    /// manager's item template) with a <see cref="Title"/> in the tab of its pane.
+    /// Something shown by the docking host: its <see cref="Content"/> with a <see cref="Title"/> in the tab of its pane.
     /// </summary>
-    [ContentProperty("Content")]
     public abstract class LayoutContent : LayoutElement
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(LayoutContent),
-            new FrameworkPropertyMetadata(null, OnPropertyChangedCallback));
-        public static readonly DependencyProperty ContentIdProperty = DependencyProperty.Register("ContentId", typeof(string), typeof(LayoutContent),
-            new FrameworkPropertyMetadata(null, OnPropertyChangedCallback));
-        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(LayoutContent),
-            new FrameworkPropertyMetadata(null, OnPropertyChangedCallback));
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(LayoutContent));
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(LayoutContent));
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(LayoutContent),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsSelectedChanged));
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(LayoutContent),
@@ -26,7 +19,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         /// <summary>Text of the tab</summary>
         public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
         /// <summary>Identifier used to find the content again, e.g. when a saved layout is loaded</summary>
-        public string ContentId { get { return (string)GetValue(ContentIdProperty); } set { SetValue(ContentIdProperty, value); } }
+        public string ContentId { get; set; }
         /// <summary>The element or model shown</summary>
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         /// <summary>Whether the content is the selected tab of its pane</summary>
@@ -38,11 +31,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
         /// Whether the content is in a floating window. This host docks every content, so this is always false.
         /// </summary>
         public bool IsFloating { get { return false; } }
-
-        private static void OnPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((LayoutContent)d).RaisePropertyChanged(e.Property.Name);
-        }
 
         private static void OnIsSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -9,26 +9,13 @@ namespace Xceed.Wpf.AvalonDock.Layout
     /// </summary>
     public abstract class LayoutElement : DependencyObject, ILayoutElement
     {
-        private ILayoutContainer parent;
-
         /// <summary>
         /// Raised when a property changes
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>The container holding this element, null for the root</summary>
-        public ILayoutContainer Parent
-        {
-            get { return this.parent; }
-            internal set
-            {
-                if (this.parent != value)
-                {
-                    this.parent = value;
-                    this.RaisePropertyChanged(nameof(Parent));
-                }
-            }
-        }
+        public ILayoutContainer Parent { get; internal set; }
 
         /// <summary>The root of the tree, null while the element is not in a tree with a root</summary>
         public ILayoutRoot Root

@@ -16,11 +16,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     [ContentProperty("Children")]
     public abstract class LayoutGroup<T> : LayoutElement, ILayoutContainer, ILayoutPositionableElement where T : class, ILayoutElement
     {
-        private GridLength dockWidth = new GridLength(1.0, GridUnitType.Star);
-
-        /// <summary>
-        /// Creates an empty group
-        /// </summary>
         protected LayoutGroup()
         {
             this.Children = new ObservableCollection<T>();
@@ -33,11 +28,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         IEnumerable<ILayoutElement> ILayoutContainer.Children { get { return this.Children.Cast<ILayoutElement>(); } }
 
         /// <summary>Width in a horizontal panel (pixels or star)</summary>
-        public GridLength DockWidth
-        {
-            get { return this.dockWidth; }
-            set { if (this.dockWidth != value) { this.dockWidth = value; this.RaisePropertyChanged(nameof(DockWidth)); } }
-        }
+        public GridLength DockWidth { get; set; } = new GridLength(1.0, GridUnitType.Star);
 
         /// <summary>Whether the group takes space in its panel: when one of its children does</summary>
         public virtual bool IsVisible

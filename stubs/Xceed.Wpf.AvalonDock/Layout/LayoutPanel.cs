@@ -12,17 +12,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     {
         private Orientation orientation = Orientation.Horizontal;
 
-        /// <summary>Creates an empty panel</summary>
-        public LayoutPanel()
-        {
-        }
-
-        /// <summary>Creates a panel holding one element</summary>
-        public LayoutPanel(ILayoutPanelElement firstChild)
-        {
-            this.Children.Add(firstChild);
-        }
-
         /// <summary>Direction of the layout</summary>
         public Orientation Orientation
         {
@@ -32,7 +21,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                 if (this.orientation != value)
                 {
                     this.orientation = value;
-                    this.RaisePropertyChanged(nameof(Orientation));
                     this.NotifyLayoutChanged();
                 }
             }

@@ -18,7 +18,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         /// </summary>
         public LayoutRoot()
         {
-            this.RootPanel = new LayoutPanel(new LayoutDocumentPane());
+            this.RootPanel = new LayoutPanel { Children = { new LayoutDocumentPane() } };
         }
 
         /// <summary>The top panel</summary>
@@ -38,7 +38,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                         oldParent.RemoveChild(value);
                     value.Parent = this;
                 }
-                this.RaisePropertyChanged(nameof(RootPanel));
                 this.NotifyLayoutChanged();
             }
         }

@@ -10,16 +10,13 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
     /// </summary>
     public class LayoutSerializationCallbackEventArgs : CancelEventArgs
     {
-        /// <summary>
-        /// Creates the arguments for a loaded content
-        /// </summary>
         public LayoutSerializationCallbackEventArgs(LayoutContent model)
         {
             this.Model = model;
         }
 
         /// <summary>The loaded content (with its ContentId and Title)</summary>
-        public LayoutContent Model { get; private set; }
+        public LayoutContent Model { get; }
 
         /// <summary>The model to show in the content</summary>
         public object Content { get; set; }

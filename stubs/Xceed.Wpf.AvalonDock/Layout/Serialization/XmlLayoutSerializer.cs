@@ -19,9 +19,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         private static readonly GridLengthConverter LengthConverter = new GridLengthConverter();
         private readonly DockingManager manager;
 
-        /// <summary>
-        /// Creates a serializer for a docking manager
-        /// </summary>
         public XmlLayoutSerializer(DockingManager manager)
         {
             if (manager == null)
