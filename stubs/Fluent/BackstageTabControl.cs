@@ -18,9 +18,6 @@ namespace Fluent
             DefaultStyleKeyProperty.OverrideMetadata(typeof(BackstageTabControl), new FrameworkPropertyMetadata(typeof(BackstageTabControl)));
         }
 
-        /// <summary>
-        /// Creates an empty backstage tab control
-        /// </summary>
         public BackstageTabControl()
         {
             this.Loaded += (s, e) => this.SelectFirstPage();

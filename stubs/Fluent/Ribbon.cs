@@ -24,9 +24,6 @@ namespace Fluent
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Ribbon), new FrameworkPropertyMetadata(typeof(Ribbon)));
         }
 
-        /// <summary>
-        /// Creates an empty ribbon
-        /// </summary>
         public Ribbon()
         {
             this.Tabs = new ObservableCollection<RibbonTabItem>();

@@ -17,9 +17,6 @@ namespace Fluent
             VisibilityProperty.OverrideMetadata(typeof(RibbonContextualTabGroup), new FrameworkPropertyMetadata(Visibility.Visible, OnVisibilityChanged));
         }
 
-        /// <summary>
-        /// Creates an empty group
-        /// </summary>
         public RibbonContextualTabGroup()
         {
             this.Items = new ObservableCollection<RibbonTabItem>();

@@ -10,12 +10,6 @@ namespace XAMLMarkupExtensions.Base
     /// </summary>
     public class TargetInfo
     {
-        /// <summary>
-        /// Creates a new target description.
-        /// </summary>
-        /// <param name="targetObject">The object whose property receives the value</param>
-        /// <param name="targetProperty">The property: a <see cref="DependencyProperty"/> or a <see cref="System.Reflection.PropertyInfo"/></param>
-        /// <param name="targetPropertyType">The type of the property</param>
         internal TargetInfo(object targetObject, object targetProperty, Type targetPropertyType)
         {
             this.TargetObject = targetObject;
@@ -26,14 +20,14 @@ namespace XAMLMarkupExtensions.Base
         /// <summary>
         /// The object whose property receives the value
         /// </summary>
-        internal object TargetObject { get; private set; }
+        internal object TargetObject { get; }
         /// <summary>
-        /// The property that receives the value
+        /// The property that receives the value: a <see cref="DependencyProperty"/> or a <see cref="System.Reflection.PropertyInfo"/>
         /// </summary>
-        internal object TargetProperty { get; private set; }
+        internal object TargetProperty { get; }
         /// <summary>
         /// The type of the property
         /// </summary>
-        public Type TargetPropertyType { get; private set; }
+        public Type TargetPropertyType { get; }
     }
 }
