@@ -69,7 +69,6 @@ namespace SIMULTAN.UI
         /// Saves the arrangement of the panes
         /// </summary>
         /// <param name="manager">The docking manager</param>
-        /// <param name="layoutFile">The layout file</param>
         public static void Save(DockingManager manager, FileInfo layoutFile)
         {
             if (manager == null || layoutFile == null)
@@ -82,7 +81,6 @@ namespace SIMULTAN.UI
         /// <summary>
         /// Deletes a saved layout, so the next start uses the default arrangement
         /// </summary>
-        /// <param name="layoutFile">The layout file</param>
         public static void Delete(FileInfo layoutFile)
         {
             if (layoutFile != null && File.Exists(layoutFile.FullName))
@@ -92,7 +90,6 @@ namespace SIMULTAN.UI
         /// <summary>
         /// Returns the content id of a view model: the ContentId of a <see cref="BaseDockWidgetVM"/>, the type name otherwise
         /// </summary>
-        /// <param name="viewModel">The view model</param>
         /// <returns>The content id</returns>
         public static string ContentId(object viewModel)
         {

@@ -12,9 +12,6 @@ namespace SIMULTAN.UI
         /// </summary>
         public IServicesProvider ServiceProvider { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ServiceProviderVM"/> class
-        /// </summary>
         /// <param name="serviceProvider">The services provider. May be null for view models that need no services</param>
         public ServiceProviderVM(IServicesProvider serviceProvider)
         {

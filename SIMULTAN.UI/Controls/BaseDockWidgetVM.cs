@@ -144,20 +144,12 @@ namespace SIMULTAN.UI.Controls
         /// </summary>
         public ICommand OpenCommand { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseDockWidgetVM"/> class that shows its properties
-        /// </summary>
         /// <param name="contentId">Identifies the widget in the docking layout</param>
-        /// <param name="servicesProvider">The services provider</param>
         public BaseDockWidgetVM(string contentId, IServicesProvider servicesProvider)
             : this(contentId, true, servicesProvider) { }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseDockWidgetVM"/> class
-        /// </summary>
         /// <param name="contentId">Identifies the widget in the docking layout</param>
         /// <param name="showProperties">When true, <see cref="PropertyGroups"/> are shown in the property editor</param>
-        /// <param name="servicesProvider">The services provider</param>
         public BaseDockWidgetVM(string contentId, bool showProperties, IServicesProvider servicesProvider)
             : base(servicesProvider)
         {

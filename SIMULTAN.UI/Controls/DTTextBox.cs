@@ -48,11 +48,6 @@ namespace SIMULTAN.UI.Controls
             /// <summary>The new value</summary>
             public TValue NewValue { get; }
 
-            /// <summary>
-            /// Initializes a new instance of the <see cref="ValueChangedEventArgs"/> class
-            /// </summary>
-            /// <param name="oldValue">The value before the change</param>
-            /// <param name="newValue">The new value</param>
             public ValueChangedEventArgs(TValue oldValue, TValue newValue)
             {
                 this.OldValue = oldValue;
@@ -95,15 +90,12 @@ namespace SIMULTAN.UI.Controls
         /// <summary>
         /// Converts a value into the text shown
         /// </summary>
-        /// <param name="value">The value</param>
         /// <returns>The text</returns>
         protected abstract string ToText(TValue value);
 
         /// <summary>
         /// Converts a text into a value
         /// </summary>
-        /// <param name="text">The text</param>
-        /// <param name="value">The value</param>
         /// <returns>True when the text could be converted</returns>
         protected abstract bool TryParse(string text, out TValue value);
 

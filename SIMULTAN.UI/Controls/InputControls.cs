@@ -100,9 +100,6 @@ namespace SIMULTAN.UI.Controls
         /// <summary>Dependency property of <see cref="IsEmpty"/></summary>
         public static readonly DependencyProperty IsEmptyProperty = IsEmptyPropertyKey.DependencyProperty;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PlaceholderPasswordBox"/> class
-        /// </summary>
         public PlaceholderPasswordBox()
         {
             this.PasswordBox = new PasswordBox();

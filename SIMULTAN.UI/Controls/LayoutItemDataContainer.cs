@@ -13,10 +13,6 @@ namespace SIMULTAN.UI.Controls
         /// </summary>
         public object Data { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="LayoutItemDataContainer"/> class
-        /// </summary>
-        /// <param name="data">The view model shown in the pane</param>
         public LayoutItemDataContainer(object data)
         {
             this.Data = data;

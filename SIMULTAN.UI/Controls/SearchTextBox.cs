@@ -25,10 +25,6 @@ namespace SIMULTAN.UI.Controls
         /// </summary>
         public Regex HighlightRegex { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="SearchEventArgs"/> class
-        /// </summary>
-        /// <param name="searchString">The text the user has entered</param>
         public SearchEventArgs(string searchString)
         {
             this.SearchString = searchString ?? string.Empty;
@@ -70,9 +66,6 @@ namespace SIMULTAN.UI.Controls
 
         private DispatcherTimer timer;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="SearchTextBox"/> class
-        /// </summary>
         public SearchTextBox()
         {
             this.timer = new DispatcherTimer(DispatcherPriority.Input) { Interval = TimeSpan.FromMilliseconds(300) };

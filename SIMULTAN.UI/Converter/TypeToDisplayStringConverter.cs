@@ -11,7 +11,6 @@ namespace SIMULTAN.UI.Converter
         /// <summary>
         /// Returns the name of a type for the user
         /// </summary>
-        /// <param name="type">The type</param>
         /// <returns>The name, or an empty string for null</returns>
         public static string Convert(Type type)
         {

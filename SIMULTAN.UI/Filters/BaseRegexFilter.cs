@@ -17,9 +17,6 @@ namespace SIMULTAN.UI.Filters
         /// <inheritdoc />
         public override bool IsExpansionPreserving => false;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseRegexFilter{T}"/> class
-        /// </summary>
         /// <param name="filter">The regular expression</param>
         /// <param name="chainedFilter">A further filter the items have to match, or null</param>
         protected BaseRegexFilter(Regex filter, IFilter<T> chainedFilter = null) : base(chainedFilter)

@@ -12,9 +12,6 @@ namespace SIMULTAN.UI.Filters
         /// </summary>
         public IFilter<T> ChainedFilter { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ChainableFilter{T}"/> class
-        /// </summary>
         /// <param name="chainedFilter">The next filter of the chain, or null</param>
         protected ChainableFilter(IFilter<T> chainedFilter)
         {

@@ -10,9 +10,6 @@ namespace SIMULTAN.UI.Filters
     {
         private Predicate<T> predicate;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PredicateFilter{T}"/> class
-        /// </summary>
         /// <param name="predicate">Returns true for the items that match</param>
         public PredicateFilter(Predicate<T> predicate)
         {

@@ -12,14 +12,8 @@ namespace SIMULTAN.UI.Services
         private Dictionary<Type, object> services = new Dictionary<Type, object>();
         private IServicesProvider parent;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ServicesProvider"/> class without a parent
-        /// </summary>
         public ServicesProvider() : this(null) { }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ServicesProvider"/> class
-        /// </summary>
         /// <param name="parent">The provider that is asked for services that are not registered here. May be null</param>
         public ServicesProvider(IServicesProvider parent)
         {
@@ -31,7 +25,6 @@ namespace SIMULTAN.UI.Services
         /// same type is replaced.
         /// </summary>
         /// <typeparam name="T">The type under which the service can be found</typeparam>
-        /// <param name="service">The service</param>
         public void AddService<T>(T service)
         {
             if (service == null)

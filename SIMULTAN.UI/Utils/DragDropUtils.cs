@@ -18,7 +18,6 @@ namespace SIMULTAN.UI.Utils
         /// </summary>
         /// <param name="source">The element the drag starts at</param>
         /// <param name="data">The data, or a <see cref="IDataObject"/></param>
-        /// <param name="allowedEffects">The allowed effects</param>
         /// <returns>The effect of the drop</returns>
         public static DragDropEffects DoDragDropLocal(DependencyObject source, object data, DragDropEffects allowedEffects)
         {

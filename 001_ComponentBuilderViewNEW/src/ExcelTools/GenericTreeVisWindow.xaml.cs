@@ -23,9 +23,6 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
         }
         private List<StructureNode> inputStructure;
 
-        /// <summary>
-        /// Initializes a new instance of the GenericTreeVisWindow class
-        /// </summary>
         public GenericTreeVisWindow()
         {
             InitializeComponent();

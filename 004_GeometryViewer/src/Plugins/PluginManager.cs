@@ -67,7 +67,6 @@ namespace GeometryViewer.Plugins
         /// <summary>
         /// Creates and initializes the GeometryViewer plugins of an assembly. Each assembly is scanned only once
         /// </summary>
-        /// <param name="assembly">The assembly</param>
         private void AddAssembly(Assembly assembly)
         {
             if (!this.scannedAssemblies.Add(assembly))

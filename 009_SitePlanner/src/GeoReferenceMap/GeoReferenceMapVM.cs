@@ -105,8 +105,6 @@ namespace SitePlanner.GeoReferenceMap
         /// <summary>
         /// Creates the editor of a map
         /// </summary>
-        /// <param name="servicesProvider">The services provider</param>
-        /// <param name="geoMap">The map</param>
         /// <param name="manager">The manager that loaded the map (saves it when the editor closes)</param>
         public GeoReferenceMapVM(IServicesProvider servicesProvider, GeoMap geoMap, SitePlannerManager manager)
             : base("GeoReferenceMapVM", servicesProvider)

@@ -41,7 +41,6 @@ namespace SitePlanner.ValueMapping
         /// Creates the entry for a building
         /// </summary>
         /// <param name="servicesProvider">The services provider (provides <see cref="IComponentSelectionService"/>)</param>
-        /// <param name="building">The building</param>
         /// <param name="sitePlannerCommunicator">Keeps the links between buildings and components</param>
         public BuildingComponentControlVM(IServicesProvider servicesProvider, SitePlannerBuilding building, ComponentSitePlannerExchange sitePlannerCommunicator)
             : base(servicesProvider)

@@ -229,7 +229,6 @@ namespace SitePlanner.Viewport
         /// <summary>
         /// Creates the view model and loads the buildings and maps of the project
         /// </summary>
-        /// <param name="servicesProvider">The services provider</param>
         /// <param name="project">The site planner project</param>
         /// <param name="sitePlannerCommunicator">Links buildings and components</param>
         /// <param name="geometryCommunicator">Used when geometry models are loaded</param>

@@ -87,9 +87,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         private Point? dragStartPoint = null;
         private object dragStartItem = null;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FastTreeView"/> class
-        /// </summary>
         public FastTreeView()
         {
             this.SelectionMode = SelectionMode.Extended;
@@ -105,7 +102,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         /// <summary>
         /// Returns the children of an item: <see cref="IFastTreeViewVM.Children"/>, or null
         /// </summary>
-        /// <param name="item">The item</param>
         /// <returns>The children, or null</returns>
         protected virtual IEnumerable GetChildren(object item)
         {
@@ -252,7 +248,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         /// <summary>
         /// Returns the area (in coordinates of the tree) covered by the realized containers of a node and all its shown descendants
         /// </summary>
-        /// <param name="node">The node</param>
         /// <returns>The area, or <see cref="Rect.Empty"/> when nothing of the node is realized</returns>
         public Rect SubtreeArea(FastTreeViewItem node)
         {

@@ -63,10 +63,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         /// </summary>
         public bool ResendOnMouseUp { get; set; } = false;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiSelectionChangedEventArgs"/> class
-        /// </summary>
-        /// <param name="reason">How the selection has changed</param>
         public MultiSelectionChangedEventArgs(MultiSelectionChangedReason reason)
         {
             this.Reason = reason;

@@ -21,9 +21,6 @@ namespace SIMULTAN.UI.Controls.MouseFollowWindow
         /// </summary>
         public static readonly Vector MouseOffset = new Vector(16, 16);
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MouseFollowWindowBase"/> class
-        /// </summary>
         public MouseFollowWindowBase()
         {
             this.WindowStyle = WindowStyle.None;
@@ -122,7 +119,6 @@ namespace SIMULTAN.UI.Controls.MouseFollowWindow
         /// <summary>
         /// Runs an action on the thread of the window
         /// </summary>
-        /// <param name="action">The action</param>
         public void Invoke(Action<T> action)
         {
             var window = this.Window;
@@ -145,10 +141,6 @@ namespace SIMULTAN.UI.Controls.MouseFollowWindow
         /// </summary>
         public int ActiveDimension { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DimensionChangedEventArgs"/> class
-        /// </summary>
-        /// <param name="activeDimension">The index of the active input field</param>
         public DimensionChangedEventArgs(int activeDimension)
         {
             this.ActiveDimension = activeDimension;

@@ -38,11 +38,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             }
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueRow"/> class
-        /// </summary>
-        /// <param name="header">The row header</param>
-        /// <param name="index">The index of the row</param>
         /// <param name="values">The values of the row</param>
         /// <param name="write">Writes an edited value (row, column, value) to the value field</param>
         public MultiValueRow(string header, int index, IEnumerable<double> values, Action<int, int, double> write)
@@ -97,9 +92,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         /// </summary>
         public event EventHandler ValueDoubleClick;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueGridBase"/> class
-        /// </summary>
         protected MultiValueGridBase()
         {
             this.AutoGenerateColumns = false;
@@ -196,7 +188,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         /// Shows rows and column headers in the grid
         /// </summary>
         /// <param name="columnHeaders">The headers of the value columns</param>
-        /// <param name="rows">The rows</param>
         protected void Fill(IReadOnlyList<string> columnHeaders, IEnumerable<MultiValueRow> rows)
         {
             this.Columns.Clear();

@@ -20,9 +20,6 @@ namespace SIMULTAN.UI.Controls.Overlays
         private object currentItem = null;
         private DispatcherOperation pendingRemove = null;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="AdornerManager"/> class
-        /// </summary>
         /// <param name="layer">The layer the adorners are placed in</param>
         /// <param name="createAdorner">Creates the adorner for an item (arguments: item, data)</param>
         /// <param name="updateAdorner">Updates the adorner while the item stays the same (arguments: adorner, item, data). May be null</param>

@@ -42,10 +42,6 @@ namespace SIMULTAN.UI.Controls.Overlays
     /// </summary>
     public class FastTreeViewAdornerManager : AdornerManager
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FastTreeViewAdornerManager"/> class
-        /// </summary>
-        /// <param name="tree">The tree</param>
         /// <param name="mode">How items are marked</param>
         public FastTreeViewAdornerManager(FastTreeView.FastTreeView tree, FastTreeViewItemAdornerMode mode)
             : base(AdornerLayer.GetAdornerLayer(tree),
@@ -76,9 +72,6 @@ namespace SIMULTAN.UI.Controls.Overlays
         private string text = null;
         private FastTreeViewItemAdornerHighlightMode highlightMode = FastTreeViewItemAdornerHighlightMode.None;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FastTreeViewItemAdorner"/> class
-        /// </summary>
         /// <param name="tree">The tree (the adorned element)</param>
         /// <param name="container">The container of the marked item</param>
         /// <param name="mode">How the item is marked</param>
@@ -163,10 +156,6 @@ namespace SIMULTAN.UI.Controls.Overlays
     {
         private ListView listView;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ListViewAdornerManager"/> class
-        /// </summary>
-        /// <param name="listView">The list view</param>
         public ListViewAdornerManager(ListView listView)
             : base(AdornerLayer.GetAdornerLayer(listView), (item, data) => new FrameAdorner((UIElement)item), null, listView)
         {
@@ -189,9 +178,6 @@ namespace SIMULTAN.UI.Controls.Overlays
     /// </summary>
     public class FrameAdorner : Adorner
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FrameAdorner"/> class
-        /// </summary>
         /// <param name="adornedElement">The element to frame</param>
         public FrameAdorner(UIElement adornedElement) : base(adornedElement)
         {

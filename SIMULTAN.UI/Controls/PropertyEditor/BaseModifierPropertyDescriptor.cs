@@ -25,10 +25,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public PropertyDescriptor ParentDescriptor { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseModifierPropertyDescriptor"/> class
-        /// </summary>
-        /// <param name="parentDescriptor">The wrapped descriptor</param>
         public BaseModifierPropertyDescriptor(PropertyDescriptor parentDescriptor) : base(parentDescriptor)
         {
             this.ParentDescriptor = parentDescriptor ?? throw new ArgumentNullException(nameof(parentDescriptor));
@@ -101,10 +97,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// </summary>
     public class ReadOnlyPropertyDescriptor : BaseModifierPropertyDescriptor
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ReadOnlyPropertyDescriptor"/> class
-        /// </summary>
-        /// <param name="parentDescriptor">The wrapped descriptor</param>
         public ReadOnlyPropertyDescriptor(PropertyDescriptor parentDescriptor) : base(parentDescriptor) { }
 
         /// <inheritdoc />

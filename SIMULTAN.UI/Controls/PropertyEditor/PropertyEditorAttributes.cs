@@ -34,11 +34,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public string PropertyKey { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="LogicalSortKeyAttribute"/> class
-        /// </summary>
-        /// <param name="categoryKey">The key of the group of properties</param>
-        /// <param name="propertyKey">The key of the property inside its group</param>
         public LogicalSortKeyAttribute(string categoryKey, string propertyKey)
         {
             this.CategoryKey = categoryKey;
@@ -63,9 +58,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public string ResourcePath { get; set; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="EditorTemplateAttribute"/> class
-        /// </summary>
         /// <param name="templateKey">The resource key of the data template</param>
         public EditorTemplateAttribute(string templateKey)
         {
@@ -92,12 +84,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public bool NoCategoryIsExpanded { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="IsExpandedAttribute"/> class
-        /// </summary>
-        /// <param name="forSummaryView">Expanded in the property editor pane</param>
-        /// <param name="forDialog">Expanded in property dialogs</param>
-        /// <param name="noCategoryIsExpanded">When true, the editor is shown without the category header, expanded</param>
         public IsExpandedAttribute(bool forSummaryView, bool forDialog = false, bool noCategoryIsExpanded = false)
         {
             this.ForSummaryView = forSummaryView;
@@ -125,10 +111,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public GeometryOperationPermissions Permission { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="RequiresGeometryPermissionAttribute"/> class
-        /// </summary>
-        /// <param name="permission">The permission that is needed to change the property</param>
         public RequiresGeometryPermissionAttribute(GeometryOperationPermissions permission)
         {
             this.Permission = permission;
@@ -147,10 +129,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public Type ConverterType { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="CommandConverterAttribute"/> class
-        /// </summary>
-        /// <param name="converterType">The type of the converter</param>
         public CommandConverterAttribute(Type converterType)
         {
             if (converterType == null)

@@ -28,11 +28,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public IReadOnlyList<PropertyEntry> Entries { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyGroupView"/> class
-        /// </summary>
-        /// <param name="group">The group</param>
-        /// <param name="entries">The shown properties of the group</param>
         public PropertyGroupView(PropertyItemsGroup group, IReadOnlyList<PropertyEntry> entries)
         {
             this.Group = group;
@@ -96,9 +91,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public ObservableCollection<PropertyGroupView> GroupViews { get; } = new ObservableCollection<PropertyGroupView>();
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyEditorControl"/> class
-        /// </summary>
         public PropertyEditorControl()
         {
             this.Unloaded += (s, e) => this.ClearViews();
@@ -155,7 +147,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// <summary>
         /// Returns the resource key of the default editor for a property
         /// </summary>
-        /// <param name="propertyType">The type of the property</param>
         /// <param name="isReadOnly">Whether the property is read-only</param>
         /// <returns>The resource key</returns>
         public static string DefaultTemplateKey(Type propertyType, bool isReadOnly)

@@ -28,10 +28,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         private PropertyDescriptorCollection properties = null;
         private bool isDisposed = false;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyEditorTypeDescriptor{T}"/> class
-        /// </summary>
-        /// <param name="value">The wrapped object</param>
         /// <param name="descriptorFactory">Creates the descriptor that is shown for a property of the object (arguments: the
         /// original descriptor and the object). May be null to show the original descriptors.</param>
         public PropertyEditorTypeDescriptor(T value, Func<PropertyDescriptor, T, PropertyDescriptor> descriptorFactory)
@@ -116,10 +112,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// <typeparam name="T">The type of the wrapped object</typeparam>
     public class ReadonlyTypeDescriptor<T> : PropertyEditorTypeDescriptor<T>
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ReadonlyTypeDescriptor{T}"/> class
-        /// </summary>
-        /// <param name="value">The wrapped object</param>
         public ReadonlyTypeDescriptor(T value)
             : base(value, (prop, val) => new ReadOnlyPropertyDescriptor(prop)) { }
     }

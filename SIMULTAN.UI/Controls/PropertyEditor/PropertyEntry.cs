@@ -203,7 +203,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// Creates the entries of a group: the shown properties that all objects of the group have (same name and type),
         /// in the order given by <paramref name="sortMode"/>
         /// </summary>
-        /// <param name="group">The group</param>
         /// <param name="sortMode">The order of the entries</param>
         /// <param name="servicesProvider">The services provider for command converters</param>
         /// <returns>The entries</returns>
@@ -254,7 +253,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         /// <param name="x">The first property</param>
         /// <param name="y">The second property</param>
-        /// <param name="sortMode">The sort mode</param>
         /// <returns>Less than zero when x comes first, zero when equal, greater than zero when y comes first</returns>
         public static int Compare(PropertyDescriptor x, PropertyDescriptor y, PropertyEditorSortMode sortMode)
         {

@@ -14,9 +14,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// <summary>
         /// Creates the command of the group
         /// </summary>
-        /// <param name="group">The group</param>
         /// <param name="commands">The command of each item in the group (same order as <see cref="PropertyItemsGroup.Items"/>)</param>
-        /// <param name="servicesProvider">The services provider</param>
         /// <returns>The command that is shown for the group</returns>
         ICommand Convert(PropertyItemsGroup group, IEnumerable<ICommand> commands, IServicesProvider servicesProvider);
     }
@@ -43,10 +41,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public IReadOnlyList<object> Items { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyItemsGroup"/> class
-        /// </summary>
-        /// <param name="name">The header of the group</param>
         /// <param name="key">Identifies the kind of group</param>
         /// <param name="items">The objects of the group</param>
         public PropertyItemsGroup(string name, string key, IEnumerable<object> items)

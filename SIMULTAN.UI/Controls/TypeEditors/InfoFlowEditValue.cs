@@ -20,10 +20,6 @@ namespace SIMULTAN.UI.Controls.TypeEditors
         /// </summary>
         public IReadOnlyList<InfoFlow> AllowedValues { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="InfoFlowEditValue"/> class
-        /// </summary>
-        /// <param name="value">The value</param>
         /// <param name="allowedValues">The values the user may choose; null allows all values</param>
         public InfoFlowEditValue(InfoFlow value, IEnumerable<InfoFlow> allowedValues = null)
         {

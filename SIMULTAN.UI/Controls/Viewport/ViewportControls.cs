@@ -29,9 +29,6 @@ namespace SIMULTAN.UI.Controls.Viewport
         /// </summary>
         public static readonly System.Windows.Input.RoutedCommand LookFromCommand = new System.Windows.Input.RoutedCommand(nameof(LookFromCommand), typeof(ViewCube));
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ViewCube"/> class
-        /// </summary>
         public ViewCube()
         {
             this.CommandBindings.Add(new System.Windows.Input.CommandBinding(LookFromCommand, (s, e) => this.LookFrom(e.Parameter as string)));
@@ -40,7 +37,6 @@ namespace SIMULTAN.UI.Controls.Viewport
         /// <summary>
         /// Returns the look direction for a side, or null for an unknown side
         /// </summary>
-        /// <param name="side">The side</param>
         /// <returns>The direction the camera looks in</returns>
         public static Vector3D? LookDirectionOf(string side)
         {

@@ -19,9 +19,6 @@ namespace SIMULTAN.UI.Controls.Windows
         /// </summary>
         public bool? WindowDialogResult { get; set; } = false;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DTBaseDialog"/> class
-        /// </summary>
         public DTBaseDialog()
         {
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -22,9 +22,6 @@ namespace SIMULTAN.UI.Controls.Windows
         /// </summary>
         public static readonly RoutedCommand CancelCommand = new RoutedCommand(nameof(CancelCommand), typeof(DTOkCancelDialog));
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DTOkCancelDialog"/> class
-        /// </summary>
         public DTOkCancelDialog()
         {
             this.CommandBindings.Add(new CommandBinding(OkCommand, (s, e) => this.OK()));
@@ -58,9 +55,6 @@ namespace SIMULTAN.UI.Controls.Windows
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DTInputDialog), new FrameworkPropertyMetadata(typeof(DTInputDialog)));
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DTInputDialog"/> class
-        /// </summary>
         public DTInputDialog()
         {
             this.InputBindings.Add(new KeyBinding(OkCommand, Key.Enter, ModifierKeys.None));

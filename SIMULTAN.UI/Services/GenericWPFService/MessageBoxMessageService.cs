@@ -10,9 +10,6 @@ namespace SIMULTAN.UI.Services.GenericWPFService
     {
         private Window defaultOwner;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MessageBoxMessageService"/> class
-        /// </summary>
         /// <param name="defaultOwner">The owner of the message boxes when the caller passes none. May be null</param>
         public MessageBoxMessageService(Window defaultOwner)
         {

@@ -64,11 +64,9 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         /// <summary>
         /// Initializes the ViewModel
         /// </summary>
-        /// <param name="calculation">The calculation</param>
         /// <param name="parameterName">The name of the calculation parameter</param>
         /// <param name="targetParameter">The parameter currently bound to the calculation parameter (may be null)</param>
         /// <param name="componentListVM">The parent component list viewmodel (not needed here)</param>
-        /// <param name="usersManager">The users manager</param>
         protected BaseCalculationParameterPropertyVM(Calculation calculation, string parameterName, Parameter targetParameter,
             ComponentListVM componentListVM, UsersManager usersManager)
         {

@@ -69,7 +69,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// <summary>
         /// Creates a new row
         /// </summary>
-        /// <param name="role">The role</param>
         /// <param name="tracker">The tracker of the role in the profile</param>
         /// <param name="isCurrentRole">True when the row belongs to the current user</param>
         public AccessProfileEntryVM(ComponentManagerType role, ComponentAccessTracker tracker, bool isCurrentRole)

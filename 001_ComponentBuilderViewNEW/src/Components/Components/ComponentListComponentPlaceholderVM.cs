@@ -45,9 +45,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// </summary>
         /// <param name="slot">The full slot of the empty entry</param>
         /// <param name="parentComponent">The ViewModel of the component containing the slot</param>
-        /// <param name="componentListVM">The component list</param>
         /// <param name="usersManager">The users manager (not needed: delete checks the access of the deleting user)</param>
-        /// <param name="serviceProvider">The service provider</param>
         public ComponentListComponentPlaceholderVM(string slot, ComponentListComponentVM parentComponent, ComponentListVM componentListVM,
             UsersManager usersManager, IServicesProvider serviceProvider) : base(componentListVM, serviceProvider)
         {

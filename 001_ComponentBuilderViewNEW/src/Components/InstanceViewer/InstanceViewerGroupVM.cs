@@ -68,13 +68,11 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
         /// <summary>
         /// Creates a group that belongs to no network
         /// </summary>
-        /// <param name="type">The kind of the group</param>
         public InstanceViewerGroupVM(GroupType type) : this(type, null) { }
 
         /// <summary>
         /// Creates a group
         /// </summary>
-        /// <param name="type">The kind of the group</param>
         /// <param name="network">The network of the group (for <see cref="GroupType.ValidNetwork"/>)</param>
         public InstanceViewerGroupVM(GroupType type, FlowNetwork network)
         {

@@ -60,7 +60,6 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
         /// <param name="mapping">The mapping to edit</param>
         /// <param name="dataComponent">The component that owns the mapping</param>
         /// <param name="rootProject">The project that contains the components</param>
-        /// <param name="serviceProvider">The service provider</param>
         public EditMappingWindowVM(CalculatorMapping mapping, Component dataComponent, SIMULTAN.Project.Project.HierarchicalProject rootProject,
             IServicesProvider serviceProvider)
         {

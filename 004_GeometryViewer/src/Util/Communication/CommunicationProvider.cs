@@ -34,8 +34,6 @@ namespace GeometryViewer.Util.Communication
         /// <summary>
         /// Shows a message without actions
         /// </summary>
-        /// <param name="text">The text of the message</param>
-        /// <param name="type">The kind of message</param>
         /// <returns>The message that has been added</returns>
         public CommunicationMessage ShowMessage(string text, MessageType type)
         {
@@ -46,8 +44,6 @@ namespace GeometryViewer.Util.Communication
         /// Shows a message with actions the user can choose from. Each action can only be chosen once and
         /// choosing one disables the others.
         /// </summary>
-        /// <param name="text">The text of the message</param>
-        /// <param name="type">The kind of message</param>
         /// <param name="actions">The actions the user may choose, or null</param>
         /// <returns>The message that has been added</returns>
         public CommunicationMessage ShowMessage(string text, MessageType type, IEnumerable<CommunicationAction> actions)
@@ -86,8 +82,6 @@ namespace GeometryViewer.Util.Communication
         /// <summary>
         /// Creates a new message
         /// </summary>
-        /// <param name="text">The text of the message</param>
-        /// <param name="type">The kind of message</param>
         /// <param name="actions">The actions the user may choose, or null</param>
         public CommunicationMessage(string text, MessageType type, IEnumerable<CommunicationAction> actions)
         {

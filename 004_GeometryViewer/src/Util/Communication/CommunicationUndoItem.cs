@@ -13,7 +13,6 @@ namespace GeometryViewer.Util.Communication
         /// <summary>
         /// Creates a new undo item for a message that is already shown
         /// </summary>
-        /// <param name="message">The message</param>
         public CommunicationUndoItem(CommunicationMessage message)
         {
             this.message = message;

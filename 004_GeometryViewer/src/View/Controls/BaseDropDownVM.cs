@@ -16,7 +16,6 @@ namespace GeometryViewer.View.Controls
         /// <summary>
         /// Creates a new entry
         /// </summary>
-        /// <param name="parentVM">The view model of the window the drop down belongs to</param>
         public BaseDropDownVM(MainWindowVM parentVM)
         {
             this.ParentVM = parentVM;

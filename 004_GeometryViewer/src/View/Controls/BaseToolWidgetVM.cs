@@ -14,7 +14,6 @@ namespace GeometryViewer.View.Controls
         /// Creates a new tool widget
         /// </summary>
         /// <param name="contentId">Identifies the widget in the docking layout</param>
-        /// <param name="servicesProvider">The services provider</param>
         public BaseToolWidgetVM(string contentId, IServicesProvider servicesProvider)
             : base(contentId, false, servicesProvider)
         {

@@ -20,8 +20,6 @@ namespace GeometryViewer.View.PropertyEditor
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="color">The color</param>
         public NameAndColorVM(string name, DerivedColor color)
         {
             this.Name = name;

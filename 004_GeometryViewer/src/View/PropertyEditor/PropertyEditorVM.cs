@@ -53,7 +53,6 @@ namespace GeometryViewer.View.PropertyEditor
         /// Creates the property editor
         /// </summary>
         /// <param name="parentVM">The view model of the main window</param>
-        /// <param name="serviceProvider">The service provider</param>
         public PropertyEditorVM(MainWindowVM parentVM, IServicesProvider serviceProvider) : base("PropertyEditor", serviceProvider)
         {
             this.parentVM = parentVM;

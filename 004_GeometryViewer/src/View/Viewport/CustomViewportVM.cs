@@ -163,7 +163,6 @@ namespace GeometryViewer.View.Viewport
         /// Creates a new viewport view model
         /// </summary>
         /// <param name="models">The models to show</param>
-        /// <param name="parentVM">The view model of the main window</param>
         public CustomViewportVM(ObservableCollection<GeometryModel> models, MainWindowVM parentVM)
             : base("Viewport", false, parentVM.ServiceProvider)
         {

@@ -26,7 +26,6 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Creates the view model of the position input window
         /// </summary>
-        /// <param name="viewport">The viewport</param>
         /// <param name="availableModes">The available modes, the first one is active</param>
         public PositionInputWindowVM(Viewport3DX viewport, List<PositionModeEnum> availableModes) :
             base(viewport: viewport,

@@ -25,7 +25,6 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Creates the view model of the rotate input window
         /// </summary>
-        /// <param name="viewport">The viewport</param>
         /// <param name="availableModes">The available modes, the first one is active</param>
         public RotateInputWindowVM(Viewport3DX viewport, List<RotateModeEnum> availableModes) :
             base(viewport: viewport,
@@ -70,7 +69,6 @@ namespace GeometryViewer.View.Viewport
         /// Shows a rotation in the fields
         /// </summary>
         /// <param name="angleInDeg">The angle in degrees</param>
-        /// <param name="rotationAxis">The rotation axis</param>
         /// <param name="referencePoint">The center of the rotation</param>
         public void Transform(double angleInDeg, Vector3D rotationAxis, Point3D referencePoint)
         {

@@ -29,7 +29,6 @@ namespace GeometryViewer.View.Viewport
         /// before the rotation. Vertices without proxies have no entry</param>
         /// <param name="referencePoint">The center of the rotation</param>
         /// <param name="angleInDeg">The angle in degrees</param>
-        /// <param name="rotationAxis">The rotation axis</param>
         public RotateUndoItem(Dictionary<Vertex, Point3D> originalPosition, GeometryTransformRange transformRange,
             Dictionary<Vertex, IList<Quaternion>> originalProxyRotations, Point3D referencePoint, double angleInDeg, Vector3D rotationAxis)
         {

@@ -22,7 +22,6 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Creates the view model of the scale input window
         /// </summary>
-        /// <param name="viewport">The viewport</param>
         /// <param name="availableModes">The available modes, the first one is active</param>
         public ScaleInputWindowVM(Viewport3DX viewport, List<ScaleModeEnum> availableModes) :
             base(viewport: viewport,
@@ -60,7 +59,6 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Shows a scaling factor (e.g. from the mouse) in all fields
         /// </summary>
-        /// <param name="factor">The factor</param>
         public void Transform(double factor)
         {
             MouseMove();

@@ -187,7 +187,6 @@ namespace GeometryViewer.View.Viewport
         /// Transforms the geometry
         /// </summary>
         /// <param name="p">The cursor position in control space</param>
-        /// <param name="viewport">The viewport</param>
         public override void Transform(Point p, Viewport3DX viewport)
         {
             if (!this.isStarted) return;
@@ -422,8 +421,6 @@ namespace GeometryViewer.View.Viewport
         /// <summary>
         /// Sets the reference point from the specified point
         /// </summary>
-        /// <param name="point">The point</param>
-        /// <param name="viewport">The viewport</param>
         protected void SetReferencePoint(Point point, Viewport3DX viewport)
         {
             if (Mode == TransformInteractionModeEnum.SetReferencePoint)

@@ -37,7 +37,6 @@ namespace GeometryViewer.View.Viewport
         /// Returns whether a geometry can be selected in the current <see cref="SelectionMode"/>:
         /// it has to be visible and of the kind the mode selects
         /// </summary>
-        /// <param name="geometry">The geometry</param>
         /// <returns>True when the geometry can be selected</returns>
         public bool CanSelect(BaseGeometry geometry)
         {
@@ -50,7 +49,6 @@ namespace GeometryViewer.View.Viewport
         /// Selects the geometry under a point of the viewport
         /// </summary>
         /// <param name="point">The point in viewport coordinates</param>
-        /// <param name="viewport">The viewport</param>
         /// <param name="add">When true, the hit geometry is added to (or, when already selected, removed from)
         /// the selection. When false, the selection is replaced, and a click into empty space clears it</param>
         public void Select(Point point, Viewport3DX viewport, bool add)

@@ -12,9 +12,6 @@ namespace SIMULTAN.UI.Services.GenericWPFService.ValueFieldFilters
     {
         private HashSet<MultiValueType> types;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ValueFieldTypeFilter"/> class
-        /// </summary>
         /// <param name="types">The value field types that pass</param>
         public ValueFieldTypeFilter(IEnumerable<MultiValueType> types)
         {

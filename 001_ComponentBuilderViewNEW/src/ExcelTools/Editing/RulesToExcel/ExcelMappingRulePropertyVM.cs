@@ -29,7 +29,6 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.RulesToExcel
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="rule">The rule</param>
         public ExcelMappingRulePropertyVM(ExcelMappingNode rule)
         {
             this.rule = rule;

@@ -18,7 +18,6 @@ namespace GeometryViewer.View.PropertyEditor.Editors
         /// Creates a new undo step
         /// </summary>
         /// <param name="geometries">The geometries the component is associated with</param>
-        /// <param name="component">The component</param>
         /// <param name="previousAssociations">The components that are associated with each geometry before the step
         /// (and released by it)</param>
         /// <param name="exchange">The exchange that holds the associations</param>

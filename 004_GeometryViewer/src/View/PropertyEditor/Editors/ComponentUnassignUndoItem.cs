@@ -21,7 +21,6 @@ namespace GeometryViewer.View.PropertyEditor.Editors
         /// Creates a new undo step
         /// </summary>
         /// <param name="associations">The components to release, per geometry</param>
-        /// <param name="exchange">The exchange that holds the associations</param>
         public ComponentUnassignUndoItem(Dictionary<BaseGeometry, List<SimComponent>> associations, IComponentGeometryExchange exchange)
         {
             this.associations = associations;
