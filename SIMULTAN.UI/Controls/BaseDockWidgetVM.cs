@@ -91,15 +91,9 @@ namespace SIMULTAN.UI.Controls
         public bool SupportsReopen { get; protected set; } = false;
 
         /// <summary>
-        /// Name of the pane the widget asks to be placed in, or null for the default pane. The docking areas have one
-        /// tool pane each, so no docking area reads it and tool widgets go to that pane.
+        /// Name of the pane the widget asks to be placed in. The docking areas have one tool pane each, so nothing reads it.
         /// </summary>
-        public string PreferredPane
-        {
-            get { return this.preferredPane; }
-            set { this.preferredPane = value; this.NotifyPropertyChanged(nameof(PreferredPane)); }
-        }
-        private string preferredPane = null;
+        public string PreferredPane { get; set; }
 
         /// <summary>
         /// When true (default), the property editor disposes the <see cref="PropertyGroups"/> once it shows other groups.

@@ -71,7 +71,6 @@ namespace SIMULTAN.UI.Controls
             get { return (TValue)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Value"/></summary>
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register(nameof(Value), typeof(TValue), typeof(DTTextBoxBase<TValue, TComparer>),
                 new FrameworkPropertyMetadata(default(TValue), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,

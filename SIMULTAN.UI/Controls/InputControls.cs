@@ -22,7 +22,6 @@ namespace SIMULTAN.UI.Controls
             get { return (string)GetValue(PlaceholderProperty); }
             set { SetValue(PlaceholderProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Placeholder"/></summary>
         public static readonly DependencyProperty PlaceholderProperty =
             DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(PlaceholderTextBox), new PropertyMetadata(string.Empty));
 
@@ -34,7 +33,6 @@ namespace SIMULTAN.UI.Controls
             get { return (bool)GetValue(IsValidProperty); }
             set { SetValue(IsValidProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="IsValid"/></summary>
         public static readonly DependencyProperty IsValidProperty =
             DependencyProperty.Register(nameof(IsValid), typeof(bool), typeof(PlaceholderTextBox), new PropertyMetadata(true));
 
@@ -71,7 +69,6 @@ namespace SIMULTAN.UI.Controls
             get { return (string)GetValue(PlaceholderProperty); }
             set { SetValue(PlaceholderProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Placeholder"/></summary>
         public static readonly DependencyProperty PlaceholderProperty =
             DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(PlaceholderPasswordBox), new PropertyMetadata(string.Empty));
 
@@ -83,7 +80,6 @@ namespace SIMULTAN.UI.Controls
             get { return (bool)GetValue(IsValidProperty); }
             set { SetValue(IsValidProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="IsValid"/></summary>
         public static readonly DependencyProperty IsValidProperty =
             DependencyProperty.Register(nameof(IsValid), typeof(bool), typeof(PlaceholderPasswordBox), new PropertyMetadata(true));
 
@@ -97,7 +93,6 @@ namespace SIMULTAN.UI.Controls
         }
         private static readonly DependencyPropertyKey IsEmptyPropertyKey =
             DependencyProperty.RegisterReadOnly(nameof(IsEmpty), typeof(bool), typeof(PlaceholderPasswordBox), new PropertyMetadata(true));
-        /// <summary>Dependency property of <see cref="IsEmpty"/></summary>
         public static readonly DependencyProperty IsEmptyProperty = IsEmptyPropertyKey.DependencyProperty;
 
         public PlaceholderPasswordBox()
@@ -177,7 +172,6 @@ namespace SIMULTAN.UI.Controls
             get { return (Mode)GetValue(MarkerModeProperty); }
             set { SetValue(MarkerModeProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="MarkerMode"/></summary>
         public static readonly DependencyProperty MarkerModeProperty =
             DependencyProperty.Register(nameof(MarkerMode), typeof(Mode), typeof(MultiThresholdColorMapControl), new PropertyMetadata(Mode.Noted));
     }

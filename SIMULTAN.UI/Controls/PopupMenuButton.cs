@@ -21,7 +21,6 @@ namespace SIMULTAN.UI.Controls
             get { return (bool)GetValue(IsPopupOpenProperty); }
             set { SetValue(IsPopupOpenProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="IsPopupOpen"/></summary>
         public static readonly DependencyProperty IsPopupOpenProperty =
             DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupMenuButton),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));

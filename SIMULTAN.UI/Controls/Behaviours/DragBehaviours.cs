@@ -41,7 +41,6 @@ namespace SIMULTAN.UI.Controls.Behaviours
         /// <param name="value">True to enable</param>
         public static void SetIsEnabled(DependencyObject obj, bool value) => obj.SetValue(IsEnabledProperty, value);
 
-        /// <summary>Attached property for <see cref="SetIsEnabled"/></summary>
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.RegisterAttached("IsEnabled", typeof(bool), typeof(ScrollOnDragBehaviour),
                 new PropertyMetadata(false, OnIsEnabledChanged));

@@ -23,7 +23,6 @@ namespace SIMULTAN.UI.Controls.Behaviours
         /// <param name="value">True while the name is edited</param>
         public static void SetIsEditing(DependencyObject obj, bool value) => obj.SetValue(IsEditingProperty, value);
 
-        /// <summary>Attached property for <see cref="SetIsEditing"/></summary>
         public static readonly DependencyProperty IsEditingProperty =
             DependencyProperty.RegisterAttached("IsEditing", typeof(bool), typeof(NameEditBehaviour),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsEditingChanged));

@@ -68,7 +68,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             get { return (IEnumerable)GetValue(RootItemsProperty); }
             set { SetValue(RootItemsProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="RootItems"/></summary>
         public static readonly DependencyProperty RootItemsProperty =
             DependencyProperty.Register(nameof(RootItems), typeof(IEnumerable), typeof(FastTreeView),
                 new PropertyMetadata(null, (d, e) => ((FastTreeView)d).OnRootItemsChanged(e.OldValue as IEnumerable, e.NewValue as IEnumerable)));

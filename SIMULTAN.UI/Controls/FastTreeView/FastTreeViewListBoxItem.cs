@@ -31,7 +31,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             get { return (int)GetValue(LevelProperty); }
             set { SetValue(LevelProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Level"/></summary>
         public static readonly DependencyProperty LevelProperty =
             DependencyProperty.Register(nameof(Level), typeof(int), typeof(FastTreeViewListBoxItem),
                 new PropertyMetadata(0, (d, e) => ((FastTreeViewListBoxItem)d).Indentation = new Thickness((int)e.NewValue * IndentationPerLevel, 0, 0, 0)));
@@ -46,7 +45,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         }
         private static readonly DependencyPropertyKey IndentationPropertyKey =
             DependencyProperty.RegisterReadOnly(nameof(Indentation), typeof(Thickness), typeof(FastTreeViewListBoxItem), new PropertyMetadata(new Thickness(0)));
-        /// <summary>Dependency property of <see cref="Indentation"/></summary>
         public static readonly DependencyProperty IndentationProperty = IndentationPropertyKey.DependencyProperty;
 
         /// <summary>
@@ -57,7 +55,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             get { return (bool)GetValue(HasChildrenProperty); }
             set { SetValue(HasChildrenProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="HasChildren"/></summary>
         public static readonly DependencyProperty HasChildrenProperty =
             DependencyProperty.Register(nameof(HasChildren), typeof(bool), typeof(FastTreeViewListBoxItem), new PropertyMetadata(false));
     }

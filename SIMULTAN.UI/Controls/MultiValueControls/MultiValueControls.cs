@@ -69,7 +69,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (int)GetValue(SelectedRowProperty); }
             set { SetValue(SelectedRowProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SelectedRow"/></summary>
         public static readonly DependencyProperty SelectedRowProperty =
             DependencyProperty.Register(nameof(SelectedRow), typeof(int), typeof(MultiValueGridBase),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -82,7 +81,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (int)GetValue(SelectedColumnProperty); }
             set { SetValue(SelectedColumnProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SelectedColumn"/></summary>
         public static readonly DependencyProperty SelectedColumnProperty =
             DependencyProperty.Register(nameof(SelectedColumn), typeof(int), typeof(MultiValueGridBase),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -236,7 +234,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (MultiValueBigTable)GetValue(TableProperty); }
             set { SetValue(TableProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Table"/></summary>
         public static readonly DependencyProperty TableProperty =
             DependencyProperty.Register(nameof(Table), typeof(MultiValueBigTable), typeof(MultiValueBigTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueBigTableControl)d).Rebuild()));
@@ -278,7 +275,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (MultiValueTable)GetValue(TableProperty); }
             set { SetValue(TableProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Table"/></summary>
         public static readonly DependencyProperty TableProperty =
             DependencyProperty.Register(nameof(Table), typeof(MultiValueTable), typeof(MultiValueTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueTableControl)d).Rebuild()));

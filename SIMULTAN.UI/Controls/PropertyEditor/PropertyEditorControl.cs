@@ -55,7 +55,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (IEnumerable<PropertyItemsGroup>)GetValue(GroupsProperty); }
             set { SetValue(GroupsProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Groups"/></summary>
         public static readonly DependencyProperty GroupsProperty =
             DependencyProperty.Register(nameof(Groups), typeof(IEnumerable<PropertyItemsGroup>), typeof(PropertyEditorControl),
                 new PropertyMetadata(null, (d, e) => ((PropertyEditorControl)d).Rebuild()));
@@ -68,7 +67,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (PropertyEditorSortMode)GetValue(SortModeProperty); }
             set { SetValue(SortModeProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SortMode"/></summary>
         public static readonly DependencyProperty SortModeProperty =
             DependencyProperty.Register(nameof(SortMode), typeof(PropertyEditorSortMode), typeof(PropertyEditorControl),
                 new FrameworkPropertyMetadata(PropertyEditorSortMode.Key, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
@@ -82,7 +80,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (IServicesProvider)GetValue(ServicesProviderProperty); }
             set { SetValue(ServicesProviderProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="ServicesProvider"/></summary>
         public static readonly DependencyProperty ServicesProviderProperty =
             DependencyProperty.Register(nameof(ServicesProvider), typeof(IServicesProvider), typeof(PropertyEditorControl), new PropertyMetadata(null));
 

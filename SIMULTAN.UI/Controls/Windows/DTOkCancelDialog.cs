@@ -80,7 +80,6 @@ namespace SIMULTAN.UI.Controls.Windows
             get { return (bool)GetValue(IsCheckBoxTickedProperty); }
             set { SetValue(IsCheckBoxTickedProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="IsCheckBoxTicked"/></summary>
         public static readonly DependencyProperty IsCheckBoxTickedProperty =
             DependencyProperty.Register(nameof(IsCheckBoxTicked), typeof(bool), typeof(DTCheckBoxedOkCancelDialog),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
