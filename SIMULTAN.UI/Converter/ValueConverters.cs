@@ -2,7 +2,6 @@ using ParameterStructure.Referencing;
 using ParameterStructure.Values;
 using System;
 using System.Globalization;
-using System.Windows;
 using System.Windows.Data;
 
 namespace SIMULTAN.UI.Converter

@@ -1,5 +1,4 @@
 using GeometryViewer.Model;
-using static SIMULTAN.Lang;
 using SIMULTAN.Util;
 using System;
 using System.Globalization;

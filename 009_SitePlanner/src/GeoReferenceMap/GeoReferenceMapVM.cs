@@ -1,4 +1,3 @@
-using ParameterStructure.Assets;
 using ParameterStructure.SitePlanner;
 using SIMULTAN.UI.Controls;
 using SIMULTAN.UI.Controls.PropertyEditor;

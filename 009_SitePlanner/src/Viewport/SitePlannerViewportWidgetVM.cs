@@ -3,7 +3,6 @@ using GeometryViewer;
 using GeometryViewer.Algorithms.Generation;
 using GeometryViewer.IO;
 using GeometryViewer.Model;
-using GeometryViewer.Model.Geometry;
 using HelixToolkit.Wpf.SharpDX;
 using MathNet.Numerics.LinearAlgebra;
 using ParameterStructure.SitePlanner;

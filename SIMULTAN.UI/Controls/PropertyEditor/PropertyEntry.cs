@@ -1,6 +1,5 @@
 using SIMULTAN.UI.Services;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using GeometryViewer.Algorithms.Generation;
-using GeometryViewer.Model.CommunicationTransfer;
 using GeometryViewer.Model.Geometry;
 using GeometryViewer.Util.Communication;
 using GeometryViewer.View.LinkNetwork;
@@ -11,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using MessageType = GeometryViewer.Util.Communication.MessageType;

@@ -1,7 +1,6 @@
 using ParameterStructure.Values;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace SIMULTAN.UI.Services.GenericWPFService.ValueFieldFilters
 {
