@@ -91,15 +91,9 @@ namespace SIMULTAN.UI.Controls
         public bool SupportsReopen { get; protected set; } = false;
 
         /// <summary>
-        /// Name of the pane the widget asks to be placed in, or null for the default pane. The docking areas have one
-        /// tool pane each, so no docking area reads it and tool widgets go to that pane.
+        /// Name of the pane the widget asks to be placed in. The docking areas have one tool pane each, so nothing reads it.
         /// </summary>
-        public string PreferredPane
-        {
-            get { return this.preferredPane; }
-            set { this.preferredPane = value; this.NotifyPropertyChanged(nameof(PreferredPane)); }
-        }
-        private string preferredPane = null;
+        public string PreferredPane { get; set; }
 
         /// <summary>
         /// When true (default), the property editor disposes the <see cref="PropertyGroups"/> once it shows other groups.
@@ -144,20 +138,12 @@ namespace SIMULTAN.UI.Controls
         /// </summary>
         public ICommand OpenCommand { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseDockWidgetVM"/> class that shows its properties
-        /// </summary>
         /// <param name="contentId">Identifies the widget in the docking layout</param>
-        /// <param name="servicesProvider">The services provider</param>
         public BaseDockWidgetVM(string contentId, IServicesProvider servicesProvider)
             : this(contentId, true, servicesProvider) { }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseDockWidgetVM"/> class
-        /// </summary>
         /// <param name="contentId">Identifies the widget in the docking layout</param>
         /// <param name="showProperties">When true, <see cref="PropertyGroups"/> are shown in the property editor</param>
-        /// <param name="servicesProvider">The services provider</param>
         public BaseDockWidgetVM(string contentId, bool showProperties, IServicesProvider servicesProvider)
             : base(servicesProvider)
         {

@@ -48,11 +48,6 @@ namespace SIMULTAN.UI.Controls
             /// <summary>The new value</summary>
             public TValue NewValue { get; }
 
-            /// <summary>
-            /// Initializes a new instance of the <see cref="ValueChangedEventArgs"/> class
-            /// </summary>
-            /// <param name="oldValue">The value before the change</param>
-            /// <param name="newValue">The new value</param>
             public ValueChangedEventArgs(TValue oldValue, TValue newValue)
             {
                 this.OldValue = oldValue;
@@ -76,7 +71,6 @@ namespace SIMULTAN.UI.Controls
             get { return (TValue)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Value"/></summary>
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register(nameof(Value), typeof(TValue), typeof(DTTextBoxBase<TValue, TComparer>),
                 new FrameworkPropertyMetadata(default(TValue), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
@@ -95,15 +89,12 @@ namespace SIMULTAN.UI.Controls
         /// <summary>
         /// Converts a value into the text shown
         /// </summary>
-        /// <param name="value">The value</param>
         /// <returns>The text</returns>
         protected abstract string ToText(TValue value);
 
         /// <summary>
         /// Converts a text into a value
         /// </summary>
-        /// <param name="text">The text</param>
-        /// <param name="value">The value</param>
         /// <returns>True when the text could be converted</returns>
         protected abstract bool TryParse(string text, out TValue value);
 

@@ -3,7 +3,6 @@ using GeometryViewer;
 using GeometryViewer.Algorithms.Generation;
 using GeometryViewer.IO;
 using GeometryViewer.Model;
-using GeometryViewer.Model.Geometry;
 using HelixToolkit.Wpf.SharpDX;
 using MathNet.Numerics.LinearAlgebra;
 using ParameterStructure.SitePlanner;
@@ -229,7 +228,6 @@ namespace SitePlanner.Viewport
         /// <summary>
         /// Creates the view model and loads the buildings and maps of the project
         /// </summary>
-        /// <param name="servicesProvider">The services provider</param>
         /// <param name="project">The site planner project</param>
         /// <param name="sitePlannerCommunicator">Links buildings and components</param>
         /// <param name="geometryCommunicator">Used when geometry models are loaded</param>

@@ -68,7 +68,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             get { return (IEnumerable)GetValue(RootItemsProperty); }
             set { SetValue(RootItemsProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="RootItems"/></summary>
         public static readonly DependencyProperty RootItemsProperty =
             DependencyProperty.Register(nameof(RootItems), typeof(IEnumerable), typeof(FastTreeView),
                 new PropertyMetadata(null, (d, e) => ((FastTreeView)d).OnRootItemsChanged(e.OldValue as IEnumerable, e.NewValue as IEnumerable)));
@@ -87,9 +86,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         private Point? dragStartPoint = null;
         private object dragStartItem = null;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="FastTreeView"/> class
-        /// </summary>
         public FastTreeView()
         {
             this.SelectionMode = SelectionMode.Extended;
@@ -105,7 +101,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         /// <summary>
         /// Returns the children of an item: <see cref="IFastTreeViewVM.Children"/>, or null
         /// </summary>
-        /// <param name="item">The item</param>
         /// <returns>The children, or null</returns>
         protected virtual IEnumerable GetChildren(object item)
         {
@@ -252,7 +247,6 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         /// <summary>
         /// Returns the area (in coordinates of the tree) covered by the realized containers of a node and all its shown descendants
         /// </summary>
-        /// <param name="node">The node</param>
         /// <returns>The area, or <see cref="Rect.Empty"/> when nothing of the node is realized</returns>
         public Rect SubtreeArea(FastTreeViewItem node)
         {

@@ -38,11 +38,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             }
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueRow"/> class
-        /// </summary>
-        /// <param name="header">The row header</param>
-        /// <param name="index">The index of the row</param>
         /// <param name="values">The values of the row</param>
         /// <param name="write">Writes an edited value (row, column, value) to the value field</param>
         public MultiValueRow(string header, int index, IEnumerable<double> values, Action<int, int, double> write)
@@ -74,7 +69,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (int)GetValue(SelectedRowProperty); }
             set { SetValue(SelectedRowProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SelectedRow"/></summary>
         public static readonly DependencyProperty SelectedRowProperty =
             DependencyProperty.Register(nameof(SelectedRow), typeof(int), typeof(MultiValueGridBase),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -87,7 +81,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (int)GetValue(SelectedColumnProperty); }
             set { SetValue(SelectedColumnProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SelectedColumn"/></summary>
         public static readonly DependencyProperty SelectedColumnProperty =
             DependencyProperty.Register(nameof(SelectedColumn), typeof(int), typeof(MultiValueGridBase),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -97,9 +90,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         /// </summary>
         public event EventHandler ValueDoubleClick;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="MultiValueGridBase"/> class
-        /// </summary>
         protected MultiValueGridBase()
         {
             this.AutoGenerateColumns = false;
@@ -196,7 +186,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
         /// Shows rows and column headers in the grid
         /// </summary>
         /// <param name="columnHeaders">The headers of the value columns</param>
-        /// <param name="rows">The rows</param>
         protected void Fill(IReadOnlyList<string> columnHeaders, IEnumerable<MultiValueRow> rows)
         {
             this.Columns.Clear();
@@ -245,7 +234,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (MultiValueBigTable)GetValue(TableProperty); }
             set { SetValue(TableProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Table"/></summary>
         public static readonly DependencyProperty TableProperty =
             DependencyProperty.Register(nameof(Table), typeof(MultiValueBigTable), typeof(MultiValueBigTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueBigTableControl)d).Rebuild()));
@@ -287,7 +275,6 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             get { return (MultiValueTable)GetValue(TableProperty); }
             set { SetValue(TableProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Table"/></summary>
         public static readonly DependencyProperty TableProperty =
             DependencyProperty.Register(nameof(Table), typeof(MultiValueTable), typeof(MultiValueTableControl),
                 new PropertyMetadata(null, (d, e) => ((MultiValueTableControl)d).Rebuild()));

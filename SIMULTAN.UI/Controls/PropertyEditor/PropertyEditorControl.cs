@@ -1,9 +1,7 @@
 using SIMULTAN.UI.Services;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -28,11 +26,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public IReadOnlyList<PropertyEntry> Entries { get; }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyGroupView"/> class
-        /// </summary>
-        /// <param name="group">The group</param>
-        /// <param name="entries">The shown properties of the group</param>
         public PropertyGroupView(PropertyItemsGroup group, IReadOnlyList<PropertyEntry> entries)
         {
             this.Group = group;
@@ -60,7 +53,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (IEnumerable<PropertyItemsGroup>)GetValue(GroupsProperty); }
             set { SetValue(GroupsProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="Groups"/></summary>
         public static readonly DependencyProperty GroupsProperty =
             DependencyProperty.Register(nameof(Groups), typeof(IEnumerable<PropertyItemsGroup>), typeof(PropertyEditorControl),
                 new PropertyMetadata(null, (d, e) => ((PropertyEditorControl)d).Rebuild()));
@@ -73,7 +65,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (PropertyEditorSortMode)GetValue(SortModeProperty); }
             set { SetValue(SortModeProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="SortMode"/></summary>
         public static readonly DependencyProperty SortModeProperty =
             DependencyProperty.Register(nameof(SortMode), typeof(PropertyEditorSortMode), typeof(PropertyEditorControl),
                 new FrameworkPropertyMetadata(PropertyEditorSortMode.Key, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
@@ -87,7 +78,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
             get { return (IServicesProvider)GetValue(ServicesProviderProperty); }
             set { SetValue(ServicesProviderProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="ServicesProvider"/></summary>
         public static readonly DependencyProperty ServicesProviderProperty =
             DependencyProperty.Register(nameof(ServicesProvider), typeof(IServicesProvider), typeof(PropertyEditorControl), new PropertyMetadata(null));
 
@@ -96,9 +86,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         public ObservableCollection<PropertyGroupView> GroupViews { get; } = new ObservableCollection<PropertyGroupView>();
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PropertyEditorControl"/> class
-        /// </summary>
         public PropertyEditorControl()
         {
             this.Unloaded += (s, e) => this.ClearViews();
@@ -155,7 +142,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// <summary>
         /// Returns the resource key of the default editor for a property
         /// </summary>
-        /// <param name="propertyType">The type of the property</param>
         /// <param name="isReadOnly">Whether the property is read-only</param>
         /// <returns>The resource key</returns>
         public static string DefaultTemplateKey(Type propertyType, bool isReadOnly)

@@ -22,9 +22,6 @@ namespace SIMULTAN.UI.Controls.Windows
         /// </summary>
         public static readonly RoutedCommand CancelCommand = new RoutedCommand(nameof(CancelCommand), typeof(DTOkCancelDialog));
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DTOkCancelDialog"/> class
-        /// </summary>
         public DTOkCancelDialog()
         {
             this.CommandBindings.Add(new CommandBinding(OkCommand, (s, e) => this.OK()));
@@ -58,9 +55,6 @@ namespace SIMULTAN.UI.Controls.Windows
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DTInputDialog), new FrameworkPropertyMetadata(typeof(DTInputDialog)));
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DTInputDialog"/> class
-        /// </summary>
         public DTInputDialog()
         {
             this.InputBindings.Add(new KeyBinding(OkCommand, Key.Enter, ModifierKeys.None));
@@ -86,7 +80,6 @@ namespace SIMULTAN.UI.Controls.Windows
             get { return (bool)GetValue(IsCheckBoxTickedProperty); }
             set { SetValue(IsCheckBoxTickedProperty, value); }
         }
-        /// <summary>Dependency property of <see cref="IsCheckBoxTicked"/></summary>
         public static readonly DependencyProperty IsCheckBoxTickedProperty =
             DependencyProperty.Register(nameof(IsCheckBoxTicked), typeof(bool), typeof(DTCheckBoxedOkCancelDialog),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));

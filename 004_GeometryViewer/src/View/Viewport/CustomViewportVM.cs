@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Media3D;
 
@@ -163,7 +162,6 @@ namespace GeometryViewer.View.Viewport
         /// Creates a new viewport view model
         /// </summary>
         /// <param name="models">The models to show</param>
-        /// <param name="parentVM">The view model of the main window</param>
         public CustomViewportVM(ObservableCollection<GeometryModel> models, MainWindowVM parentVM)
             : base("Viewport", false, parentVM.ServiceProvider)
         {
