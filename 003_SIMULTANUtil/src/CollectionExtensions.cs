@@ -51,7 +51,6 @@ namespace SIMULTAN.Util
         /// Removes the first element that matches a predicate
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
-        /// <param name="list">The list</param>
         /// <param name="predicate">The condition</param>
         /// <returns>True when an element was removed</returns>
         public static bool RemoveFirst<T>(this IList<T> list, Predicate<T> predicate)
@@ -63,7 +62,6 @@ namespace SIMULTAN.Util
         /// Removes the first element that matches a predicate
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
-        /// <param name="list">The list</param>
         /// <param name="predicate">The condition</param>
         /// <param name="removed">The removed element, or the default value when none matched</param>
         /// <returns>True when an element was removed</returns>
@@ -91,7 +89,6 @@ namespace SIMULTAN.Util
         /// Removes all elements that match a predicate
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
-        /// <param name="list">The list</param>
         /// <param name="predicate">The condition</param>
         /// <returns>The number of removed elements</returns>
         public static int RemoveWhere<T>(this IList<T> list, Predicate<T> predicate)
@@ -103,7 +100,6 @@ namespace SIMULTAN.Util
         /// Removes all elements that match a predicate and hands each removed element to an action
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
-        /// <param name="list">The list</param>
         /// <param name="predicate">The condition</param>
         /// <param name="onRemoved">Called for each element after it was removed. May be null</param>
         /// <returns>The number of removed elements</returns>
@@ -133,7 +129,6 @@ namespace SIMULTAN.Util
         /// Returns the index of the first element that matches a predicate
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
-        /// <param name="list">The list</param>
         /// <param name="predicate">The condition</param>
         /// <returns>The index, or -1 when no element matches</returns>
         public static int FindIndex<T>(this IList<T> list, Predicate<T> predicate)
@@ -222,7 +217,6 @@ namespace SIMULTAN.Util
         /// <typeparam name="TSource">Type of the models</typeparam>
         /// <typeparam name="TViewModel">Type of the view models</typeparam>
         /// <param name="e">The change of the model collection</param>
-        /// <param name="viewModels">The view models</param>
         /// <param name="createViewModel">Creates the view model for a model</param>
         public static void HandleCollectionChanged<TSource, TViewModel>(this NotifyCollectionChangedEventArgs e, IList<TViewModel> viewModels,
             Func<TSource, TViewModel> createViewModel)
@@ -266,7 +260,6 @@ namespace SIMULTAN.Util
         /// </summary>
         /// <typeparam name="TViewModel">Type of the view models</typeparam>
         /// <param name="e">The change of the model collection</param>
-        /// <param name="viewModels">The view models</param>
         /// <param name="createViewModel">Creates the view model for a model</param>
         public static void HandleCollectionChanged<TViewModel>(this NotifyCollectionChangedEventArgs e, IList<TViewModel> viewModels,
             Func<dynamic, TViewModel> createViewModel)

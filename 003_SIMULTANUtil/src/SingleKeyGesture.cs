@@ -16,7 +16,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Creates a new gesture
         /// </summary>
-        /// <param name="key">The key</param>
         public SingleKeyGesture(Key key)
         {
             this.Key = key;

@@ -11,7 +11,6 @@ namespace SIMULTAN.Util
         /// Returns a version that only holds the first components of a version, e.g. 2.3.1 for 2.3.1.4 and a field count of 3.
         /// Components the version does not define are taken as 0.
         /// </summary>
-        /// <param name="version">The version</param>
         /// <param name="fieldCount">Number of components to keep (2 to 4)</param>
         /// <returns>The shortened version</returns>
         public static Version GetVersion(this Version version, int fieldCount)

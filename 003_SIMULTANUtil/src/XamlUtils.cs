@@ -32,7 +32,6 @@ namespace SIMULTAN.Util
         /// Returns the element itself when it is part of the visual tree, otherwise its first logical parent that is.
         /// Mouse events report e.g. the Run inside a TextBlock as source; the visual tree can only be walked from the TextBlock.
         /// </summary>
-        /// <param name="element">The element</param>
         /// <returns>The visual element, or null when there is none</returns>
         public static DependencyObject FindParentOrSelfVisual(this DependencyObject element)
         {
@@ -46,7 +45,6 @@ namespace SIMULTAN.Util
         /// Escapes the characters WPF treats specially in texts of labels and headers: an underscore marks the access key
         /// and is not shown, so every underscore is doubled to show the text as it is.
         /// </summary>
-        /// <param name="text">The text</param>
         /// <returns>The text to put into a label or header</returns>
         public static string ReplaceSpecialCharacters(this string text)
         {

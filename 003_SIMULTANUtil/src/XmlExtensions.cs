@@ -13,7 +13,6 @@ namespace SIMULTAN.Util
         /// Writes an element holding one value as text, e.g. &lt;Width&gt;1280.5&lt;/Width&gt;.
         /// Numbers are written in the invariant culture.
         /// </summary>
-        /// <param name="writer">The writer</param>
         /// <param name="key">Name of the element</param>
         /// <param name="value">The value. Null writes an empty element</param>
         public static void WriteKeyValue(this XmlWriter writer, string key, object value)

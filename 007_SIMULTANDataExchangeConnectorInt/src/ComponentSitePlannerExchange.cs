@@ -186,7 +186,6 @@ namespace SIMULTAN.DataExchange
         /// into the value table of the mapping; the index is the row of that cell (<see cref="ComponentIndexUsage.LinkedColumn"/>)
         /// or its column (<see cref="ComponentIndexUsage.LinkedRow"/>).
         /// </summary>
-        /// <param name="building">The building</param>
         /// <param name="parameters">The value mapping</param>
         /// <returns>The index, -1 when the building has no linked component or none of its parameters points into the table</returns>
         public int GetValueMappingIndex(SitePlannerBuilding building, ValueMappingParameters parameters)

@@ -28,7 +28,6 @@ namespace SIMULTAN.Util.Collections
         /// <summary>
         /// Gets or sets the value of a key. Setting a new key adds it at the end, setting an existing key replaces its value.
         /// </summary>
-        /// <param name="key">The key</param>
         public TValue this[TKey key]
         {
             get { return this.values[key]; }

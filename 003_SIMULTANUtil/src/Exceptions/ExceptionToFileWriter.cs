@@ -35,7 +35,6 @@ namespace SIMULTAN.Util.Exceptions
         /// Writes an exception (type, message, stack trace and all inner exceptions) together with the time and the
         /// program version into a new log file in <see cref="LogDirectory"/>.
         /// </summary>
-        /// <param name="exception">The exception</param>
         /// <returns>The log file, or null when no file could be written</returns>
         public static FileInfo Write(Exception exception)
         {
@@ -84,8 +83,6 @@ namespace SIMULTAN.Util.Exceptions
         /// Appends an entry to the error log (<see cref="ErrorLogFileName"/>) of a folder, e.g. the folder a project was unpacked
         /// to. The entry holds the error codes (read back by <see cref="ReadErrorLog(string)"/>) and the exception.
         /// </summary>
-        /// <param name="folder">The folder</param>
-        /// <param name="exception">The exception</param>
         /// <param name="errorCodes">The error codes describing what failed</param>
         /// <returns>The log file, or null when it could not be written</returns>
         public static FileInfo WriteErrorLog(string folder, Exception exception, IEnumerable<int> errorCodes)
@@ -125,7 +122,6 @@ namespace SIMULTAN.Util.Exceptions
         /// <summary>
         /// Reads the error codes of all entries in the error log of a folder
         /// </summary>
-        /// <param name="folder">The folder</param>
         /// <returns>The distinct error codes in the order they were written, or null when there is no readable error log</returns>
         public static List<int> ReadErrorLog(string folder)
         {

@@ -10,7 +10,6 @@ namespace SIMULTAN.Util.Files
         /// <summary>
         /// Returns whether another process has the file open so that it cannot be opened exclusively
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>True when the file exists and is locked</returns>
         public static bool IsInUse(FileInfo file)
         {

@@ -11,7 +11,6 @@ namespace SIMULTAN.Util.Files
         /// <summary>
         /// Returns whether a file cannot be opened for exclusive access because another process uses it
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>True when the file exists and is locked, False when it can be opened or does not exist</returns>
         public static bool IsFileLocked(FileInfo file)
         {
@@ -109,7 +108,6 @@ namespace SIMULTAN.Util.Files
         /// Combines a base directory and a relative path (which may contain ".." parts) into a full path
         /// </summary>
         /// <param name="basePath">The directory the relative path starts from</param>
-        /// <param name="relativePath">The relative path</param>
         /// <param name="mustExist">When true, the result is only returned when a file or a directory exists there</param>
         /// <returns>The full path, or null when the path is invalid or (with <paramref name="mustExist"/>) does not exist</returns>
         public static string ReconstructFullPath(string basePath, string relativePath, bool mustExist)

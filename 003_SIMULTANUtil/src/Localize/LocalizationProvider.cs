@@ -84,7 +84,6 @@ namespace SIMULTAN.Util.Localize
         /// <summary>
         /// Adds a dictionary. Resources are looked up in the order the dictionaries were registered.
         /// </summary>
-        /// <param name="dictionary">The dictionary</param>
         public void RegisterDictionary(LocalizationAssembly dictionary)
         {
             if (dictionary == null)

@@ -17,7 +17,6 @@ namespace SIMULTAN.Util.Progress
         /// Creates a new instance
         /// </summary>
         /// <param name="action">Called for each report, on the dispatcher's thread</param>
-        /// <param name="dispatcher">The dispatcher</param>
         public DispatcherProgress(Action<T> action, Dispatcher dispatcher)
         {
             if (action == null)

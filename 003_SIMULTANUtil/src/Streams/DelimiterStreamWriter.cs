@@ -39,7 +39,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Writes a string (null is written as an empty string)
         /// </summary>
-        /// <param name="value">The value</param>
         public void Write(string value)
         {
             if (value != null)
@@ -57,7 +56,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Writes an integer
         /// </summary>
-        /// <param name="value">The value</param>
         public void Write(int value)
         {
             Write(value.ToString(CultureInfo.InvariantCulture));
@@ -66,7 +64,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Writes a long integer
         /// </summary>
-        /// <param name="value">The value</param>
         public void Write(long value)
         {
             Write(value.ToString(CultureInfo.InvariantCulture));
@@ -75,7 +72,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Writes a boolean
         /// </summary>
-        /// <param name="value">The value</param>
         public void Write(bool value)
         {
             Write(value ? "True" : "False");

@@ -23,21 +23,16 @@ namespace SIMULTAN.DataExchange
         /// <summary>
         /// The components associated with a geometry
         /// </summary>
-        /// <param name="geometry">The geometry</param>
         IEnumerable<SimComponent> GetComponents(BaseGeometry geometry);
 
         /// <summary>
         /// Associates a component with a geometry
         /// </summary>
-        /// <param name="component">The component</param>
-        /// <param name="geometry">The geometry</param>
         void Associate(SimComponent component, BaseGeometry geometry);
 
         /// <summary>
         /// Removes the association of a component with a geometry
         /// </summary>
-        /// <param name="component">The component</param>
-        /// <param name="geometry">The geometry</param>
         void Disassociate(SimComponent component, BaseGeometry geometry);
 
         /// <summary>

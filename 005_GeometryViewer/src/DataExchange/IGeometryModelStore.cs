@@ -18,7 +18,6 @@ namespace SIMULTAN.DataExchange
         /// <summary>
         /// Finds a model by its id
         /// </summary>
-        /// <param name="id">The id</param>
         /// <param name="model">The model, null when it is not found</param>
         /// <param name="isOwning">When true, the caller becomes a user of the model and must call <see cref="RemoveGeometryModel"/> later</param>
         /// <returns>True when the model has been found</returns>
@@ -27,7 +26,6 @@ namespace SIMULTAN.DataExchange
         /// <summary>
         /// Finds a model by its file
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="model">The model, null when it is not found</param>
         /// <param name="isOwning">When true, the caller becomes a user of the model and must call <see cref="RemoveGeometryModel"/> later</param>
         /// <returns>True when the model has been found</returns>
@@ -36,21 +34,17 @@ namespace SIMULTAN.DataExchange
         /// <summary>
         /// Adds a model, or adds a user to it when a model of the same file is already stored
         /// </summary>
-        /// <param name="model">The model</param>
         void AddGeometryModel(GeometryModel model);
 
         /// <summary>
         /// Removes a user of a model; the model is removed with its last user
         /// </summary>
-        /// <param name="model">The model</param>
         /// <returns>True when the model has been removed</returns>
         bool RemoveGeometryModel(GeometryModel model);
 
         /// <summary>
         /// Tells the store that the file of a model has been renamed
         /// </summary>
-        /// <param name="oldFile">The old file</param>
-        /// <param name="newFile">The new file</param>
         void FileRenamed(FileInfo oldFile, FileInfo newFile);
 
         /// <summary>

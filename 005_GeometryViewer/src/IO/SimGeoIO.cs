@@ -202,7 +202,6 @@ namespace GeometryViewer.IO
         /// <summary>
         /// Saves a geometry model
         /// </summary>
-        /// <param name="model">The model</param>
         /// <param name="file">The file to write</param>
         /// <param name="mode">Whether linked models are saved as well</param>
         /// <returns>True when all files have been written, false when a file could not be written</returns>

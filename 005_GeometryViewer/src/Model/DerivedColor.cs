@@ -106,7 +106,6 @@ namespace GeometryViewer.Model
         /// <summary>
         /// Creates a local color without parent
         /// </summary>
-        /// <param name="color">The color</param>
         public DerivedColor(Color color)
         {
             this.localColor = color;

@@ -19,7 +19,6 @@ namespace GeometryViewer.Model
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="model">The model</param>
         public GeometryModelEventArgs(GeometryModel model)
         {
             this.Model = model;

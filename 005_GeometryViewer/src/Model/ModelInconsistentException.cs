@@ -10,7 +10,6 @@ namespace GeometryViewer.Model
         /// <summary>
         /// Creates a new instance with a message that tells what is inconsistent
         /// </summary>
-        /// <param name="message">The message</param>
         public ModelInconsistentException(string message) : base(message) { }
     }
 }

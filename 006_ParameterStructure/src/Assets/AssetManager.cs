@@ -66,7 +66,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Returns the entry with the given key, at any depth
         /// </summary>
-        /// <param name="key">The key</param>
         /// <returns>The entry, or null</returns>
         public ResourceEntry GetResource(int key)
         {
@@ -123,7 +122,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Checks whether a file can be linked as a resource at its location
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns><see cref="ResourceLocationError.None"/> when it can be linked, the reasons otherwise</returns>
         public ResourceLocationError CanLinkAsResource(FileInfo file)
         {
@@ -142,7 +140,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Checks whether an entry can get a new name
         /// </summary>
-        /// <param name="entry">The entry</param>
         /// <param name="newName">The new file or folder name</param>
         /// <returns>True when the name is a valid file name and no other entry in the same folder has it</returns>
         public bool CanRenameResourceEntry(ResourceEntry entry, string newName)
@@ -160,7 +157,6 @@ namespace ParameterStructure.Assets
         /// Registers a file that lies in the folder of <paramref name="parent"/> (the working directory for top-level
         /// entries) as a contained resource
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="parent">The folder entry, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
         /// <param name="key">The key to use (for example when a project is loaded); -1 for a new key</param>
@@ -185,7 +181,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Registers a file below one of the link folders as a linked resource
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="parent">The folder entry the link is shown in, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
         /// <returns>The new entry</returns>
@@ -255,8 +250,6 @@ namespace ParameterStructure.Assets
         /// Renames an entry. Contained files and folders are renamed on disk as well; for a linked file only the displayed
         /// name changes.
         /// </summary>
-        /// <param name="entry">The entry</param>
-        /// <param name="newName">The new name</param>
         public void RenameResourceEntry(ResourceEntry entry, string newName)
         {
             if (!this.CanRenameResourceEntry(entry, newName))
@@ -277,7 +270,6 @@ namespace ParameterStructure.Assets
         /// Moves an entry into another folder entry (or to the top level). Contained files and folders are moved on disk
         /// as well.
         /// </summary>
-        /// <param name="entry">The entry</param>
         /// <param name="target">The new parent folder entry, or null for the top level</param>
         public void MoveResourceEntry(ResourceEntry entry, ResourceDirectoryEntry target)
         {
@@ -311,7 +303,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Points a linked entry to another file below the link folders
         /// </summary>
-        /// <param name="entry">The entry</param>
         /// <param name="file">The new file</param>
         public void ReplaceLinkedResourceFile(LinkedResourceFileEntry entry, FileInfo file)
         {
@@ -325,7 +316,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Removes an entry (a folder with all its content) together with the assets of the removed resources
         /// </summary>
-        /// <param name="entry">The entry</param>
         /// <param name="deleteContainedFiles">True to delete contained files and folders from disk as well. Linked files
         /// are never deleted.</param>
         /// <returns>True when the entry belonged to this manager</returns>
@@ -402,7 +392,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Releases the tie between a component and an asset. An asset that no component references any more is removed.
         /// </summary>
-        /// <param name="asset">The asset</param>
         /// <param name="componentId">The id of the component</param>
         /// <returns>True when the component referenced the asset</returns>
         public bool RemoveAsset(Asset asset, long componentId)

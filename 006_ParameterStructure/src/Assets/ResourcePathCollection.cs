@@ -49,7 +49,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// The folder at the given index
         /// </summary>
-        /// <param name="index">The index</param>
         /// <returns>The full folder path</returns>
         public string this[int index] => this.paths[index];
 

@@ -139,7 +139,6 @@ namespace ParameterStructure.Calculations
         /// <summary>
         /// Randomizes a value according to the settings
         /// </summary>
-        /// <param name="value">The value</param>
         /// <param name="random">The random source</param>
         /// <returns>The randomized value, or the value itself when <see cref="IsRandomized"/> is not set</returns>
         public double Randomize(double value, Random random)

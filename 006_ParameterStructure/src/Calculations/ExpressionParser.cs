@@ -66,7 +66,6 @@ namespace ParameterStructure.Calculations
         /// <summary>
         /// Parses an expression
         /// </summary>
-        /// <param name="expression">The expression</param>
         /// <returns>The root of the expression tree</returns>
         /// <exception cref="ExpressionParseException">The expression is empty or not well formed</exception>
         public static MultiValueExpression Parse(string expression)

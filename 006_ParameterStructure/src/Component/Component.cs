@@ -170,7 +170,6 @@ namespace ParameterStructure.Component
         /// Returns true when the role of the user has all of the requested rights. Binary components can always be read.
         /// A missing user has no rights.
         /// </summary>
-        /// <param name="user">The user</param>
         /// <param name="access">The requested rights</param>
         public bool HasAccess(User user, ComponentAccessType access)
         {
@@ -182,7 +181,6 @@ namespace ParameterStructure.Component
         /// <summary>
         /// Returns true when the role has all of the requested rights. Binary components can always be read.
         /// </summary>
-        /// <param name="role">The role</param>
         /// <param name="access">The requested rights</param>
         public bool HasAccess(ComponentManagerType role, ComponentAccessType access)
         {

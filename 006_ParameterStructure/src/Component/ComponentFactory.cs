@@ -175,7 +175,6 @@ namespace ParameterStructure.Component
         /// <summary>
         /// Returns the component with the local id, or null
         /// </summary>
-        /// <param name="localId">The local id</param>
         public Component GetByID(long localId)
         {
             return this.GetAllComponents().FirstOrDefault(x => x.ID.LocalId == localId);

@@ -53,7 +53,6 @@ namespace ParameterStructure.DXF
         /// <summary>
         /// Splits a text into its entities. A last pair with an empty code line ends the text.
         /// </summary>
-        /// <param name="text">The text</param>
         /// <param name="decode">Turns a value line into the value</param>
         /// <exception cref="FormatException">A code line is no integer, or a pair comes before the first entity</exception>
         internal static List<DXFEntity> Parse(string text, Func<string, string> decode)

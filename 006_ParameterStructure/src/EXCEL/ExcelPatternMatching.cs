@@ -35,9 +35,7 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// True when the property of the item matches the pattern
         /// </summary>
-        /// <param name="item">The item</param>
         /// <param name="propertyName">The name of the public property of the item</param>
-        /// <param name="pattern">The pattern</param>
         public static bool Matches(object item, string propertyName, object pattern)
         {
             if (pattern is TraversalStrategy || pattern is ExcelMappingNode)

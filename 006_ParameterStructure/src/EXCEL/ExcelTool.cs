@@ -86,7 +86,6 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Creates a new tool without rules
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="macroName">The macro</param>
         public ExcelTool(string name, string macroName)
             : this(name, macroName, 8, 2, null, null, null)
@@ -95,13 +94,10 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Creates a new tool
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="macroName">The macro</param>
         /// <param name="maxLevel">See <see cref="MaxLevel"/></param>
         /// <param name="maxRefLevel">See <see cref="MaxRefLevel"/></param>
         /// <param name="inputRules">The root input rules (without the "no rule" entry, which is added)</param>
-        /// <param name="outputRules">The output rules</param>
-        /// <param name="outputRangeRules">The output range rules</param>
         public ExcelTool(string name, string macroName, int maxLevel, int maxRefLevel,
             IEnumerable<ExcelMappingNode> inputRules, IEnumerable<ExcelUnmappingRule> outputRules,
             IEnumerable<KeyValuePair<DataToExcelMapping, Type>> outputRangeRules)
@@ -367,8 +363,6 @@ namespace ParameterStructure.EXCEL
         /// Writes one value as a block of cells
         /// </summary>
         /// <returns>The number of columns and rows the block occupies</returns>
-        /// <param name="rule">The rule</param>
-        /// <param name="value">The value</param>
         /// <param name="column">First column</param>
         /// <param name="row">First row</param>
         /// <param name="result">Receives the range</param>

@@ -54,7 +54,6 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Registers a tool, e.g. one that was read from a file
         /// </summary>
-        /// <param name="tool">The tool</param>
         public void RegisterTool(ExcelTool tool)
         {
             if (tool == null)
@@ -66,7 +65,6 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Removes a tool from the project
         /// </summary>
-        /// <param name="tool">The tool</param>
         /// <returns>True when the tool was registered</returns>
         public bool RemoveExcelTool(ExcelTool tool)
         {

@@ -59,9 +59,6 @@ namespace ParameterStructure.FlowNetworks
         /// Creates a new edge between two nodes
         /// </summary>
         /// <param name="globalId">The global id of the project</param>
-        /// <param name="localId">The local id</param>
-        /// <param name="name">The name</param>
-        /// <param name="description">The description</param>
         /// <param name="start">The start node</param>
         /// <param name="end">The end node</param>
         public FlNetEdge(Guid globalId, long localId, string name, string description, FlNetNode start, FlNetNode end)

@@ -138,8 +138,6 @@ namespace ParameterStructure.FlowNetworks
         /// </summary>
         /// <param name="globalId">The global id of the project the element belongs to</param>
         /// <param name="localId">The local id. Use <see cref="NextLocalId"/> for new elements</param>
-        /// <param name="name">The name</param>
-        /// <param name="description">The description</param>
         protected FlNetElement(Guid globalId, long localId, string name, string description)
         {
             ReserveLocalId(localId);

@@ -51,9 +51,6 @@ namespace ParameterStructure.FlowNetworks
         /// Creates a new node
         /// </summary>
         /// <param name="globalId">The global id of the project</param>
-        /// <param name="localId">The local id</param>
-        /// <param name="name">The name</param>
-        /// <param name="description">The description</param>
         /// <param name="positionX">Horizontal position in the editor</param>
         /// <param name="positionY">Vertical position in the editor</param>
         public FlNetNode(Guid globalId, long localId, string name, string description, double positionX, double positionY)

@@ -99,8 +99,6 @@ namespace ParameterStructure.FlowNetworks
         /// Creates a new, empty network with a new local id
         /// </summary>
         /// <param name="globalId">The global id of the project</param>
-        /// <param name="name">The name</param>
-        /// <param name="description">The description</param>
         /// <param name="manager">The owning role</param>
         public FlowNetwork(Guid globalId, string name, string description, ComponentManagerType manager)
             : this(globalId, NextLocalId(), name, description, manager, 0, 0)
@@ -110,9 +108,6 @@ namespace ParameterStructure.FlowNetworks
         /// Creates a new, empty network
         /// </summary>
         /// <param name="globalId">The global id of the project</param>
-        /// <param name="localId">The local id</param>
-        /// <param name="name">The name</param>
-        /// <param name="description">The description</param>
         /// <param name="manager">The owning role</param>
         /// <param name="positionX">Horizontal position in the editor of the containing network</param>
         /// <param name="positionY">Vertical position in the editor of the containing network</param>

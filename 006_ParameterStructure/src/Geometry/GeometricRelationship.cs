@@ -82,7 +82,6 @@ namespace ParameterStructure.Geometry
         /// <summary>
         /// Creates an instance that is placed in a geometry element
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="type">The kind of placement</param>
         /// <param name="geomRef">The geometry element</param>
         public GeometricRelationship(string name, GeometryRelationType type, GeometricReference geomRef)
@@ -96,7 +95,6 @@ namespace ParameterStructure.Geometry
         /// <summary>
         /// Creates an instance that is placed at an element of a flow network (it is not realized in geometry)
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="type"><see cref="GeometryRelationType.Node"/> or <see cref="GeometryRelationType.Segment"/></param>
         /// <param name="networkElement">The id of the network element</param>
         public GeometricRelationship(string name, GeometryRelationType type, SimObjectId networkElement)

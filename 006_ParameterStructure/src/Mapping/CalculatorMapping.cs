@@ -93,7 +93,6 @@ namespace ParameterStructure.Mapping
         /// <summary>
         /// Creates a mapping
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="calculator">The calculator component</param>
         public CalculatorMapping(string name, ComponentType calculator)
         {

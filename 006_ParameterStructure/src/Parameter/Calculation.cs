@@ -173,8 +173,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Creates a calculation
         /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="expression">The expression</param>
         public Calculation(string name, string expression)
         {
             this.ID = Interlocked.Increment(ref nextId);

@@ -17,7 +17,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Returns the settings of a symbol (created when the symbol has none yet)
         /// </summary>
-        /// <param name="symbol">The symbol</param>
         public CalculationParameterMetaData GetMetaData(string symbol)
         {
             if (!this.metaData.TryGetValue(symbol, out var data))

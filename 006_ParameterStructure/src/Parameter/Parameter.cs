@@ -262,8 +262,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Creates a parameter without limits (the limits are <see cref="double.MinValue"/> and <see cref="double.MaxValue"/>)
         /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="unit">The unit</param>
         /// <param name="value">The current value</param>
         /// <param name="allowedOperations">What users may do with the parameter</param>
         public Parameter(string name, string unit, double value, ParameterOperations allowedOperations)
@@ -273,8 +271,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Creates a parameter
         /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="unit">The unit</param>
         /// <param name="value">The current value</param>
         /// <param name="valueMin">The lower limit</param>
         /// <param name="valueMax">The upper limit</param>
@@ -324,7 +320,6 @@ namespace ParameterStructure.Parameter
         /// Returns true when the user may access the component of the parameter in the given way. Parameters outside of
         /// components (the parameter library) are accessible to every user.
         /// </summary>
-        /// <param name="user">The user</param>
         /// <param name="access">The requested rights</param>
         public bool HasAccess(User user, ComponentAccessType access)
         {
@@ -371,7 +366,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Formats a value with a .NET format string, invariant culture. NaN gives "NaN", infinities give "+∞" and "-∞".
         /// </summary>
-        /// <param name="value">The value</param>
         /// <param name="format">A numeric format string such as "F2"</param>
         /// <returns>The formatted value</returns>
         public static string ValueToString(double value, string format)
@@ -446,7 +440,6 @@ namespace ParameterStructure.Parameter
         /// <summary>
         /// Formats a value, see <see cref="Parameter.ValueToString(double, string)"/>
         /// </summary>
-        /// <param name="value">The value</param>
         /// <param name="format">A numeric format string such as "F4"</param>
         /// <returns>The formatted value</returns>
         public static string ValueToString(this double value, string format)

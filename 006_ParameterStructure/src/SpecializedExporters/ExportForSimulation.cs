@@ -38,7 +38,6 @@ namespace ParameterStructure.SpecializedExporters
         /// hierarchy (the network and all networks contained in it) holds nodes, has a start node, every node and edge
         /// holds a component, and every node and contained network can be reached from the start node along the edges.
         /// </summary>
-        /// <param name="network">The network</param>
         /// <param name="component">The component that describes the simulation</param>
         /// <returns>The error messages; empty when the network can be exported</returns>
         public static List<string> CheckCoolingNetworkErros(FlowNetwork network, ComponentType component)
@@ -100,7 +99,6 @@ namespace ParameterStructure.SpecializedExporters
         /// Existing files of the same names are overwritten. Check the network with <see cref="CheckCoolingNetworkErros"/>
         /// first.
         /// </summary>
-        /// <param name="network">The network</param>
         /// <param name="tables">The time-series tables, one file each (see <see cref="BigTableToCSVExporter"/>)</param>
         /// <param name="component">The component that describes the simulation</param>
         /// <param name="directory">The folder</param>

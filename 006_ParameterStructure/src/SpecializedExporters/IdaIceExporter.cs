@@ -68,8 +68,6 @@ namespace ParameterStructure.SpecializedExporters
         /// <summary>
         /// Writes the schedule to the file (UTF-8); an existing file is overwritten
         /// </summary>
-        /// <param name="table">The table</param>
-        /// <param name="file">The file</param>
         /// <exception cref="ArgumentException">The table fails <see cref="CheckIdaIceExportForErrors"/> (the message is the first error)</exception>
         public static void ExportIdaIceSchedule(MultiValueBigTable table, FileInfo file)
         {

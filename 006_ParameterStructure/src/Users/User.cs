@@ -67,11 +67,9 @@ namespace ParameterStructure.Users
         /// <summary>
         /// Creates a new user
         /// </summary>
-        /// <param name="id">The id</param>
         /// <param name="name">The login name</param>
         /// <param name="passwordHash">The salted password hash</param>
         /// <param name="encryptedEncryptionKey">The project's encryption key encrypted with the user's password</param>
-        /// <param name="role">The role</param>
         public User(Guid id, string name, byte[] passwordHash, byte[] encryptedEncryptionKey, ComponentManagerType role)
         {
             this.Id = id;

@@ -25,7 +25,6 @@ namespace ParameterStructure.Users
         /// <summary>
         /// Writes the users to the file. An existing file is overwritten.
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="users">The users to write</param>
         /// <param name="key">The key the file is encrypted with (at least 16 bytes)</param>
         public static void Save(FileInfo file, IEnumerable<User> users, byte[] key)
@@ -73,7 +72,6 @@ namespace ParameterStructure.Users
         /// <summary>
         /// Reads the users from the file
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="key">The key the file was encrypted with</param>
         /// <returns>The users</returns>
         /// <exception cref="FileNotFoundException">The file does not exist</exception>

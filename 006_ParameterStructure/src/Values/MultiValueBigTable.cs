@@ -258,7 +258,6 @@ namespace ParameterStructure.Values
             /// <summary>
             /// Creates a new pointer
             /// </summary>
-            /// <param name="table">The table</param>
             /// <param name="row">Zero-based row index</param>
             /// <param name="column">Zero-based column index</param>
             public MultiValueBigTablePointer(MultiValueBigTable table, int row, int column) : base(table)

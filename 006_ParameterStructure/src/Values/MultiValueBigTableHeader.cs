@@ -30,8 +30,6 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Creates a new header
         /// </summary>
-        /// <param name="name">The name</param>
-        /// <param name="unit">The unit</param>
         public MultiValueBigTableHeader(string name, string unit)
         {
             this.name = name;

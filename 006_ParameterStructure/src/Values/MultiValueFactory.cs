@@ -109,13 +109,11 @@ namespace ParameterStructure.Values
         /// Creates a function field and adds it to the record
         /// </summary>
         /// <param name="project">The project the field is created in (gives the global id); may be null</param>
-        /// <param name="name">The name</param>
         /// <param name="unitX">The unit of the X axis</param>
         /// <param name="unitY">The unit of the Y axis</param>
         /// <param name="unitZ">The unit of the Z axis</param>
         /// <param name="bounds">The rectangle spanned by the field</param>
         /// <param name="zAxis">The Z values of the layers</param>
-        /// <param name="graphs">The graphs</param>
         /// <returns>The new function field</returns>
         public MultiValueFunction CreateFunction(HierarchicalProjectType project, string name, string unitX, string unitY, string unitZ,
             Rect bounds, List<double> zAxis, List<MultiValueFunctionGraph> graphs)
@@ -132,7 +130,6 @@ namespace ParameterStructure.Values
         /// Creates a big table and adds it to the record
         /// </summary>
         /// <param name="project">The project the table is created in (gives the global id); may be null</param>
-        /// <param name="name">The name</param>
         /// <param name="unitX">The unit of the X axis</param>
         /// <param name="unitY">The unit of the Y axis</param>
         /// <param name="columnHeaders">One header per column</param>
@@ -211,7 +208,6 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Finds a field by its id
         /// </summary>
-        /// <param name="id">The id</param>
         /// <returns>The field, or null when no field of the record has that id</returns>
         public MultiValue GetByID(long id)
         {

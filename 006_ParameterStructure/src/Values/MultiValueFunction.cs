@@ -50,7 +50,6 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Creates a new function field
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="unitX">The unit of the X axis</param>
         /// <param name="unitY">The unit of the Y axis (the function values)</param>
         /// <param name="unitZ">The unit of the Z axis</param>
@@ -59,7 +58,6 @@ namespace ParameterStructure.Values
         /// <param name="maxX">Right border</param>
         /// <param name="maxY">Upper border</param>
         /// <param name="zAxis">The Z values of the layers, at least one</param>
-        /// <param name="graphs">The graphs</param>
         public MultiValueFunction(string name, string unitX, string unitY, string unitZ, double minX, double minY, double maxX, double maxY,
             IEnumerable<double> zAxis, IEnumerable<MultiValueFunctionGraph> graphs)
             : base(name, unitX, unitY, unitZ)

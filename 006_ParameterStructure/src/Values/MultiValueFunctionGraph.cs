@@ -67,7 +67,6 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Creates a new graph
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="zIndex">The index of the Z layer</param>
         /// <param name="points">The points, ordered by ascending X</param>
         public MultiValueFunctionGraph(string name, int zIndex, IEnumerable<MultiValueFunctionPoint> points)

@@ -265,7 +265,6 @@ namespace ParameterStructure.Values
             /// <summary>
             /// Creates a new pointer. The position may lie between or outside of the axis values.
             /// </summary>
-            /// <param name="table">The table</param>
             /// <param name="axisValueX">The position on the X axis</param>
             /// <param name="axisValueY">The position on the Y axis</param>
             /// <param name="axisValueZ">The position on the Z axis</param>

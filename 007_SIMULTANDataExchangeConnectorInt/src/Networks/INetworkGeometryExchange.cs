@@ -11,14 +11,12 @@ namespace SIMULTAN.DataExchange.Networks
         /// <summary>
         /// The geometry file that shows a network
         /// </summary>
-        /// <param name="network">The network</param>
         /// <returns>The file, or null when the network is not shown in a geometry file</returns>
         FileInfo GetNetworkRepresentationFile(FlowNetwork network);
 
         /// <summary>
         /// The key of the resource of a geometry file
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>The key, or -1 when the file is no resource of the project</returns>
         int GetNetworkRepresentationFileIndex(FileInfo file);
     }

@@ -48,7 +48,6 @@ namespace SIMULTAN.Project.ManagedData
         /// Writes parameters (without component) into a file
         /// </summary>
         /// <param name="file">The file (replaced when it exists)</param>
-        /// <param name="parameters">The parameters</param>
         public static void SaveParameters(FileInfo file, IEnumerable<Parameter> parameters)
         {
             if (file == null) throw new ArgumentNullException(nameof(file));
@@ -269,8 +268,6 @@ namespace SIMULTAN.Project.ManagedData
         /// <summary>
         /// Reads the components and networks of a file into a factory
         /// </summary>
-        /// <param name="file">The file</param>
-        /// <param name="factory">The factory</param>
         /// <param name="valueFields">Finds a value field by the id it has in the file (null when unknown)</param>
         /// <returns>The top-level components read; they keep the ids of the file</returns>
         /// <exception cref="ProjectIOException">The file is missing or no component file</exception>
@@ -290,7 +287,6 @@ namespace SIMULTAN.Project.ManagedData
         /// <summary>
         /// Reads the parameters of a parameter library file
         /// </summary>
-        /// <param name="file">The file</param>
         /// <param name="valueFields">Finds a value field by the id it has in the file (null when unknown)</param>
         /// <returns>The parameters (without component)</returns>
         /// <exception cref="ProjectIOException">The file is missing or no parameter file</exception>
@@ -312,7 +308,6 @@ namespace SIMULTAN.Project.ManagedData
         /// to a tool or a rule that does not exist are removed.
         /// </summary>
         /// <param name="factory">The components</param>
-        /// <param name="tools">The tools</param>
         /// <exception cref="FormatException">A rule position is no list of numbers</exception>
         internal static void RestoreExcelMappings(ComponentFactory factory, ExcelToolFactory tools)
         {

@@ -23,7 +23,6 @@ namespace SIMULTAN.Project.ManagedData
         /// Creates a managed file
         /// </summary>
         /// <param name="owner">The collection this file belongs to</param>
-        /// <param name="file">The file</param>
         protected ManagedFile(ManagedFileCollection owner, FileInfo file)
         {
             this.Owner = owner ?? throw new ArgumentNullException(nameof(owner));
@@ -52,7 +51,6 @@ namespace SIMULTAN.Project.ManagedData
         /// Creates a managed file
         /// </summary>
         /// <param name="owner">The collection this file belongs to</param>
-        /// <param name="file">The file</param>
         /// <param name="dataManager">The data manager that holds the content of the file</param>
         protected ManagedFile(ManagedFileCollection owner, FileInfo file, T dataManager) : base(owner, file)
         {

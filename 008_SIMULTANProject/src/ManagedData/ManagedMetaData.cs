@@ -150,7 +150,6 @@ namespace SIMULTAN.Project.ManagedData
         /// <summary>
         /// The file name of the public paths file for a project file
         /// </summary>
-        /// <param name="projectFile">The project file</param>
         /// <returns>The name of the project file with <see cref="FileUtils.PUBLIC_PROJECT_PATHS_SUFFIX"/> and
         /// <see cref="FileUtils.PUBLIC_PROJECT_PATHS_EXTENSION"/></returns>
         public static string FileNameFor(FileInfo projectFile)

@@ -48,7 +48,6 @@ namespace SIMULTAN.Project.ManagedData
         /// <summary>
         /// Reads the value fields of a file. The fields keep the ids and global ids they were saved with.
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>The value fields, not yet in any factory</returns>
         /// <exception cref="ProjectIOException">The file is missing or no value field file</exception>
         public static List<MultiValue> Load(FileInfo file)
@@ -68,8 +67,6 @@ namespace SIMULTAN.Project.ManagedData
         /// Reads the value fields of a file and adds them to a factory. A field keeps its id unless the id is taken in the
         /// factory already.
         /// </summary>
-        /// <param name="file">The file</param>
-        /// <param name="factory">The factory</param>
         /// <returns>The fields by the id they had in the file</returns>
         public static Dictionary<long, MultiValue> LoadInto(FileInfo file, MultiValueFactory factory)
         {

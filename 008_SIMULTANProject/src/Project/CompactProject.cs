@@ -39,7 +39,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// Creates a compact project
             /// </summary>
-            /// <param name="projectFile">The project file</param>
             /// <param name="unpackFolder">The folder the project file is unpacked to</param>
             /// <param name="dataManagers">The data managers of the project</param>
             /// <param name="managedFiles">The managed files of the project</param>

@@ -22,7 +22,6 @@ namespace SIMULTAN.Project
             /// Checks whether a file can be linked as resource (it has to lie below one of the link folders and outside of the
             /// project's folder)
             /// </summary>
-            /// <param name="file">The file</param>
             /// <returns>The reasons why it cannot be linked, <see cref="ResourceLocationError.None"/> when it can</returns>
             public ResourceLocationError CanLinkAsResource(FileInfo file)
             {
@@ -153,7 +152,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// Copies a file into a folder of the project and adds it as contained resource
             /// </summary>
-            /// <param name="file">The file</param>
             /// <param name="targetFolder">The folder (the project's folder or one of its resource folders)</param>
             /// <returns>The new resource</returns>
             public ResourceEntry CopyResourceAsContainedFileEntry(FileInfo file, DirectoryInfo targetFolder)

@@ -147,7 +147,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// True when the component belongs to the components of this project
             /// </summary>
-            /// <param name="component">The component</param>
             public bool IsInProject(Component component)
             {
                 return component != null && component.Factory == this.AllProjectDataManagers.ComponentAndNetworkManager;
@@ -156,7 +155,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// True when the parameter belongs to a component of this project
             /// </summary>
-            /// <param name="parameter">The parameter</param>
             public bool IsInProject(Parameter parameter)
             {
                 return parameter != null && this.IsInProject(parameter.Component);
@@ -165,7 +163,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// True when the calculation belongs to a component of this project
             /// </summary>
-            /// <param name="calculation">The calculation</param>
             public bool IsInProject(Calculation calculation)
             {
                 return calculation != null && this.IsInProject(calculation.Component);
@@ -174,7 +171,6 @@ namespace SIMULTAN.Project
             /// <summary>
             /// True when the resource belongs to the assets of this project
             /// </summary>
-            /// <param name="resource">The resource</param>
             public bool IsInProject(ResourceEntry resource)
             {
                 return resource != null && resource.Manager == this.AllProjectDataManagers.AssetManager;

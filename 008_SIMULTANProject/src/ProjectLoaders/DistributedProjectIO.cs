@@ -30,7 +30,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// <summary>
         /// Checks whether a folder is the repository of a distributed project
         /// </summary>
-        /// <param name="folder">The folder</param>
         /// <param name="uri">The address of the project on the server, null when the folder is no repository</param>
         /// <returns>True when the folder is a repository</returns>
         public static bool IsValidRepository(DirectoryInfo folder, out string uri)
@@ -63,7 +62,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// asked for the credentials of the server through the <see cref="IDistributedServerLoginService"/>.
         /// </summary>
         /// <param name="remote">The address of the project on the server</param>
-        /// <param name="localFolder">The local folder</param>
         /// <param name="services">The services of the program</param>
         /// <returns>The project (not loaded)</returns>
         /// <exception cref="OperationCanceledException">The user cancelled the login</exception>
@@ -110,7 +108,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// Fetches the current state of the project from the server into the repository. When the project holds no
         /// credentials, the user is asked for them.
         /// </summary>
-        /// <param name="project">The project</param>
         /// <param name="services">The services of the program</param>
         /// <param name="user">The user on whose behalf the project is fetched (recorded in the repository file)</param>
         /// <exception cref="OperationCanceledException">The user cancelled the login</exception>

@@ -27,7 +27,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// Creates a project file from components and value fields
         /// </summary>
         /// <param name="projectFile">The project file to create (replaced when it exists)</param>
-        /// <param name="components">The components</param>
         /// <param name="valueFields">The value fields the parameters of the components point into</param>
         /// <param name="resources">Files that are added as contained resources</param>
         /// <param name="dataManager">Data managers used while the file is written (empty afterwards)</param>
@@ -39,7 +38,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// <summary>
         /// Loads a project: unpacks it and reads the data that can be read before a user has logged in
         /// </summary>
-        /// <param name="projectFile">The project file</param>
         /// <param name="dataManager">The data managers that receive the data of the project</param>
         /// <returns>The loaded project</returns>
         HierarchicalProject Load(FileInfo projectFile, ProjectDataManager dataManager);
@@ -58,7 +56,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// </summary>
         /// <param name="project">The loaded project</param>
         /// <param name="dataManager">The data managers of the project</param>
-        /// <param name="user">The user</param>
         /// <param name="encryptionKey">The application's key the user file is encrypted with</param>
         /// <returns>The user of the project, null when the user does not match</returns>
         User AuthenticateUserAfterLoading(HierarchicalProject project, ProjectDataManager dataManager, User user, byte[] encryptionKey);

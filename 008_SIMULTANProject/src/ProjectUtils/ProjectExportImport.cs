@@ -29,7 +29,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// </summary>
         /// <param name="file">The file (replaced when it exists)</param>
         /// <param name="factory">The factory the components belong to</param>
-        /// <param name="components">The components</param>
         public static void SaveSelectiveComponentAndValuesFile(FileInfo file, ComponentFactory factory, IEnumerable<Component> components)
         {
             if (file == null) throw new ArgumentNullException(nameof(file));
@@ -49,7 +48,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// project. They get new ids; the parameters point into the added value fields.
         /// </summary>
         /// <param name="project">The open project</param>
-        /// <param name="file">The file</param>
         /// <returns>The added top-level components</returns>
         public static List<Component> MergeComponentAndValuesFileWithProject(HierarchicalProject project, FileInfo file)
         {
@@ -88,7 +86,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// Adds the value fields of a value field file to a project. A field keeps its id unless it is taken.
         /// </summary>
         /// <param name="project">The open project</param>
-        /// <param name="file">The file</param>
         /// <returns>The added fields</returns>
         public static List<MultiValue> MergeValuesFileWithProject(HierarchicalProject project, FileInfo file)
         {
@@ -136,7 +133,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// the same position, and entries whose component, parameter or value field is missing, are skipped.
         /// </summary>
         /// <param name="project">The open project</param>
-        /// <param name="file">The file</param>
         /// <param name="verbose">True to write every entry and what was done with it to the console</param>
         /// <returns>The number of links that were set</returns>
         public static int ImportSomeRelationshipsToValues(HierarchicalProject project, FileInfo file, bool verbose)
@@ -183,7 +179,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// Writes a list of all components of a project (tab separated: path, id, slot, visibility, numbers of parameters,
         /// calculations and sub-components)
         /// </summary>
-        /// <param name="project">The project</param>
         /// <param name="file">The file (replaced when it exists)</param>
         public static void ExportListOfComponentInfo(HierarchicalProject project, FileInfo file)
         {
@@ -201,7 +196,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// Writes a list of all value fields of a project (tab separated: id, type, name, units, size and the number of
         /// parameters pointing into the field)
         /// </summary>
-        /// <param name="project">The project</param>
         /// <param name="file">The file (replaced when it exists)</param>
         public static void ExportListOfValueInfo(HierarchicalProject project, FileInfo file)
         {

@@ -19,7 +19,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// <summary>
         /// Collects what a folder left behind by a crashed session holds of a project
         /// </summary>
-        /// <param name="folder">The folder</param>
         /// <returns>The files the project writes itself (in the top folder), all other files (the resources; the error log
         /// is left out), all sub folders, and whether the folder holds a project (its meta data file is there)</returns>
         public static (List<FileInfo>, List<FileInfo>, List<DirectoryInfo>, bool) RecoverFromDir(DirectoryInfo folder)

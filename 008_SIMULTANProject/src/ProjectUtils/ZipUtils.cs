@@ -85,7 +85,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// <summary>
         /// Extracts all entries of an archive into a folder. Entries that would end up outside of the folder are refused.
         /// </summary>
-        /// <param name="archive">The archive</param>
         /// <param name="target">The folder to extract into (created when missing)</param>
         /// <exception cref="InvalidDataException">The file is no zip archive</exception>
         public static void ExtractArchive(FileInfo archive, DirectoryInfo target)
@@ -122,7 +121,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// <summary>
         /// Returns the names of all file entries of an archive
         /// </summary>
-        /// <param name="archive">The archive</param>
         /// <returns>The entry names (with '/' as separator)</returns>
         /// <exception cref="InvalidDataException">The file is no zip archive</exception>
         public static List<string> GetFileEntryNames(FileInfo archive)

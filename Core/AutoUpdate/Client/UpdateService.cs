@@ -48,7 +48,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Returns all versions of the program in a branch
         /// </summary>
-        /// <param name="branch">The branch</param>
         public async Task<IEnumerable<Version>> GetVersions(string branch)
         {
             return Lines(await GetText(Path(branch, "versions"))).Select(ParseVersion).ToList();
@@ -57,7 +56,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Returns the newest version of the program in a branch
         /// </summary>
-        /// <param name="branch">The branch</param>
         /// <returns>The version, or null when the branch holds none</returns>
         public async Task<Version> GetLatest(string branch)
         {
@@ -67,7 +65,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Returns the newest version of a plugin that works with a version of the program
         /// </summary>
-        /// <param name="branch">The branch</param>
         /// <param name="plugin">The name of the plugin on the server</param>
         /// <param name="applicationVersion">The version of the program</param>
         /// <returns>The version, or null when no version of the plugin works with that program version</returns>
@@ -80,7 +77,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Returns all versions of a plugin that work with a version of the program
         /// </summary>
-        /// <param name="branch">The branch</param>
         /// <param name="plugin">The name of the plugin on the server</param>
         /// <param name="applicationVersion">The version of the program</param>
         public async Task<IEnumerable<Version>> GetPluginsCompatibleVersions(string branch, string plugin, Version applicationVersion)
@@ -91,7 +87,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Returns the oldest version of the program a version of a plugin works with
         /// </summary>
-        /// <param name="branch">The branch</param>
         /// <param name="plugin">The name of the plugin on the server</param>
         /// <param name="pluginVersion">The version of the plugin</param>
         /// <returns>The program version, or null when the server does not know it</returns>
@@ -103,8 +98,6 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Downloads a version of the program as zip archive
         /// </summary>
-        /// <param name="branch">The branch</param>
-        /// <param name="version">The version</param>
         /// <param name="targetFile">Path of the file to write (it is overwritten)</param>
         /// <param name="progress">Receives the number of bytes downloaded and the total number of bytes</param>
         public Task Download(string branch, Version version, string targetFile, IProgress<(long, long)> progress)
@@ -115,9 +108,7 @@ namespace SIMULTAN.AutoUpdate.Client
         /// <summary>
         /// Downloads a version of a plugin as zip archive
         /// </summary>
-        /// <param name="branch">The branch</param>
         /// <param name="plugin">The name of the plugin on the server</param>
-        /// <param name="version">The version</param>
         /// <param name="targetFile">Path of the file to write (it is overwritten)</param>
         /// <param name="progress">Receives the number of bytes downloaded and the total number of bytes</param>
         public Task DownloadPlugin(string branch, string plugin, Version version, string targetFile, IProgress<(long, long)> progress)

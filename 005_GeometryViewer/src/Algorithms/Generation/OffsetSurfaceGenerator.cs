@@ -45,7 +45,6 @@ namespace GeometryViewer.Algorithms.Generation
         /// <summary>
         /// Creates a generator for an offset model
         /// </summary>
-        /// <param name="offsetModel">The offset model</param>
         public OffsetSurfaceGenerator(OffsetModel offsetModel)
         {
             this.offsetModel = offsetModel ?? throw new ArgumentNullException(nameof(offsetModel));
@@ -176,7 +175,6 @@ namespace GeometryViewer.Algorithms.Generation
         /// The offset position of a vertex of a face on one side
         /// </summary>
         /// <param name="v">The vertex</param>
-        /// <param name="face">The face</param>
         /// <param name="normal">The unit normal of the face</param>
         /// <param name="side">+1 along the normal, -1 against it</param>
         /// <param name="distance">The offset distance on this side</param>

@@ -12,7 +12,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// All vertices a geometry is made of, each once (for a proxy geometry its vertex)
         /// </summary>
-        /// <param name="geometry">The geometry</param>
         public static List<Vertex> GetVertices(BaseGeometry geometry)
         {
             switch (geometry)

@@ -14,7 +14,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The plane that fits the points best in the least squares sense
         /// </summary>
-        /// <param name="points">The points</param>
         /// <returns>The centroid of the points (a point on the plane) and the unit normal of the plane</returns>
         public static (Point3D, Vector3D) BestFittingPlane(IEnumerable<Point3D> points)
         {

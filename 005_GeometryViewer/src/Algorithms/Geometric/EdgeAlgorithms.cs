@@ -17,7 +17,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The unit direction from the first to the second vertex of the edge (zero for an edge of length zero)
         /// </summary>
-        /// <param name="edge">The edge</param>
         public static Vector3D Direction(this Edge edge)
         {
             var d = edge.Vertices[1].Position - edge.Vertices[0].Position;
@@ -29,7 +28,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// Adds the edge and its vertices to <paramref name="geometries"/>
         /// </summary>
-        /// <param name="edge">The edge</param>
         /// <param name="geometries">The list to add to</param>
         public static void ContainedGeometry(this Edge edge, ref List<BaseGeometry> geometries)
         {

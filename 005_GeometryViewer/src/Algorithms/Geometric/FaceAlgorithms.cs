@@ -19,7 +19,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// Triangulates a face with its holes
         /// </summary>
-        /// <param name="face">The face</param>
         /// <param name="orientation">Forward: the triangles face along the face normal, Backward: they face the other way</param>
         /// <returns>The positions (boundary and hole vertices), one normal per position, and three indices per triangle</returns>
         public static (List<Point3D> positions, List<Vector3D> normals, List<int> indices) Triangulate(Face face,
@@ -38,7 +37,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// Triangulates a planar polygon with holes
         /// </summary>
         /// <param name="boundary">The outer boundary</param>
-        /// <param name="holes">The holes</param>
         /// <param name="normal">The normal the triangles are oriented to (the zero vector: the boundary's own normal)</param>
         /// <param name="orientation">Forward/POS: counter-clockwise around <paramref name="normal"/>, Backward/NEG: the other way</param>
         /// <returns>The positions (boundary followed by the holes) and three indices per triangle</returns>
@@ -344,7 +342,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The area of the face without its holes
         /// </summary>
-        /// <param name="face">The face</param>
         public static double Area(this Face face)
         {
             var area = EdgeLoopAlgorithms.Area(EdgeLoopAlgorithms.GetVertices(face.Boundary).Select(x => x.Position).ToList());
@@ -356,7 +353,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The average of the boundary vertices of the face
         /// </summary>
-        /// <param name="face">The face</param>
         public static Point3D Center(this Face face)
         {
             var vertices = EdgeLoopAlgorithms.GetVertices(face.Boundary);
@@ -369,7 +365,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// Adds the face, its boundary and hole loops, their edges and vertices to <paramref name="geometries"/>
         /// </summary>
-        /// <param name="face">The face</param>
         /// <param name="geometries">The list to add to</param>
         public static void ContainedGeometry(this Face face, ref List<BaseGeometry> geometries)
         {

@@ -79,7 +79,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// Checks whether geo references fit each other: the distance between every two vertices in the model has to match the
         /// distance of their positions on the earth (geodesic distance combined with the height difference) within 1 cm or 0.1%.
         /// </summary>
-        /// <param name="references">The references</param>
         /// <returns>True when no two references contradict each other</returns>
         public static bool ValidateGeoReferences(List<GeoRefPoint> references)
         {

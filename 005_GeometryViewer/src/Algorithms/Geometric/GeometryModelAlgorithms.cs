@@ -16,7 +16,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// All geometry that changes when the given vertices move: the vertices themselves, their edges, the loops and polylines
         /// using those edges, the faces of those loops, the volumes of those faces and the proxies attached to the vertices.
         /// </summary>
-        /// <param name="vertices">The vertices</param>
         public static IEnumerable<BaseGeometry> GetAllAffectedGeometries(this IEnumerable<Vertex> vertices)
         {
             var result = new List<BaseGeometry>();
@@ -30,7 +29,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// The geometry itself and all geometry built on it (e.g. for an edge: the edge, its loops and polylines, their faces and
         /// the volumes of those faces)
         /// </summary>
-        /// <param name="geometry">The geometry</param>
         public static List<BaseGeometry> GetDependentGeometry(BaseGeometry geometry)
         {
             var result = new List<BaseGeometry>();
@@ -70,7 +68,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// Sets the visibility of the model, all its layers (all levels) and all its geometry
         /// </summary>
-        /// <param name="model">The model</param>
         /// <param name="isVisible">The new visibility</param>
         public static void SetAllVisibility(GeometryModelData model, bool isVisible)
         {

@@ -14,7 +14,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The enclosed volume (divergence theorem over the triangulated, outward oriented faces)
         /// </summary>
-        /// <param name="volume">The volume</param>
         public static double Volume(this Volume volume)
         {
             double result = 0;
@@ -29,7 +28,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// The average of all vertices of the volume
         /// </summary>
-        /// <param name="volume">The volume</param>
         public static Point3D Center(this Volume volume)
         {
             var vertices = BaseGeometryAlgorithms.GetVertices(volume);
@@ -42,7 +40,6 @@ namespace GeometryViewer.Algorithms.Geometric
         /// <summary>
         /// Adds the volume and everything its faces consist of to <paramref name="geometries"/>
         /// </summary>
-        /// <param name="volume">The volume</param>
         /// <param name="geometries">The list to add to</param>
         public static void ContainedGeometry(this Volume volume, ref List<BaseGeometry> geometries)
         {

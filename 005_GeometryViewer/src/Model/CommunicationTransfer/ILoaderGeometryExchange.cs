@@ -17,20 +17,17 @@ namespace GeometryViewer.Model.CommunicationTransfer
         /// <summary>
         /// The key of the resource that holds a file
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>The key, or -1 when no resource holds the file</returns>
         int GetResourceFileIndex(FileInfo file);
 
         /// <summary>
         /// True when a resource holds the file
         /// </summary>
-        /// <param name="file">The file</param>
         bool ResourceFileExists(FileInfo file);
 
         /// <summary>
         /// Adds a file as a resource
         /// </summary>
-        /// <param name="file">The file</param>
         /// <returns>The key of the resource</returns>
         int AddResourceFile(FileInfo file);
     }

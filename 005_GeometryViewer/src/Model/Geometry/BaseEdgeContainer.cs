@@ -19,8 +19,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Initializes the edge chain
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="edges">The edges in chain order</param>
         protected BaseEdgeContainer(ulong id, Layer layer, string name, IEnumerable<Edge> edges) : base(id, layer, name)

@@ -24,15 +24,12 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new edge with a new id and adds it to the model
         /// </summary>
-        /// <param name="layer">The layer</param>
         /// <param name="vertices">The two vertices</param>
         public Edge(Layer layer, IEnumerable<Vertex> vertices) : this(layer.Model.GetFreeId(), layer, null, vertices) { }
 
         /// <summary>
         /// Creates a new edge with the given id and adds it to the model
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="vertices">The two vertices</param>
         public Edge(ulong id, Layer layer, string name, IEnumerable<Vertex> vertices) : base(id, layer, name)

@@ -15,15 +15,12 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new edge loop with a new id and adds it to the model
         /// </summary>
-        /// <param name="layer">The layer</param>
         /// <param name="edges">The edges in loop order</param>
         public EdgeLoop(Layer layer, IEnumerable<Edge> edges) : this(layer.Model.GetFreeId(), layer, null, edges) { }
 
         /// <summary>
         /// Creates a new edge loop with the given id and adds it to the model
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="edges">The edges in loop order</param>
         public EdgeLoop(ulong id, Layer layer, string name, IEnumerable<Edge> edges) : base(id, layer, name, edges)

@@ -81,7 +81,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new face with a new id and adds it to the model
         /// </summary>
-        /// <param name="layer">The layer</param>
         /// <param name="boundary">The outer boundary</param>
         /// <param name="orientation">The orientation of the normal relative to the boundary</param>
         /// <param name="holes">The holes (may be null)</param>
@@ -91,8 +90,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new face with the given id and adds it to the model
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="boundary">The outer boundary</param>
         /// <param name="orientation">The orientation of the normal relative to the boundary</param>

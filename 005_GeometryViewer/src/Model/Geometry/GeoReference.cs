@@ -28,7 +28,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new geo reference
         /// </summary>
-        /// <param name="vertex">The vertex</param>
         /// <param name="referencePoint">Longitude, latitude and height</param>
         public GeoReference(Vertex vertex, Point3D referencePoint)
         {

@@ -189,7 +189,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Returns the geometry with the given id, or null when the model contains no such geometry
         /// </summary>
-        /// <param name="id">The id</param>
         public BaseGeometry GeometryFromId(ulong id)
         {
             if (geometryLookup.TryGetValue(id, out var geometry))
@@ -200,7 +199,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Returns the layer with the given id (searching all layer levels), or null
         /// </summary>
-        /// <param name="id">The id</param>
         public Layer LayerFromId(ulong id)
         {
             return AllLayers().FirstOrDefault(x => x.Id == id);

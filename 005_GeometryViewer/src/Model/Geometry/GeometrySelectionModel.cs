@@ -93,7 +93,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Selects a geometry and makes it the active element
         /// </summary>
-        /// <param name="geometry">The geometry</param>
         /// <param name="clearSelection">When true, everything else is deselected</param>
         public void Select(BaseGeometry geometry, bool clearSelection)
         {
@@ -106,7 +105,6 @@ namespace GeometryViewer.Model.Geometry
         /// Selects several geometries. The active element stays when it is still selected, otherwise the first of
         /// <paramref name="geometries"/> becomes active.
         /// </summary>
-        /// <param name="geometries">The geometries</param>
         /// <param name="clearSelection">When true, everything else is deselected</param>
         public void Select(IEnumerable<BaseGeometry> geometries, bool clearSelection)
         {
@@ -117,7 +115,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Selects all geometry of a model
         /// </summary>
-        /// <param name="model">The model</param>
         /// <param name="clearSelection">When true, everything else is deselected</param>
         public void Select(GeometryModelData model, bool clearSelection)
         {

@@ -99,15 +99,12 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new layer with a new id. The layer is not added to the model's layer tree.
         /// </summary>
-        /// <param name="model">The model</param>
         /// <param name="name">The name of the layer</param>
         public Layer(GeometryModelData model, string name) : this(model == null ? 0 : model.GetFreeId(), model, name) { }
 
         /// <summary>
         /// Creates a new layer with the given id. The layer is not added to the model's layer tree.
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="model">The model</param>
         /// <param name="name">The name of the layer</param>
         public Layer(ulong id, GeometryModelData model, string name)
         {

@@ -35,7 +35,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new instance. The orientation is recomputed when the PEdge is put into its container.
         /// </summary>
-        /// <param name="edge">The edge</param>
         /// <param name="orientation">The direction</param>
         /// <param name="parent">The edge loop or polyline</param>
         public PEdge(Edge edge, GeometricOrientation orientation, BaseEdgeContainer parent)

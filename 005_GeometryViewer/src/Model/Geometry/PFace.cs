@@ -25,8 +25,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="face">The face</param>
-        /// <param name="volume">The volume</param>
         /// <param name="orientation">The side of the face that points out of the volume</param>
         public PFace(Face face, Volume volume, GeometricOrientation orientation)
         {

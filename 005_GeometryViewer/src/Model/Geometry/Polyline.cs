@@ -10,8 +10,6 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new polyline with the given id and adds it to the model
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="edges">The edges in chain order</param>
         public Polyline(ulong id, Layer layer, string name, IEnumerable<Edge> edges) : base(id, layer, name, edges)

@@ -40,17 +40,12 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new vertex with a new id and adds it to the model
         /// </summary>
-        /// <param name="layer">The layer</param>
-        /// <param name="position">The position</param>
         public Vertex(Layer layer, Point3D position) : this(layer.Model.GetFreeId(), layer, null, position) { }
 
         /// <summary>
         /// Creates a new vertex with the given id and adds it to the model
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
-        /// <param name="position">The position</param>
         public Vertex(ulong id, Layer layer, string name, Point3D position) : base(id, layer, name)
         {
             this.position = position;

@@ -20,15 +20,12 @@ namespace GeometryViewer.Model.Geometry
         /// <summary>
         /// Creates a new volume with a new id and adds it to the model. The outward side of each face is determined.
         /// </summary>
-        /// <param name="layer">The layer</param>
         /// <param name="faces">The bounding faces</param>
         public Volume(Layer layer, IEnumerable<Face> faces) : this(layer.Model.GetFreeId(), layer, null, faces) { }
 
         /// <summary>
         /// Creates a new volume with the given id and adds it to the model. The outward side of each face is determined.
         /// </summary>
-        /// <param name="id">The id</param>
-        /// <param name="layer">The layer</param>
         /// <param name="name">The name (null for a default name)</param>
         /// <param name="faces">The bounding faces</param>
         public Volume(ulong id, Layer layer, string name, IEnumerable<Face> faces) : base(id, layer, name)

@@ -10,7 +10,6 @@ namespace GeometryViewer.Model.OffsetSurface
         /// <summary>
         /// The offset distances of a face
         /// </summary>
-        /// <param name="face">The face</param>
         /// <returns>The distance against the face normal (inner, the negative side) and along the normal (outer, the positive
         /// side), both in model units and not negative</returns>
         (double inner, double outer) GetFaceOffset(Face face);

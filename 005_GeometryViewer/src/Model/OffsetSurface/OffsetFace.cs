@@ -43,7 +43,6 @@ namespace GeometryViewer.Model.OffsetSurface
         /// <summary>
         /// Creates an empty offset face
         /// </summary>
-        /// <param name="face">The face</param>
         /// <param name="orientation">The side</param>
         public OffsetFace(Face face, GeometricOrientation orientation)
         {

@@ -29,7 +29,6 @@ namespace GeometryViewer.Model.OffsetSurface
         /// <summary>
         /// Creates the offset model of a geometry model
         /// </summary>
-        /// <param name="model">The model</param>
         public OffsetModel(GeometryModelData model)
         {
             this.Model = model ?? throw new ArgumentNullException(nameof(model));

@@ -25,7 +25,6 @@ namespace ParameterStructure.Component
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="network">The network</param>
         /// <param name="hasGeometricRep">True when the representing geometry file exists</param>
         public NetworkGeometryState(FlowNetwork network, bool hasGeometricRep)
         {

@@ -18,7 +18,6 @@ namespace GeometryViewer.Util.UndoRedo
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="model">The model</param>
         /// <param name="items">The steps</param>
         public BatchOperationGroupUndoItem(GeometryModelData model, IEnumerable<IUndoItem> items) : base(items)
         {

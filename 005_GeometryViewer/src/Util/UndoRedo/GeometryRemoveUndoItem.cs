@@ -25,7 +25,6 @@ namespace GeometryViewer.Util.UndoRedo
         /// Creates a new instance
         /// </summary>
         /// <param name="removedGeometry">The geometry (usually already removed)</param>
-        /// <param name="model">The model</param>
         public GeometryRemoveUndoItem(IEnumerable<BaseGeometry> removedGeometry, GeometryModelData model)
         {
             this.RemovedGeometry = removedGeometry?.ToList() ?? throw new ArgumentNullException(nameof(removedGeometry));

@@ -16,8 +16,6 @@ namespace GeometryViewer.Util.UndoRedo
         /// <summary>
         /// Creates a new instance. The hole may already have been removed from the face.
         /// </summary>
-        /// <param name="face">The face</param>
-        /// <param name="hole">The hole</param>
         public HoleRemoveUndoItem(Face face, EdgeLoop hole)
         {
             this.face = face ?? throw new ArgumentNullException(nameof(face));

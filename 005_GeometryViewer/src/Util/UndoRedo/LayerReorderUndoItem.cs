@@ -23,7 +23,6 @@ namespace GeometryViewer.Util.UndoRedo
         /// <summary>
         /// Creates a new instance
         /// </summary>
-        /// <param name="layer">The layer</param>
         /// <param name="oldParent">The current parent (null: top level)</param>
         /// <param name="oldPos">The current position</param>
         /// <param name="newParent">The new parent (null: top level)</param>

@@ -18,7 +18,6 @@ namespace GeometryViewer.Util.UndoRedo
         /// Creates a new instance
         /// </summary>
         /// <param name="newState">The geometry that replaces the model's current geometry</param>
-        /// <param name="model">The model</param>
         public ModelCompleteStateUndoItem(GeometryModelData newState, GeometryModel model)
         {
             this.newState = newState ?? throw new ArgumentNullException(nameof(newState));

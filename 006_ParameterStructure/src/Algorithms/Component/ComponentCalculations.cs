@@ -22,9 +22,7 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Creates a calculation with the expression "0" and one unbound return value "out01" in the component
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="name">The name of the calculation</param>
-        /// <param name="user">The user</param>
         /// <returns>The new calculation, or null when the user may not write the component</returns>
         public static Calculation CreateEmptyCalculation(ComponentType component, string name, User user)
         {
@@ -103,8 +101,6 @@ namespace ParameterStructure.Algorithms.Component
         /// </summary>
         /// <param name="containingComponent">The component of the parameter</param>
         /// <param name="role">The role of the user</param>
-        /// <param name="calculation">The calculation</param>
-        /// <param name="parameter">The parameter</param>
         /// <param name="replaceWithValue">True to keep the value of the parameter as constant, false to use 0</param>
         /// <returns>False when the role may not write the calculation's component</returns>
         public static bool RemoveParameterFromSingleCalculation(ComponentType containingComponent, ComponentManagerType role, Calculation calculation,
@@ -278,7 +274,6 @@ namespace ParameterStructure.Algorithms.Component
         /// calculation that reads a parameter written by another one runs after it. Calculations in a loop run in the order
         /// of the components.
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="recursive">True to include the calculations of all sub-components</param>
         /// <param name="random">Random source for randomized multi-value inputs; null for a new one</param>
         /// <param name="valueFactory">Receives the value tables that multi-value calculations create; may be null</param>
@@ -296,7 +291,6 @@ namespace ParameterStructure.Algorithms.Component
         /// Executes the calculations of the component (and of its sub-components) in the order of their dependencies, see
         /// <see cref="ExecuteAllCalculationChains(ComponentType, bool, Random, MultiValueFactory, Dispatcher)"/>
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="recursive">True to include the calculations of all sub-components</param>
         /// <returns>The calculations that failed</returns>
         public static List<Calculation> ExecuteAllCalculationChains(ComponentType component, bool recursive)

@@ -67,7 +67,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Removes a sub-component from its parent
         /// </summary>
-        /// <param name="parent">The parent</param>
         /// <param name="subComponent">The component to remove</param>
         /// <param name="removeSlot">True to remove the slot as well, false to leave an empty slot</param>
         /// <param name="role">The role of the user</param>
@@ -110,7 +109,6 @@ namespace ParameterStructure.Algorithms.Component
         /// Renames a slot of the parent; a component in it moves with the slot (its <see cref="ComponentType.CurrentSlot"/>
         /// changes).
         /// </summary>
-        /// <param name="parent">The parent</param>
         /// <param name="oldSlot">The current full slot</param>
         /// <param name="newSlot">The new full slot</param>
         /// <param name="role">The role of the user</param>
@@ -253,7 +251,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Takes the component out of its current place: the root list of its factory or the slot of its parent
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="removeSlot">True to remove the slot of the former parent, false to leave it empty</param>
         internal static void Detach(ComponentType component, bool removeSlot)
         {

@@ -53,7 +53,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Evaluates all mappings of the component (and, when recursive, of its sub-components; sub-components first)
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="recursive">True to include the sub-components</param>
         /// <returns>The mappings that could not be evaluated because of errors</returns>
         public static List<CalculatorMapping> EvaluateAllMappings(ComponentType component, bool recursive)
@@ -94,7 +93,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Ties a resource file to the component (through the asset manager of its factory)
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="resource">The resource file</param>
         /// <param name="containedObjectId">The part of the resource (e.g. a page), empty for all of it</param>
         /// <returns>The asset</returns>
@@ -133,10 +131,7 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Stores the rule that maps the component (at the given path) with an excel tool
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="path">The path of the occurrence (see <see cref="Component2ExcelMappingDisplay.GetPath"/>)</param>
-        /// <param name="tool">The tool</param>
-        /// <param name="rule">The rule</param>
         /// <param name="replace">True to replace a rule stored for the same path</param>
         /// <returns>False when a rule exists for the path and is not replaced</returns>
         public static bool AddComponent2ExcelMappingRule(ComponentType component, string path, ExcelTool tool, ExcelMappingNode rule, bool replace)
@@ -175,7 +170,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Returns true when the component has rules for the tool
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="toolName">The name of the tool</param>
         /// <param name="excelRowIds">Receives, per rule, the local id of the component the path of the rule starts at</param>
         /// <param name="hasGlobalMappings">Set when the component is mapped as the start of a path (not only inside another component)</param>

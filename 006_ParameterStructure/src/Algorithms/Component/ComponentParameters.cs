@@ -16,7 +16,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Adds a parameter to a component
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="parameter">The parameter; it must not belong to another component</param>
         /// <param name="role">The role of the user</param>
         /// <returns>False when the role may not write the component</returns>
@@ -38,7 +37,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Adds a copy of a parameter to a component
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="original">The parameter to copy</param>
         /// <param name="role">The role of the user</param>
         /// <returns>The copy, or null when the role may not write the component</returns>
@@ -57,8 +55,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Removes a parameter from its component. Calculations stop using it, and mappings that use it lose the pairs.
         /// </summary>
-        /// <param name="component">The component</param>
-        /// <param name="parameter">The parameter</param>
         /// <param name="role">The role of the user</param>
         /// <returns>False when the role may not write the component or the parameter is not in it</returns>
         public static bool RemoveParameter(ComponentType component, ParameterType parameter, ComponentManagerType role)
@@ -85,7 +81,6 @@ namespace ParameterStructure.Algorithms.Component
         /// parameters and parameters taken from references are not changed. When recursive, the sub-components are
         /// aggregated first, so values add up from the bottom of the tree.
         /// </summary>
-        /// <param name="component">The component</param>
         /// <param name="recursive">True to aggregate the whole subtree</param>
         /// <param name="valueFactory">The value fields of the project; parameters that take their value from a value field
         /// keep it and are not aggregated</param>

@@ -146,7 +146,6 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// the first free slot "base_0n" (n = 0, 1, ...) of its slot base. References to the component stay. Calculations
         /// of the former parents stop using its parameters.
         /// </summary>
-        /// <param name="factory">The factory</param>
         /// <param name="component">The component to move</param>
         /// <param name="targetParent">The new parent; null for the root components</param>
         /// <param name="user">The user; needs write access on the component, its former parent and the new parent</param>
@@ -193,8 +192,6 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// <summary>
         /// Removes a component (root or sub-component) with its subtree from the factory
         /// </summary>
-        /// <param name="factory">The factory</param>
-        /// <param name="component">The component</param>
         /// <param name="deleteComponent">True when the component is deleted: references to it lose their target, its own
         /// references and mappings are released, calculations of its parents stop using its parameters</param>
         /// <param name="releaseAssets">True to release the assets of the subtree in the asset manager</param>

@@ -49,8 +49,6 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// Collects the important parameters of the factory: those with a reserved name
         /// (<see cref="ParameterType.RESERVED_NAMES"/>). The three lists line up by index.
         /// </summary>
-        /// <param name="factory">The factory</param>
-        /// <param name="parameters">The parameters</param>
         /// <param name="parents">Per parameter the components from the root down to the parameter's component</param>
         /// <param name="visualizations">Per parameter how it is shown</param>
         public static void GetImportantParameters(FactoryType factory, out List<ParameterType> parameters, out List<List<ComponentType>> parents,
@@ -82,7 +80,6 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// longer reach it stop using it.
         /// </summary>
         /// <param name="factory">The factory of the target</param>
-        /// <param name="parameter">The parameter</param>
         /// <param name="target">The new component</param>
         /// <returns>False when the parameter may not be moved (<see cref="ParameterOperations.Move"/>) or already is in the target</returns>
         public static bool MoveParameter(FactoryType factory, ParameterType parameter, ComponentType target)

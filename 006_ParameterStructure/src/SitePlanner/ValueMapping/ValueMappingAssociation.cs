@@ -26,7 +26,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// Creates a new association
         /// </summary>
-        /// <param name="name">The name</param>
         /// <param name="parameters">The table and the mapping settings</param>
         public ValueMappingAssociation(string name, ValueMappingParameters parameters)
         {

@@ -136,7 +136,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The values of the line of the table that a component index picks (see <see cref="ComponentIndexUsage"/>)
         /// </summary>
-        /// <param name="componentIndex">The component index</param>
         /// <returns>The values along the time line, empty when the index lies outside the table</returns>
         public List<double> GetValues(int componentIndex)
         {
@@ -162,7 +161,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The value of a component index after the chosen prefilter
         /// </summary>
-        /// <param name="componentIndex">The component index</param>
         /// <returns>The value, NaN when there is none</returns>
         public double GetValue(int componentIndex)
         {
@@ -172,7 +170,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The colour of a component index: its value after the chosen prefilter, mapped by the chosen colour map
         /// </summary>
-        /// <param name="componentIndex">The component index</param>
         /// <returns>The colour</returns>
         public Color GetColor(int componentIndex)
         {

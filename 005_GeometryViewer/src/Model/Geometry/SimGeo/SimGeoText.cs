@@ -49,7 +49,6 @@ namespace GeometryViewer.Model.Geometry.SimGeo
         /// <summary>
         /// Writes a model record as text
         /// </summary>
-        /// <param name="model">The model</param>
         /// <returns>The text of the file</returns>
         public static string Write(SimGeoModelRecord model)
         {
@@ -163,7 +162,6 @@ namespace GeometryViewer.Model.Geometry.SimGeo
         /// <summary>
         /// Reads the text of a simgeo file and checks that all references between its records are valid
         /// </summary>
-        /// <param name="text">The text</param>
         /// <returns>The model record</returns>
         /// <exception cref="SimGeoFormatException">When the text is not a valid simgeo file</exception>
         public static SimGeoModelRecord Read(string text)

@@ -44,7 +44,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
         /// <summary>
         /// Creates a new marker
         /// </summary>
-        /// <param name="value">The value</param>
         /// <param name="colorArgb">The colour as 0xAARRGGBB</param>
         public ColorMapMarker(double value, uint colorArgb)
         {
