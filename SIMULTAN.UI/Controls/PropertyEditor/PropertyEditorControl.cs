@@ -1,3 +1,5 @@
+using ParameterStructure.Component;
+using SIMULTAN.UI.Controls.TypeEditors;
 using SIMULTAN.UI.Services;
 using System;
 using System.Collections.Generic;
@@ -115,7 +117,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// <summary>
     /// Selects the editor of a <see cref="PropertyEntry"/>: the template of its <see cref="EditorTemplateAttribute"/>, or
     /// the default template for its type (resource keys PropertyEditor_ReadOnly, PropertyEditor_Bool, PropertyEditor_Enum,
-    /// PropertyEditor_Command, PropertyEditor_Text).
+    /// PropertyEditor_Command, PropertyEditor_Text, and PropertyEditor_ followed by the name of an editable type).
     /// </summary>
     public class PropertyEditorTemplateSelector : DataTemplateSelector
     {
@@ -154,6 +156,8 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 return "PropertyEditor_Bool";
             if (propertyType.IsEnum)
                 return "PropertyEditor_Enum";
+            if (propertyType == typeof(InfoFlowEditValue) || propertyType == typeof(GeometryRelationAndNetworkState))
+                return "PropertyEditor_" + propertyType.Name;
             if (propertyType == typeof(string) || propertyType.IsPrimitive || propertyType == typeof(decimal))
                 return "PropertyEditor_Text";
             return "PropertyEditor_ReadOnly";

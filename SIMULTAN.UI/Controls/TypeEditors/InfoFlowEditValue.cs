@@ -16,7 +16,7 @@ namespace SIMULTAN.UI.Controls.TypeEditors
         public InfoFlow Value { get; }
 
         /// <summary>
-        /// The values the user may choose
+        /// The values the user may choose, each once
         /// </summary>
         public IReadOnlyList<InfoFlow> AllowedValues { get; }
 
@@ -24,7 +24,7 @@ namespace SIMULTAN.UI.Controls.TypeEditors
         public InfoFlowEditValue(InfoFlow value, IEnumerable<InfoFlow> allowedValues = null)
         {
             this.Value = value;
-            this.AllowedValues = (allowedValues ?? Enum.GetValues(typeof(InfoFlow)).Cast<InfoFlow>()).ToList();
+            this.AllowedValues = (allowedValues ?? Enum.GetValues(typeof(InfoFlow)).Cast<InfoFlow>()).Distinct().ToList();
         }
 
         /// <inheritdoc />
