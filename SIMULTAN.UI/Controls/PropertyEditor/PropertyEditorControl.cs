@@ -4,6 +4,7 @@ using SIMULTAN.UI.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -158,7 +159,8 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 return "PropertyEditor_Enum";
             if (propertyType == typeof(InfoFlowEditValue) || propertyType == typeof(GeometryRelationAndNetworkState))
                 return "PropertyEditor_" + propertyType.Name;
-            if (propertyType == typeof(string) || propertyType.IsPrimitive || propertyType == typeof(decimal))
+            // Text is converted to the property's type by PropertyEntry.Value (e.g. numbers, colours)
+            if (propertyType == typeof(string) || TypeDescriptor.GetConverter(propertyType).CanConvertFrom(typeof(string)))
                 return "PropertyEditor_Text";
             return "PropertyEditor_ReadOnly";
         }
