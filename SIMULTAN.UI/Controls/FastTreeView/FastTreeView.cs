@@ -177,9 +177,16 @@ namespace SIMULTAN.UI.Controls.FastTreeView
                 foreach (var item in flat)
                     this.flatItems.Add(item);
 
-                this.SelectedItems.Clear();
-                foreach (var item in flat.Where(x => x is IFastTreeViewVM vm && vm.IsSelected))
-                    this.SelectedItems.Add(item);
+                var selected = flat.Where(x => x is IFastTreeViewVM vm && vm.IsSelected).ToList();
+                // SelectedItems can only be changed in a multiple selection mode
+                if (this.SelectionMode == SelectionMode.Single)
+                    this.SelectedItem = selected.FirstOrDefault();
+                else
+                {
+                    this.SelectedItems.Clear();
+                    foreach (var item in selected)
+                        this.SelectedItems.Add(item);
+                }
             }
             finally
             {
@@ -323,7 +330,14 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             this.isSyncingFromItems = true;
             try
             {
-                if (vm.IsSelected && !this.SelectedItems.Contains(item))
+                if (this.SelectionMode == SelectionMode.Single)
+                {
+                    if (vm.IsSelected)
+                        this.SelectedItem = item;
+                    else if (this.SelectedItem == item)
+                        this.SelectedItem = null;
+                }
+                else if (vm.IsSelected && !this.SelectedItems.Contains(item))
                     this.SelectedItems.Add(item);
                 else if (!vm.IsSelected && this.SelectedItems.Contains(item))
                     this.SelectedItems.Remove(item);
