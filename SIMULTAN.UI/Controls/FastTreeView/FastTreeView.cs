@@ -155,6 +155,7 @@ namespace SIMULTAN.UI.Controls.FastTreeView
         {
             this.rebuildPending = false;
             this.isUpdating = true;
+            var before = new HashSet<object>(this.SelectedItems.Cast<object>());
             try
             {
                 foreach (var node in this.nodes.Values)
@@ -192,6 +193,9 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             {
                 this.isUpdating = false;
             }
+            // Items selected in code before they were listed, or selected items that left the list (not when the roots went with their view model)
+            if (this.RootItems != null && !before.SetEquals(this.SelectedItems.Cast<object>()))
+                this.RaiseMultiSelectionChanged(MultiSelectionChangedReason.Other);
         }
 
         private void AddNode(object item, FastTreeViewItem parent, List<object> flat)
