@@ -245,7 +245,9 @@ namespace GeometryViewer.View.GeometryManager
 
         private void GeometryTreeView_MultiSelectionChanged(object sender, MultiSelectionChangedEventArgs e)
         {
-            this.VM.OnGeometriesSelectionChanged();
+            // Selection set in code mirrors the selection model, which holds more than the listed geometries
+            if (e.Reason != MultiSelectionChangedReason.Other)
+                this.VM.OnGeometriesSelectionChanged();
         }
 
         private void GeometryNameTextBox_ValueChanged(object sender, DTTextBox.ValueChangedEventArgs e)
