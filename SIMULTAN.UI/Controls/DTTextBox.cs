@@ -31,7 +31,7 @@ namespace SIMULTAN.UI.Controls
 
     /// <summary>
     /// A text box that edits a value of type <typeparamref name="TValue"/>. The text is turned into the value when the user
-    /// presses Enter or leaves the text box; <see cref="ValueChanged"/> is raised when the value has changed according to
+    /// presses Enter or leaves the text box; <see cref="ValueChanged"/> is raised when this has changed the value according to
     /// <typeparamref name="TComparer"/>. Text that cannot be converted restores the text of the current value.
     /// </summary>
     /// <typeparam name="TValue">The type of the value</typeparam>
@@ -56,7 +56,7 @@ namespace SIMULTAN.UI.Controls
         }
 
         /// <summary>
-        /// Raised when <see cref="Value"/> has changed
+        /// Raised when the user has changed <see cref="Value"/> (not when it is set in code or by a binding)
         /// </summary>
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
@@ -74,16 +74,13 @@ namespace SIMULTAN.UI.Controls
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register(nameof(Value), typeof(TValue), typeof(DTTextBoxBase<TValue, TComparer>),
                 new FrameworkPropertyMetadata(default(TValue), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    (d, e) => ((DTTextBoxBase<TValue, TComparer>)d).OnValueChanged((TValue)e.OldValue, (TValue)e.NewValue)));
+                    (d, e) => ((DTTextBoxBase<TValue, TComparer>)d).OnValueChanged((TValue)e.NewValue)));
 
-        private void OnValueChanged(TValue oldValue, TValue newValue)
+        private void OnValueChanged(TValue newValue)
         {
             this.isUpdatingText = true;
             this.Text = this.ToText(newValue);
             this.isUpdatingText = false;
-
-            if (!comparer.Equals(oldValue, newValue))
-                this.ValueChanged?.Invoke(this, new ValueChangedEventArgs(oldValue, newValue));
         }
 
         /// <summary>
@@ -109,7 +106,11 @@ namespace SIMULTAN.UI.Controls
             if (this.TryParse(this.Text, out var value))
             {
                 if (!comparer.Equals(value, this.Value))
+                {
+                    var oldValue = this.Value;
                     this.Value = value;
+                    this.ValueChanged?.Invoke(this, new ValueChangedEventArgs(oldValue, value));
+                }
             }
             else
             {
