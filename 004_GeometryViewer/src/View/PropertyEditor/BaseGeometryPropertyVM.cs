@@ -90,7 +90,7 @@ namespace GeometryViewer.View.PropertyEditor
         {
             // A new view model is built on every read; its editor template changes the geometry,
             // so the setter does nothing.
-            get => new DerivedColorPropertyVM(this.Data);
+            get => new DerivedColorPropertyVM(this.Data, this.UndoRedoManager);
             set { }
         }
 
