@@ -508,13 +508,14 @@ namespace GeometryViewer.View.Viewport
 
         private void ViewportControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            this.MoveOperation.KeyDown(e);
+            // A drawn polyline takes Accept before the move of its next point does
+            this.DrawPolylineOperation.KeyDown(e);
+            if (!e.Handled)
+                this.MoveOperation.KeyDown(e);
             if (!e.Handled)
                 this.RotateOperation.KeyDown(e);
             if (!e.Handled)
                 this.ScaleOperation.KeyDown(e);
-            if (!e.Handled)
-                this.DrawPolylineOperation.KeyDown(e);
             if (!e.Handled)
                 this.SplitOperation.KeyDown(e);
             if (!e.Handled)
