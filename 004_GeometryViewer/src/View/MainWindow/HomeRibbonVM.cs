@@ -52,7 +52,7 @@ namespace GeometryViewer.View.MainWindow
         public ICommand SplitCommand { get; }
 
         /// <summary>
-        /// The top level layers of the root model, offered in the layer drop down
+        /// The layers of the root model, each followed by its sub-layers, offered in the layer drop down
         /// </summary>
         public ObservableCollection<DropDownLayerVM> Layers { get; } = new ObservableCollection<DropDownLayerVM>();
 
@@ -134,7 +134,7 @@ namespace GeometryViewer.View.MainWindow
         }
 
         /// <summary>
-        /// Builds the drop down entries of the root model's top level layers again (when they or the model's geometry change)
+        /// Builds the drop down entries of the root model's layers again (when the layers or the model's geometry change)
         /// </summary>
         private void UpdateLayers(object sender, EventArgs e)
         {
@@ -149,8 +149,15 @@ namespace GeometryViewer.View.MainWindow
             this.Layers.ForEach(x => x.Dispose());
             this.Layers.Clear();
             foreach (var layer in this.layersSource.Layers)
-                this.Layers.Add(new DropDownLayerVM(layer, this.parentVM));
+                this.AddLayer(new DropDownLayerVM(layer, this.parentVM));
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActiveLayer)));
+        }
+
+        private void AddLayer(DropDownLayerVM layer)
+        {
+            this.Layers.Add(layer);
+            layer.Layers.CollectionChanged += this.UpdateLayers;
+            layer.Layers.ForEach(this.AddLayer);
         }
 
         private void OnLinkNetwork()
