@@ -204,6 +204,7 @@ namespace SitePlanner
         private void ViewportControl_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             Point mousePos = e.GetPosition(ViewportControl);
+            this.mousePoint = mousePos;
 
             // Move and rotate are mutually exclusive here; panning is checked separately and can
             // run alongside either.
