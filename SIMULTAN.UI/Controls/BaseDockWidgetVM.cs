@@ -49,14 +49,14 @@ namespace SIMULTAN.UI.Controls
         private bool isClosed = false;
 
         /// <summary>
-        /// Gets or sets whether the widget has the focus. Setting it to true asks the docking area to activate the widget.
+        /// Gets or sets whether the widget has the focus. Setting it to true asks the docking area to activate the widget, also when it is true already.
         /// </summary>
         public bool IsFocused
         {
             get { return this.isFocused; }
             set
             {
-                if (this.isFocused != value)
+                if (this.isFocused != value || value)
                 {
                     this.isFocused = value;
                     this.NotifyPropertyChanged(nameof(IsFocused));

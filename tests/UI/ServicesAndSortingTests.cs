@@ -55,14 +55,18 @@ namespace Tests.UI
         }
 
         [Fact]
-        public void DockWidget_LosingActiveContentClearsFocus_SoFocusingAgainIsRaised()
+        public void DockWidget_FocusingIsAlwaysRaised_AndLosingActiveContentClearsFocus()
         {
-            var widget = new Widget(false, new ServicesProvider()) { IsFocused = true, IsActive = true };
+            var widget = new Widget(false, new ServicesProvider());
+            widget.OpenCommand.Execute(null); // at start, before anything listens
             int raised = 0;
             widget.PropertyChanged += (s, e) => raised += e.PropertyName == nameof(BaseDockWidgetVM.IsFocused) && widget.IsFocused ? 1 : 0;
-            widget.IsActive = false;
             widget.IsFocused = true;
-            Assert.Equal(1, raised);
+            widget.IsActive = true;
+            widget.IsActive = false;
+            Assert.False(widget.IsFocused);
+            widget.IsFocused = true;
+            Assert.Equal(2, raised);
         }
 
         [Fact]
