@@ -374,10 +374,12 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
             // The old view models are cleared here without being disposed, so they stay subscribed
             // to their tools.
             Tools.Clear();
-            foreach (var item in factory.RegisteredTools)
-            {
-                Tools.Add(new ExcelToolVM(item));
-            }
+            // on close the factory is reset only after this event
+            if (HasProject)
+                foreach (var item in factory.RegisteredTools)
+                {
+                    Tools.Add(new ExcelToolVM(item));
+                }
 
             this.NotifyPropertyChanged(nameof(HasProject));
 
