@@ -80,6 +80,19 @@ namespace Tests.App.Components
             Assert.Same(field, parameter.MultiValuePointer.ValueField);
             Assert.True(value.IsValueReadonly);
         }
+
+        [Fact]
+        public void PointerParameters_CannotBeCreatedForAParameterOfTheParameterList()
+        {
+            var parameter = new Parameter("d", "m", 0.0, ParameterOperations.All);
+            parameter.MultiValuePointer = new MultiValueFactory().CreateValueTable(null, new List<double> { 0, 1 }, "m", new List<double> { 0 }, "-",
+                new List<double> { 0 }, "-", new List<double> { 4, 5 }, true, "Field").CreateNewPointer();
+            var vm = new ParameterPropertyVM(parameter, false, null, new UsersManager { CurrentUser = Guest });
+
+            // The offset parameters go into the parameter's component, which it lacks
+            Assert.True(vm.ResetCommand.CanExecute(null));
+            Assert.False(vm.CreateParametersCommand.CanExecute(null));
+        }
         private class DisposableItem : System.IDisposable
         {
             public bool IsDisposed { get; private set; }

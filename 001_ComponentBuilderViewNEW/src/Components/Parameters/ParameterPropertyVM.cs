@@ -219,7 +219,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
         /// Command to change the value that should be associated
         /// </summary>
         [CommandConverter(typeof(SelectMVConverter))]
-        [Browsable(false)]
+        [DisplayName("Select value field")]
         public ICommand OpenSelectValueFieldDialogCommand { get; set; }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
             }
 
             // Reset, remove and create-parameters all need an existing value pointer, write access
-            // for the current user, and the Modify operation on the parameter.
+            // for the current user, and the Modify operation on the parameter; create-parameters also a component.
             this.ResetCommand = new LCommand((x) => { this.OnResetCommand(); },
                 (x) => { return HasValuePointer() && this.Parameter.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write) 
                         && this.parameter.AllowedOperations.HasFlag(ParameterOperations.Modify); });
@@ -288,7 +288,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
                         && this.parameter.AllowedOperations.HasFlag(ParameterOperations.Modify); });
 
             this.CreateParametersCommand = new LCommand((x) => { this.OnCreateParametersCommand(); },
-                (x) => { return HasValuePointer() && this.Parameter.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write)
+                (x) => { return HasValuePointer() && this.parameter.Component != null && this.Parameter.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write)
                         && this.parameter.AllowedOperations.HasFlag(ParameterOperations.Modify); });
 
             // Choosing a value field does not need an existing pointer, but it is blocked while
