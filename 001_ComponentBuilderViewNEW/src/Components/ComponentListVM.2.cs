@@ -1497,7 +1497,7 @@ namespace ComponentBuilder.ViewNEW.Components
 
             // Refresh reapplies ViewFilter, which hides slots whose IsMatch was cleared by the
             // filter.
-            slotsView.Refresh();
+            slotsView?.Refresh();
         }
         /// <summary>
         /// Filters according to the <see cref="ComponentListSlotVM.IsMatch"/>
