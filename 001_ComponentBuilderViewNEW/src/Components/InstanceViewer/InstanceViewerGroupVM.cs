@@ -3,6 +3,7 @@ using SIMULTAN.UI.Controls;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
 
 namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
 {
@@ -62,8 +63,13 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
             }
         }
 
+        /// <summary>
+        /// The instances that matched the last filter (the widget's filter refreshes the tree after filtering)
+        /// </summary>
+        public override IEnumerable Children => this.Fields.Where(x => x.IsMatch);
+
         /// <inheritdoc/>
-        public override IEnumerable Children => this.Fields;
+        public override IEnumerable UnfilteredChildren => this.Fields;
 
         /// <summary>
         /// Creates a group that belongs to no network
