@@ -286,6 +286,47 @@ namespace Tests.Project
         }
 
         [Fact]
+        public void CalculatorMappings_ComeBackWithTheirCalculatorAndParameterPairs()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                room.Name = "Room";
+                var area = new Parameter("A", "m2", 12.0, ParameterOperations.All);
+                var cost = new Parameter("Cost", "-", 0.0, ParameterOperations.All);
+                room.ContainedParameters.Add(area.ID, area);
+                room.ContainedParameters.Add(cost.ID, cost);
+                var calculator = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                calculator.Name = "Calculator";
+                var a = new Parameter("a", "m2", 0.0, ParameterOperations.All);
+                var c = new Parameter("c", "-", 0.0, ParameterOperations.All);
+                calculator.ContainedParameters.Add(a.ID, a);
+                calculator.ContainedParameters.Add(c.ID, c);
+                var mapping = ComponentMapping.CreateMappingTo(room, "price", calculator);
+                mapping.InputMapping.Add(new ParameterStructure.Mapping.CalculatorParameterMapping(area, a));
+                mapping.OutputMapping.Add(new ParameterStructure.Mapping.CalculatorParameterMapping(cost, c));
+
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+                var (again, data2) = t.Open(io);
+
+                var room2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Room");
+                var calculator2 = data2.ComponentAndNetworkManager.ComponentRecord.Single(x => x.Name == "Calculator");
+                var mapping2 = Assert.Single(room2.CalculatorMappings);
+                Assert.Equal(("price", calculator2), (mapping2.Name, mapping2.Calculator));
+                Assert.Equal(room2, Assert.Single(calculator2.MappedToBy));
+                var input = Assert.Single(mapping2.InputMapping);
+                var output = Assert.Single(mapping2.OutputMapping);
+                Assert.Equal(("A", "a", "Cost", "c"), (input.DataParameter.Name, input.CalculatorParameter.Name, output.DataParameter.Name, output.CalculatorParameter.Name));
+                Assert.Same(calculator2, output.CalculatorParameter.Component);
+
+                ProjectTestData.Close(io, again);
+            }
+        }
+
+        [Fact]
         public void IsInProject_CalculationsResourcesAndValueFields_OfThisProjectOnly()
         {
             using (var t = new ProjectTestData())

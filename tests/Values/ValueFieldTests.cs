@@ -71,6 +71,23 @@ namespace Tests.Values
         }
 
         [Fact]
+        public void CopiedPointerParameter_ReadsAndFollowsTheOffsetParametersOfItsNewComponent()
+        {
+            var components = ComponentTestData.NewFactory();
+            var room = ComponentTestData.Root(components, "Room");
+            var d = ComponentTestData.Param(room, "d", 0);
+            d.MultiValuePointer = new MultiValueTable.MultiValueTablePointer(Table(true), 0, 0, 0);
+            d.MultiValuePointer.CreateValuePointerParameters(ComponentTestData.Admin);
+            room.ContainedParameters.Values.Single(x => x.Name == "d.OffsetZ").ValueCurrent = 2;
+
+            var copy = ParameterStructure.Algorithms.ComponentFactory.ComponentFactoryManagement.CopyComponent(components, room, null, null, false);
+            var d2 = copy.ContainedParameters.Values.Single(x => x.Name == "d");
+            Assert.Equal(2000.0, d2.ValueCurrent, 9);
+            copy.ContainedParameters.Values.Single(x => x.Name == "d.OffsetZ").ValueCurrent = 1;
+            Assert.Equal(1000.0, d2.ValueCurrent, 9);
+        }
+
+        [Fact]
         public void BigTable_PointerReadsCell_ReplacedDataIsChecked_AndLeavesOldCellsNaN()
         {
             var table = new MultiValueBigTable("B", "x", "y",

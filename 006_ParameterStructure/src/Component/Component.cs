@@ -408,6 +408,13 @@ namespace ParameterStructure.Component
                     }
                 }
             }
+            // Pointers set before their parameter joined the component find its offset parameters now
+            foreach (var p in this.ContainedParameters.Values.Where(x => x?.MultiValuePointer != null))
+            {
+                p.MultiValuePointer.TargetParameter = null;
+                p.MultiValuePointer.TargetParameter = p;
+                p.ValueCurrent = p.MultiValuePointer.GetValue();
+            }
             this.UpdateParameterStates();
             this.NotifyReferencingComponents();
         }

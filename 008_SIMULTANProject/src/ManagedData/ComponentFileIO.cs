@@ -1,7 +1,9 @@
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Component;
 using ParameterStructure.EXCEL;
 using ParameterStructure.FlowNetworks;
 using ParameterStructure.Geometry;
+using ParameterStructure.Mapping;
 using ParameterStructure.Parameter;
 using ParameterStructure.Referencing;
 using ParameterStructure.Values;
@@ -21,7 +23,7 @@ namespace SIMULTAN.Project.ManagedData
     /// <summary>
     /// Reads and writes component files (extensions codxf and codxfp) and parameter library files (padxf): XML documents
     /// with the components (their parameters, calculations, references, geometry instances, access rights, the rules of
-    /// Excel tools they are mapped to and sub-components) and the networks of a project. Parameters point into value fields
+    /// Excel tools they are mapped to, calculator mappings and sub-components) and the networks of a project. Parameters point into value fields
     /// by the value field's id, Excel mappings name the tool and the position of the rule in the tool's rule tree.
     /// </summary>
     public static class ComponentFileIO
@@ -94,6 +96,11 @@ namespace SIMULTAN.Project.ManagedData
                 new XAttribute("OtherProject", r.Reference != null ? r.Reference.Factory != component.Factory : r.ReferenceLocalId != -1))));
             element.Add(component.GeometryInstances.Select(InstanceToXml));
             element.Add(component.MappingsPerExcelTool.SelectMany(t => t.Value.Select(x => ExcelMappingToXml(t.Key, x.Key, x.Value, tools))));
+            element.Add(component.CalculatorMappings.Select(m => new XElement("CalculatorMapping",
+                new XAttribute("Name", m.Name ?? string.Empty),
+                new XAttribute("Calculator", m.Calculator?.ID.LocalId ?? -1),
+                m.InputMapping.Select(x => new XElement("Input", new XAttribute("Data", x.DataParameter.ID), new XAttribute("Calculator", x.CalculatorParameter.ID))),
+                m.OutputMapping.Select(x => new XElement("Output", new XAttribute("Data", x.DataParameter.ID), new XAttribute("Calculator", x.CalculatorParameter.ID))))));
             element.Add(component.ContainedComponents.Select(x => new XElement("Child",
                 new XAttribute("Slot", x.Key),
                 x.Value == null ? null : ComponentToXml(x.Value, tools))));
@@ -514,6 +521,21 @@ namespace SIMULTAN.Project.ManagedData
                     rules[XmlFileIO.Attr(m, "Path")] = new StoredExcelRule(XmlFileIO.Attr(m, "Rule"));
                 }
 
+                foreach (var m in element.Elements("CalculatorMapping"))
+                {
+                    this.links.Add(() =>
+                    {
+                        // A mapping to a calculator outside of the file is dropped
+                        if (!this.components.TryGetValue(XmlFileIO.AttrLong(m, "Calculator", -1), out var calculator))
+                            return;
+                        var mapping = ComponentMapping.CreateMappingTo(component, XmlFileIO.Attr(m, "Name"), calculator);
+                        foreach (var pair in m.Elements())
+                            if (this.parameters.TryGetValue(XmlFileIO.AttrLong(pair, "Data", -1), out var data)
+                                && this.parameters.TryGetValue(XmlFileIO.AttrLong(pair, "Calculator", -1), out var calculatorParameter))
+                                (pair.Name == "Input" ? mapping.InputMapping : mapping.OutputMapping).Add(new CalculatorParameterMapping(data, calculatorParameter));
+                    });
+                }
+
                 foreach (var child in element.Elements("Child"))
                 {
                     var sub = child.Element("Component");
@@ -577,7 +599,7 @@ namespace SIMULTAN.Project.ManagedData
             }
 
             /// <summary>
-            /// Resolves calculation bindings and references once all components are read and in the factory
+            /// Resolves calculation bindings, references and calculator mappings once all components are read and in the factory
             /// </summary>
             internal void ResolveLinks()
             {
