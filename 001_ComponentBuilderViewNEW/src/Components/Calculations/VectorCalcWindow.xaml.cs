@@ -10,7 +10,7 @@ using System.Windows;
 namespace ComponentBuilder.ViewNEW.Components.Calculations
 {
     /// <summary>
-    /// Runs the calculations of a component on their value fields (vector calculations) and shows the
+    /// Runs the calculations of a component (those made multi value in their editor on their value fields) and shows the
     /// intermediate steps of the last run
     /// </summary>
     public partial class VectorCalcWindow : DTWindow
@@ -67,8 +67,6 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
             var failed = new List<string>();
             foreach (var calculation in calculations)
             {
-                // Run as a vector calculation: inputs with value tables contribute their ranges as matrices
-                calculation.IsMultiValueCalculation = true;
                 if (!calculation.Calculate(this.random, this.MVFactory))
                     failed.Add(string.Format("{0}: {1}", calculation.Name, calculation.ErrorMessage));
             }
@@ -91,6 +89,14 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
             var debugWindow = new VectorCalcDebugWindow() { Owner = this };
             debugWindow.CalcSeq = calculation.LastCalculationSteps;
             debugWindow.Show();
+        }
+
+        private void Edit_Click(object sender, RoutedEventArgs e)
+        {
+            var calculation = this.SelectedCalculation;
+            if (calculation != null)
+                using (var vm = new MultiValueCalculationWindowVM(calculation))
+                    new MultiValueCalculationWindow(vm) { Owner = this }.ShowDialog();
         }
 
         private void Help_Click(object sender, RoutedEventArgs e)
