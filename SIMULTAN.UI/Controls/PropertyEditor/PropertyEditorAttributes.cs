@@ -118,8 +118,8 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     }
 
     /// <summary>
-    /// Names the <see cref="ICommandConverter"/> that turns the commands of a command property (of one or several
-    /// items of a property group) into the command shown
+    /// Names the <see cref="ICommandConverter"/> that merges the commands of a command property when several
+    /// items are shown in one property group
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
     public class CommandConverterAttribute : Attribute

@@ -1,4 +1,3 @@
-using ParameterStructure.Component;
 using SIMULTAN.UI.Controls.TypeEditors;
 using SIMULTAN.UI.Services;
 using System;
@@ -118,7 +117,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// <summary>
     /// Selects the editor of a <see cref="PropertyEntry"/>: the template of its <see cref="EditorTemplateAttribute"/>, or
     /// the default template for its type (resource keys PropertyEditor_ReadOnly, PropertyEditor_Bool, PropertyEditor_Enum,
-    /// PropertyEditor_Command, PropertyEditor_Text, and PropertyEditor_ followed by the name of an editable type).
+    /// PropertyEditor_Command, PropertyEditor_Text, PropertyEditor_InfoFlowEditValue).
     /// </summary>
     public class PropertyEditorTemplateSelector : DataTemplateSelector
     {
@@ -157,8 +156,8 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
                 return "PropertyEditor_Bool";
             if (propertyType.IsEnum)
                 return "PropertyEditor_Enum";
-            if (propertyType == typeof(InfoFlowEditValue) || propertyType == typeof(GeometryRelationAndNetworkState))
-                return "PropertyEditor_" + propertyType.Name;
+            if (propertyType == typeof(InfoFlowEditValue))
+                return "PropertyEditor_InfoFlowEditValue";
             // Text is converted to the property's type by PropertyEntry.Value (e.g. numbers, colours)
             if (propertyType == typeof(string) || TypeDescriptor.GetConverter(propertyType).CanConvertFrom(typeof(string)))
                 return "PropertyEditor_Text";

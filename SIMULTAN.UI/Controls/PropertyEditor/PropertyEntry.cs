@@ -84,7 +84,7 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         {
             get
             {
-                if (typeof(ICommand).IsAssignableFrom(this.PropertyType) && (this.targets.Count > 1 || this.Attributes[typeof(CommandConverterAttribute)] != null))
+                if (typeof(ICommand).IsAssignableFrom(this.PropertyType) && this.targets.Count > 1)
                     return this.MergedCommand;
 
                 object result = this.targets[0].descriptor.GetValue(this.targets[0].item);

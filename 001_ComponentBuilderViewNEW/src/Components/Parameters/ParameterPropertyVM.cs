@@ -219,7 +219,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
         /// Command to change the value that should be associated
         /// </summary>
         [CommandConverter(typeof(SelectMVConverter))]
-        [DisplayName("Select value field")]
+        [Browsable(false)]
         public ICommand OpenSelectValueFieldDialogCommand { get; set; }
 
         /// <summary>
