@@ -4,6 +4,7 @@ using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using ParameterStructure.EXCEL;
 using ParameterStructure.Parameter;
+using ParameterStructure.Referencing;
 using ParameterStructure.Values;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
@@ -184,6 +185,33 @@ namespace Tests.Project
                 again.RemoveChildProject(loadedChild);
                 Assert.False(loadedChild.IsLoaded);
                 ProjectTestData.Close(io, again);
+            }
+        }
+
+        [Fact]
+        public void ReferenceIntoChildProject_IsRestored_WhenTheParentOpensAgain()
+        {
+            using (var parent = new ProjectTestData())
+            using (var child = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (childProject, childData) = child.Open(io);
+                childData.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null).Visibility = ComponentVisibility.Public;
+                io.Save(childProject, false);
+                ProjectTestData.Close(io, childProject);
+
+                var (project, data) = parent.Open(io);
+                var loadedChild = project.CanAddChildProject(child.File);
+                project.AddChildProject(loadedChild, true);
+                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                room.ReferencedComponents.Add(new ComponentReference(room, loadedChild.AllProjectDataManagers.ComponentAndNetworkManager.ComponentRecord.Single(), new Slot("Wall_01")));
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                (project, data) = parent.Open(io);
+                var shared = Assert.Single(project.Children).AllProjectDataManagers.ComponentAndNetworkManager.ComponentRecord.Single();
+                Assert.Same(shared, data.ComponentAndNetworkManager.ComponentRecord.Single().ReferencedComponents.Single().Reference);
+                ProjectTestData.Close(io, project);
             }
         }
 

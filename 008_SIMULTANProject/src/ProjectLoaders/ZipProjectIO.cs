@@ -221,6 +221,14 @@ namespace SIMULTAN.Project.ProjectLoaders
             ProjectDataExtractor.ExtractPostOpen(project, project.ManagedFiles.Displayables, false);
             project.IsOpened = true;
             project.LoadChildProjects(childProjectDepth);
+            IEnumerable<HierarchicalProject> all(HierarchicalProject p) => p.Children.SelectMany(c => all(c).Prepend(c));
+            foreach (var r in project.AllProjectDataManagers.ComponentAndNetworkManager.GetAllComponents().SelectMany(x => x.ReferencedComponents)
+                .Where(x => x.Reference == null && x.Location == ParameterStructure.Referencing.ReferenceLocation.OTHER_PROJECT).ToList())
+            {
+                var target = all(project).FirstOrDefault(x => x.GlobalID == r.ReferenceGlobalId)?.AllProjectDataManagers.ComponentAndNetworkManager.GetByID(r.ReferenceLocalId);
+                if (target != null)
+                    r.RestoreReference(target);
+            }
             project.ContainsUnsavedChanges = false;
         }
 
