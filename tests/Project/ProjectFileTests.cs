@@ -279,6 +279,30 @@ namespace Tests.Project
         }
 
         [Fact]
+        public void SaveAs_ToAnotherFolder_KeepsTheChildProjects_OfCopyAndOriginal()
+        {
+            using (var parent = new ProjectTestData())
+            using (var child = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, _) = parent.Open(io);
+                project.AddChildProject(project.CanAddChildProject(child.File), true);
+                var target = new FileInfo(Path.Combine(parent.Folder.FullName, "sub", "Copy.simultan"));
+                Directory.CreateDirectory(target.DirectoryName);
+                io.SaveAs(project, target);
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                foreach (var file in new[] { target, parent.File })
+                {
+                    var (again, _) = parent.Open(io, file);
+                    Assert.Single(again.Children);
+                    ProjectTestData.Close(io, again);
+                }
+            }
+        }
+
+        [Fact]
         public void ExcelMappings_OfComponents_ComeBackWithTheRulesOfTheirTool()
         {
             using (var t = new ProjectTestData())

@@ -9,6 +9,7 @@ using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectUtils;
 using SIMULTAN.Project.Services;
 using SIMULTAN.Util.Exceptions;
+using SIMULTAN.Util.Files;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -258,8 +259,21 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (target == null) throw new ArgumentNullException(nameof(target));
             CheckOpen(project);
 
-            project.ManagedFiles.SaveAll();
-            Pack(target, project.ProjectUnpackFolder);
+            // the child projects' paths are written relative to the target's folder, and kept for this project
+            var children = project.ManagedFiles.MetaDataEntry.DataManager.ChildProjects;
+            var kept = children.ToList();
+            foreach (var c in kept)
+                children[c.Key] = FileSystemNavigation.GetRelativePath(target.DirectoryName, Path.Combine(project.ReferenceFolder.FullName, c.Value));
+            try
+            {
+                project.ManagedFiles.SaveAll();
+                Pack(target, project.ProjectUnpackFolder);
+            }
+            finally
+            {
+                foreach (var c in kept)
+                    children[c.Key] = c.Value;
+            }
         }
 
         #endregion
