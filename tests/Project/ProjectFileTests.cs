@@ -4,6 +4,7 @@ using ParameterStructure.Assets;
 using ParameterStructure.Component;
 using ParameterStructure.EXCEL;
 using ParameterStructure.Parameter;
+using ParameterStructure.Referencing;
 using ParameterStructure.Values;
 using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectLoaders;
@@ -188,6 +189,33 @@ namespace Tests.Project
         }
 
         [Fact]
+        public void ReferenceIntoChildProject_IsRestored_WhenTheParentOpensAgain()
+        {
+            using (var parent = new ProjectTestData())
+            using (var child = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (childProject, childData) = child.Open(io);
+                childData.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null).Visibility = ComponentVisibility.Public;
+                io.Save(childProject, false);
+                ProjectTestData.Close(io, childProject);
+
+                var (project, data) = parent.Open(io);
+                var loadedChild = project.CanAddChildProject(child.File);
+                project.AddChildProject(loadedChild, true);
+                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                room.ReferencedComponents.Add(new ComponentReference(room, loadedChild.AllProjectDataManagers.ComponentAndNetworkManager.ComponentRecord.Single(), new Slot("Wall_01")));
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                (project, data) = parent.Open(io);
+                var shared = Assert.Single(project.Children).AllProjectDataManagers.ComponentAndNetworkManager.ComponentRecord.Single();
+                Assert.Same(shared, data.ComponentAndNetworkManager.ComponentRecord.Single().ReferencedComponents.Single().Reference);
+                ProjectTestData.Close(io, project);
+            }
+        }
+
+        [Fact]
         public void ProjectData_KeepsTheImportantParameters_WithTheirParentsAndDisplaySettings()
         {
             var parameters = new List<Parameter> { new Parameter("d", "m", 0.0, ParameterOperations.All) };
@@ -247,6 +275,30 @@ namespace Tests.Project
                 var (copy, _) = t.Open(io, target);
                 Assert.Equal(project.GlobalID, copy.GlobalID);
                 ProjectTestData.Close(io, copy);
+            }
+        }
+
+        [Fact]
+        public void SaveAs_ToAnotherFolder_KeepsTheChildProjects_OfCopyAndOriginal()
+        {
+            using (var parent = new ProjectTestData())
+            using (var child = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, _) = parent.Open(io);
+                project.AddChildProject(project.CanAddChildProject(child.File), true);
+                var target = new FileInfo(Path.Combine(parent.Folder.FullName, "sub", "Copy.simultan"));
+                Directory.CreateDirectory(target.DirectoryName);
+                io.SaveAs(project, target);
+                io.Save(project, false);
+                ProjectTestData.Close(io, project);
+
+                foreach (var file in new[] { target, parent.File })
+                {
+                    var (again, _) = parent.Open(io, file);
+                    Assert.Single(again.Children);
+                    ProjectTestData.Close(io, again);
+                }
             }
         }
 

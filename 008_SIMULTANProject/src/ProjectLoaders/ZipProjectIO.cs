@@ -9,6 +9,7 @@ using SIMULTAN.Project.ProjectData;
 using SIMULTAN.Project.ProjectUtils;
 using SIMULTAN.Project.Services;
 using SIMULTAN.Util.Exceptions;
+using SIMULTAN.Util.Files;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -221,6 +222,14 @@ namespace SIMULTAN.Project.ProjectLoaders
             ProjectDataExtractor.ExtractPostOpen(project, project.ManagedFiles.Displayables, false);
             project.IsOpened = true;
             project.LoadChildProjects(childProjectDepth);
+            IEnumerable<HierarchicalProject> all(HierarchicalProject p) => p.Children.SelectMany(c => all(c).Prepend(c));
+            foreach (var r in project.AllProjectDataManagers.ComponentAndNetworkManager.GetAllComponents().SelectMany(x => x.ReferencedComponents)
+                .Where(x => x.Reference == null && x.Location == ParameterStructure.Referencing.ReferenceLocation.OTHER_PROJECT).ToList())
+            {
+                var target = all(project).FirstOrDefault(x => x.GlobalID == r.ReferenceGlobalId)?.AllProjectDataManagers.ComponentAndNetworkManager.GetByID(r.ReferenceLocalId);
+                if (target != null)
+                    r.RestoreReference(target);
+            }
             project.ContainsUnsavedChanges = false;
         }
 
@@ -250,8 +259,21 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (target == null) throw new ArgumentNullException(nameof(target));
             CheckOpen(project);
 
-            project.ManagedFiles.SaveAll();
-            Pack(target, project.ProjectUnpackFolder);
+            // the child projects' paths are written relative to the target's folder, and kept for this project
+            var children = project.ManagedFiles.MetaDataEntry.DataManager.ChildProjects;
+            var kept = children.ToList();
+            foreach (var c in kept)
+                children[c.Key] = FileSystemNavigation.GetRelativePath(target.DirectoryName, Path.Combine(project.ReferenceFolder.FullName, c.Value));
+            try
+            {
+                project.ManagedFiles.SaveAll();
+                Pack(target, project.ProjectUnpackFolder);
+            }
+            finally
+            {
+                foreach (var c in kept)
+                    children[c.Key] = c.Value;
+            }
         }
 
         #endregion
