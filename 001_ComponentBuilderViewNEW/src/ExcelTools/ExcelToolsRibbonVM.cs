@@ -374,7 +374,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
             // The old view models are cleared here without being disposed, so they stay subscribed
             // to their tools.
             Tools.Clear();
-            // on close the factory is reset only after this event
+            // On close the factory is reset only after this event
             if (HasProject)
                 foreach (var item in factory.RegisteredTools)
                 {

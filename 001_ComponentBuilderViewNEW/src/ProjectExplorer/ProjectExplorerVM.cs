@@ -781,7 +781,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
                 var current = folderHierarchyVM[folderHierarchyVM.Count - 1];
                 current.IsSelected = true;
-                // a row that is not listed yet raises no selection change
+                // A row that is not listed yet raises no selection change
                 OnFolderSelectionChanged();
                 if (focus)
                     current.BringIntoView();

@@ -259,7 +259,7 @@ namespace SIMULTAN.Project.ProjectLoaders
             if (target == null) throw new ArgumentNullException(nameof(target));
             CheckOpen(project);
 
-            // the child projects' paths are written relative to the target's folder, and kept for this project
+            // The child projects' paths are written relative to the target's folder, and kept for this project
             var children = project.ManagedFiles.MetaDataEntry.DataManager.ChildProjects;
             var kept = children.ToList();
             foreach (var c in kept)

@@ -37,6 +37,8 @@ namespace SIMULTAN.UI.Controls.Behaviours
             {
                 box.LostKeyboardFocus += Box_LostKeyboardFocus;
                 box.KeyDown += Box_KeyDown;
+                // Starts from the current name, also after a rejected rename
+                box.GetBindingExpression(TextBox.TextProperty)?.UpdateTarget();
                 box.Dispatcher.BeginInvoke(new System.Action(() => { box.Focus(); box.SelectAll(); }), DispatcherPriority.Input);
             }
         }
@@ -52,7 +54,9 @@ namespace SIMULTAN.UI.Controls.Behaviours
             // The editing ends first: the new name may re-sort a list and take the box off its item
             var box = (TextBox)sender;
             SetIsEditing(box, false);
-            box.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+            var binding = box.GetBindingExpression(TextBox.TextProperty);
+            if (binding != null && binding.IsDirty)
+                binding.UpdateSource();
         }
     }
 }

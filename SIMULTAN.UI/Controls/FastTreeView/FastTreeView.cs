@@ -439,7 +439,7 @@ namespace SIMULTAN.UI.Controls.FastTreeView
             base.OnPreviewMouseLeftButtonDown(e);
             var source = e.OriginalSource as DependencyObject;
             var container = source.FindParent<FastTreeViewListBoxItem>();
-            // A press into a name box that is edited selects text instead of dragging
+            // A press into a text box (e.g. a name that is edited) selects text instead of dragging
             if (container != null && source.FindParent<TextBox>() == null)
             {
                 this.dragStartPoint = e.GetPosition(this);
