@@ -196,6 +196,8 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
         {
             var start = AnchorPoint(line.DataParameter, dataTree, linesControl, true) ?? mousePosition;
             var end = AnchorPoint(line.CalculatorParameter, calculatorTree, linesControl, false) ?? mousePosition;
+            if (line.Geometry is PathGeometry old && old.Figures[0].StartPoint == start && ((BezierSegment)old.Figures[0].Segments[0]).Point3 == end)
+                return;
 
             double bend = Math.Max(20.0, Math.Abs(end.X - start.X) / 2.0);
             var figure = new PathFigure() { StartPoint = start };
