@@ -40,7 +40,7 @@ namespace SIMULTAN.UI.Controls
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            this.IsValid = true;
+            SetCurrentValue(IsValidProperty, true);
         }
     }
 
@@ -101,7 +101,7 @@ namespace SIMULTAN.UI.Controls
             this.PasswordBox.PasswordChanged += (s, e) =>
             {
                 this.IsEmpty = this.PasswordBox.SecurePassword.Length == 0;
-                this.IsValid = true;
+                SetCurrentValue(IsValidProperty, true);
             };
         }
 
