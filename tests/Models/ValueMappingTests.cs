@@ -66,6 +66,16 @@ namespace Tests.Models
         }
 
         [Fact]
+        public void Timeline_NewHeadersKeepAValidTimeStep()
+        {
+            // the time step combo box clears its selection (Current = -1) while its items are replaced
+            var timeline = new TimelinePrefilter();
+            timeline.DerivedParameters.PropertyChanged += (s, e) => { if (e.PropertyName == "Headers") timeline.DerivedParameters.Current = -1; };
+            timeline.SetRange(new List<string> { "t0", "t1" });
+            Assert.Equal(5.0, timeline.Filter(new[] { 5.0, 6.0 }));
+        }
+
+        [Fact]
         public void MarkerMaps_InterpolateOrHoldTheThresholdColour()
         {
             var markers = new MarkerColorMapParameters(new[] { new ColorMapMarker(10, 0xFF000000), new ColorMapMarker(0, 0xFF0000FF), new ColorMapMarker(20, 0x00FFFFFF) });

@@ -37,8 +37,7 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Prefilters
         public void SetRange(List<string> headers)
         {
             this.DerivedParameters.Headers = new ObservableCollection<string>(headers);
-            if (this.DerivedParameters.Current >= headers.Count)
-                this.DerivedParameters.Current = Math.Max(0, headers.Count - 1);
+            this.DerivedParameters.Current = Math.Max(0, Math.Min(this.DerivedParameters.Current, headers.Count - 1));
         }
     }
 }
