@@ -568,6 +568,7 @@ namespace ComponentBuilder.ViewNEW.ValueFields
                     {
                         DataContext = exporter
                     };
+                    dialog.Owner = this.MainWindowVM.Window;
 
                     dialog.ShowWindowDialog();
                     var dvm = dialog.DataContext as CSVExpImpSettingsDialogVM;
