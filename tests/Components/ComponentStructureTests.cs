@@ -101,6 +101,25 @@ namespace Tests.Components
         }
 
         [Fact]
+        public void MovingInsideTheCalculationsSubtree_KeepsTheBinding_MovingOutUnbinds()
+        {
+            var factory = NewFactory();
+            var p = Root(factory, "P");
+            var a = Child(factory, p, "A_00", "A");
+            var b = Child(factory, p, "B_00", "B");
+            var x = Param(a, "x", 1.0);
+            var calc = new Calculation("calc", "x");
+            p.ContainedCalculations.Add(calc);
+            calc.InputParams["x"] = x;
+
+            Assert.True(ComponentFactoryManagementParameters.MoveParameter(factory, x, b));
+            Assert.True(ComponentFactoryManagement.MoveComponent(factory, b, a, Admin));
+            Assert.Same(x, calc.InputParams["x"]);
+            Assert.True(ComponentFactoryManagement.MoveComponent(factory, a, null, Admin));
+            Assert.Null(calc.InputParams["x"]);
+        }
+
+        [Fact]
         public void Parameter_StateFollowsValueLimitsAndName()
         {
             var p = new ParameterType("p", "m", 5.0, 0.0, 10.0, ParameterOperations.All);

@@ -57,9 +57,10 @@ namespace ParameterStructure.Algorithms.Component
             if (parent.ContainedComponents.TryGetValue(slot, out var occupant) && occupant != null)
                 return false;
 
-            Detach(subComponent, true);
+            var oldParent = Detach(subComponent, true);
 
             parent.ContainedComponents[slot] = subComponent;
+            ComponentCalculations.UnbindParametersOutsideOfSubtrees(oldParent);
             parent.AccessLocal.RecordWriteAccess(role);
             return true;
         }
@@ -252,11 +253,12 @@ namespace ParameterStructure.Algorithms.Component
         /// Takes the component out of its current place: the root list of its factory or the slot of its parent
         /// </summary>
         /// <param name="removeSlot">True to remove the slot of the former parent, false to leave it empty</param>
-        internal static void Detach(ComponentType component, bool removeSlot)
+        /// <returns>The former parent; the caller unbinds its calculations once the component is in its new place</returns>
+        internal static ComponentType Detach(ComponentType component, bool removeSlot)
         {
-            if (component.Parent != null)
+            var parent = component.Parent;
+            if (parent != null)
             {
-                var parent = component.Parent;
                 var key = parent.ContainedComponents.FirstOrDefault(x => x.Value == component).Key;
                 if (key != null)
                 {
@@ -265,10 +267,10 @@ namespace ParameterStructure.Algorithms.Component
                     else
                         parent.ContainedComponents[key] = null;
                 }
-                ComponentCalculations.UnbindParametersOutsideOfSubtrees(parent);
             }
             else if (component.Factory != null)
                 component.Factory.ComponentRecord.Remove(component);
+            return parent;
         }
 
         /// <summary>

@@ -144,7 +144,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// <summary>
         /// Moves a component (with its subtree) into another parent or to the root components. In the new parent it gets
         /// the first free slot "base_0n" (n = 0, 1, ...) of its slot base. References to the component stay. Calculations
-        /// of the former parents stop using its parameters.
+        /// of the former parents that no longer contain it stop using its parameters.
         /// </summary>
         /// <param name="component">The component to move</param>
         /// <param name="targetParent">The new parent; null for the root components</param>
@@ -166,7 +166,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             if (targetParent == null && component.Parent == null && factory.ComponentRecord.Contains(component))
                 return true;
 
-            ComponentManagement.Detach(component, true);
+            var oldParent = ComponentManagement.Detach(component, true);
 
             if (targetParent == null)
                 factory.ComponentRecord.Add(component);
@@ -185,6 +185,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                 targetParent.ContainedComponents.Add(slot, component);
                 targetParent.AccessLocal.RecordWriteAccess(user.Role);
             }
+            ComponentCalculations.UnbindParametersOutsideOfSubtrees(oldParent);
             component.AccessLocal.RecordWriteAccess(user.Role);
             return true;
         }
@@ -211,7 +212,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                     foreach (var asset in c.ReferencedAssets.ToList())
                         ComponentMapping.RemoveAsset(c, asset);
 
-            ComponentManagement.Detach(component, true);
+            ComponentCalculations.UnbindParametersOutsideOfSubtrees(ComponentManagement.Detach(component, true));
             return true;
         }
 
@@ -230,10 +231,8 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             if (!factory.NetworkRecord.Contains(network))
                 return false;
 
-            var elementIds = new HashSet<SimObjectId>(network.GetNestedNodes().Select(x => x.ID).Concat(network.GetNestedEdges().Select(x => x.ID)));
-            foreach (var component in factory.GetAllComponents().ToList())
-                foreach (var instance in component.GeometryInstances.Where(x => elementIds.Contains(x.InstanceNWElementID)).ToList())
-                    component.GeometryInstances.Remove(instance);
+            foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()))
+                element.Content = null;
 
             factory.NetworkRecord.Remove(network);
             return true;

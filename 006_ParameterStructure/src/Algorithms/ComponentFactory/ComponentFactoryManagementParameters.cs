@@ -93,12 +93,9 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                 return false;
 
             var source = parameter.Component;
-            if (source != null)
-            {
-                source.ContainedParameters.Remove(parameter.ID);
-                ComponentCalculations.UnbindParametersOutsideOfSubtrees(source);
-            }
+            source?.ContainedParameters.Remove(parameter.ID);
             target.ContainedParameters.Add(parameter.ID, parameter);
+            ComponentCalculations.UnbindParametersOutsideOfSubtrees(source);
             return true;
         }
     }
