@@ -142,5 +142,25 @@ namespace Tests.Models
             b.Content = null;
             Assert.False(pipe.IsBoundInNW);
         }
+
+        [Fact]
+        public void RemovingAnElementOrTheNetwork_UnplacesItsContent()
+        {
+            var factory = new ComponentFactory(ComponentManagerType.Admin);
+            var net = factory.CreateEmptyNetwork(ComponentManagerType.Admin);
+            var a = net.AddNode(0, 0);
+            var b = net.AddNode(1, 0);
+            var pipe = factory.CreateEmptyComponent(false, true, null);
+            var valve = factory.CreateEmptyComponent(false, true, null);
+            a.Content = pipe;
+            net.AddEdge(a, b).Content = pipe;
+            b.Content = valve;
+
+            Assert.True(net.RemoveNode(a));
+            Assert.False(pipe.IsBoundInNW);
+            Assert.Empty(pipe.GeometryInstances);
+            Assert.True(ComponentFactoryManagement.RemoveOneNetwork(factory, net));
+            Assert.False(valve.IsBoundInNW);
+        }
     }
 }

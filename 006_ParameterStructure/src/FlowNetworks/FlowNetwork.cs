@@ -360,6 +360,7 @@ namespace ParameterStructure.FlowNetworks
                 foreach (var edge in node.GetConnectedEdges().ToList())
                     this.RemoveEdge(edge);
 
+                node.Content = null;
                 if (node is FlowNetwork network)
                     this.ContainedFlowNetworks.Remove(network.ID.LocalId);
                 else
@@ -390,6 +391,7 @@ namespace ParameterStructure.FlowNetworks
             if (!this.Contains(edge))
                 return false;
 
+            edge.Content = null;
             this.ContainedEdges.Remove(edge.ID.LocalId);
             edge.Disconnect();
             edge.Parent = null;
