@@ -90,7 +90,6 @@ namespace SIMULTAN.Util
         /// </summary>
         /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
-        /// <returns>The number of removed elements</returns>
         public static int RemoveWhere<T>(this IList<T> list, Predicate<T> predicate)
         {
             return RemoveWhere(list, predicate, null);
@@ -102,7 +101,6 @@ namespace SIMULTAN.Util
         /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         /// <param name="onRemoved">Called for each element after it was removed. May be null</param>
-        /// <returns>The number of removed elements</returns>
         public static int RemoveWhere<T>(this IList<T> list, Predicate<T> predicate, Action<T> onRemoved)
         {
             if (list == null)
@@ -274,7 +272,6 @@ namespace SIMULTAN.Util
         /// <param name="source">The sequence</param>
         /// <param name="predicate">The condition</param>
         /// <param name="result">The first matching element, or the default value when none matches</param>
-        /// <returns>True when an element matches</returns>
         public static bool TryFirstOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, out T result)
         {
             if (source == null)

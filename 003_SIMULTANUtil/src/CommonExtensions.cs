@@ -15,7 +15,6 @@ namespace SIMULTAN.Util
         /// <param name="yAxis">Image of the y axis</param>
         /// <param name="zAxis">Image of the z axis</param>
         /// <param name="origin">Image of the origin</param>
-        /// <returns>The transformation matrix</returns>
         public static Matrix3D MatrixFromAxes(Vector3D xAxis, Vector3D yAxis, Vector3D zAxis, Point3D origin)
         {
             // WPF multiplies row vectors from the left, so the axes are the rows of the matrix
@@ -33,7 +32,6 @@ namespace SIMULTAN.Util
         /// <param name="a">The first vector</param>
         /// <param name="b">The second vector</param>
         /// <param name="tolerance">The largest sine of the angle between the vectors that still counts as collinear</param>
-        /// <returns>True when the vectors are collinear</returns>
         public static bool IsCollinear(this Vector3D a, Vector3D b, double tolerance)
         {
             double la = a.Length, lb = b.Length;

@@ -16,7 +16,6 @@ namespace SIMULTAN.Util
         /// Creates a gesture from its text
         /// </summary>
         /// <param name="text">The text, e.g. "Ctrl+A" or "Delete"</param>
-        /// <returns>The gesture</returns>
         /// <exception cref="ArgumentException">When the text does not describe a gesture</exception>
         public static InputGesture FromInvariantString(string text)
         {
@@ -42,7 +41,6 @@ namespace SIMULTAN.Util
         /// Returns the text of a gesture, which <see cref="FromInvariantString(string)"/> turns back into the gesture
         /// </summary>
         /// <param name="gesture">A <see cref="KeyGesture"/> or a <see cref="SingleKeyGesture"/></param>
-        /// <returns>The text</returns>
         public static string ToInvariantString(InputGesture gesture)
         {
             if (gesture is KeyGesture keyGesture)

@@ -13,7 +13,6 @@ namespace SIMULTAN.Util
         /// </summary>
         /// <param name="value">The number</param>
         /// <param name="format">A .NET numeric format string, e.g. "F3"</param>
-        /// <returns>The text to display</returns>
         public static string ToDisplayString(this double value, string format)
         {
             if (double.IsNaN(value))

@@ -26,7 +26,6 @@ namespace SIMULTAN.Util
         /// </summary>
         /// <param name="targetElement">The target of the input</param>
         /// <param name="inputEventArgs">The input</param>
-        /// <returns>True when the gesture matches</returns>
         public override bool Matches(object targetElement, InputEventArgs inputEventArgs)
         {
             var keyArgs = inputEventArgs as KeyEventArgs;

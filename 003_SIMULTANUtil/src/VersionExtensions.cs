@@ -12,7 +12,6 @@ namespace SIMULTAN.Util
         /// Components the version does not define are taken as 0.
         /// </summary>
         /// <param name="fieldCount">Number of components to keep (2 to 4)</param>
-        /// <returns>The shortened version</returns>
         public static Version GetVersion(this Version version, int fieldCount)
         {
             if (version == null)

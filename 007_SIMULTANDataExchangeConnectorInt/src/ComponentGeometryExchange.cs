@@ -175,7 +175,6 @@ namespace SIMULTAN.DataExchange
         /// stands for its folder), as linked resource otherwise. A file outside of all link folders gets its folder added as
         /// link folder.
         /// </summary>
-        /// <returns>The key of the resource</returns>
         public int AddResourceFile(FileInfo file)
         {
             if (file == null) throw new ArgumentNullException(nameof(file));

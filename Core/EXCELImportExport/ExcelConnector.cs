@@ -77,7 +77,6 @@ namespace EXCELImportExport
         /// workbook's macro project (Excel has to trust access to the VBA project object model)
         /// </summary>
         /// <param name="macroName">The name of the macro, with or without the name of its module ("Module1.Run")</param>
-        /// <returns>True when the macro exists</returns>
         public bool MacroExists(string macroName)
         {
             if (this.workbook == null)
@@ -164,7 +163,6 @@ namespace EXCELImportExport
         /// <param name="columnCount">Number of columns</param>
         /// <param name="rowCount">Number of rows</param>
         /// <param name="rowWise">True: each inner list is one row. False: each inner list is one column</param>
-        /// <returns>The values</returns>
         /// <exception cref="InvalidOperationException">When no workbook is open or the sheet does not exist</exception>
         /// <exception cref="FormatException">When a cell cannot be converted to <typeparamref name="T"/></exception>
         public List<List<T>> GetValuesFrom<T>(string sheetName, int column, int row, int columnCount, int rowCount, bool rowWise)
@@ -212,7 +210,6 @@ namespace EXCELImportExport
         /// Returns the column letters of a column number, e.g. "A" for 1, "Z" for 26 and "AA" for 27
         /// </summary>
         /// <param name="number">The column number, starting at 1</param>
-        /// <returns>The letters</returns>
         public static string LettersFromAnyNr(int number)
         {
             if (number < 1)

@@ -52,7 +52,6 @@ namespace SIMULTAN.Plugins
         /// </summary>
         /// <param name="plugin">The plugin instance</param>
         /// <param name="assembly">The assembly the plugin was loaded from</param>
-        /// <returns>The information</returns>
         public static PluginMetaData FromPlugin(ISimPlugin plugin, Assembly assembly)
         {
             if (plugin == null)

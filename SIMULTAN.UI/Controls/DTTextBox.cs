@@ -86,13 +86,11 @@ namespace SIMULTAN.UI.Controls
         /// <summary>
         /// Converts a value into the text shown
         /// </summary>
-        /// <returns>The text</returns>
         protected abstract string ToText(TValue value);
 
         /// <summary>
         /// Converts a text into a value
         /// </summary>
-        /// <returns>True when the text could be converted</returns>
         protected abstract bool TryParse(string text, out TValue value);
 
         /// <summary>

@@ -41,7 +41,6 @@ namespace SIMULTAN.UI.Controls
         /// '*' (any number of characters) and '?' (one character).
         /// </summary>
         /// <param name="searchString">The search text</param>
-        /// <returns>The pattern</returns>
         public static string ToPattern(string searchString)
         {
             return Regex.Escape(searchString).Replace(@"\*", ".*").Replace(@"\?", ".");

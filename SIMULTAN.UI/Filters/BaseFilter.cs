@@ -20,7 +20,6 @@ namespace SIMULTAN.UI.Filters
         /// Objects of any other type do not match.
         /// </summary>
         /// <param name="item">The object to test</param>
-        /// <returns>True when the object matches</returns>
         public bool IsMatch(object item)
         {
             if (item == null)
@@ -34,7 +33,6 @@ namespace SIMULTAN.UI.Filters
         /// Tests a single item against the rule of this filter
         /// </summary>
         /// <param name="item">The item to test</param>
-        /// <returns>True when the item matches</returns>
         protected abstract bool IsMatchInternal(T item);
     }
 }

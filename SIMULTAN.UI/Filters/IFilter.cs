@@ -9,7 +9,6 @@ namespace SIMULTAN.UI.Filters
         /// Returns true when the object matches the filter. Objects of a type the filter is not made for do not match.
         /// </summary>
         /// <param name="item">The object to test</param>
-        /// <returns>True when the object matches</returns>
         bool IsMatch(object item);
 
         /// <summary>
@@ -29,7 +28,6 @@ namespace SIMULTAN.UI.Filters
         /// Returns true when the item matches the filter
         /// </summary>
         /// <param name="item">The item to test</param>
-        /// <returns>True when the item matches</returns>
         bool IsMatch(T item);
     }
 }

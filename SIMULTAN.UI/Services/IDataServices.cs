@@ -20,7 +20,6 @@ namespace SIMULTAN.UI.Services
         /// Returns true when the value field passes the filter
         /// </summary>
         /// <param name="valueField">The value field to test</param>
-        /// <returns>True when the field may be offered</returns>
         bool Filter(MultiValue valueField);
     }
 

@@ -18,7 +18,6 @@ namespace SIMULTAN.UI.Utils
         /// </summary>
         /// <param name="source">The element the drag starts at</param>
         /// <param name="data">The data, or a <see cref="IDataObject"/></param>
-        /// <returns>The effect of the drop</returns>
         public static DragDropEffects DoDragDropLocal(DependencyObject source, object data, DragDropEffects allowedEffects)
         {
             var dataObject = data as IDataObject ?? new DataObject(data);
@@ -30,7 +29,6 @@ namespace SIMULTAN.UI.Utils
         /// Returns true when the data was dragged with <see cref="DoDragDropLocal"/> inside this process
         /// </summary>
         /// <param name="data">The dragged data</param>
-        /// <returns>True when the data comes from this application</returns>
         public static bool IsFromCurrentApplication(IDataObject data)
         {
             if (data == null || !data.GetDataPresent(LocalDragFormat))

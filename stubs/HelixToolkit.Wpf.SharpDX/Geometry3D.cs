@@ -34,7 +34,6 @@ namespace HelixToolkit.Wpf.SharpDX
         /// Tests the ray (world space) against this geometry placed with modelMatrix and adds the nearest hit to hits.
         /// hitThickness is the pick distance in screen pixels for lines and points.
         /// </summary>
-        /// <returns>True when this geometry was hit.</returns>
         public abstract bool HitTest(RenderContext context, Matrix modelMatrix, ref Ray rayWS, ref List<HitTestResult> hits,
             object originalSource, float hitThickness);
     }

@@ -10,7 +10,6 @@ namespace SIMULTAN.Util.ElevationProvider
         /// <summary>
         /// The name shown to the user
         /// </summary>
-        /// <returns>The name</returns>
         string GetDisplayName();
     }
 }

@@ -60,7 +60,6 @@ namespace SIMULTAN.Util.Files
         /// </summary>
         /// <param name="directory">The directory the result is relative to</param>
         /// <param name="fullPath">An absolute path</param>
-        /// <returns>The relative path</returns>
         public static string GetRelativePath(string directory, string fullPath)
         {
             if (directory == null)

@@ -63,7 +63,6 @@ namespace SIMULTAN.Util.Localize
         /// </summary>
         /// <param name="endPoint">The final target</param>
         /// <param name="info">The direct target</param>
-        /// <returns>The value for the target</returns>
         public override object FormatOutput(TargetInfo endPoint, TargetInfo info)
         {
             var value = GetResource(this.Key);

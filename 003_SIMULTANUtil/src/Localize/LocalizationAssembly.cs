@@ -67,7 +67,6 @@ namespace SIMULTAN.Util.Localize
         /// Returns the cultures this dictionary has resources for: the neutral language of the assembly and every culture
         /// with a satellite assembly in a sub folder of the assembly's folder
         /// </summary>
-        /// <returns>The cultures</returns>
         public IEnumerable<CultureInfo> GetCultures()
         {
             var neutral = this.Assembly.GetCustomAttribute<NeutralResourcesLanguageAttribute>();

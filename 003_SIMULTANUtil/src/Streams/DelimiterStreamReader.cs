@@ -28,7 +28,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Reads the next value as string
         /// </summary>
-        /// <returns>The value</returns>
         /// <exception cref="EndOfStreamException">When the stream ends before the value is complete</exception>
         public string ReadString()
         {
@@ -56,7 +55,6 @@ namespace SIMULTAN.Util.Streams
         /// Reads the next value as number
         /// </summary>
         /// <typeparam name="T">The numeric type, e.g. int, long or double</typeparam>
-        /// <returns>The value</returns>
         /// <exception cref="FormatException">When the value is no number of this type</exception>
         public T ReadNumber<T>() where T : struct, IConvertible
         {
@@ -66,7 +64,6 @@ namespace SIMULTAN.Util.Streams
         /// <summary>
         /// Reads the next value as boolean
         /// </summary>
-        /// <returns>The value</returns>
         /// <exception cref="FormatException">When the value is neither True nor False</exception>
         public bool ReadBool()
         {

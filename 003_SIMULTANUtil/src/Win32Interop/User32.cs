@@ -12,7 +12,6 @@ namespace SIMULTAN.Util.Win32Interop
         /// </summary>
         /// <param name="x">Horizontal screen coordinate in pixels</param>
         /// <param name="y">Vertical screen coordinate in pixels</param>
-        /// <returns>True on success</returns>
         [DllImport("user32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetCursorPos(int x, int y);

@@ -15,7 +15,6 @@ namespace GeometryViewer.Util
         /// <typeparam name="T">The element type</typeparam>
         /// <param name="source">The elements</param>
         /// <param name="selector">Selects the point of an element</param>
-        /// <returns>The average point</returns>
         /// <exception cref="InvalidOperationException">When the sequence is empty</exception>
         public static Point3D Average<T>(this IEnumerable<T> source, Func<T, Point3D> selector)
         {

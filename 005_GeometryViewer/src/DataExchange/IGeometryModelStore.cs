@@ -20,7 +20,6 @@ namespace SIMULTAN.DataExchange
         /// </summary>
         /// <param name="model">The model, null when it is not found</param>
         /// <param name="isOwning">When true, the caller becomes a user of the model and must call <see cref="RemoveGeometryModel"/> later</param>
-        /// <returns>True when the model has been found</returns>
         bool TryGetGeometryModel(Guid id, out GeometryModel model, bool isOwning = true);
 
         /// <summary>
@@ -28,7 +27,6 @@ namespace SIMULTAN.DataExchange
         /// </summary>
         /// <param name="model">The model, null when it is not found</param>
         /// <param name="isOwning">When true, the caller becomes a user of the model and must call <see cref="RemoveGeometryModel"/> later</param>
-        /// <returns>True when the model has been found</returns>
         bool TryGetGeometryModel(FileInfo file, out GeometryModel model, bool isOwning = true);
 
         /// <summary>

@@ -45,7 +45,6 @@ namespace GeometryViewer.IO
         /// <param name="instance">The viewer the model is loaded for (gives the resource files and the offsets of faces)</param>
         /// <param name="modelStore">The store of loaded models (may be null)</param>
         /// <param name="offsetAlgorithm">The algorithm for the first computation of the offset surfaces</param>
-        /// <returns>The model</returns>
         /// <exception cref="SimGeoFormatException">When the file is not a valid simgeo file</exception>
         public static GeometryModel Load(FileInfo file, ILoaderGeometryViewerInstance instance, IGeometryModelStore modelStore,
             OffsetAlgorithm offsetAlgorithm)

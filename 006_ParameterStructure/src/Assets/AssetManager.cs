@@ -76,7 +76,6 @@ namespace ParameterStructure.Assets
         /// <summary>
         /// Returns all entries, at any depth, parents before their children
         /// </summary>
-        /// <returns>The entries</returns>
         public IEnumerable<ResourceEntry> GetAllResources()
         {
             var stack = new Stack<ResourceEntry>(this.resources.Reverse());
@@ -160,7 +159,6 @@ namespace ParameterStructure.Assets
         /// <param name="parent">The folder entry, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
         /// <param name="key">The key to use (for example when a project is loaded); -1 for a new key</param>
-        /// <returns>The new entry</returns>
         public ContainedResourceFileEntry AddContainedResourceFile(FileInfo file, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess, int key = -1)
         {
             if (file == null)
@@ -183,7 +181,6 @@ namespace ParameterStructure.Assets
         /// </summary>
         /// <param name="parent">The folder entry the link is shown in, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
-        /// <returns>The new entry</returns>
         public LinkedResourceFileEntry AddLinkedResourceFile(FileInfo file, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess)
         {
             if (file == null)
@@ -205,7 +202,6 @@ namespace ParameterStructure.Assets
         /// <param name="parent">The folder entry the link is shown in, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the resource</param>
         /// <param name="key">The key to use; -1 for a new key</param>
-        /// <returns>The new entry</returns>
         public LinkedResourceFileEntry AddLinkedResourceFile(string name, string relativePath, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess, int key = -1)
         {
             if (string.IsNullOrEmpty(relativePath) || Path.IsPathRooted(relativePath))
@@ -225,7 +221,6 @@ namespace ParameterStructure.Assets
         /// <param name="parent">The parent folder entry, or null for a top-level entry</param>
         /// <param name="userWithWritingAccess">The role that may change the folder</param>
         /// <param name="key">The key to use (for example when a project is loaded); -1 for a new key</param>
-        /// <returns>The new entry</returns>
         public ResourceDirectoryEntry AddResourceDirectory(string name, ResourceDirectoryEntry parent, ComponentManagerType userWithWritingAccess, int key = -1)
         {
             if (!IsValidName(name))
@@ -371,7 +366,6 @@ namespace ParameterStructure.Assets
         /// <param name="componentId">The id of the component</param>
         /// <param name="resourceKey">The key of the resource</param>
         /// <param name="containedObjectId">The part of the resource (page, element id); empty for the whole resource</param>
-        /// <returns>The asset</returns>
         public Asset CreateAsset(long componentId, int resourceKey, string containedObjectId)
         {
             if (this.GetResource(resourceKey) == null)
@@ -408,7 +402,6 @@ namespace ParameterStructure.Assets
         /// Returns the assets of a resource
         /// </summary>
         /// <param name="resourceKey">The key of the resource</param>
-        /// <returns>The assets</returns>
         public IEnumerable<Asset> GetAssets(int resourceKey)
         {
             return this.assets.Where(x => x.ResourceKey == resourceKey);

@@ -571,7 +571,6 @@ namespace ParameterStructure.Component
         /// Removes the instances of this component and of its sub-components that are not realized or whose geometry is
         /// disconnected
         /// </summary>
-        /// <returns>The number of removed instances</returns>
         public int RemoveDisconnectedInstances()
         {
             int removed = 0;

@@ -151,7 +151,6 @@ namespace ParameterStructure.Component
         /// <param name="addToRecord">When true, the component becomes a root component (it appears in <see cref="ComponentRecord"/>)</param>
         /// <param name="userDefined">False for components the program generates (<see cref="Component.IsAutomaticallyGenerated"/>)</param>
         /// <param name="accessProfile">The profile to copy (e.g. the one of the future parent); null for the default profile</param>
-        /// <returns>The new component</returns>
         public Component CreateEmptyComponent(bool addToRecord, bool userDefined, ComponentAccessProfile accessProfile)
         {
             var component = new Component();
@@ -212,7 +211,6 @@ namespace ParameterStructure.Component
         /// Creates an empty network and adds it to <see cref="NetworkRecord"/>
         /// </summary>
         /// <param name="role">The role that owns the network</param>
-        /// <returns>The new network</returns>
         public FlowNetwork CreateEmptyNetwork(ComponentManagerType role)
         {
             var network = new FlowNetwork(this.GlobalId, "Network", string.Empty, role);

@@ -40,7 +40,6 @@ namespace ParameterStructure.Component
         /// Joins a slot base and an extension. An empty extension gives the base alone.
         /// </summary>
         /// <param name="slotBase">The base of the slot</param>
-        /// <returns>The full slot</returns>
         public static string CombineSlot(string slotBase, string extension)
         {
             if (string.IsNullOrEmpty(extension))

@@ -86,7 +86,6 @@ namespace ParameterStructure.EXCEL
         /// Joins the local ids of a path with '/'
         /// </summary>
         /// <param name="localIds">The local ids, top component first</param>
-        /// <returns>The path key</returns>
         public static string PathToKey(IEnumerable<long> localIds)
         {
             return string.Join("/", localIds.Select(x => x.ToString(CultureInfo.InvariantCulture)));

@@ -113,7 +113,6 @@ namespace ParameterStructure.EXCEL
         /// </summary>
         /// <param name="sheetName">The sheet</param>
         /// <param name="range">The range (X = first column, Y = first row, Z = number of columns, W = number of rows)</param>
-        /// <returns>The new mapping</returns>
         public static DataToExcelMapping CreateEmpty(string sheetName, Point4D range)
         {
             var mapping = new DataToExcelMapping(sheetName, 0, 0, 0, 0);

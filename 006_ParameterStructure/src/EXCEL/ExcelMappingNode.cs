@@ -236,7 +236,6 @@ namespace ParameterStructure.EXCEL
         /// sub-component (child rule) to the parent's sheet, one application per row. A child rule is added to the parent.
         /// </summary>
         /// <param name="parent">The parent rule, null for a root rule</param>
-        /// <returns>The new rule</returns>
         public static ExcelMappingNode Default_Rule(ExcelMappingNode parent)
         {
             return new ExcelMappingNode(parent, "Rule", parent?.SheetName ?? "Sheet1", MappingSubject.Component,
@@ -274,7 +273,6 @@ namespace ParameterStructure.EXCEL
         /// </summary>
         /// <param name="original">The rule to copy</param>
         /// <param name="copyName">The name of the copy</param>
-        /// <returns>The copy</returns>
         public static ExcelMappingNode Copy(ExcelMappingNode original, string copyName)
         {
             return CopyTree(original, original.Parent, copyName);

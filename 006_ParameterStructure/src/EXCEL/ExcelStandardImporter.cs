@@ -29,7 +29,6 @@ namespace ParameterStructure.EXCEL
         /// <param name="project">The project the table is created in</param>
         /// <param name="file">The workbook</param>
         /// <param name="factory">The value field manager that receives the table</param>
-        /// <returns>The new table</returns>
         /// <exception cref="FileInUseException">When another program has the file open</exception>
         public MultiValueBigTable ImportBigTableWNamesFromFile(HierarchicalProject project, FileInfo file, MultiValueFactory factory)
         {
@@ -42,7 +41,6 @@ namespace ParameterStructure.EXCEL
         /// <param name="project">The project the table is created in</param>
         /// <param name="file">The workbook</param>
         /// <param name="factory">The value field manager that receives the table</param>
-        /// <returns>The new table</returns>
         /// <exception cref="FileInUseException">When another program has the file open</exception>
         public MultiValueBigTable ImportBigTableFromFile(HierarchicalProject project, FileInfo file, MultiValueFactory factory)
         {

@@ -29,7 +29,6 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Creates and registers a tool without rules
         /// </summary>
-        /// <returns>The new tool</returns>
         public ExcelTool CreateEmpty()
         {
             var tool = new ExcelTool(DEFAULT_TOOL_NAME, string.Empty);
@@ -41,7 +40,6 @@ namespace ParameterStructure.EXCEL
         /// Creates and registers a copy of a tool (with copies of all its rules)
         /// </summary>
         /// <param name="original">The tool to copy</param>
-        /// <returns>The copy</returns>
         public ExcelTool CreateCopyOf(ExcelTool original)
         {
             if (original == null)
@@ -96,7 +94,6 @@ namespace ParameterStructure.EXCEL
         /// <summary>
         /// Writes all tools into the text of an Excel tool library file
         /// </summary>
-        /// <returns>The text</returns>
         public StringBuilder Export()
         {
             var sb = new StringBuilder();
@@ -110,7 +107,6 @@ namespace ParameterStructure.EXCEL
         /// is called.
         /// </summary>
         /// <param name="text">The file text</param>
-        /// <returns>The tools read</returns>
         /// <exception cref="FormatException">When the text is no Excel tool library</exception>
         public List<ExcelTool> Import(string text)
         {

@@ -247,7 +247,6 @@ namespace ParameterStructure.FlowNetworks
         /// <param name="positionX">Horizontal position in the editor</param>
         /// <param name="positionY">Vertical position in the editor</param>
         /// <param name="name">The name, null for a generated one</param>
-        /// <returns>The new node</returns>
         public FlNetNode AddNode(double positionX, double positionY, string name = null)
         {
             long id = NextLocalId();
@@ -262,7 +261,6 @@ namespace ParameterStructure.FlowNetworks
         /// <param name="positionX">Horizontal position in the editor</param>
         /// <param name="positionY">Vertical position in the editor</param>
         /// <param name="name">The name, null for a generated one</param>
-        /// <returns>The new network</returns>
         public FlowNetwork AddFlowNetwork(double positionX, double positionY, string name = null)
         {
             long id = NextLocalId();
@@ -277,7 +275,6 @@ namespace ParameterStructure.FlowNetworks
         /// <param name="start">The start node</param>
         /// <param name="end">The end node</param>
         /// <param name="name">The name, null for a generated one</param>
-        /// <returns>The new edge</returns>
         /// <exception cref="ArgumentException">When one of the nodes does not belong to this network</exception>
         public FlNetEdge AddEdge(FlNetNode start, FlNetNode end, string name = null)
         {

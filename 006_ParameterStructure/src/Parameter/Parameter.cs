@@ -367,7 +367,6 @@ namespace ParameterStructure.Parameter
         /// Formats a value with a .NET format string, invariant culture. NaN gives "NaN", infinities give "+∞" and "-∞".
         /// </summary>
         /// <param name="format">A numeric format string such as "F2"</param>
-        /// <returns>The formatted value</returns>
         public static string ValueToString(double value, string format)
         {
             if (double.IsNaN(value))
@@ -441,7 +440,6 @@ namespace ParameterStructure.Parameter
         /// Formats a value, see <see cref="Parameter.ValueToString(double, string)"/>
         /// </summary>
         /// <param name="format">A numeric format string such as "F4"</param>
-        /// <returns>The formatted value</returns>
         public static string ValueToString(this double value, string format)
         {
             return Parameter.ValueToString(value, format);

@@ -78,7 +78,6 @@ namespace ParameterStructure.Parameter
         /// Adds a copy of a parameter to the library
         /// </summary>
         /// <param name="original">The parameter to copy</param>
-        /// <returns>The copy</returns>
         public Parameter CopyRecord(Parameter original)
         {
             if (original == null) throw new ArgumentNullException(nameof(original));
@@ -115,7 +114,6 @@ namespace ParameterStructure.Parameter
         /// </summary>
         /// <param name="parameters">The parameters to write</param>
         /// <param name="finalize">True to end the text with the end-of-file marker</param>
-        /// <returns>The text</returns>
         public StringBuilder ExportRecord(List<Parameter> parameters, bool finalize)
         {
             if (parameters == null) throw new ArgumentNullException(nameof(parameters));

@@ -148,7 +148,6 @@ namespace ParameterStructure.SitePlanner
         /// requested (<see cref="GetSitePlannerProjectByFile"/>) or opened; an empty or missing file gives an empty project.
         /// </summary>
         /// <param name="resource">The file</param>
-        /// <returns>The project</returns>
         public SitePlannerProject AddSitePlannerProject(ResourceFileEntry resource)
         {
             var project = this.SitePlannerProjects.FirstOrDefault(p => p.SitePlannerFile == resource);
@@ -244,7 +243,6 @@ namespace ParameterStructure.SitePlanner
         /// (<see cref="GetGeoMapByFile"/>) or opened; an empty or missing file gives a map without image.
         /// </summary>
         /// <param name="resource">The file</param>
-        /// <returns>The map</returns>
         public GeoMap AddGeoMap(ResourceFileEntry resource)
         {
             var map = this.GeoMaps.FirstOrDefault(m => m.GeoMapFile == resource);

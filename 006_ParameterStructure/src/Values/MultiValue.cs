@@ -129,7 +129,6 @@ namespace ParameterStructure.Values
         /// <summary>
         /// Creates a deep copy of the field with the same name and data. The copy belongs to no factory and has no id.
         /// </summary>
-        /// <returns>The copy</returns>
         public abstract MultiValue Clone();
 
         /// <inheritdoc />

@@ -55,7 +55,6 @@ namespace ParameterStructure.Values
         /// </summary>
         /// <param name="row">Zero-based row index</param>
         /// <param name="column">Zero-based column index</param>
-        /// <returns>The stored value</returns>
         public double this[int row, int column]
         {
             get
@@ -112,7 +111,6 @@ namespace ParameterStructure.Values
         /// Returns a copy of one row
         /// </summary>
         /// <param name="row">Zero-based row index</param>
-        /// <returns>The values of the row</returns>
         public List<double> GetRow(int row)
         {
             this.CheckIndex(row, 0);

@@ -95,7 +95,6 @@ namespace ParameterStructure.Values
         /// <param name="values">The values, X running fastest, then Y, then Z</param>
         /// <param name="canInterpolate">True when lookups interpolate between axis values</param>
         /// <param name="name">The name of the table</param>
-        /// <returns>The new table</returns>
         public MultiValueTable CreateValueTable(HierarchicalProjectType project,
             List<double> xAxis, string unitX, List<double> yAxis, string unitY, List<double> zAxis, string unitZ,
             List<double> values, bool canInterpolate, string name)
@@ -114,7 +113,6 @@ namespace ParameterStructure.Values
         /// <param name="unitZ">The unit of the Z axis</param>
         /// <param name="bounds">The rectangle spanned by the field</param>
         /// <param name="zAxis">The Z values of the layers</param>
-        /// <returns>The new function field</returns>
         public MultiValueFunction CreateFunction(HierarchicalProjectType project, string name, string unitX, string unitY, string unitZ,
             Rect bounds, List<double> zAxis, List<MultiValueFunctionGraph> graphs)
         {
@@ -136,7 +134,6 @@ namespace ParameterStructure.Values
         /// <param name="rowHeaders">One header per row. When null, the rows get numbered default headers.</param>
         /// <param name="columnValues">The values, one list per row with one value per column. When null, the table
         /// gets a single row of zeros.</param>
-        /// <returns>The new table</returns>
         public MultiValueBigTable CreateBigTable(HierarchicalProjectType project, string name, string unitX, string unitY,
             IEnumerable<MultiValueBigTableHeader> columnHeaders, IEnumerable<MultiValueBigTableHeader> rowHeaders = null,
             IEnumerable<IEnumerable<double>> columnValues = null)
@@ -192,7 +189,6 @@ namespace ParameterStructure.Values
         /// Copies a field and adds the copy to the record. The copy is named with <see cref="Lang.CM_MV_COPY_NAME_FORMAT"/>.
         /// </summary>
         /// <param name="field">The field to copy</param>
-        /// <returns>The copy</returns>
         public MultiValue CopyRecord(MultiValue field)
         {
             if (field == null)
@@ -219,7 +215,6 @@ namespace ParameterStructure.Values
         /// </summary>
         /// <param name="componentFactory">The components of the project. Fields referenced by its parameters come first,
         /// the other fields follow in record order.</param>
-        /// <returns>All fields of the record</returns>
         public List<MultiValue> GetCurrentRecord(ComponentFactoryType componentFactory)
         {
             var used = GetUsedValueFields(componentFactory?.ComponentRecord);
@@ -231,7 +226,6 @@ namespace ParameterStructure.Values
         /// </summary>
         /// <param name="componentFactory">The components of the project</param>
         /// <param name="candidates">The fields to check. When null or empty, every field of the record is checked.</param>
-        /// <returns>The removed fields</returns>
         public List<MultiValue> RemoveUnused(ComponentFactoryType componentFactory, IEnumerable<MultiValue> candidates)
         {
             var used = GetUsedValueFields(componentFactory?.ComponentRecord);
@@ -258,7 +252,6 @@ namespace ParameterStructure.Values
         /// Collects the fields that parameters of the given components (including all sub-components) point into
         /// </summary>
         /// <param name="components">The components; null gives an empty set</param>
-        /// <returns>The referenced fields</returns>
         public static HashSet<MultiValue> GetUsedValueFields(IEnumerable<ComponentType> components)
         {
             var result = new HashSet<MultiValue>();

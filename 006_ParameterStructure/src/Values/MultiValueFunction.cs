@@ -140,7 +140,6 @@ namespace ParameterStructure.Values
         /// <param name="minX">The first position</param>
         /// <param name="maxX">The last position</param>
         /// <param name="step">The distance between positions, greater than 0</param>
-        /// <returns>The positions</returns>
         private static List<double> SamplePositions(double minX, double maxX, double step)
         {
             if (!(step > 0.0) || double.IsInfinity(step))

@@ -113,7 +113,6 @@ namespace ParameterStructure.Values
         /// Returns true when the other pointer points to the same address of the same field
         /// </summary>
         /// <param name="other">The pointer to compare with</param>
-        /// <returns>True when both pointers read the same entry</returns>
         public abstract bool IsSamePointer(MultiValuePointer other);
 
         /// <summary>

@@ -70,7 +70,6 @@ namespace ParameterStructure.Values
         /// Returns the number of entries along an axis
         /// </summary>
         /// <param name="dimension">0 for X, 1 for Y, 2 for Z</param>
-        /// <returns>The number of axis values</returns>
         public int Count(int dimension)
         {
             switch (dimension)
@@ -88,7 +87,6 @@ namespace ParameterStructure.Values
         /// <param name="x">Index on the X axis</param>
         /// <param name="y">Index on the Y axis</param>
         /// <param name="z">Index on the Z axis</param>
-        /// <returns>The stored value</returns>
         public double this[int x, int y, int z]
         {
             get { return this.values[this.Index(x, y, z)]; }

@@ -212,7 +212,6 @@ namespace SIMULTAN.Project.ManagedData
         /// After the project was unpacked: reads the public paths, the meta data with the resources, and the public
         /// components and value fields
         /// </summary>
-        /// <returns>The displayable data</returns>
         internal ProjectData.ProjectData OnExtractPostLoad()
         {
             this.DataManagers.AssetManager.WorkingDirectory = this.Folder;

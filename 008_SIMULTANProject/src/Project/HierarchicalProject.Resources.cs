@@ -137,7 +137,6 @@ namespace SIMULTAN.Project
             /// <param name="entry">The resource (of this or another project)</param>
             /// <param name="target">The target folder; null for the top folder of the project</param>
             /// <param name="user">The user who may change the copy (null: the role of the project's data managers)</param>
-            /// <returns>The copy</returns>
             public ResourceEntry CopyResource(ResourceEntry entry, ResourceDirectoryEntry target, User user)
             {
                 var (copyable, name) = this.CanCopyResource(entry, target);
@@ -153,7 +152,6 @@ namespace SIMULTAN.Project
             /// Copies a file into a folder of the project and adds it as contained resource
             /// </summary>
             /// <param name="targetFolder">The folder (the project's folder or one of its resource folders)</param>
-            /// <returns>The new resource</returns>
             public ResourceEntry CopyResourceAsContainedFileEntry(FileInfo file, DirectoryInfo targetFolder)
             {
                 if (file == null)
@@ -176,7 +174,6 @@ namespace SIMULTAN.Project
             /// </summary>
             /// <param name="name">The name of the folder (made unique among its siblings)</param>
             /// <param name="targetFolder">The parent folder (the project's folder or one of its resource folders)</param>
-            /// <returns>The new resource</returns>
             public ResourceEntry CreateResourceDirIn(string name, DirectoryInfo targetFolder)
             {
                 var parent = this.DirectoryEntryOf(targetFolder);
@@ -239,7 +236,6 @@ namespace SIMULTAN.Project
             /// and its assets
             /// </summary>
             /// <param name="entry">The linked resource</param>
-            /// <returns>The contained resource</returns>
             public ContainedResourceFileEntry LinkedToContained(LinkedResourceFileEntry entry)
             {
                 if (entry == null)
@@ -264,7 +260,6 @@ namespace SIMULTAN.Project
             /// </summary>
             /// <param name="entry">The contained resource</param>
             /// <param name="targetFolder">The folder the file is moved to (below a link folder)</param>
-            /// <returns>The linked resource</returns>
             public LinkedResourceFileEntry ContainedToLinked(ContainedResourceFileEntry entry, DirectoryInfo targetFolder)
             {
                 if (entry == null)
@@ -320,7 +315,6 @@ namespace SIMULTAN.Project
             /// <param name="targetFolder">The folder (the project's folder or one of its resource folders)</param>
             /// <param name="name">The file name (made unique; the geometry extension is added when missing)</param>
             /// <param name="services">The services of the program (creating the file needs none of them)</param>
-            /// <returns>The new resource</returns>
             public ResourceEntry AddEmptyGeometryResource(DirectoryInfo targetFolder, string name, IServiceProvider services)
             {
                 var file = this.NewResourceFile(targetFolder, name, ManagedFileCollection.FILE_EXT_GEOMETRY);
@@ -338,7 +332,6 @@ namespace SIMULTAN.Project
             /// </summary>
             /// <param name="targetFolder">The folder (the project's folder or one of its resource folders)</param>
             /// <param name="name">The file name (made unique; the site planner extension is added when missing)</param>
-            /// <returns>The new resource</returns>
             public ResourceEntry AddEmptySitePlannerResource(DirectoryInfo targetFolder, string name)
             {
                 var file = this.NewResourceFile(targetFolder, name, ManagedFileCollection.FILE_EXT_SITEPLANNER);
@@ -353,7 +346,6 @@ namespace SIMULTAN.Project
             /// </summary>
             /// <param name="targetFolder">The folder (the project's folder or one of its resource folders)</param>
             /// <param name="name">The file name (made unique; the geo map extension is added when missing)</param>
-            /// <returns>The new resource</returns>
             public ResourceEntry AddEmptyGeoMapResource(DirectoryInfo targetFolder, string name)
             {
                 var file = this.NewResourceFile(targetFolder, name, ManagedFileCollection.FILE_EXT_GEOMAP);

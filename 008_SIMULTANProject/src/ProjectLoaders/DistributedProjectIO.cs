@@ -31,7 +31,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// Checks whether a folder is the repository of a distributed project
         /// </summary>
         /// <param name="uri">The address of the project on the server, null when the folder is no repository</param>
-        /// <returns>True when the folder is a repository</returns>
         public static bool IsValidRepository(DirectoryInfo folder, out string uri)
         {
             uri = null;

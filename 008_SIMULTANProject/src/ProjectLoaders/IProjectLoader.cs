@@ -39,7 +39,6 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// Loads a project: unpacks it and reads the data that can be read before a user has logged in
         /// </summary>
         /// <param name="dataManager">The data managers that receive the data of the project</param>
-        /// <returns>The loaded project</returns>
         HierarchicalProject Load(FileInfo projectFile, ProjectDataManager dataManager);
 
         /// <summary>

@@ -86,7 +86,6 @@ namespace SIMULTAN.Project.ProjectUtils
         /// Adds the value fields of a value field file to a project. A field keeps its id unless it is taken.
         /// </summary>
         /// <param name="project">The open project</param>
-        /// <returns>The added fields</returns>
         public static List<MultiValue> MergeValuesFileWithProject(HierarchicalProject project, FileInfo file)
         {
             if (project == null) throw new ArgumentNullException(nameof(project));

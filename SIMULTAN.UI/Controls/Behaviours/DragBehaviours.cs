@@ -75,7 +75,6 @@ namespace SIMULTAN.UI.Controls.Behaviours
         /// </summary>
         /// <param name="position">The position along the axis</param>
         /// <param name="length">The length of the scroll area along the axis</param>
-        /// <returns>The scroll distance</returns>
         public static double ScrollDelta(double position, double length)
         {
             if (length <= 2 * Range)

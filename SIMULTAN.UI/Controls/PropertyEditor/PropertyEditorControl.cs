@@ -145,7 +145,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// Returns the resource key of the default editor for a property
         /// </summary>
         /// <param name="isReadOnly">Whether the property is read-only</param>
-        /// <returns>The resource key</returns>
         public static string DefaultTemplateKey(Type propertyType, bool isReadOnly)
         {
             if (typeof(ICommand).IsAssignableFrom(propertyType))

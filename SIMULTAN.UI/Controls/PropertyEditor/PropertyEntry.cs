@@ -167,7 +167,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// (<see cref="SIMULTAN.Lang"/>) are replaced by the string, other texts are returned as they are
         /// </summary>
         /// <param name="text">The text or key</param>
-        /// <returns>The translated text</returns>
         public static string Translate(string text)
         {
             if (string.IsNullOrEmpty(text))
@@ -188,7 +187,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         /// <param name="descriptor">The property</param>
         /// <param name="debuggerAttached">Whether a debugger is attached</param>
-        /// <returns>True when the property is shown</returns>
         public static bool IsShown(PropertyDescriptor descriptor, bool debuggerAttached)
         {
             if (!descriptor.IsBrowsable)
@@ -204,7 +202,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
         /// </summary>
         /// <param name="sortMode">The order of the entries</param>
         /// <param name="servicesProvider">The services provider for command converters</param>
-        /// <returns>The entries</returns>
         public static List<PropertyEntry> Create(PropertyItemsGroup group, PropertyEditorSortMode sortMode, IServicesProvider servicesProvider)
         {
             var result = new List<PropertyEntry>();

@@ -103,7 +103,6 @@ namespace SIMULTAN.UI.Controls.Windows
         /// Returns the results of the buttons that belong to a <see cref="MessageBoxButton"/> value, in display order
         /// </summary>
         /// <param name="buttons">The buttons of the message box</param>
-        /// <returns>The result of each button</returns>
         public static IEnumerable<MessageBoxResult> ButtonResults(MessageBoxButton buttons)
         {
             switch (buttons)

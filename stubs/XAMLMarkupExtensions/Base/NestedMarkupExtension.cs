@@ -31,7 +31,6 @@ namespace XAMLMarkupExtensions.Base
         /// provides the value again for every instance of the template.
         /// </summary>
         /// <param name="serviceProvider">The service provider of the XAML parser</param>
-        /// <returns>The formatted value</returns>
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             IProvideValueTarget service = serviceProvider == null ? null : serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;

@@ -167,7 +167,6 @@ namespace ComponentBuilder.ViewNEW.Components.Mappings
         /// <param name="calculatorTree">The tree of the calculator component</param>
         /// <param name="linesControl">The control in whose coordinates the lines are drawn</param>
         /// <param name="mousePosition">The mouse position in coordinates of <paramref name="linesControl"/></param>
-        /// <returns>The new line</returns>
         public MappingLineVM AddMapping(ComponentListParameterVM param, MappingLineDirection direction, FrameworkElement dataTree,
             FrameworkElement calculatorTree, FrameworkElement linesControl, Point mousePosition)
         {

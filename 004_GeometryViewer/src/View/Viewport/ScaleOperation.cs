@@ -455,7 +455,6 @@ namespace GeometryViewer.View.Viewport
         /// <param name="localX">The first axis of the local coordinate system</param>
         /// <param name="localY">The second axis of the local coordinate system</param>
         /// <param name="localZ">The third axis of the local coordinate system</param>
-        /// <returns>The scaled point</returns>
         public static Point3D ScaleInCoordSystem(Point3D position, Vector3D scalingFactor, Point3D referencePoint,
             Vector3D localX, Vector3D localY, Vector3D localZ)
         {
@@ -474,7 +473,6 @@ namespace GeometryViewer.View.Viewport
         /// </summary>
         /// <param name="size">The size before scaling</param>
         /// <param name="scalingFactor">The factors per axis</param>
-        /// <returns>The scaled size</returns>
         public static Vector3D ScaledProxySize(Vector3D size, Vector3D scalingFactor)
         {
             return new Vector3D(size.X * scalingFactor.X, size.Y * scalingFactor.Y, size.Z * scalingFactor.Z);

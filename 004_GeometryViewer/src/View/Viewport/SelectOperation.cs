@@ -37,7 +37,6 @@ namespace GeometryViewer.View.Viewport
         /// Returns whether a geometry can be selected in the current <see cref="SelectionMode"/>:
         /// it has to be visible and of the kind the mode selects
         /// </summary>
-        /// <returns>True when the geometry can be selected</returns>
         public bool CanSelect(BaseGeometry geometry)
         {
             if (geometry == null || !geometry.IsActuallyVisible)

@@ -9,7 +9,6 @@ namespace GeometryViewer.Algorithms.Importing
         /// Reads the file
         /// </summary>
         /// <param name="path">The path of the file</param>
-        /// <returns>The mesh</returns>
         GeometryImporterResult Import(string path);
     }
 }

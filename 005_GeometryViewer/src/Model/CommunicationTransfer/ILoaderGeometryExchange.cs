@@ -28,7 +28,6 @@ namespace GeometryViewer.Model.CommunicationTransfer
         /// <summary>
         /// Adds a file as a resource
         /// </summary>
-        /// <returns>The key of the resource</returns>
         int AddResourceFile(FileInfo file);
     }
 }

@@ -292,7 +292,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <see cref="ExecuteAllCalculationChains(ComponentType, bool, Random, MultiValueFactory, Dispatcher)"/>
         /// </summary>
         /// <param name="recursive">True to include the calculations of all sub-components</param>
-        /// <returns>The calculations that failed</returns>
         public static List<Calculation> ExecuteAllCalculationChains(ComponentType component, bool recursive)
         {
             return CalculateAll(component, recursive, null, null);
@@ -301,7 +300,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <summary>
         /// Executes calculations in the order of their dependencies
         /// </summary>
-        /// <returns>The calculations that failed</returns>
         private static List<Calculation> CalculateAll(ComponentType component, bool recursive, Random random, MultiValueFactory valueFactory)
         {
             if (component == null) throw new ArgumentNullException(nameof(component));

@@ -15,7 +15,6 @@ namespace ParameterStructure.Algorithms.Component
         /// </summary>
         /// <param name="component">The component (nothing happens for null)</param>
         /// <param name="fileId">The resource key of the geometry file</param>
-        /// <returns>The number of instances changed</returns>
         public static int DisconnectInstances(ComponentType component, int fileId)
         {
             if (component == null)

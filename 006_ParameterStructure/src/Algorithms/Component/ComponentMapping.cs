@@ -23,7 +23,6 @@ namespace ParameterStructure.Algorithms.Component
         /// <param name="component">The data component</param>
         /// <param name="name">The name of the mapping</param>
         /// <param name="calculator">The calculator component</param>
-        /// <returns>The new mapping</returns>
         public static CalculatorMapping CreateMappingTo(ComponentType component, string name, ComponentType calculator)
         {
             if (component == null) throw new ArgumentNullException(nameof(component));
@@ -95,7 +94,6 @@ namespace ParameterStructure.Algorithms.Component
         /// </summary>
         /// <param name="resource">The resource file</param>
         /// <param name="containedObjectId">The part of the resource (e.g. a page), empty for all of it</param>
-        /// <returns>The asset</returns>
         public static Asset AddAsset(ComponentType component, ResourceFileEntry resource, string containedObjectId)
         {
             if (component == null) throw new ArgumentNullException(nameof(component));

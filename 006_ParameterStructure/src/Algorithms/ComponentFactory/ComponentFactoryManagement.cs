@@ -241,7 +241,6 @@ namespace ParameterStructure.Algorithms.ComponentFactory
         /// <summary>
         /// Adds a copy of a network (with new ids) to the factory
         /// </summary>
-        /// <returns>The copy</returns>
         public static FlowNetwork CopyNetwork(FactoryType factory, FlowNetwork network)
         {
             if (factory == null) throw new ArgumentNullException(nameof(factory));

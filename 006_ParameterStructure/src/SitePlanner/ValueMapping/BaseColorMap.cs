@@ -38,7 +38,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The colour of a value as 0xAARRGGBB
         /// </summary>
-        /// <returns>The colour</returns>
         public abstract uint MapArgb(double value);
     }
 }

@@ -11,7 +11,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The colour of a value
         /// </summary>
-        /// <returns>The colour</returns>
         Color Map(double value);
 
         /// <summary>

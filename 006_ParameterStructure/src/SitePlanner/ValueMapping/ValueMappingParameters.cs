@@ -170,7 +170,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
         /// <summary>
         /// The colour of a component index: its value after the chosen prefilter, mapped by the chosen colour map
         /// </summary>
-        /// <returns>The colour</returns>
         public Color GetColor(int componentIndex)
         {
             return this.ValueToColorMap.Map(this.GetValue(componentIndex));

@@ -162,7 +162,6 @@ namespace GeometryViewer.Model.Geometry.SimGeo
         /// <summary>
         /// Reads the text of a simgeo file and checks that all references between its records are valid
         /// </summary>
-        /// <returns>The model record</returns>
         /// <exception cref="SimGeoFormatException">When the text is not a valid simgeo file</exception>
         public static SimGeoModelRecord Read(string text)
         {
