@@ -15,7 +15,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Runs an action for each element of a sequence
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="source">The sequence</param>
         /// <param name="action">The action to run for each element</param>
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
@@ -32,7 +31,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Adds all elements of a sequence to a collection
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="collection">The collection to add to</param>
         /// <param name="items">The elements to add</param>
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
@@ -50,7 +48,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Removes the first element that matches a predicate
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         /// <returns>True when an element was removed</returns>
         public static bool RemoveFirst<T>(this IList<T> list, Predicate<T> predicate)
@@ -61,7 +58,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Removes the first element that matches a predicate
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         /// <param name="removed">The removed element, or the default value when none matched</param>
         /// <returns>True when an element was removed</returns>
@@ -88,7 +84,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Removes all elements that match a predicate
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         public static int RemoveWhere<T>(this IList<T> list, Predicate<T> predicate)
         {
@@ -98,7 +93,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Removes all elements that match a predicate and hands each removed element to an action
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         /// <param name="onRemoved">Called for each element after it was removed. May be null</param>
         public static int RemoveWhere<T>(this IList<T> list, Predicate<T> predicate, Action<T> onRemoved)
@@ -126,7 +120,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Returns the index of the first element that matches a predicate
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="predicate">The condition</param>
         /// <returns>The index, or -1 when no element matches</returns>
         public static int FindIndex<T>(this IList<T> list, Predicate<T> predicate)
@@ -145,8 +138,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Finds the element with the smallest key
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
-        /// <typeparam name="TKey">Type of the key</typeparam>
         /// <param name="source">The sequence. May not be empty</param>
         /// <param name="selector">Returns the key of an element</param>
         /// <returns>The element, its key and its index. The first one wins when several keys are equal</returns>
@@ -158,8 +149,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Finds the element with the largest key
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
-        /// <typeparam name="TKey">Type of the key</typeparam>
         /// <param name="source">The sequence. May not be empty</param>
         /// <param name="selector">Returns the key of an element</param>
         /// <returns>The element, its key and its index. The first one wins when several keys are equal</returns>
@@ -197,7 +186,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Copies a sequence into a new <see cref="ObservableCollection{T}"/>
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="source">The sequence</param>
         /// <returns>A new collection holding the elements in order</returns>
         public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source)
@@ -212,8 +200,6 @@ namespace SIMULTAN.Util
         /// Added models get a new view model from <paramref name="createViewModel"/>. For removed models the view model
         /// that holds the model in one of its public properties is removed. A reset clears the view models.
         /// </summary>
-        /// <typeparam name="TSource">Type of the models</typeparam>
-        /// <typeparam name="TViewModel">Type of the view models</typeparam>
         /// <param name="e">The change of the model collection</param>
         /// <param name="createViewModel">Creates the view model for a model</param>
         public static void HandleCollectionChanged<TSource, TViewModel>(this NotifyCollectionChangedEventArgs e, IList<TViewModel> viewModels,
@@ -256,7 +242,6 @@ namespace SIMULTAN.Util
         /// <see cref="HandleCollectionChanged{TSource, TViewModel}(NotifyCollectionChangedEventArgs, IList{TViewModel}, Func{TSource, TViewModel})"/>,
         /// for callers that do not name the type of the models: <paramref name="createViewModel"/> receives each model as dynamic.
         /// </summary>
-        /// <typeparam name="TViewModel">Type of the view models</typeparam>
         /// <param name="e">The change of the model collection</param>
         /// <param name="createViewModel">Creates the view model for a model</param>
         public static void HandleCollectionChanged<TViewModel>(this NotifyCollectionChangedEventArgs e, IList<TViewModel> viewModels,
@@ -268,7 +253,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Returns the first element that matches a predicate
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="source">The sequence</param>
         /// <param name="predicate">The condition</param>
         /// <param name="result">The first matching element, or the default value when none matches</param>

@@ -10,7 +10,6 @@ namespace SIMULTAN.Util
         /// <summary>
         /// Returns whether a value lies in a closed interval
         /// </summary>
-        /// <typeparam name="T">Type of the values</typeparam>
         /// <param name="min">The lower bound (included)</param>
         /// <param name="max">The upper bound (included)</param>
         /// <returns>True when min &lt;= value &lt;= max</returns>

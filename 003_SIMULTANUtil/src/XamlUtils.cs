@@ -13,7 +13,6 @@ namespace SIMULTAN.Util
         /// Walks up from an element to the first element of the given type. Visual elements are followed through the
         /// visual tree, content elements (e.g. a Run in a TextBlock) through the logical tree.
         /// </summary>
-        /// <typeparam name="T">Type of the element to find</typeparam>
         /// <param name="element">The element to start at; it is returned when it is of type <typeparamref name="T"/> itself</param>
         /// <returns>The element, or null when there is none</returns>
         public static T FindParent<T>(this DependencyObject element) where T : DependencyObject

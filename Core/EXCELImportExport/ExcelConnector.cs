@@ -110,7 +110,6 @@ namespace EXCELImportExport
         /// Writes values into a sheet of the open workbook, starting at a cell. Strings are written as text, everything else
         /// as number (or boolean).
         /// </summary>
-        /// <typeparam name="T">Type of the values</typeparam>
         /// <param name="sheetName">The name of the sheet</param>
         /// <param name="data">The values</param>
         /// <param name="rowWise">True: each inner list is one row. False: each inner list is one column</param>

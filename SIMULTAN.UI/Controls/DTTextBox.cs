@@ -34,7 +34,6 @@ namespace SIMULTAN.UI.Controls
     /// presses Enter or leaves the text box; <see cref="ValueChanged"/> is raised when this has changed the value according to
     /// <typeparamref name="TComparer"/>. Text that cannot be converted restores the text of the current value.
     /// </summary>
-    /// <typeparam name="TValue">The type of the value</typeparam>
     /// <typeparam name="TComparer">Decides whether two values are equal</typeparam>
     public abstract class DTTextBoxBase<TValue, TComparer> : TextBox where TComparer : IEqualityComparer<TValue>, new()
     {

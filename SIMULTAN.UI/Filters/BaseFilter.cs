@@ -3,7 +3,6 @@ namespace SIMULTAN.UI.Filters
     /// <summary>
     /// Base class for filters. Derived classes implement <see cref="IsMatchInternal(T)"/>.
     /// </summary>
-    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
     public abstract class BaseFilter<T> : IFilter<T>
     {
         /// <inheritdoc />

@@ -6,7 +6,6 @@ namespace SIMULTAN.UI.Filters
     /// Base class for filters that test texts of the items against a regular expression (e.g. the search box).
     /// Applying such a filter expands the items whose children match.
     /// </summary>
-    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
     public abstract class BaseRegexFilter<T> : ChainableFilter<T>
     {
         /// <summary>

@@ -4,7 +4,6 @@ namespace SIMULTAN.UI.Filters
     /// A filter that can be chained to a further filter. An item matches when it matches this filter and the
     /// chained filter, so a chain of filters lets through only the items that match all of them.
     /// </summary>
-    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
     public abstract class ChainableFilter<T> : BaseFilter<T>
     {
         /// <summary>

@@ -21,7 +21,6 @@ namespace SIMULTAN.UI.Filters
     /// <summary>
     /// A filter for objects of type <typeparamref name="T"/>
     /// </summary>
-    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
     public interface IFilter<T> : IFilter
     {
         /// <summary>

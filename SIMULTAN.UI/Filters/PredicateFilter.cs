@@ -5,7 +5,6 @@ namespace SIMULTAN.UI.Filters
     /// <summary>
     /// A filter whose rule is a predicate
     /// </summary>
-    /// <typeparam name="T">The type of the objects the filter tests</typeparam>
     public class PredicateFilter<T> : BaseFilter<T>
     {
         private Predicate<T> predicate;

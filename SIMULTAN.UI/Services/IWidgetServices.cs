@@ -24,7 +24,6 @@ namespace SIMULTAN.UI.Services
         /// <summary>
         /// Returns all anchorables that are of type <typeparamref name="T"/> (or derived from it)
         /// </summary>
-        /// <typeparam name="T">The type of the widgets</typeparam>
         /// <returns>A list of the matching anchorables</returns>
         List<T> GetAnchorablesByType<T>() where T : BaseDockWidgetVM;
     }

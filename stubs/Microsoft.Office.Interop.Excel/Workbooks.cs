@@ -12,7 +12,6 @@ namespace Microsoft.Office.Interop.Excel
         /// Opens a workbook file (.xlsx or .xlsm)
         /// </summary>
         /// <param name="Filename">Path of the file</param>
-        /// <exception cref="FileNotFoundException">When the file does not exist</exception>
         public Workbook Open(string Filename)
         {
             return new Workbook(Path.GetFullPath(Filename));

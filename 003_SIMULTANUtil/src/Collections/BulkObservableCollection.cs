@@ -9,7 +9,6 @@ namespace SIMULTAN.Util.Collections
     /// Switching them on again raises a single <see cref="NotifyCollectionChangedAction.Reset"/> when anything has changed
     /// in the meantime.
     /// </summary>
-    /// <typeparam name="T">Type of the elements</typeparam>
     public class BulkObservableCollection<T> : ObservableCollection<T>
     {
         private bool suppressNotification = false;

@@ -12,8 +12,6 @@ namespace SIMULTAN.Util.Collections
     /// reported as <see cref="KeyValuePair{TKey, TValue}"/> items with their index: Add for new keys (at the end), Replace
     /// (new and old pair) when the value of a key is set, Remove for removed keys and Reset when the dictionary is cleared.
     /// </summary>
-    /// <typeparam name="TKey">Type of the keys</typeparam>
-    /// <typeparam name="TValue">Type of the values</typeparam>
     public class ObservableDictionary<TKey, TValue> : IDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>,
         INotifyCollectionChanged, INotifyPropertyChanged
     {

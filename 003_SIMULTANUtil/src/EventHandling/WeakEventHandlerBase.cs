@@ -8,7 +8,6 @@ namespace SIMULTAN.Util.EventHandling
     /// subscribers alive. Derived classes register their own handler method at the source and call <see cref="Method"/>
     /// on <see cref="Target"/> while the subscriber is alive.
     /// </summary>
-    /// <typeparam name="T">Type of the event handler delegate</typeparam>
     public abstract class WeakEventHandlerBase<T> where T : class
     {
         /// <summary>

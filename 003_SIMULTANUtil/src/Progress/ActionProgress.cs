@@ -6,7 +6,6 @@ namespace SIMULTAN.Util.Progress
     /// Reports progress by calling an action directly on the reporting thread
     /// (unlike <see cref="System.Progress{T}"/>, which posts to the synchronization context)
     /// </summary>
-    /// <typeparam name="T">Type of the progress value</typeparam>
     public class ActionProgress<T> : IProgress<T>
     {
         private readonly Action<T> action;

@@ -7,7 +7,6 @@ namespace SIMULTAN.Util.Progress
     /// Reports progress by running an action on the thread of a dispatcher (usually the UI thread).
     /// Reports from other threads are queued and run in the order they were made.
     /// </summary>
-    /// <typeparam name="T">Type of the progress value</typeparam>
     public class DispatcherProgress<T> : IProgress<T>
     {
         private readonly Action<T> action;

@@ -11,7 +11,6 @@ namespace SIMULTAN.Util.UndoRedo
         /// <summary>
         /// A step that appends an element to a list
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="collection">The list</param>
         /// <param name="item">The element</param>
         /// <returns>The step. The element is added when the step is executed</returns>
@@ -23,7 +22,6 @@ namespace SIMULTAN.Util.UndoRedo
         /// <summary>
         /// A step that inserts an element into a list
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="collection">The list</param>
         /// <param name="item">The element</param>
         /// <param name="index">The position of the element after the insert</param>
@@ -36,7 +34,6 @@ namespace SIMULTAN.Util.UndoRedo
         /// <summary>
         /// A step that removes an element from a list. Undo puts it back at the position it had when the step was executed.
         /// </summary>
-        /// <typeparam name="T">Type of the elements</typeparam>
         /// <param name="collection">The list</param>
         /// <param name="item">The element</param>
         /// <returns>The step. The element is removed when the step is executed</returns>
@@ -49,7 +46,6 @@ namespace SIMULTAN.Util.UndoRedo
     /// <summary>
     /// A step that adds, inserts or removes one element of a list. Created by the methods of <see cref="CollectionUndoItem"/>.
     /// </summary>
-    /// <typeparam name="T">Type of the elements</typeparam>
     public class CollectionUndoItem<T> : IUndoItem
     {
         /// <summary>

@@ -12,7 +12,6 @@ namespace GeometryViewer.Util
         /// <summary>
         /// Returns the average (centroid) of the points selected from a sequence
         /// </summary>
-        /// <typeparam name="T">The element type</typeparam>
         /// <param name="source">The elements</param>
         /// <param name="selector">Selects the point of an element</param>
         /// <exception cref="InvalidOperationException">When the sequence is empty</exception>

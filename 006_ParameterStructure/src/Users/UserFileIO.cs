@@ -73,7 +73,6 @@ namespace ParameterStructure.Users
         /// Reads the users from the file
         /// </summary>
         /// <param name="key">The key the file was encrypted with</param>
-        /// <exception cref="FileNotFoundException">The file does not exist</exception>
         /// <exception cref="CryptographicException">The key does not fit or the file was changed</exception>
         /// <exception cref="InvalidDataException">The file is no user file</exception>
         public static List<User> Load(FileInfo file, byte[] key)

@@ -39,7 +39,6 @@ namespace SIMULTAN.Project.ManagedData
     /// <summary>
     /// A managed file whose content belongs to a data manager of type <typeparamref name="T"/>
     /// </summary>
-    /// <typeparam name="T">The type of the data manager</typeparam>
     public abstract class ManagedFile<T> : ManagedFile where T : class
     {
         /// <summary>
@@ -61,7 +60,6 @@ namespace SIMULTAN.Project.ManagedData
     /// <summary>
     /// A managed file that the project writes itself when it is saved and reads when it is loaded or opened
     /// </summary>
-    /// <typeparam name="T">The type of the data manager</typeparam>
     public abstract class ManagedDataFile<T> : ManagedFile<T>, IManagedDataFile where T : class
     {
         /// <summary>

@@ -10,7 +10,6 @@ namespace SIMULTAN.Project.ManagedData
     /// A resource file of the project whose content a data manager of the project works with (geometry, site planner
     /// and geo map files). The file is written by the tools that edit it; the project keeps track of where it is.
     /// </summary>
-    /// <typeparam name="T">The type of the data manager</typeparam>
     public abstract class ManagedResourceFile<T> : ManagedFile<T> where T : class
     {
         /// <summary>

@@ -45,7 +45,6 @@ namespace SIMULTAN.UI.Controls.MouseFollowWindow
         /// <summary>
         /// Creates and shows a window of type <typeparamref name="T"/> on a new thread
         /// </summary>
-        /// <typeparam name="T">The type of the window</typeparam>
         /// <param name="owner">The element the window belongs to (e.g. the viewport). The window is closed when the element is unloaded</param>
         /// <param name="viewModel">The data context of the window</param>
         /// <param name="startPosition">The start position in screen coordinates (device independent units)</param>
@@ -91,7 +90,6 @@ namespace SIMULTAN.UI.Controls.MouseFollowWindow
     /// <summary>
     /// Handle to a <see cref="MouseFollowWindowBase"/> that runs on a thread of its own. All calls are passed to that thread.
     /// </summary>
-    /// <typeparam name="T">The type of the window</typeparam>
     public class MouseFollowWindowHandle<T> where T : MouseFollowWindowBase
     {
         /// <summary>

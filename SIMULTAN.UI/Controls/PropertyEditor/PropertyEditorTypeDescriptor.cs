@@ -10,7 +10,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// replace their descriptors (e.g. to make some of them read-only). Property changes of the object are forwarded.
     /// Disposing the wrapper disposes the descriptors it has created and the wrapped object.
     /// </summary>
-    /// <typeparam name="T">The type of the wrapped object</typeparam>
     public class PropertyEditorTypeDescriptor<T> : CustomTypeDescriptor, IPropertyValueWrapper, INotifyPropertyChanged, IDisposable
     {
         /// <summary>
@@ -109,7 +108,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// <summary>
     /// Wraps an object for the property editor and shows all its properties read-only
     /// </summary>
-    /// <typeparam name="T">The type of the wrapped object</typeparam>
     public class ReadonlyTypeDescriptor<T> : PropertyEditorTypeDescriptor<T>
     {
         public ReadonlyTypeDescriptor(T value)

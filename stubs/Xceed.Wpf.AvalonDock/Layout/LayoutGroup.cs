@@ -12,7 +12,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     /// <summary>
     /// A layout node with an ordered list of children and a size in its parent panel.
     /// </summary>
-    /// <typeparam name="T">Type of the children</typeparam>
     [ContentProperty("Children")]
     public abstract class LayoutGroup<T> : LayoutElement, ILayoutContainer, ILayoutPositionableElement where T : class, ILayoutElement
     {

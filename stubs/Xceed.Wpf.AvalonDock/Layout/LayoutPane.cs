@@ -17,7 +17,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
     /// <summary>
     /// A pane: its contents are shown as tabs, one of them (the selected one) with its view.
     /// </summary>
-    /// <typeparam name="T">Type of the contents</typeparam>
     public abstract class LayoutPane<T> : LayoutGroup<T>, ILayoutPane, ISelectionHost where T : LayoutContent
     {
         private int lastSelectedIndex = -1;

@@ -201,7 +201,6 @@ namespace GeometryViewer.View.Viewport
     /// its values. Tab switches to the next field, Space to the next mode, digits, '.', '-' and Backspace edit the
     /// active field.
     /// </summary>
-    /// <typeparam name="T">The mode enumeration</typeparam>
     public abstract class DimensionInputWindowVM<T> : SIMULTAN.UI.ViewModelBase
     {
         /// <summary>

@@ -8,7 +8,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
     /// <summary>
     /// Base class of colour maps whose settings are held in a parameters object
     /// </summary>
-    /// <typeparam name="TParameters">The type of the settings</typeparam>
     public abstract class BaseColorMap<TParameters> : IValueToColorMap where TParameters : INotifyPropertyChanged
     {
         /// <summary>

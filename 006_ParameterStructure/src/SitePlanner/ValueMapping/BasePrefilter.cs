@@ -7,7 +7,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
     /// <summary>
     /// Base class of prefilters whose settings are held in a parameters object
     /// </summary>
-    /// <typeparam name="TParameters">The type of the settings</typeparam>
     public abstract class BasePrefilter<TParameters> : IValuePrefilter where TParameters : INotifyPropertyChanged
     {
         /// <summary>
