@@ -7,9 +7,6 @@ namespace ComponentBuilder.ViewNEW.ValueFields
     /// </summary>
     public partial class BulkEditColandRowHeadersDialog : DTOkCancelDialog
     {
-        /// <summary>
-        /// Creates the dialog
-        /// </summary>
         public BulkEditColandRowHeadersDialog()
         {
             InitializeComponent();

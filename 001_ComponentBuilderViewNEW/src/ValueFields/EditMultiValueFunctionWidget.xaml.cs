@@ -10,9 +10,6 @@ namespace ComponentBuilder.ViewNEW.ValueFields
     /// </summary>
     public partial class EditMultiValueFunctionWidget : UserControl
     {
-        /// <summary>
-        /// Creates the widget
-        /// </summary>
         public EditMultiValueFunctionWidget()
         {
             InitializeComponent();

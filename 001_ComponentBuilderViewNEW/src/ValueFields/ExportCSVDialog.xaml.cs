@@ -7,9 +7,6 @@ namespace ComponentBuilder.ViewNEW.ValueFields
     /// </summary>
     public partial class ExportCSVDialog : DTOkCancelDialog
     {
-        /// <summary>
-        /// Creates the dialog
-        /// </summary>
         public ExportCSVDialog()
         {
             InitializeComponent();

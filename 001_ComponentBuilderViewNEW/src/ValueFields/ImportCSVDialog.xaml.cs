@@ -7,9 +7,6 @@ namespace ComponentBuilder.ViewNEW.ValueFields
     /// </summary>
     public partial class ImportCSVDialog : DTOkCancelDialog
     {
-        /// <summary>
-        /// Creates the dialog
-        /// </summary>
         public ImportCSVDialog()
         {
             InitializeComponent();

@@ -14,9 +14,6 @@ namespace ParameterStructure.Calculations
         /// </summary>
         public int Position { get; }
 
-        /// <summary>
-        /// Creates the exception
-        /// </summary>
         public ExpressionParseException(string message, int position) : base(message)
         {
             this.Position = position;

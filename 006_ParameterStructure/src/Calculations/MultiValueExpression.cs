@@ -234,9 +234,6 @@ namespace ParameterStructure.Calculations
     /// </summary>
     public class MultiValueCalculationException : Exception
     {
-        /// <summary>
-        /// Creates the exception
-        /// </summary>
         public MultiValueCalculationException(string message) : base(message) { }
     }
 }

@@ -303,9 +303,6 @@ namespace ParameterStructure.EXCEL
             return count;
         }
 
-        /// <summary>
-        /// The items a rule handles for a component
-        /// </summary>
         private IEnumerable<object> GetItems(ExcelMappingNode rule, Component component, int order)
         {
             switch (rule.Subject)

@@ -182,9 +182,6 @@ namespace ParameterStructure.FlowNetworks
 
         #region Validity
 
-        /// <summary>
-        /// Recomputes <see cref="IsValid"/>
-        /// </summary>
         internal virtual void UpdateValidity()
         {
             this.IsValid = this.Content != null;

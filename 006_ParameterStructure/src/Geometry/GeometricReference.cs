@@ -22,9 +22,6 @@ namespace ParameterStructure.Geometry
         /// </summary>
         public ulong GeometryId { get; }
 
-        /// <summary>
-        /// Creates a reference
-        /// </summary>
         public GeometricReference(int fileId, ulong geometryId)
         {
             this.FileId = fileId;

@@ -170,9 +170,6 @@ namespace ParameterStructure.Parameter
 
         #region Constructors
 
-        /// <summary>
-        /// Creates a calculation
-        /// </summary>
         public Calculation(string name, string expression)
         {
             this.ID = Interlocked.Increment(ref nextId);

@@ -384,9 +384,6 @@ namespace ParameterStructure.Parameter
             return string.Format(CultureInfo.InvariantCulture, "{0} = {1} {2}", this.Name, ValueToString(this.ValueCurrent, "G"), this.Unit);
         }
 
-        /// <summary>
-        /// Recomputes <see cref="State"/>
-        /// </summary>
         internal void UpdateState()
         {
             this.State = this.ComputeState();

@@ -22,9 +22,6 @@ namespace ParameterStructure.Symbols
         /// </summary>
         public ImageSource Symbol { get; }
 
-        /// <summary>
-        /// Creates a record
-        /// </summary>
         public ImageRecord(long id, string name, ImageSource symbol)
         {
             this.ID = id;

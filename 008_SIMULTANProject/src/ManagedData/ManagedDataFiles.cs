@@ -24,9 +24,6 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         internal byte[] EncryptionKey { get; set; }
 
-        /// <summary>
-        /// Creates the managed user file
-        /// </summary>
         public ManagedUserFile(ManagedFileCollection owner, FileInfo file, UsersManager dataManager)
             : base(owner, file, dataManager) { }
 
@@ -81,9 +78,6 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         public FileInfo PublicFile { get; internal set; }
 
-        /// <summary>
-        /// Creates the managed component file
-        /// </summary>
         public ManagedComponentFile(ManagedFileCollection owner, FileInfo file, FileInfo publicFile, ComponentFactory dataManager)
             : base(owner, file, dataManager)
         {
@@ -191,9 +185,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public class ManagedExcelToolFile : ManagedDataFile<ExcelToolFactory>
     {
-        /// <summary>
-        /// Creates the managed Excel tool file
-        /// </summary>
         public ManagedExcelToolFile(ManagedFileCollection owner, FileInfo file, ExcelToolFactory dataManager)
             : base(owner, file, dataManager) { }
 
@@ -233,9 +224,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public class ManagedParameterLibraryFile : ManagedDataFile<ParameterFactory>
     {
-        /// <summary>
-        /// Creates the managed parameter library file
-        /// </summary>
         public ManagedParameterLibraryFile(ManagedFileCollection owner, FileInfo file, ParameterFactory dataManager)
             : base(owner, file, dataManager) { }
 

@@ -62,9 +62,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public abstract class ManagedDataFile<T> : ManagedFile<T>, IManagedDataFile where T : class
     {
-        /// <summary>
-        /// Creates a managed data file
-        /// </summary>
         protected ManagedDataFile(ManagedFileCollection owner, FileInfo file, T dataManager) : base(owner, file, dataManager) { }
 
         /// <summary>

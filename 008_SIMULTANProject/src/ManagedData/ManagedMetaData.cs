@@ -17,9 +17,6 @@ namespace SIMULTAN.Project.ManagedData
     {
         internal const string RootName = "Project";
 
-        /// <summary>
-        /// Creates the managed meta data file
-        /// </summary>
         public ManagedMetaData(ManagedFileCollection owner, FileInfo file, HierarchicProjectMetaData dataManager)
             : base(owner, file, dataManager) { }
 
@@ -127,9 +124,6 @@ namespace SIMULTAN.Project.ManagedData
     {
         internal const string RootName = "PublicPaths";
 
-        /// <summary>
-        /// Creates the managed public paths file
-        /// </summary>
         public ManagedPublicPathsFile(ManagedFileCollection owner, FileInfo file, AssetManager dataManager)
             : base(owner, file, dataManager) { }
 

@@ -17,9 +17,6 @@ namespace SIMULTAN.Project.ManagedData
         /// </summary>
         public ResourceFileEntry Resource { get; }
 
-        /// <summary>
-        /// Creates a managed resource file
-        /// </summary>
         protected ManagedResourceFile(ManagedFileCollection owner, ResourceFileEntry resource, T dataManager)
             : base(owner, new FileInfo(resource.CurrentFullPath), dataManager)
         {
@@ -44,9 +41,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public class ManagedGeometryFile : ManagedResourceFile<ComponentGeometryExchange>
     {
-        /// <summary>
-        /// Creates a managed geometry file
-        /// </summary>
         public ManagedGeometryFile(ManagedFileCollection owner, ResourceFileEntry resource, ComponentGeometryExchange dataManager)
             : base(owner, resource, dataManager) { }
 
@@ -70,9 +64,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public class ManagedSitePlannerFile : ManagedResourceFile<SitePlannerManager>
     {
-        /// <summary>
-        /// Creates a managed site planner file
-        /// </summary>
         public ManagedSitePlannerFile(ManagedFileCollection owner, ResourceFileEntry resource, SitePlannerManager dataManager)
             : base(owner, resource, dataManager) { }
     }
@@ -82,9 +73,6 @@ namespace SIMULTAN.Project.ManagedData
     /// </summary>
     public class ManagedGeoMapFile : ManagedResourceFile<SitePlannerManager>
     {
-        /// <summary>
-        /// Creates a managed geo map file
-        /// </summary>
         public ManagedGeoMapFile(ManagedFileCollection owner, ResourceFileEntry resource, SitePlannerManager dataManager)
             : base(owner, resource, dataManager) { }
     }

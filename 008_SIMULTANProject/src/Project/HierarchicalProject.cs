@@ -134,9 +134,6 @@ namespace SIMULTAN.Project
                 this.ManagedFiles.Project = this;
             }
 
-            /// <summary>
-            /// Raises <see cref="PropertyChanged"/>
-            /// </summary>
             protected void NotifyPropertyChanged(string property)
             {
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));

@@ -18,7 +18,6 @@ namespace Xceed.Wpf.AvalonDock.Controls
             this.Focusable = false;
         }
 
-        /// <summary>The layout content hosted</summary>
         internal LayoutContent Model { get; }
 
         /// <summary>The item standing for the content</summary>

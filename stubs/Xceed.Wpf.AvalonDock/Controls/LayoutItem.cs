@@ -19,7 +19,6 @@ namespace Xceed.Wpf.AvalonDock.Controls
         /// <summary>The layout content this item stands for</summary>
         public LayoutContent LayoutElement { get; }
 
-        /// <summary>The control hosting the view of the content</summary>
         internal LayoutContentControl View { get; }
     }
 }

@@ -41,9 +41,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
         }
 
-        /// <summary>
-        /// Raises <see cref="PropertyChanged"/>
-        /// </summary>
         protected void RaisePropertyChanged(string propertyName)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

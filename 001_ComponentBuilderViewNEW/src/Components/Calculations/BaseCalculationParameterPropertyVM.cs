@@ -93,9 +93,6 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
         /// <returns>True when the parameter may be bound</returns>
         public abstract bool CanAssignParameter(Parameter parameter, out string message);
 
-        /// <summary>
-        /// Executes the <see cref="RemoveBindingCommand"/>
-        /// </summary>
         protected abstract void OnRemoveBindingCommand();
 
         /// <summary>

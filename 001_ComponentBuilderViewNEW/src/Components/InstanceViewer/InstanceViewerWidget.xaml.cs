@@ -9,9 +9,6 @@ namespace ComponentBuilder.ViewNEW.Components.InstanceViewer
     /// </summary>
     public partial class InstanceViewerWidget : UserControl
     {
-        /// <summary>
-        /// Creates the widget
-        /// </summary>
         public InstanceViewerWidget()
         {
             InitializeComponent();

@@ -7,9 +7,6 @@ namespace GeometryViewer.View.Viewport
     /// </summary>
     public partial class PositionInputWindow : MouseFollowWindowBase
     {
-        /// <summary>
-        /// Creates the window
-        /// </summary>
         public PositionInputWindow()
         {
             InitializeComponent();

@@ -7,9 +7,6 @@ namespace GeometryViewer.View.Viewport
     /// </summary>
     public partial class RotateInputWindow : MouseFollowWindowBase
     {
-        /// <summary>
-        /// Creates the window
-        /// </summary>
         public RotateInputWindow()
         {
             InitializeComponent();

@@ -7,9 +7,6 @@ namespace GeometryViewer.View.Viewport
     /// </summary>
     public partial class ScaleInputWindow : MouseFollowWindowBase
     {
-        /// <summary>
-        /// Creates the window
-        /// </summary>
         public ScaleInputWindow()
         {
             InitializeComponent();

@@ -42,9 +42,6 @@ namespace GeometryViewer.Algorithms.Generation
             }
         }
 
-        /// <summary>
-        /// Creates a generator for an offset model
-        /// </summary>
         public OffsetSurfaceGenerator(OffsetModel offsetModel)
         {
             this.offsetModel = offsetModel ?? throw new ArgumentNullException(nameof(offsetModel));

@@ -26,9 +26,6 @@ namespace GeometryViewer.Model.OffsetSurface
         /// </summary>
         public OffsetSurfaceGenerator Generator { get; }
 
-        /// <summary>
-        /// Creates the offset model of a geometry model
-        /// </summary>
         public OffsetModel(GeometryModelData model)
         {
             this.Model = model ?? throw new ArgumentNullException(nameof(model));

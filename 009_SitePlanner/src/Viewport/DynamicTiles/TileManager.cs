@@ -118,9 +118,6 @@ namespace SitePlanner.Viewport.DynamicTiles
                 Tracker.TileFinished(info.Index);
         }
 
-        /// <summary>
-        /// The address of a tile on the tile server
-        /// </summary>
         private static string GetTileAddress(TileIndex index)
         {
             return TileServerAddress
