@@ -6,6 +6,7 @@ using ParameterStructure.Instances;
 using ParameterStructure.Mapping;
 using ParameterStructure.Referencing;
 using ParameterStructure.Users;
+using ParameterStructure.Values;
 using SIMULTAN.Util;
 using SIMULTAN.Util.Collections;
 using System;
@@ -409,7 +410,10 @@ namespace ParameterStructure.Component
                 }
             }
             // Pointers set before their parameter joined the component find its offset parameters now
-            foreach (var p in this.ContainedParameters.Values.Where(x => x?.MultiValuePointer != null))
+            var changed = new[] { e.NewItems, e.OldItems }.Where(x => x != null).SelectMany(x => x.Cast<KeyValuePair<long, ParameterType>>())
+                .Select(x => x.Value).Where(x => x != null).ToList();
+            foreach (var p in this.ContainedParameters.Values.Where(x => x?.MultiValuePointer != null &&
+                changed.Any(c => c == x || c.Name.StartsWith(string.Format(MultiValuePointer.OffsetParameterNameFormat, x.Name, string.Empty)))))
             {
                 p.MultiValuePointer.TargetParameter = null;
                 p.MultiValuePointer.TargetParameter = p;

@@ -359,7 +359,11 @@ namespace ParameterStructure.FlowNetworks
 
                 node.Content = null;
                 if (node is FlowNetwork network)
+                {
+                    foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()).Concat(network.GetNestedNetworks()))
+                        element.Content = null;
                     this.ContainedFlowNetworks.Remove(network.ID.LocalId);
+                }
                 else
                     this.ContainedNodes.Remove(node.ID.LocalId);
 

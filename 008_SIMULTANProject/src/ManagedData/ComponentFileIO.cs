@@ -98,7 +98,7 @@ namespace SIMULTAN.Project.ManagedData
             element.Add(component.MappingsPerExcelTool.SelectMany(t => t.Value.Select(x => ExcelMappingToXml(t.Key, x.Key, x.Value, tools))));
             element.Add(component.CalculatorMappings.Select(m => new XElement("CalculatorMapping",
                 new XAttribute("Name", m.Name ?? string.Empty),
-                new XAttribute("Calculator", m.Calculator?.ID.LocalId ?? -1),
+                new XAttribute("Calculator", m.Calculator != null && m.Calculator.Factory == component.Factory ? m.Calculator.ID.LocalId : -1),
                 m.InputMapping.Select(x => new XElement("Input", new XAttribute("Data", x.DataParameter.ID), new XAttribute("Calculator", x.CalculatorParameter.ID))),
                 m.OutputMapping.Select(x => new XElement("Output", new XAttribute("Data", x.DataParameter.ID), new XAttribute("Calculator", x.CalculatorParameter.ID))))));
             element.Add(component.ContainedComponents.Select(x => new XElement("Child",

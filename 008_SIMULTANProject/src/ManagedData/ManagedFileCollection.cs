@@ -186,13 +186,13 @@ namespace SIMULTAN.Project.ManagedData
                 file.Save();
             foreach (var geometry in this.geometryEntries)
                 geometry.Save();
+            this.ComponentEntry.Save();
+            this.ValueEntry.Save();
             var sitePlanner = this.DataManagers.SitePlannerManager;
             foreach (var project in sitePlanner.SitePlannerProjects.Where(x => sitePlanner.IsFileOpen(x.SitePlannerFile)))
                 sitePlanner.SaveSitePlannerProject(project);
             foreach (var map in sitePlanner.GeoMaps.Where(x => sitePlanner.IsFileOpen(x.GeoMapFile)))
                 sitePlanner.SaveGeoMap(map);
-            this.ComponentEntry.Save();
-            this.ValueEntry.Save();
         }
 
         private IEnumerable<IManagedDataFile> DataFiles()

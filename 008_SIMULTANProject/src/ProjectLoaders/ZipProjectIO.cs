@@ -262,10 +262,10 @@ namespace SIMULTAN.Project.ProjectLoaders
             // The child projects' paths are written relative to the target's folder, and kept for this project
             var children = project.ManagedFiles.MetaDataEntry.DataManager.ChildProjects;
             var kept = children.ToList();
-            foreach (var c in kept)
-                children[c.Key] = FileSystemNavigation.GetRelativePath(target.DirectoryName, Path.Combine(project.ReferenceFolder.FullName, c.Value));
             try
             {
+                foreach (var c in kept)
+                    children[c.Key] = FileSystemNavigation.GetRelativePath(target.DirectoryName, Path.Combine(project.ReferenceFolder.FullName, c.Value));
                 project.ManagedFiles.SaveAll();
                 Pack(target, project.ProjectUnpackFolder);
             }

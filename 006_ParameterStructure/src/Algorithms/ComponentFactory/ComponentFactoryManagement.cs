@@ -231,7 +231,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             if (!factory.NetworkRecord.Contains(network))
                 return false;
 
-            foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()))
+            foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()).Concat(network.GetNestedNetworks()))
                 element.Content = null;
 
             factory.NetworkRecord.Remove(network);
