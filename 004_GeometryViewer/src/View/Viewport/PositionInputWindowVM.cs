@@ -101,8 +101,8 @@ namespace GeometryViewer.View.Viewport
             }
             else if (Mode == PositionModeEnum.Relative2D)
             {
-                //Offset in the view plane, back to world coordinates (rotation part of the view matrix only)
-                vec.Z = 0;
+                //Offset in view coordinates, back to world coordinates (rotation part of the view matrix only). The hidden
+                //depth is 0 for a mouse move in the view plane and keeps a snap target's depth
                 var inverse = viewMatrix;
                 if (inverse.HasInverse)
                 {
