@@ -166,15 +166,6 @@ namespace GeometryViewer.View.Viewport
         }
 
         /// <summary>
-        /// Discards the typed texts (the fields follow the mouse again)
-        /// </summary>
-        public void ClearInput()
-        {
-            foreach (var item in Items.Where(x => x.HasInput).ToList())
-                item.SetInput(null);
-        }
-
-        /// <summary>
         /// Makes the next visible field active
         /// </summary>
         public void NextDimension()
@@ -261,11 +252,10 @@ namespace GeometryViewer.View.Viewport
         }
 
         /// <summary>
-        /// Called when the mouse moves: typed values are discarded, the fields follow the mouse again
+        /// Called when the mouse moves, before the values change (the operation moves the window); typed values are kept
         /// </summary>
         protected void MouseMove()
         {
-            Dimensions.ClearInput();
         }
 
         /// <summary>
