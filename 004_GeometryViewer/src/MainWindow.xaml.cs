@@ -138,6 +138,10 @@ namespace GeometryViewer
             {
                 (this.DataContext as MainWindowVM).SaveCommand.Execute(null);
             }
+            else if (new KeyGesture(Key.Z, ModifierKeys.Control).Matches(this, e))
+                (this.DataContext as MainWindowVM).UndoManager.Undo();
+            else if (new KeyGesture(Key.Y, ModifierKeys.Control).Matches(this, e))
+                (this.DataContext as MainWindowVM).UndoManager.Redo();
         }
 
         private void MainWindow_Closed(object sender, EventArgs e)
