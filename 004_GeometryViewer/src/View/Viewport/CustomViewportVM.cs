@@ -182,6 +182,7 @@ namespace GeometryViewer.View.Viewport
             this.ViewportControl = new Viewport3DX()
             {
                 Camera = this.Camera,
+                EffectsManager = new DefaultEffectsManager(),
                 Focusable = true,
             };
             this.ViewportControl.PreviewMouseMove += this.ViewportControl_PreviewMouseMove;
