@@ -179,9 +179,9 @@ namespace GeometryViewer.View.Viewport
                 }
                 else if (parentVM.LastDrawPlane != null)
                 {
-                    // For a plane with unit normal n and distance D, the point n*D lies on the
-                    // plane. For example, n=(0,0,1) and D=3 gives (0,0,3).
-                    target_point = HelixToolkit.Wpf.SharpDX.Media3DExtension.ToPoint3D(parentVM.LastDrawPlane.Value.Normal * parentVM.LastDrawPlane.Value.D);
+                    // For a plane n*x + D = 0 with unit normal n, the point -n*D lies on the
+                    // plane. For example, n=(0,0,1) and D=-3 gives (0,0,3).
+                    target_point = HelixToolkit.Wpf.SharpDX.Media3DExtension.ToPoint3D(-parentVM.LastDrawPlane.Value.Normal * parentVM.LastDrawPlane.Value.D);
                     target_normal = HelixToolkit.Wpf.SharpDX.Media3DExtension.ToVector3D(parentVM.LastDrawPlane.Value.Normal);
                 }
                 else

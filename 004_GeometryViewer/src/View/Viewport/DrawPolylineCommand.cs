@@ -288,6 +288,8 @@ namespace GeometryViewer.View.Viewport
                         addedGeometry.Where(x => x is Edge).Select(x => x as Edge).ToList(), parentVM.ParentVM.LastActiveLayer.Model);
 
                     addedGeometry.AddRange(faceDetectionGeometry);
+                    var (planePoint, planeNormal) = DetectionAlgorithms.BestFittingPlane(addedGeometry.SelectMany(x => BaseGeometryAlgorithms.GetVertices(x)).Distinct().Select(x => x.Position));
+                    parentVM.LastDrawPlane = new SharpDX.Plane(planePoint.ToVector3(), planeNormal.ToVector3());
 
                     // The per-segment items are replaced by one item covering all added geometry,
                     // so a finished polyline is undone in a single step.
