@@ -187,6 +187,8 @@ namespace SitePlanner
             // Keys are forwarded to the operations only when no start gesture consumed them.
             if (!e.Handled) VM.MoveOperation.KeyDown(e);
             if (!e.Handled) VM.RotateOperation.KeyDown(e);
+            // Typed values, Enter and Escape change the geo references without a mouse move
+            VM.SynchronizeEntities();
         }
 
         private void ViewportControl_PreviewKeyUp(object sender, KeyEventArgs e)

@@ -187,7 +187,7 @@ namespace SitePlanner.Viewport
             get { return currentCameraMode; }
             set { currentCameraMode = value; NotifyPropertyChanged(); }
         }
-        private CameraMode currentCameraMode = CameraMode.Pan;
+        private CameraMode currentCameraMode = CameraMode.Orbit;
 
         /// <summary>
         /// Whether the name of each building is shown in the viewport

@@ -42,12 +42,12 @@ namespace SIMULTAN.UI.Controls.Viewport
         {
             switch (side)
             {
-                case "Top": return new Vector3D(0, 0, -1);
-                case "North": return new Vector3D(0, -1, 0);
-                case "South": return new Vector3D(0, 1, 0);
+                case "Top": return new Vector3D(0, -1, 0);
+                case "North": return new Vector3D(0, 0, 1);
+                case "South": return new Vector3D(0, 0, -1);
                 case "East": return new Vector3D(-1, 0, 0);
                 case "West": return new Vector3D(1, 0, 0);
-                case "Corner": return new Vector3D(-1, 1, -1);
+                case "Corner": return new Vector3D(-1, -1, -1);
                 default: return null;
             }
         }
@@ -71,7 +71,7 @@ namespace SIMULTAN.UI.Controls.Viewport
 
             camera.LookDirection = look;
             camera.Position = target - look;
-            camera.UpDirection = side == "Top" ? new Vector3D(0, 1, 0) : new Vector3D(0, 0, 1);
+            camera.UpDirection = side == "Top" ? new Vector3D(0, 0, -1) : new Vector3D(0, 1, 0);
             viewport.InvalidateRender();
         }
 
