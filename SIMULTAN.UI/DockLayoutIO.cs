@@ -63,6 +63,10 @@ namespace SIMULTAN.UI
                 }
                 UpdateContents(manager);
             }
+            // The widget focused before its pane existed becomes the active content
+            var focused = containers.Values.FirstOrDefault(x => x.Data is BaseDockWidgetVM widget && widget.IsFocused);
+            if (focused != null)
+                manager.ActiveContent = focused;
         }
 
         /// <summary>
@@ -144,13 +148,18 @@ namespace SIMULTAN.UI
                             Source = container.Data,
                             Mode = BindingMode.TwoWay,
                         });
-                    if (content is LayoutAnchorable && container.Data is BaseDockWidgetVM && BindingOperations.GetBinding(content, LayoutAnchorable.IsVisibleProperty) == null)
+                    if (content is LayoutAnchorable anchorable && container.Data is BaseDockWidgetVM widget && BindingOperations.GetBinding(content, LayoutAnchorable.IsVisibleProperty) == null)
+                    {
+                        // A pane hidden in the loaded layout stays closed
+                        if (!anchorable.IsVisible)
+                            widget.IsClosed = true;
                         BindingOperations.SetBinding(content, LayoutAnchorable.IsVisibleProperty, new Binding(nameof(BaseDockWidgetVM.IsClosed))
                         {
                             Source = container.Data,
                             Mode = BindingMode.TwoWay,
                             Converter = new InverseBoolConverter(),
                         });
+                    }
                 }
             }
         }

@@ -125,7 +125,8 @@ namespace SIMULTAN.UI.Controls
                 this.Commit();
                 e.Handled = true;
             }
-            else if (e.Key == Key.Escape)
+            // Escape restores the value; a box that only binds Text leaves Escape to its window
+            else if (e.Key == Key.Escape && this.ReadLocalValue(ValueProperty) != DependencyProperty.UnsetValue)
             {
                 this.isUpdatingText = true;
                 this.Text = this.ToText(this.Value);

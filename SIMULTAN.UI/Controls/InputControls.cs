@@ -54,6 +54,7 @@ namespace SIMULTAN.UI.Controls
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PlaceholderPasswordBox), new FrameworkPropertyMetadata(typeof(PlaceholderPasswordBox)));
             FocusableProperty.OverrideMetadata(typeof(PlaceholderPasswordBox), new FrameworkPropertyMetadata(true));
+            IsTabStopProperty.OverrideMetadata(typeof(PlaceholderPasswordBox), new FrameworkPropertyMetadata(false));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Controls;
 
 namespace SIMULTAN.UI.Controls
@@ -11,6 +12,12 @@ namespace SIMULTAN.UI.Controls
         static PopupMenuButton()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PopupMenuButton), new FrameworkPropertyMetadata(typeof(PopupMenuButton)));
+        }
+
+        public PopupMenuButton()
+        {
+            // The template's toggle button handles the left click; OnMouseUp still hears of it
+            this.AddHandler(MouseUpEvent, new MouseButtonEventHandler((s, e) => { if (e.Handled) this.OnMouseUp(e); }), true);
         }
 
         /// <summary>

@@ -97,6 +97,8 @@ namespace SIMULTAN.UI.Controls.MultiValueControls
             this.CanUserAddRows = false;
             this.CanUserDeleteRows = false;
             this.CanUserSortColumns = false;
+            // Columns are addressed by their display index
+            this.CanUserReorderColumns = false;
             this.SelectionUnit = DataGridSelectionUnit.Cell;
             this.SelectionMode = DataGridSelectionMode.Single;
             this.EnableColumnVirtualization = true;

@@ -44,7 +44,7 @@ namespace GeometryViewer.View.GeometryManager
             DragStartCommand = new LCommand(x =>
                 {
                     OnStartDragCommand();
-                }, x  => OnStartDragCommand_CanExecute());
+                }, x  => x is BaseLayerListVM && OnStartDragCommand_CanExecute());
 
             InitializeComponent();
         }
