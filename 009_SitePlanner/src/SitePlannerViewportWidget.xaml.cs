@@ -171,6 +171,7 @@ namespace SitePlanner
 
         private void ViewportControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            bool wasTransforming = VM.MoveOperation.IsStarted || VM.RotateOperation.IsStarted;
             // Move is checked before rotate, so if both gestures match the same key, only move
             // starts.
             if (UserSettings.MoveGesture.Matches(this, e))
@@ -188,7 +189,8 @@ namespace SitePlanner
             if (!e.Handled) VM.MoveOperation.KeyDown(e);
             if (!e.Handled) VM.RotateOperation.KeyDown(e);
             // Typed values, Enter and Escape change the geo references without a mouse move
-            VM.SynchronizeEntities();
+            if (wasTransforming)
+                VM.SynchronizeEntities();
         }
 
         private void ViewportControl_PreviewKeyUp(object sender, KeyEventArgs e)

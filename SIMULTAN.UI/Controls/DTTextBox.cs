@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace SIMULTAN.UI.Controls
@@ -126,7 +127,7 @@ namespace SIMULTAN.UI.Controls
                 e.Handled = true;
             }
             // Escape restores the value; a box that only binds Text leaves Escape to its window
-            else if (e.Key == Key.Escape && this.ReadLocalValue(ValueProperty) != DependencyProperty.UnsetValue)
+            else if (e.Key == Key.Escape && !BindingOperations.IsDataBound(this, TextProperty))
             {
                 this.isUpdatingText = true;
                 this.Text = this.ToText(this.Value);

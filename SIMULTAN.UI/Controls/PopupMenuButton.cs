@@ -17,7 +17,7 @@ namespace SIMULTAN.UI.Controls
         public PopupMenuButton()
         {
             // The template's toggle button handles the left click; OnMouseUp still hears of it
-            this.AddHandler(MouseUpEvent, new MouseButtonEventHandler((s, e) => { if (e.Handled) this.OnMouseUp(e); }), true);
+            this.AddHandler(MouseUpEvent, new MouseButtonEventHandler((s, e) => { if (e.Handled && (this.GetTemplateChild("PART_Button") as UIElement)?.IsMouseOver == true) this.OnMouseUp(e); }), true);
         }
 
         /// <summary>

@@ -413,7 +413,7 @@ namespace ParameterStructure.Component
             var changed = new[] { e.NewItems, e.OldItems }.Where(x => x != null).SelectMany(x => x.Cast<KeyValuePair<long, ParameterType>>())
                 .Select(x => x.Value).Where(x => x != null).ToList();
             foreach (var p in this.ContainedParameters.Values.Where(x => x?.MultiValuePointer != null &&
-                changed.Any(c => c == x || c.Name.StartsWith(string.Format(MultiValuePointer.OffsetParameterNameFormat, x.Name, string.Empty)))))
+                changed.Any(c => c == x || c.Name?.StartsWith(string.Format(MultiValuePointer.OffsetParameterNameFormat, x.Name, string.Empty)) == true)))
             {
                 p.MultiValuePointer.TargetParameter = null;
                 p.MultiValuePointer.TargetParameter = p;

@@ -14,7 +14,7 @@ namespace SIMULTAN.UI.Controls.Viewport
 
     /// <summary>
     /// Turns the camera of a viewport to one of the main directions: the buttons look from the top, from the four
-    /// compass directions (north is +Y, east is +X) or from the front-right corner, and keep the distance of the camera
+    /// compass directions (Y is up, north is -Z, east is +X) or from the front-right corner, and keep the distance of the camera
     /// to the point it looks at. The viewport is the first <see cref="Viewport3DX"/> next to the cube (in the same parent panel).
     /// </summary>
     public class ViewCube : Control
