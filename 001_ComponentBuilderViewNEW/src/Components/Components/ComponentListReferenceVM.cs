@@ -276,7 +276,8 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         public override bool CanDelete(User user) => ParentComponent.HasAccess(user, ComponentAccessType.Write);
         public override void Delete(User user)
         {
-            if (CanDelete(user))
+            // A row replaced while the same selection deleted its target has no reference left
+            if (CanDelete(user) && Reference != null)
                 ComponentManagement.RemoveReferencedComponent_Level0(ParentComponent, Slot, true, user.Role);
         }
 

@@ -496,7 +496,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                 updated[usersManager.CurrentUser.Role].AccessTypeFlags |= ComponentAccessType.Write;
 
                 // Every child receives its own copy of the profile, made in the recursive call.
-                foreach (var child in this.Component.ContainedComponents.Values)
+                foreach (var child in this.Component.ContainedComponents.Values.Where(x => x != null))
                 {
                     OnCopyToChildren(child, updated);
                 }
@@ -511,7 +511,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
             {
                 component.AccessLocal = new ComponentAccessProfile(profile);
 
-                foreach (var child in component.ContainedComponents.Values)
+                foreach (var child in component.ContainedComponents.Values.Where(x => x != null))
                 {
                     OnCopyToChildren(child, profile);
                 }
@@ -523,7 +523,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// alone do not enable it.
         /// </summary>
         private bool OnCopyToChildren_CanExecute() => this.Component.ContainedComponents.Count > 0 &&
-                                                      this.Component.ContainedComponents.Values.Any(x => x.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Write));
+                                                      this.Component.ContainedComponents.Values.Any(x => x != null && x.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Write));
     }
 
     [AttributeUsage(AttributeTargets.Property)]

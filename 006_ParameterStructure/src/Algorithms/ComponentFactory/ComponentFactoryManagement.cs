@@ -56,7 +56,8 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                 targetParent.ContainedComponents[slot] = copy;
             else
             {
-                copy.CurrentSlot = source.CurrentSlot;
+                // Root components carry no slot extension
+                copy.CurrentSlot = ComponentUtils.SplitExtensionSlot(source.CurrentSlot).Item1;
                 factory.ComponentRecord.Add(copy);
             }
             return copy;
@@ -169,7 +170,10 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             var oldParent = ComponentManagement.Detach(component, true);
 
             if (targetParent == null)
+            {
+                component.CurrentSlot = ComponentUtils.SplitExtensionSlot(component.CurrentSlot).Item1;
                 factory.ComponentRecord.Add(component);
+            }
             else
             {
                 var slotBase = ComponentUtils.SplitExtensionSlot(component.CurrentSlot).Item1;
