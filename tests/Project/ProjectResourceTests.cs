@@ -1,3 +1,4 @@
+using ParameterStructure.Algorithms.Component;
 using ParameterStructure.Assets;
 using SIMULTAN.Project.ProjectLoaders;
 using Xunit;
@@ -109,6 +110,30 @@ namespace Tests.Project
                 Assert.False(File.Exists(Path.Combine(project.ProjectUnpackFolder.FullName, "photo.jpg")));
                 Assert.Equal(Path.Combine(target.FullName, "photo.jpg"), back.CurrentFullPath);
                 Assert.Single(data.AssetManager.GetAssets(back.Key));
+
+                ProjectTestData.Close(io, project);
+            }
+        }
+
+        [Fact]
+        public void ComponentsFollowTheAssetsOfReplacedResources_AndLoseThoseOfDeletedOnes()
+        {
+            using (var t = new ProjectTestData())
+            {
+                var io = new ZipProjectIO(null);
+                var (project, data) = t.Open(io);
+                var wall = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
+                var source = new FileInfo(Path.Combine(t.Folder.FullName, "note.txt"));
+                File.WriteAllText(source.FullName, "x");
+                var note = project.CopyResourceAsContainedFileEntry(source, project.ProjectUnpackFolder);
+                ComponentMapping.AddAsset(wall, (ResourceFileEntry)note, "");
+                var links = t.Folder.CreateSubdirectory("links");
+                data.AssetManager.PathsToResourceFiles.Add(links.FullName);
+
+                var linked = project.ContainedToLinked((ContainedResourceFileEntry)note, links);
+                Assert.Same(Assert.Single(data.AssetManager.GetAssets(linked.Key)), Assert.Single(wall.ReferencedAssets));
+                Assert.Equal((true, true), project.DeleteResource(linked));
+                Assert.Empty(wall.ReferencedAssets);
 
                 ProjectTestData.Close(io, project);
             }

@@ -297,12 +297,14 @@ namespace SIMULTAN.Project
                 if (files.OfType<ResourceFileEntry>().Any(this.IsFileOpen))
                     return (true, false);
 
+                var refs = this.DetachAssets(files);
                 try
                 {
                     assets.RemoveResourceEntry(entry, true);
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
+                    refs.ForEach(x => x.c.ReferencedAssets.Add(x.a));
                     return (true, false);
                 }
                 this.OnResourcesChanged();
@@ -461,6 +463,7 @@ namespace SIMULTAN.Project
             {
                 var assets = this.AllProjectDataManagers.AssetManager;
                 var oldAssets = assets.GetAssets(entry.Key).Select(x => (x.ContainedObjectId, x.ReferencingComponentIds.ToList())).ToList();
+                var refs = this.DetachAssets(new[] { entry });
                 var visibility = entry.Visibility;
 
                 assets.RemoveResourceEntry(entry, false);
@@ -469,7 +472,19 @@ namespace SIMULTAN.Project
                 foreach (var (objectId, components) in oldAssets)
                     foreach (var component in components)
                         assets.CreateAsset(component, replacement.Key, objectId);
+                refs.ForEach(x => x.c.ReferencedAssets.Add(assets.CreateAsset(x.c.ID.LocalId, replacement.Key, x.a.ContainedObjectId)));
                 return replacement;
+            }
+
+            /// <summary>
+            /// Takes the assets of the entries from the components that reference them (before the entries leave the manager)
+            /// </summary>
+            private List<(Component c, Asset a)> DetachAssets(IEnumerable<ResourceEntry> entries)
+            {
+                var refs = entries.SelectMany(x => this.AllProjectDataManagers.AssetManager.GetAssets(x.Key).ToList()).SelectMany(a => a.ReferencingComponentIds
+                    .Select(id => (c: this.AllProjectDataManagers.ComponentAndNetworkManager.GetByID(id), a))).Where(x => x.c != null).ToList();
+                refs.ForEach(x => x.c.ReferencedAssets.Remove(x.a));
+                return refs;
             }
 
             private string LinkRelativePath(FileInfo file)
