@@ -108,7 +108,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
             protected set
             {
                 // Frozen so the image can be read from any thread.
-                value.Freeze();
+                value?.Freeze();
                 Dispatcher.CurrentDispatcher.Invoke(() => icon = value);
                 this.NotifyPropertyChanged(nameof(Icon));
             }
