@@ -269,9 +269,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
         private DragDropEffects CanDrop(DragEventArgs args, BaseProjectTreeVM target)
         {
-            // Only data dragged within this application can be dropped. Outside drags always yield
-            // None.
-            if((DragDropUtils.IsFromCurrentApplication(args.Data)) && target != null)
+            // Only data dragged within this application or files from the shell can be dropped.
+            if((DragDropUtils.IsFromCurrentApplication(args.Data) || args.Data.GetDataPresent(DataFormats.FileDrop)) && target != null)
             {
                 if (target is BaseProjectTreeVM folderVm)
                 {
@@ -357,7 +356,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
         /// </summary>
         private (DragDropEffects, bool) CanDrop(DragEventArgs args, BaseResourceVM target)
         {
-            if (target != null && DragDropUtils.IsFromCurrentApplication(args.Data))
+            if (target != null && (DragDropUtils.IsFromCurrentApplication(args.Data) || args.Data.GetDataPresent(DataFormats.FileDrop)))
             {
                 var res = target.AcceptsDrop(args.Data);
                 var effect = res.Item1;
