@@ -438,7 +438,9 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
 
             if (!selectedFolders.Contains(SelectedFolder))
             {
-                OnFolderSelectionChanged(selectedFolders.FirstOrDefault());
+                // A removed folder or child project gives way to its parent
+                var parent = SelectedFolder?.ParentVM;
+                OnFolderSelectionChanged(selectedFolders.FirstOrDefault() ?? (parent?.Folders.Contains(SelectedFolder) == false ? parent : null));
             }
         }
 
