@@ -164,8 +164,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                         break;
                     }
 
-                    // After a folder is added, the selected file is accepted as it is.
-                    // CanLinkAsResource is not run again for it.
+                    // After a folder is added, the selected file is checked again; a file it
+                    // does not cover is skipped.
                     var link_directory_and_validity = TryAddLinkFolder(_services, _project);
 
 
@@ -198,6 +198,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                             continue;
                         }
                     }
+                    if (_project.CanLinkAsResource(selected_file_and_validity.Item1) != ResourceLocationError.None)
+                        break;
                 }
 
                 // Success
@@ -389,6 +391,9 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                             continue;
                         }
                     }
+                    // A file the added link folder does not cover is skipped
+                    if (_project.CanLinkAsResource(selected_file_and_validity.Item1) != ResourceLocationError.None)
+                        break;
                 }
 
                 // Success
@@ -508,8 +513,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                         break;
                     }
 
-                    // The link folder added here can differ from the selected target. The target
-                    // is still accepted below without a new check.
+                    // The link folder added here can differ from the selected target, so the
+                    // target is checked again below.
                     var link_directory_and_validity = TryAddLinkFolder(_services, _project);
 
                     if (link_directory_and_validity.Item1 == null)
@@ -540,6 +545,8 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                             continue;
                         }
                     }
+                    else if (_project.CanLinkAsResource(new FileInfo(Path.Combine(selected_directory_and_validity.Item1.FullName, file.Name))) != ResourceLocationError.None)
+                        break;
                     else
                     {
                         // All good, move on.
