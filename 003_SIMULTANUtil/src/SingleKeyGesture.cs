@@ -8,9 +8,6 @@ namespace SIMULTAN.Util
     /// </summary>
     public class SingleKeyGesture : InputGesture
     {
-        /// <summary>
-        /// The key
-        /// </summary>
         public Key Key { get; }
 
         /// <summary>

@@ -28,14 +28,8 @@ namespace GeometryViewer.Plugins
         }
         private static PluginManager instance = null;
 
-        /// <summary>
-        /// The importer plugins
-        /// </summary>
         public List<IImporterPlugin> ImporterPlugins { get; } = new List<IImporterPlugin>();
 
-        /// <summary>
-        /// The exporter plugins
-        /// </summary>
         public List<IExporterPlugin> ExporterPlugins { get; } = new List<IExporterPlugin>();
 
         /// <summary>

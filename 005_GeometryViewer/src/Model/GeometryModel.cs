@@ -11,9 +11,6 @@ namespace GeometryViewer.Model
     /// </summary>
     public class GeometryModelEventArgs : EventArgs
     {
-        /// <summary>
-        /// The model
-        /// </summary>
         public GeometryModel Model { get; }
 
         /// <summary>

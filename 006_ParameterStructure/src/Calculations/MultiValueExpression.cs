@@ -109,15 +109,9 @@ namespace ParameterStructure.Calculations
     /// </summary>
     public class MultiValueExpressionUnary : MultiValueExpression
     {
-        /// <summary>
-        /// The operand
-        /// </summary>
         public MultiValueExpression Operand { get; }
 
         private MultiValueCalculationUnaryOperation operation;
-        /// <summary>
-        /// The operation
-        /// </summary>
         public MultiValueCalculationUnaryOperation Operation
         {
             get { return this.operation; }
@@ -199,9 +193,6 @@ namespace ParameterStructure.Calculations
     /// </summary>
     public class MultiValueExpressionDoubleConstant : MultiValueExpression
     {
-        /// <summary>
-        /// The value
-        /// </summary>
         public double Value { get; }
 
         /// <summary>

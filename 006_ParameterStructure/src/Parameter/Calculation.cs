@@ -30,9 +30,6 @@ namespace ParameterStructure.Parameter
         public long ID { get; internal set; }
 
         private string name;
-        /// <summary>
-        /// The name
-        /// </summary>
         public string Name
         {
             get { return this.name; }

@@ -16,14 +16,8 @@ namespace ParameterStructure.SitePlanner
         /// </summary>
         public ResourceFileEntry SitePlannerFile { get; }
 
-        /// <summary>
-        /// The buildings
-        /// </summary>
         public ObservableCollection<SitePlannerBuilding> Buildings { get; } = new ObservableCollection<SitePlannerBuilding>();
 
-        /// <summary>
-        /// The maps
-        /// </summary>
         public ObservableCollection<SitePlannerMap> Maps { get; } = new ObservableCollection<SitePlannerMap>();
 
         /// <summary>

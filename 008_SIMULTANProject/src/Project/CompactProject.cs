@@ -17,9 +17,6 @@ namespace SIMULTAN.Project
             /// </summary>
             public const string BACKUP_EXTENSION = ".bak";
 
-            /// <summary>
-            /// The project file
-            /// </summary>
             public FileInfo ProjectFile { get; internal set; }
 
             /// <inheritdoc />

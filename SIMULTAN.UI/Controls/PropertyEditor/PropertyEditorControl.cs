@@ -15,9 +15,6 @@ namespace SIMULTAN.UI.Controls.PropertyEditor
     /// </summary>
     public class PropertyGroupView
     {
-        /// <summary>
-        /// The group
-        /// </summary>
         public PropertyItemsGroup Group { get; }
         /// <summary>
         /// The header of the group

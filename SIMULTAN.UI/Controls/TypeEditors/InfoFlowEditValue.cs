@@ -10,9 +10,6 @@ namespace SIMULTAN.UI.Controls.TypeEditors
     /// </summary>
     public class InfoFlowEditValue
     {
-        /// <summary>
-        /// The value
-        /// </summary>
         public InfoFlow Value { get; }
 
         /// <summary>

@@ -12,9 +12,6 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
     /// </summary>
     public abstract class BaseCalculationParameterPropertyVM : ViewModelBase
     {
-        /// <summary>
-        /// The calculation
-        /// </summary>
         public Calculation Calculation { get; }
 
         /// <summary>

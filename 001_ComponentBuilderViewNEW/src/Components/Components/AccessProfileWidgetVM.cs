@@ -39,9 +39,6 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         /// <inheritdoc/>
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>
-        /// The role
-        /// </summary>
         public ComponentManagerType Role { get; }
 
         /// <summary>

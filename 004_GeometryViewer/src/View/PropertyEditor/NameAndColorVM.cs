@@ -7,14 +7,8 @@ namespace GeometryViewer.View.PropertyEditor
     /// </summary>
     public class NameAndColorVM
     {
-        /// <summary>
-        /// The name
-        /// </summary>
         public string Name { get; }
 
-        /// <summary>
-        /// The color
-        /// </summary>
         public DerivedColor Color { get; }
 
         /// <summary>

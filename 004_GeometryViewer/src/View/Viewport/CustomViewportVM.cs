@@ -63,9 +63,6 @@ namespace GeometryViewer.View.Viewport
         /// </summary>
         public GeometrySelectionModel SelectionModel => this.ParentVM.SelectionModel;
 
-        /// <summary>
-        /// The viewport control
-        /// </summary>
         public Viewport3DX ViewportControl { get; }
 
         /// <summary>

@@ -7,9 +7,6 @@ namespace GeometryViewer.Model.Geometry
     /// </summary>
     public class PEdge
     {
-        /// <summary>
-        /// The edge
-        /// </summary>
         public Edge Edge { get; }
 
         /// <summary>

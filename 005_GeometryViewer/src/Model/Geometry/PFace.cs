@@ -7,14 +7,8 @@ namespace GeometryViewer.Model.Geometry
     /// </summary>
     public class PFace
     {
-        /// <summary>
-        /// The face
-        /// </summary>
         public Face Face { get; }
 
-        /// <summary>
-        /// The volume
-        /// </summary>
         public Volume Volume { get; }
 
         /// <summary>

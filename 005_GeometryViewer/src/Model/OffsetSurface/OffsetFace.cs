@@ -10,9 +10,6 @@ namespace GeometryViewer.Model.OffsetSurface
     /// </summary>
     public class OffsetFace
     {
-        /// <summary>
-        /// The face
-        /// </summary>
         public Face Face { get; }
 
         /// <summary>

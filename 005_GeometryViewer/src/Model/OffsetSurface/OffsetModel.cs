@@ -11,9 +11,6 @@ namespace GeometryViewer.Model.OffsetSurface
     /// </summary>
     public class OffsetModel
     {
-        /// <summary>
-        /// The model
-        /// </summary>
         public GeometryModelData Model { get; }
 
         /// <summary>

@@ -7,9 +7,6 @@ namespace ParameterStructure.Component
     /// </summary>
     public class NetworkGeometryState
     {
-        /// <summary>
-        /// The network
-        /// </summary>
         public FlowNetwork Network { get; }
 
         /// <summary>

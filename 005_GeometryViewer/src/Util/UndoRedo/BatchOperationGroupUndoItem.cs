@@ -10,9 +10,6 @@ namespace GeometryViewer.Util.UndoRedo
     /// </summary>
     public class BatchOperationGroupUndoItem : GroupUndoItem
     {
-        /// <summary>
-        /// The model
-        /// </summary>
         public GeometryModelData Model { get; }
 
         /// <summary>

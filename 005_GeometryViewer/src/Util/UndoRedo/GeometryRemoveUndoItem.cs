@@ -11,9 +11,6 @@ namespace GeometryViewer.Util.UndoRedo
     /// </summary>
     public class GeometryRemoveUndoItem : IUndoItem
     {
-        /// <summary>
-        /// The removed geometry
-        /// </summary>
         public List<BaseGeometry> RemovedGeometry { get; }
 
         /// <summary>

@@ -8,9 +8,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping
     /// </summary>
     public class ValueMappingAssociation : PropertyChangedBase
     {
-        /// <summary>
-        /// The name
-        /// </summary>
         public string Name
         {
             get { return this.name; }

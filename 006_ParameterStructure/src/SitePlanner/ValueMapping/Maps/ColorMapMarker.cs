@@ -8,9 +8,6 @@ namespace ParameterStructure.SitePlanner.ValueMapping.Maps
     /// </summary>
     public class ColorMapMarker : PropertyChangedBase
     {
-        /// <summary>
-        /// The value
-        /// </summary>
         public double Value
         {
             get { return this.value; }
