@@ -1,11 +1,9 @@
 using ParameterStructure.Component;
-using ParameterStructure.Geometry;
 using ParameterStructure.Referencing;
 using ParameterStructure.Values;
 using SIMULTAN.UI.Controls.TypeEditors;
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Data;
 
 namespace SIMULTAN.UI.Converter
@@ -84,30 +82,6 @@ namespace SIMULTAN.UI.Converter
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return value is InfoFlow flow ? new InfoFlowEditValue(flow) : null;
-        }
-    }
-
-    /// <summary>
-    /// Converts a <see cref="GeometryRelationAndNetworkState"/> into the states a combo box offers: one per
-    /// <see cref="GeometryRelationType"/>, each keeping the other flags of the given state
-    /// </summary>
-    [ValueConversion(typeof(GeometryRelationAndNetworkState), typeof(GeometryRelationAndNetworkState[]))]
-    public class GeometryRelationChoicesConverter : IValueConverter
-    {
-        /// <inheritdoc />
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            if (!(value is GeometryRelationAndNetworkState state))
-                return null;
-            var geometry = state.GeometryState;
-            return Enum.GetValues(typeof(GeometryRelationType)).Cast<GeometryRelationType>().Select(x => new GeometryRelationAndNetworkState(
-                new GeometryRelationState(x, geometry.IsRealized, geometry.ConnectionState), state.IsBoundInNetwork)).ToArray();
-        }
-
-        /// <inheritdoc />
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 }

@@ -137,7 +137,7 @@ namespace ComponentBuilder.ViewNEW.Components
             if (this.DataContext is ComponentListVM vm)
                 vm.OnSelectionChanged(e.Reason);
             // The VM fills the property editor only for a finished click
-            e.ResendOnMouseUp = e.Reason == MultiSelectionChangedReason.None;
+            e.ResendOnMouseUp = true;
         }
 
         /// <summary>

@@ -374,12 +374,6 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
             // The old view models are cleared here without being disposed, so they stay subscribed
             // to their tools.
             Tools.Clear();
-            // On close the factory is reset only after this event
-            if (HasProject)
-                foreach (var item in factory.RegisteredTools)
-                {
-                    Tools.Add(new ExcelToolVM(item));
-                }
 
             this.NotifyPropertyChanged(nameof(HasProject));
 
@@ -389,6 +383,11 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
             }
             else
             {
+                // On close the factory is reset only after this event, so tools are listed only for an open project
+                foreach (var item in factory.RegisteredTools)
+                {
+                    Tools.Add(new ExcelToolVM(item));
+                }
                 // Each change of project with a project open adds another subscription, so the
                 // handler can run more than once per collection change.
                 factory.RegisteredTools.CollectionChanged += RegisteredTools_CollectionChanged;

@@ -199,6 +199,8 @@ namespace ParameterStructure.Component
                 {
                     component.Factory = this;
                     component.Parent = null;
+                    // Root components carry no slot extension
+                    component.CurrentSlot = ComponentUtils.SplitExtensionSlot(component.CurrentSlot).Item1;
                 }
             }
         }

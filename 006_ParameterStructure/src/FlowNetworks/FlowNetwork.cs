@@ -193,6 +193,15 @@ namespace ParameterStructure.FlowNetworks
         }
 
         /// <summary>
+        /// Takes the content off every node, edge and network inside this network (their components are no longer placed)
+        /// </summary>
+        internal void ClearNestedContent()
+        {
+            foreach (var element in this.GetNestedNodes().Cast<FlNetElement>().Concat(this.GetNestedEdges()).Concat(this.GetNestedNetworks()))
+                element.Content = null;
+        }
+
+        /// <summary>
         /// All networks contained in this network, at any depth
         /// </summary>
         public IEnumerable<FlowNetwork> GetNestedNetworks()
@@ -360,8 +369,7 @@ namespace ParameterStructure.FlowNetworks
                 node.Content = null;
                 if (node is FlowNetwork network)
                 {
-                    foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()).Concat(network.GetNestedNetworks()))
-                        element.Content = null;
+                    network.ClearNestedContent();
                     this.ContainedFlowNetworks.Remove(network.ID.LocalId);
                 }
                 else

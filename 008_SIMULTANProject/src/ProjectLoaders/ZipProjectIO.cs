@@ -365,18 +365,11 @@ namespace SIMULTAN.Project.ProjectLoaders
         /// </summary>
         private static bool IsLoaded(DirectoryInfo folder)
         {
-            var lockFile = folder.FullName + LockFileSuffix;
-            if (!File.Exists(lockFile))
-                return false;
-            try
-            {
-                using (new FileStream(lockFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose)) { }
-                return false;
-            }
-            catch (IOException)
-            {
+            var lockFile = new FileInfo(folder.FullName + LockFileSuffix);
+            if (FileSystemNavigation.IsFileLocked(lockFile))
                 return true;
-            }
+            lockFile.Delete();
+            return false;
         }
 
         /// <summary>

@@ -70,8 +70,6 @@ namespace GeometryViewer.View.Viewport
         /// <param name="viewMatrix">The view matrix of the camera (world to view)</param>
         public void Transform(Vector3D moveVector, Point3D referencePoint, Matrix3D viewMatrix)
         {
-            MouseMove();
-
             this.moveVector = moveVector;
             this.referencePoint = referencePoint;
             this.viewMatrix = viewMatrix;

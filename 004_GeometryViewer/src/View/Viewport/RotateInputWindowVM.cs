@@ -72,8 +72,6 @@ namespace GeometryViewer.View.Viewport
         /// <param name="referencePoint">The center of the rotation</param>
         public void Transform(double angleInDeg, Vector3D rotationAxis, Point3D referencePoint)
         {
-            MouseMove();
-
             this.angleInDeg = angleInDeg;
             this.rotationAxis = rotationAxis;
             this.referencePoint = referencePoint;

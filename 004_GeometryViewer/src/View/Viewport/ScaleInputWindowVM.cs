@@ -61,8 +61,6 @@ namespace GeometryViewer.View.Viewport
         /// </summary>
         public void Transform(double factor)
         {
-            MouseMove();
-
             this.factor = factor;
             Dimensions.SetValues(new List<double> { factor, factor, factor });
         }

@@ -56,8 +56,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
                 targetParent.ContainedComponents[slot] = copy;
             else
             {
-                // Root components carry no slot extension
-                copy.CurrentSlot = ComponentUtils.SplitExtensionSlot(source.CurrentSlot).Item1;
+                copy.CurrentSlot = source.CurrentSlot;
                 factory.ComponentRecord.Add(copy);
             }
             return copy;
@@ -170,10 +169,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             var oldParent = ComponentManagement.Detach(component, true);
 
             if (targetParent == null)
-            {
-                component.CurrentSlot = ComponentUtils.SplitExtensionSlot(component.CurrentSlot).Item1;
                 factory.ComponentRecord.Add(component);
-            }
             else
             {
                 var slotBase = ComponentUtils.SplitExtensionSlot(component.CurrentSlot).Item1;
@@ -235,8 +231,7 @@ namespace ParameterStructure.Algorithms.ComponentFactory
             if (!factory.NetworkRecord.Contains(network))
                 return false;
 
-            foreach (var element in network.GetNestedNodes().Cast<FlNetElement>().Concat(network.GetNestedEdges()).Concat(network.GetNestedNetworks()))
-                element.Content = null;
+            network.ClearNestedContent();
 
             factory.NetworkRecord.Remove(network);
             return true;

@@ -5,7 +5,9 @@ using System;
 using ParameterStructure.EXCEL;
 using SIMULTAN.UI.Filters;
 using ParameterStructure.Component;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using SIMULTAN.Exceptions;
 using ParameterStructure.Geometry;
 using SIMULTAN.UI.Controls.TypeEditors;
@@ -34,6 +36,12 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.Filters
                 this.NotifyPropertyChanged();
             }
         }
+
+        /// <summary>
+        /// The states to choose from, one per relation type, with the flags the <see cref="State"/> getter reports
+        /// </summary>
+        public static IEnumerable<GeometryRelationAndNetworkState> AvailableStates { get; } = Enum.GetValues(typeof(GeometryRelationType)).Cast<GeometryRelationType>()
+            .Select(x => new GeometryRelationAndNetworkState(new GeometryRelationState(x, false), false)).ToList();
 
         /// <summary>
         /// Filter that indicates if the geometry is realized or in a network, or not set
