@@ -152,8 +152,7 @@ namespace Tests.Components
             {
                 var io = new ZipProjectIO(null);
                 var (project, data) = t.Open(io);
-                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
-                room.Name = "Room";
+                var room = Root(data.ComponentAndNetworkManager, "Room");
 
                 // a component of another project with the same local id as the room: the loaded reference must not bind to the room
                 var otherFactory = NewFactory();

@@ -11,6 +11,7 @@ using SIMULTAN.Project.ProjectLoaders;
 using SIMULTAN.Project.ProjectUtils;
 using System.IO.Compression;
 using Xunit;
+using static Tests.Components.ComponentTestData;
 using Component = ParameterStructure.Component.Component;
 
 namespace Tests.Project
@@ -344,18 +345,12 @@ namespace Tests.Project
             {
                 var io = new ZipProjectIO(null);
                 var (project, data) = t.Open(io);
-                var room = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
-                room.Name = "Room";
-                var area = new Parameter("A", "m2", 12.0, ParameterOperations.All);
-                var cost = new Parameter("Cost", "-", 0.0, ParameterOperations.All);
-                room.ContainedParameters.Add(area.ID, area);
-                room.ContainedParameters.Add(cost.ID, cost);
-                var calculator = data.ComponentAndNetworkManager.CreateEmptyComponent(true, true, null);
-                calculator.Name = "Calculator";
-                var a = new Parameter("a", "m2", 0.0, ParameterOperations.All);
-                var c = new Parameter("c", "-", 0.0, ParameterOperations.All);
-                calculator.ContainedParameters.Add(a.ID, a);
-                calculator.ContainedParameters.Add(c.ID, c);
+                var room = Root(data.ComponentAndNetworkManager, "Room");
+                var area = Param(room, "A", 12.0);
+                var cost = Param(room, "Cost", 0.0);
+                var calculator = Root(data.ComponentAndNetworkManager, "Calculator");
+                var a = Param(calculator, "a", 0.0);
+                var c = Param(calculator, "c", 0.0);
                 var mapping = ComponentMapping.CreateMappingTo(room, "price", calculator);
                 mapping.InputMapping.Add(new ParameterStructure.Mapping.CalculatorParameterMapping(area, a));
                 mapping.OutputMapping.Add(new ParameterStructure.Mapping.CalculatorParameterMapping(cost, c));
