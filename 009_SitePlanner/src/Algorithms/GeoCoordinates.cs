@@ -4,56 +4,6 @@ using System;
 namespace SitePlanner.Algorithms
 {
     /// <summary>
-    /// Conversion of earth-centered cartesian coordinates (ECEF, meters) to WGS84 positions (longitude, latitude in degrees,
-    /// height in meters). The other way is <see cref="GeoReferenceAlgorithms"/>.WGS84ToCart.
-    /// </summary>
-    public static class GeoCoordinates
-    {
-        /// <summary>
-        /// Semi-major axis of the WGS84 ellipsoid in meters
-        /// </summary>
-        private const double SemiMajorAxis = 6378137.0;
-        /// <summary>
-        /// Flattening of the WGS84 ellipsoid
-        /// </summary>
-        private const double Flattening = 1.0 / 298.257223563;
-
-        private static readonly double EccentricitySquared = Flattening * (2 - Flattening);
-        private static readonly double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
-
-        /// <summary>
-        /// Converts earth-centered cartesian coordinates to a WGS84 position (inverse of <see cref="GeoReferenceAlgorithms"/>.WGS84ToCart)
-        /// </summary>
-        /// <param name="cart">Earth-centered cartesian coordinates</param>
-        /// <returns>Longitude (degrees), latitude (degrees), height (meters)</returns>
-        public static (double Lon, double Lat, double Height) CartesianToWGS84((double X, double Y, double Z) cart)
-        {
-            double p = Math.Sqrt(cart.X * cart.X + cart.Y * cart.Y);
-            double lon = Math.Atan2(cart.Y, cart.X);
-
-            // Bowring's start value, refined by fixed-point iteration on the latitude
-            double lat = Math.Atan2(cart.Z, p * (1 - EccentricitySquared));
-            double height = 0;
-            for (int i = 0; i < 10; i++)
-            {
-                double sinLat = Math.Sin(lat);
-                double n = SemiMajorAxis / Math.Sqrt(1 - EccentricitySquared * sinLat * sinLat);
-                if (p > 1e-9)
-                    height = p / Math.Cos(lat) - n;
-                else
-                    height = Math.Abs(cart.Z) - SemiMinorAxis;
-                double newLat = Math.Atan2(cart.Z, p * (1 - EccentricitySquared * n / (n + height)));
-                bool converged = Math.Abs(newLat - lat) < 1e-14;
-                lat = newLat;
-                if (converged)
-                    break;
-            }
-
-            return (lon * 180.0 / Math.PI, lat * 180.0 / Math.PI, height);
-        }
-    }
-
-    /// <summary>
     /// A local cartesian frame tangent to the earth at an origin: X points east, Y up and Z south (right-handed,
     /// Y up as in the viewport). Keeps the numbers of a site small, so they can be rendered in single precision.
     /// </summary>
@@ -102,7 +52,7 @@ namespace SitePlanner.Algorithms
         public (double Lon, double Lat, double Height) ToWGS84((double X, double Y, double Z) local)
         {
             double e = local.X, u = local.Y, n = -local.Z;
-            return GeoCoordinates.CartesianToWGS84((
+            return GeoReferenceAlgorithms.CartToWGS84((
                 originCart.X + e * east[0] + n * north[0] + u * up[0],
                 originCart.Y + e * east[1] + n * north[1] + u * up[1],
                 originCart.Z + e * east[2] + n * north[2] + u * up[2]));

@@ -128,6 +128,37 @@ namespace GeometryViewer.Algorithms.Geometric
         }
 
         /// <summary>
+        /// Converts earth-centered cartesian coordinates to a WGS84 position (inverse of <see cref="WGS84ToCart(Point3D)"/>)
+        /// </summary>
+        /// <returns>Longitude (degrees), latitude (degrees), height (meters)</returns>
+        public static (double Lon, double Lat, double Height) CartToWGS84((double X, double Y, double Z) cart)
+        {
+            double e2 = F * (2 - F);
+            double p = Math.Sqrt(cart.X * cart.X + cart.Y * cart.Y);
+            double lon = Math.Atan2(cart.Y, cart.X);
+
+            // Bowring's start value, refined by fixed-point iteration on the latitude
+            double lat = Math.Atan2(cart.Z, p * (1 - e2));
+            double height = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                double sinLat = Math.Sin(lat);
+                double n = A / Math.Sqrt(1 - e2 * sinLat * sinLat);
+                if (p > 1e-9)
+                    height = p / Math.Cos(lat) - n;
+                else
+                    height = Math.Abs(cart.Z) - B;
+                double newLat = Math.Atan2(cart.Z, p * (1 - e2 * n / (n + height)));
+                bool converged = Math.Abs(newLat - lat) < 1e-14;
+                lat = newLat;
+                if (converged)
+                    break;
+            }
+
+            return (lon / DegToRad, lat / DegToRad, height);
+        }
+
+        /// <summary>
         /// Converts a UTM position into longitude and latitude
         /// </summary>
         /// <param name="utm">The UTM position</param>
