@@ -35,7 +35,6 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
         private MainWindowVM parentVM;
         ProjectDataManager projectData;
         private IServicesProvider serviceProvider;
-        internal IServicesProvider ServiceProvider => serviceProvider;
 
         public System.Windows.Input.ICommand BrowseCommand { get; private set; }
         public System.Windows.Input.ICommand ConnectCommand { get; private set; }
@@ -225,11 +224,19 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
             }
             catch (Exception ex)
             {
-                var logFile = ExceptionToFileWriter.Write(ex);
-                // Unlike the other calls, this one has no null check on IMessageService.
-                this.serviceProvider.GetService<IMessageService>().ShowMessage(String.Format(SIMULTAN.Lang.CM_OPEN_FAILED, logFile.FullName),
-                    SIMULTAN.Lang.CM_OPEN_FAILED_TITLE, MessageType.Error);
+                ShowOpenFailed(ex);
             }
+        }
+
+        /// <summary>
+        /// Writes the error of a failed open to the log file and tells the user where it is
+        /// </summary>
+        internal void ShowOpenFailed(Exception ex)
+        {
+            var logFile = ExceptionToFileWriter.Write(ex);
+            // Unlike the other calls, this one has no null check on IMessageService.
+            this.serviceProvider.GetService<IMessageService>().ShowMessage(String.Format(SIMULTAN.Lang.CM_OPEN_FAILED, logFile.FullName),
+                SIMULTAN.Lang.CM_OPEN_FAILED_TITLE, MessageType.Error);
         }
 
         /// <summary>

@@ -42,9 +42,7 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent.RecentProjects
             }
             catch (Exception ex)
             {
-                var logFile = SIMULTAN.Util.Exceptions.ExceptionToFileWriter.Write(ex);
-                this.parentVM.ServiceProvider.GetService<SIMULTAN.UI.Services.IMessageService>().ShowMessage(String.Format(SIMULTAN.Lang.CM_OPEN_FAILED, logFile.FullName),
-                    SIMULTAN.Lang.CM_OPEN_FAILED_TITLE, SIMULTAN.UI.Services.MessageType.Error);
+                this.parentVM.ShowOpenFailed(ex);
             }
         }
         #endregion
