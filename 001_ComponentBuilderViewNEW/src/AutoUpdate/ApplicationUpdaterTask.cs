@@ -72,7 +72,7 @@ namespace ComponentBuilder.ViewNEW.AutoUpdate
                     var deleteProgressCurrent = 0;
                     Updater.RenameRecursive(applicationDirectory, new List<Regex>()
                         {
-                            new Regex(pluginDir.Replace("\\", "\\\\") + "\\\\.+"), //Ignore everything in the plugin directory
+                            new Regex(Regex.Escape(pluginDir) + "\\\\.+"), //Ignore everything in the plugin directory
                         }, applicationDirectory, outfile, deleteProgress, ref deleteProgressCurrent);
                 }
 
