@@ -152,7 +152,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements
             this.Operand = operand;
 
             // An unbound symbol leaves both parameter and metaData null. The range and
-            // randomization properties then throw, and so does Dispose, because they dereference
+            // randomization properties then throw, because they dereference
             // metaData without checking it.
             if (Calculation.InputParams.TryGetValue(this.Operand.Symbol, out Parameter param))
             {
@@ -196,7 +196,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations.CalculationElements
         protected override void Dispose(bool disposing)
         {
             // Guards against unsubscribing twice. The base class is still called every time.
-            if (!IsDisposed)
+            if (!IsDisposed && this.metaData != null)
             {
                 this.metaData.PropertyChanged -= MetaData_PropertyChanged;
             }
