@@ -212,7 +212,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
                 string message = "";
                 System.Windows.DragDropEffects effect;
                 //Only allow drops of a single parameter
-                if (parameters.Count == 1 && this.ValueTyped.CanAssignParameter(parameters[0], out message))
+                if (parameters.Count == 1 && this.ValueTyped != null && this.ValueTyped.CanAssignParameter(parameters[0], out message))
                 {
                     effect = System.Windows.DragDropEffects.Link;
                 }
