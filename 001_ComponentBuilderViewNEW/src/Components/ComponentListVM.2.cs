@@ -1591,6 +1591,8 @@ namespace ComponentBuilder.ViewNEW.Components
             // Wait for RootComponents.CollectionChanged Event to create VM and add to GUI
 
             var hierarchy = GetVMHierarchy(newComponent);
+            if (hierarchy == null)
+                return newComponent;
             // Every entry except the last is a slot or an ancestor component, and these are
             // expanded so the new item becomes visible. The last entry is the new component's own
             // VM.
