@@ -95,10 +95,9 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
                 // Existing selections are cleared first so that only the calculation ends up
                 // selected.
                 componentListVM.DeselectAll();
-                // Entries before the last two are expanded; the entry just before the calculation
-                // is not expanded by this loop. With a path of 4 entries, indices 0 and 1 get
-                // expanded and index 3 is selected.
-                for (int i = 0; i < path.Count - 2; i++)
+                // All entries before the calculation are expanded, including its direct parent.
+                // With a path of 4 entries, indices 0 to 2 get expanded and index 3 is selected.
+                for (int i = 0; i < path.Count - 1; i++)
                     path[i].IsExpanded = true;
                 // The last entry of the path is the calculation itself.
                 path[path.Count - 1].IsSelected = true;
