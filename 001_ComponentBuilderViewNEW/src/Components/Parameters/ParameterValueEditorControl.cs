@@ -170,6 +170,30 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
             this.EditCommand = new LCommand(x => this.OnEditCommand());
             // Unloading disposes the control, which also clears its Style and EditCommand.
             this.Unloaded += this.ParameterValueEditorControl_Unloaded;
+            this.Loaded += this.ParameterValueEditorControl_Loaded;
+        }
+
+        private Style styleBeforeDispose;
+
+        private void ParameterValueEditorControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (this.isDisposed)
+            {
+                this.isDisposed = false;
+                this.ClearValue(StyleProperty);
+                if (this.styleBeforeDispose != null)
+                    this.Style = this.styleBeforeDispose;
+                this.EditCommand = new LCommand(x => this.OnEditCommand());
+                this.NotifyPropertyChanged(nameof(EditCommand));
+                if (Values != null)
+                {
+                    // Values_Changed may have subscribed while unloaded, so remove first to subscribe once.
+                    Values.Where(x => x is ParameterValuePropertyVM).ForEach(x => ((ParameterValuePropertyVM)x).PropertyChanged -= this.Value_PropertyChanged);
+                    Values.Where(x => x is ParameterValuePropertyVM).ForEach(x => ((ParameterValuePropertyVM)x).PropertyChanged += this.Value_PropertyChanged);
+                }
+                this.UpdateValues();
+                this.ValuePointerChanged();
+            }
         }
 
         private void ParameterValueEditorControl_Unloaded(object sender, RoutedEventArgs e)
@@ -267,7 +291,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
             // Once every entry can take a value field, the drop is marked handled whatever the
             // data format is. Only the first MultiValue of the dragged list is assigned, and it
             // goes to all entries. An empty list leaves HasValidDrop unchanged.
-            if (ValuesTyped.All(x => x.CanAssignValueField()))
+            if (ValuesTyped?.All(x => x.CanAssignValueField()) == true)
             {
                 e.Handled = true;
 
@@ -296,7 +320,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
             // All() is true for an empty entry list.
             if (DragDropUtils.IsFromCurrentApplication(data) && data.GetDataPresent(typeof(List<MultiValue>)))
             {
-                return ValuesTyped.All(x => x.CanAssignValueField());
+                return ValuesTyped?.All(x => x.CanAssignValueField()) == true;
             }
             return false;
         }
@@ -395,6 +419,7 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
                     Values.Where(x => x is ParameterValuePropertyVM).ForEach(x => ((ParameterValuePropertyVM)x).PropertyChanged -= this.Value_PropertyChanged);
                 }
 
+                this.styleBeforeDispose = this.Style;
                 this.Style = null;
                 this.EditCommand = null;
                 // Notifies so that bindings drop the cleared command.
