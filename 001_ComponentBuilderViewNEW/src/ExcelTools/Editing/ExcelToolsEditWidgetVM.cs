@@ -755,10 +755,11 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing
 
         public override void OnClosing()
         {
-            // Unsubscribes from OutputRules and InputRules before disposing the view models, so
-            // collection events no longer reach disposed items.
+            // Unsubscribes from OutputRules, InputRules and OutputRangeRules before disposing the
+            // view models, so collection events no longer reach disposed items.
             Tool.OutputRules.CollectionChanged -= OutputRules_CollectionChanged;
             Tool.InputRules.CollectionChanged -= WriteRules_CollectionChanged;
+            Tool.OutputRangeRules.CollectionChanged -= OutputRangeRules_CollectionChanged;
 
             this.WriteRules.ForEach(x => x.Dispose());
             this.ParameterRules.ForEach(x => x.Dispose());
