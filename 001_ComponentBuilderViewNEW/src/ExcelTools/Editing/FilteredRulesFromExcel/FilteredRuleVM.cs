@@ -206,12 +206,13 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.FilteredRulesFromExcel
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    // Unlike the component case, existing parameter filters are not refreshed
-                    // after an add.
+                    // As in the component case, existing parameter filters are refreshed after an
+                    // add.
                     while (ParameterFilters.Count < Rule.PatternsToMatchInPropertyOfParam.Count)
                     {
                         ParameterFilters.Add(new ExcelMappingRuleFilterVM(ParameterFilters.Count, this.Rule.PatternsToMatchInPropertyOfParam, AvailableParameterFilter, AvailableParameterFilterView));
                     }
+                    ParameterFilters.ForEach(x => x.Update());
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     ParameterFilters.RemoveWhere(x => x.Index >= Rule.PatternsToMatchInPropertyOfParam.Count, x => x.Dispose());
