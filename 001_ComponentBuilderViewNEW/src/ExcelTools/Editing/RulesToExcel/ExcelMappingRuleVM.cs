@@ -454,13 +454,12 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Editing.RulesToExcel
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (var item in e.NewItems)
+                    for (int i = 0; i < e.NewItems.Count; i++)
                     {
-                        // The filter's index is found again by matching name and value instead of
-                        // taking e.NewStartingIndex. If two patterns share the same name and
-                        // value, FindIndex returns the first of them, so both view models would
-                        // point at that entry.
-                        Filters.Add(new ExcelMappingRuleFilterVM(Rule.PatternsToMatchInProperty.FindIndex(x => x.Item1 == ((ValueTuple<string, object>)item).Item1 && x.Item2 == ((ValueTuple<string, object>)item).Item2),
+                        // The filter's index is taken from the position the collection reports,
+                        // so patterns that share the same name and value each get their own
+                        // view model.
+                        Filters.Add(new ExcelMappingRuleFilterVM(e.NewStartingIndex + i,
                                                                  this.Rule.PatternsToMatchInProperty,
                                                                  this.AvailableFilterProperties,
                                                                  this.AvailableFilterPropertiesView));
