@@ -77,7 +77,11 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
             // check if possible header rows are present
             if (_map_values.Range.Y < 3)
+            {
+                values = _connector.GetValuesFrom<double>(_map_values.SheetName, (int)_map_values.Range.X, (int)_map_values.Range.Y, (int)_map_values.Range.Z,
+                    (int)_map_values.Range.W, true);
                 return;
+            }
 
             // build 2 row possible header
             var _header_dimensions = new Point4D(_map_values.Range.X, _map_values.Range.Y - 2, _map_values.Range.Z, 2);
