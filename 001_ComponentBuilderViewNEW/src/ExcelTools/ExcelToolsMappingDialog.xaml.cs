@@ -67,6 +67,8 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
             if (affectedComponents == null) { throw new ArgumentNullException(String.Format("{0} may not be null", nameof(affectedComponents))); }
 
             this.tool = tool;
+            this.max_admissible_level = this.tool.MaxLevel;
+            this.max_admissible_ref_level = this.tool.MaxRefLevel;
             this.AffectedComponents = affectedComponents;
             this.Title = String.Format(Lang.CM_EXCELMAP_TITLE, this.tool.Name);
 
