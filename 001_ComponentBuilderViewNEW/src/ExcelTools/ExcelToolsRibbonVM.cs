@@ -162,12 +162,16 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                 factory.RemoveExcelTool(SelectedTool.Tool);
                 // The removed view model has already left Tools through the Remove handler; the
                 // first entry of the sorted view becomes the selection. When no tools remain the
-                // old, now removed view model stays selected.
+                // selection is cleared.
                 if (Tools.Count > 0)
                 {
                     var toolEnum = ToolsView.GetEnumerator();
                     toolEnum.MoveNext();
                     SelectedTool = toolEnum.Current as ExcelToolVM;
+                }
+                else
+                {
+                    SelectedTool = null;
                 }
             }
         }
@@ -388,8 +392,8 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                 {
                     Tools.Add(new ExcelToolVM(item));
                 }
-                // Each change of project with a project open adds another subscription, so the
-                // handler can run more than once per collection change.
+                // Another project is opened only after the open one is closed, whose change
+                // removed the earlier subscription, so the handler runs once per collection change.
                 factory.RegisteredTools.CollectionChanged += RegisteredTools_CollectionChanged;
             }
 
