@@ -218,8 +218,8 @@ namespace ComponentBuilder.ViewNEW
                                 //only autoselect if
                                 //  there is no (valid) group tab selected
                                 //  or we didn't just close another group
-                                if (activeRibbon == null
-                                    || ((activeRibbon.Group != null && newGroup.FirstVisibleAndEnabledItem != null) || !anyContextualVisible))
+                                if (newGroup.FirstVisibleAndEnabledItem != null && (activeRibbon == null
+                                    || ((activeRibbon.Group != null && newGroup.FirstVisibleAndEnabledItem != null) || !anyContextualVisible)))
                                 {
                                     newGroup.FirstVisibleAndEnabledItem.IsSelected = true;
                                 }
