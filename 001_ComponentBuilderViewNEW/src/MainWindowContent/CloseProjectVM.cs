@@ -62,7 +62,12 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
                     // A missing viewer service gives null, and the close goes on. Only an explicit
                     // false from CloseAll stops here.
                     bool? close_result = geometryViewerService?.CloseAll(new System.ComponentModel.CancelEventArgs(false));
-                    if (close_result == false) { return false; }
+                    if (close_result == false)
+                    {
+                        mainWindowVM.CurrentProjectFile = projectFile;
+                        mainWindowVM.CurrentProject = project;
+                        return false;
+                    }
 
                     //Save recent files
                     projectFile.SettingsFromProject(project);
