@@ -385,7 +385,7 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
 
         private ParameterStructure.Assets.AssetManager GetAssetManagerFromProjectByGuidRecursive(SIMULTAN.Project.Project.HierarchicalProject project, Guid projectId)
         {
-            if (project.GlobalID == projectId) return CurrentProject.ManagedFiles.ComponentEntry.DataManager.GeneralAssetManager;
+            if (project.GlobalID == projectId) return project.ManagedFiles.ComponentEntry.DataManager.GeneralAssetManager;
             // This is a depth-first search through the project children. It returns null when no
             // project in the hierarchy has the id.
             foreach (var item in project.Children)
