@@ -366,10 +366,11 @@ namespace ComponentBuilder.ViewNEW.NetworkList
                     int planindex = mainWindowVM.ProjectData.GeometryCommunicator.NetworkCommunicator.GetNetworkRepresentationFileIndex(file);
                     foreach (FlNetNode n in Network.GetNestedNodes())
                     {
-                        // Only the first contained component of each node is disconnected.
+                        // Every contained component of each node is disconnected.
                         if (n.Content != null && n.Content.ContainedComponents != null)
-                            ComponentInstantiation.DisconnectInstances(
-                                n.Content.ContainedComponents.FirstOrDefault().Value, planindex);
+                            foreach (var contained in n.Content.ContainedComponents)
+                                ComponentInstantiation.DisconnectInstances(
+                                    contained.Value, planindex);
                     }
 
                     Network.IndexOfGeometricRepFile = -1;
