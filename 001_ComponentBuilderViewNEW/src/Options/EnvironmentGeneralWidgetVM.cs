@@ -194,6 +194,10 @@ namespace ComponentBuilder.ViewNEW.Options
                             // The plugin with update ID was not found (e.g. erased for old branches)
                             AppSettings.Instance.DisabledPlugins.Add(new FileInfo(assembly.Location));
                         }
+                        else
+                        {
+                            throw;
+                        }
                     }
                 }
 
