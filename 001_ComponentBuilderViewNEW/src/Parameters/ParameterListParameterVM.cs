@@ -154,7 +154,7 @@ namespace ComponentBuilder.ViewNEW.Parameters
                 // dropped. A description that starts with a newline therefore shows its first
                 // non-empty line.
                 if (String.IsNullOrEmpty(Parameter.TextValue)) return Parameter.TextValue;
-                else return Parameter.TextValue.Split(new string[]{Environment.NewLine}, 2, StringSplitOptions.RemoveEmptyEntries).First();
+                else return Parameter.TextValue.Split(new string[]{Environment.NewLine}, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty;
             }
         }
 
