@@ -220,7 +220,9 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.Dialogs
         /// <returns>True if the filename is valid and can be used</returns>
         public bool ValidateFilename()
         {
-            // Returns false only when the file exists and the user declines to overwrite it.
+            // Returns false when no name is set, or when the file exists and the user declines to overwrite it.
+            if (string.IsNullOrEmpty(SelectedResourceName))
+                return false;
             bool valid = true;
 
             // The extension is only appended when no existing resource is selected, i.e. the name
