@@ -2,6 +2,7 @@ using SIMULTAN.UI.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SIMULTAN.Util.Exceptions;
 using static SIMULTAN.Lang;
 using System.Reflection;
@@ -27,9 +28,9 @@ namespace ComponentBuilder.ViewNEW.Services.ElevationProvider
             this.bulkElevationProviders = new List<IBulkElevationProvider>();
             foreach(Assembly a in PluginManager.Instance.PluginAssemblies)
             {
-                // GetTypes throws if a type in the assembly cannot be loaded; that exception is
-                // not caught here and stops the whole constructor.
-                foreach(Type t in a.GetTypes())
+                // GetTypes throws if a type in the assembly cannot be loaded; only the types that
+                // could be loaded are scanned in that case.
+                foreach(Type t in GetLoadableTypes(a))
                 {
                     if (t.GetCustomAttribute<ElevationProviderAttribute>() != null)
                     {
@@ -76,6 +77,18 @@ namespace ComponentBuilder.ViewNEW.Services.ElevationProvider
             
             // Hardcoded provider
             this.elevationProviders.Add(GeolandElevationProvider.Instance);
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly a)
+        {
+            try
+            {
+                return a.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
     }
 }
