@@ -59,6 +59,7 @@ namespace ComponentBuilder.ViewNEW.ValueFields
             set
             {
                 hasSelectedItems = value;
+                NotifyPropertyChanged(nameof(HasSelectedItems));
             }
         }
 
@@ -124,8 +125,8 @@ namespace ComponentBuilder.ViewNEW.ValueFields
             else
                 SelectedItem = selectedVF.Field;
 
-            // This setter raises no change notification, so bindings to HasSelectedItems do not
-            // update by themselves.
+            // This setter raises a change notification, so bindings to HasSelectedItems update
+            // by themselves.
             this.HasSelectedItems = selection.Count > 0;
         }
 
