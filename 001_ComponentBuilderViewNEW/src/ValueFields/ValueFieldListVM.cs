@@ -344,6 +344,8 @@ namespace ComponentBuilder.ViewNEW.ValueFields
                     // tree to scroll to. A field not in the list is ignored.
                     group.IsExpanded = true;
                     field.BringIntoView();
+                    if (deselectOthers)
+                        DeselectAll();
                     field.IsSelected = true;
                 }
             }
@@ -504,6 +506,9 @@ namespace ComponentBuilder.ViewNEW.ValueFields
 
         private void OnRemoveUnusedCommand()
         {
+            if (this.mainWindowVM.CurrentProject == null)
+                return;
+
             var p = this.Groups.SelectMany(x => x.Fields.Where(f => f.IsSelected)).Select(x => x.Field).ToList();
 
             valueFieldManager.RemoveUnused(this.mainWindowVM.CurrentProject.AllProjectDataManagers.ComponentAndNetworkManager, p);
