@@ -150,7 +150,7 @@ namespace ComponentBuilder.ViewNEW.XamlImageViewer
                     object image;
                     // FileMode.Open with default sharing can fail while an editor still holds the
                     // file. The exception is caught below, and the previous image stays on screen.
-                    using (var stream = new FileStream(this.currentFile.FullName, FileMode.Open))
+                    using (var stream = new FileStream(this.currentFile.FullName, FileMode.Open, FileAccess.Read))
                     {
                         image = System.Windows.Markup.XamlReader.Load(stream);
                     }
