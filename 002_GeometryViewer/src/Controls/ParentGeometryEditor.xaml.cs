@@ -114,6 +114,7 @@ namespace GeometryViewer.Controls
                         item.Items.Add(item_typed.Unparent());
 
                 UndoRedoManager.Register(item);
+                UpdateValues();
             }
         }
 
