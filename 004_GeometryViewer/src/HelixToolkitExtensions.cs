@@ -44,7 +44,7 @@ namespace GeometryViewer
             // applied only to points that pass.
             var viewProjMatrix = modelMatrix * context.ViewMatrix * context.ProjectionMatrix;
             var viewportMatrix = context.ViewportMatrix;
-            var screenViewProjMatrix = viewProjMatrix * viewportMatrix;
+            var screenViewProjMatrix = context.ViewMatrix * context.ProjectionMatrix * viewportMatrix;
 
             //get the click point in screen space
             Vector4 sp1 = new Vector4(rayWS.Position + rayWS.Direction, 1);
