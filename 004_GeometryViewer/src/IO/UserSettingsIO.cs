@@ -166,11 +166,11 @@ namespace GeometryViewer.IO
                 if (doc.SelectSingleNode("/UserSettings") is XmlElement node)
                 {
                     var version = node.GetAttribute("Version");
-                    // Only the part from the last dot onward is compared, so a stored file is
-                    // accepted when that trailing segment matches the current version; any
+                    // Only the major and minor parts are compared, so a stored file is
+                    // accepted when those match the current version; any
                     // mismatch aborts the whole load with an IOException, leaving every setting at
                     // its prior value.
-                    if (version.Substring(version.LastIndexOf('.')) != UserFileVersion.Substring(version.LastIndexOf('.')))
+                    if (MajorMinor(version) != MajorMinor(UserFileVersion))
                         throw new System.IO.IOException(string.Format(SIMULTAN.Lang.GEO_USERSETTINGS_WRONG_VERSION, version, UserFileVersion));
 
                     node.LoadInnerText(nameof(AppSettings.Tolerance), x =>
@@ -418,6 +418,12 @@ namespace GeometryViewer.IO
             }
             Console.WriteLine("Warning: User setting xpath not found. Path = {0}", xpath);
             return false;
+        }
+
+        private static string MajorMinor(string version)
+        {
+            var parts = version.Split('.');
+            return parts.Length < 2 ? version : parts[0] + "." + parts[1];
         }
 
         private static void WriteKeyBinding(string key, InputGesture gesture, XmlWriter w)
