@@ -111,6 +111,7 @@ namespace GeometryViewer.View.GeoReferences
             this.References = new ObservableCollection<GeoReferenceVM>(
                 this.parentVM.Models.SelectMany(m =>
                     m.Geometry.GeoReferences.Select(gr => new GeoReferenceVM(gr, this))));
+            this.EvaluateConsistency();
         }
 
         private void GeometryModel_Replaced(object sender, GeometryModelReplacedEventArgs e)
@@ -122,6 +123,7 @@ namespace GeometryViewer.View.GeoReferences
             this.References = new ObservableCollection<GeoReferenceVM>(
                 this.parentVM.Models.SelectMany(m =>
                     m.Geometry.GeoReferences.Select(gr => new GeoReferenceVM(gr, this))));
+            this.EvaluateConsistency();
         }
 
         private void ReplaceGeometryModel(GeometryModelData oldModel, GeometryModelData newModel)
