@@ -24,7 +24,7 @@ namespace GeometryViewer.View.GeoReferences
             }
             else
             {
-                Regex regex = new Regex("^\\d{1,2}° \\d{1,2}' \\d{1,2}(\\.\\d{1,6})?\" [NESW]$");
+                Regex regex = new Regex("^\\d{1,3}° \\d{1,2}' \\d{1,2}(\\.\\d{1,6})?\" [NESW]$");
                 if (regex.IsMatch(strValue))
                 {
                     var splitted = strValue.Split(' ');
