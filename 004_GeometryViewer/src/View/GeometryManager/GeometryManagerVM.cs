@@ -136,13 +136,13 @@ namespace GeometryViewer.View.GeometryManager
             SelectedLayers = new List<BaseLayerListVM>();
             Geometries = new BulkObservableCollection<BaseGeometryVM>();
 
-            // Create the geometries view with filter based on the layers filter
+            // Create the geometries view with filter based on the geometries filter
             GeometriesView = new ListCollectionView(Geometries);
             ((ListCollectionView)GeometriesView).CustomSort = new GeometriesComparer();
             ((ListCollectionView)GeometriesView).IsLiveSorting = true;
-            // When no layers filter is set, every geometry VM passes the filter. Items that are
+            // When no geometries filter is set, every geometry VM passes the filter. Items that are
             // not geometry VMs always pass.
-            GeometriesView.Filter = new Predicate<object>(x => (x is BaseGeometryVM c) ? (layersFilter == null || c.IsMatch) : true);
+            GeometriesView.Filter = new Predicate<object>(x => (x is BaseGeometryVM c) ? (geometriesFilter == null || c.IsMatch) : true);
 
             AddLayerCommand = new LCommand(x => OnAddLayer(),
                 x => SelectedLayers.Count == 1 &&
