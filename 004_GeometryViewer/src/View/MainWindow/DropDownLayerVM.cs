@@ -181,10 +181,14 @@ namespace GeometryViewer.View.MainWindow
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // A reset only checks whether the active layer was one of the current
-                    // children. Layers itself is not rebuilt here.
+                    // A reset checks whether the active layer was one of the current
+                    // children and then rebuilds Layers from the model.
                     if (Layers.Any(x => x.Layer == parentVM.ActiveLayer))
                         parentVM.ActiveLayer = parentVM.ActiveLayer.Model.Layers.First();
+                    Layers.ForEach(x => x.Dispose());
+                    Layers.Clear();
+                    foreach (var l in layer.Layers)
+                        Layers.Add(new DropDownLayerVM(l, parentVM));
                     break;
                 case NotifyCollectionChangedAction.Move:
                     // Relies on Layers keeping the same order as the model collection, so the
