@@ -604,7 +604,7 @@ namespace GeometryViewer.View
                 string filterDescription = "";
                 Dictionary<int, IImporterPlugin> indexDir = new Dictionary<int, IImporterPlugin>();
 
-                int index = 1;
+                int index = 2;
                 foreach (var plugin in PluginManager.Instance.ImporterPlugins)
                 {
                     // Each plugin adds "text|ext1;ext2|" to the filter, so filter index n+1 maps
@@ -653,12 +653,12 @@ namespace GeometryViewer.View
                     {
                         var finfo = new FileInfo(openFileDlg.FileName);
 
-                        importerResult = PluginManager.Instance.ImporterPlugins.First(x => x.FileDialogFilterExtensions.Contains("*" + finfo.Extension));
+                        importerResult = PluginManager.Instance.ImporterPlugins.First(x => x.FileDialogFilterExtensions.Any(e => string.Equals(e, "*" + finfo.Extension, StringComparison.OrdinalIgnoreCase)));
                     }
                     else
                     {
-                        // The dictionary is keyed from 1, because the dialog's FilterIndex is
-                        // 1-based.
+                        // The dictionary is keyed from 2, because the dialog's FilterIndex is
+                        // 1-based and index 1 is the combined entry.
                         importerResult = indexDir[openFileDlg.FilterIndex];
 
                     }
