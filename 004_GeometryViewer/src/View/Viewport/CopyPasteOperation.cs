@@ -54,9 +54,8 @@ namespace GeometryViewer.View.Viewport
         }
 
         /// <summary>
-        /// This is subscribed in the constructor and removed after the first finished transform. A
-        /// later paste does not subscribe again, so only the first placement can remove its paste
-        /// on cancel.
+        /// This is subscribed in the constructor and again by every paste, and removed after the
+        /// next finished transform, so each placement can remove its paste on cancel.
         /// </summary>
         private void OnMoveFinished(object sender, GeometryTransformFinishedEventArgs args)
         {
@@ -125,6 +124,9 @@ namespace GeometryViewer.View.Viewport
                 // Only copies that the select operation accepts are selected, and the previous
                 // selection is replaced.
                 this.parentVM.SelectionModel.Select(copiedGeometries.Values.Where(x => this.parentVM.SelectOperation.CanSelect(x)), true);
+
+                this.parentVM.MoveOperation.TransformFinished -= OnMoveFinished;
+                this.parentVM.MoveOperation.TransformFinished += OnMoveFinished;
 
                 if(copiedGeometries.Count > 0)
                     this.parentVM.MoveOperation.Start(this.parentVM.ViewportControl, copiedGeometries.Values, (copiedGeometries.Values.First(x => x is Vertex) as Vertex).Position);
@@ -199,9 +201,11 @@ namespace GeometryViewer.View.Viewport
                         // Alignment rotates the copy's plane normal onto the target normal about
                         // their common perpendicular, assuming both normals are unit length so the
                         // dot product is the cosine. If the two normals are parallel, the cross
-                        // product is zero and the rotation axis cannot be normalized.
-                        double angle = Math.Acos(Vector3D.DotProduct(copied_pl_normal, target_normal));
+                        // product is zero, so an axis perpendicular to Y is used instead.
+                        double angle = Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3D.DotProduct(copied_pl_normal, target_normal))));
                         var axis = Vector3D.CrossProduct(copied_pl_normal, target_normal);
+                        if (axis.LengthSquared < 1e-12)
+                            axis = new Vector3D(1, 0, 0);
                         axis.Normalize();
 
                         RotateTransform3D rotate = new RotateTransform3D(new AxisAngleRotation3D(axis, angle * 180 / Math.PI));
@@ -261,6 +265,9 @@ namespace GeometryViewer.View.Viewport
                 this.parentVM.ParentVM.UndoManager.Register(this.undoItem);
 
                 this.parentVM.SelectionModel.Select(copiedGeometries.Values.Where(x => parentVM.SelectOperation.CanSelect(x)), true);
+
+                this.parentVM.MoveOperation.TransformFinished -= OnMoveFinished;
+                this.parentVM.MoveOperation.TransformFinished += OnMoveFinished;
 
                 if (copiedGeometries.Count > 0)
                     this.parentVM.MoveOperation.Start(this.parentVM.ViewportControl, copiedGeometries.Values, (copiedGeometries.Values.First(x => x is Vertex) as Vertex).Position);
