@@ -196,6 +196,8 @@ namespace GeometryViewer.View.Viewport
                 for (int i = 0; i < checkGeometry.Count; i++)
                 {
                     var baseGeo = checkGeometry[i];
+                    if (baseGeo.ModelGeometry != model)
+                        continue;
                     baseGeo.RemoveFromModel();
 
                     if (baseGeo is Edge edge)
@@ -360,10 +362,13 @@ namespace GeometryViewer.View.Viewport
                 foreach (var undoItem in unreferencedUndoItems)
                 {
                     undoItem.BatchOperationGroup.Model.StartBatchOperation();
-                    // Redo removes the orphaned geometry and the hole links. The group is then
-                    // added to the wrapper, so a later undo restores it along with the rest.
-                    undoItem.UndoItem.Redo();
-                    undoItem.BatchOperationGroup.Items.Add(undoItem.UndoItem);
+                    // The orphaned geometry and the hole links are already removed and the group
+                    // is already in the wrapper, so it is only redone and added when missing.
+                    if (!undoItem.BatchOperationGroup.Items.Contains(undoItem.UndoItem))
+                    {
+                        undoItem.UndoItem.Redo();
+                        undoItem.BatchOperationGroup.Items.Add(undoItem.UndoItem);
+                    }
                     undoItem.BatchOperationGroup.Model.EndBatchOperation();
                 }
             }
