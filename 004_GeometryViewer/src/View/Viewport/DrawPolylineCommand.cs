@@ -275,7 +275,7 @@ namespace GeometryViewer.View.Viewport
 
                 // Cancelling while still on the second point means no segment exists yet, so the
                 // single placed vertex and its undo items are discarded.
-                if (mode == DrawPolygonMode.SecondPoint)
+                if (mode == DrawPolygonMode.SecondPoint || addedGeometry.Count == 0)
                 {
                     //Undo last moveoperation
                     foreach (BaseGeometry geo in addedGeometry)
