@@ -66,11 +66,11 @@ namespace GeometryViewer.View.Viewport
                 }
                 else if (selectedGeometry.All(x => x is Edge) || (selectionMode == GeometrySelectionMode.Edges && selectedGeometry.Any(x => x is Edge)))
                 {
-                    StartExtrudeEdges(viewport, parentVM.SelectionModel.SelectedGeometry.Where(x => x is Edge).Select(x => x as Edge).ToList());
+                    StartExtrudeEdges(viewport, selectedGeometry.Where(x => x is Edge).Select(x => x as Edge).ToList());
                 }
                 else if (selectedGeometry.All(x => x is Face) || (selectionMode == GeometrySelectionMode.Faces && selectedGeometry.Any(x => x is Face)))
                 {
-                    StartExtrudeFaces(viewport, parentVM.SelectionModel.SelectedGeometry.Where(x => x is Face).Select(x => x as Face));
+                    StartExtrudeFaces(viewport, selectedGeometry.Where(x => x is Face).Select(x => x as Face).ToList());
                 }
             }
         }
@@ -443,8 +443,8 @@ namespace GeometryViewer.View.Viewport
             parentVM.SelectionModel.Select(transformed, true);
             if (activeFace == null)
             {
-                // If no face was active, the first Face in geometryCache is used as the reference.
-                activeFace = geometryCache.First(x => x is Face) as Face;
+                // If no face was active, the first new top face is used as the reference.
+                activeFace = transformed.First();
             }
 
             parentVM.SelectionModel.Select(activeFace, false);
