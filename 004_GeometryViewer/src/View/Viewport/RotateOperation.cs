@@ -506,7 +506,7 @@ namespace GeometryViewer.View.Viewport
                 parentVM.OverlayVM.MousePosition = parentVM.OverlayVM.TransformReferencePoint2D + (Vector)(delta) * radius;
                 // Flips the angle when the axis points toward the camera, so a typed angle turns
                 // the same way on screen as the mouse does.
-                this.angleInDeg *= Math.Sign(Vector3D.DotProduct(parentVM.Camera.LookDirection, this.rotationAxis));
+                this.angleInDeg *= Vector3D.DotProduct(parentVM.Camera.LookDirection, this.rotationAxis) < 0 ? -1 : 1;
 
                 //Calculate Rotation axis endpoints
                 float axisHalfLength = 3;
