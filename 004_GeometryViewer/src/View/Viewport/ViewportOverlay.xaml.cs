@@ -13,7 +13,7 @@ namespace GeometryViewer.View.Viewport
         public ViewportOverlay()
         {
             InitializeComponent();
-            // Subscribes on each DataContext change without unsubscribing from the previous view
+            // Subscribes on each DataContext change after unsubscribing from the previous view
             // model.
             DataContextChanged += ViewportOverlay_DataContextChanged;
         }
@@ -25,6 +25,12 @@ namespace GeometryViewer.View.Viewport
 
         private void ViewportOverlay_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            ViewportOverlayVM oldVm = e.OldValue as ViewportOverlayVM;
+            if (oldVm != null)
+            {
+                oldVm.SnapChanged -= Vm_SnapChanged;
+            }
+
             ViewportOverlayVM vm = DataContext as ViewportOverlayVM;
             if (vm != null)
             {
