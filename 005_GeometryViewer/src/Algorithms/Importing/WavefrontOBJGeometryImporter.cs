@@ -48,7 +48,7 @@ namespace GeometryViewer.Algorithms.Importing
             var directoyPath = Path.GetDirectoryName(path);
             var objLoader = objLoaderFactory.Create(new AbsoluteMaterialStreamProvider(directoyPath));
 
-            using (var fileStream = new FileStream(path, FileMode.Open))
+            using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var loadResult = objLoader.Load(fileStream);
 
@@ -66,8 +66,9 @@ namespace GeometryViewer.Algorithms.Importing
                             for (int i = 0; i < 3; i++)
                             {
                                 // OBJ indices start at 1, while the loader's lists start at 0.
+                                // A normal index of 0 means the face gives no normal.
                                 var vertex = loadResult.Vertices[face[i].VertexIndex - 1];
-                                var normal = loadResult.Normals[face[i].NormalIndex - 1];
+                                var normal = face[i].NormalIndex > 0 ? loadResult.Normals[face[i].NormalIndex - 1] : default(Normal);
                                 var key = (face[i].VertexIndex, face[i].NormalIndex);
 
                                 if (!vertexMap.ContainsKey(key))
@@ -87,7 +88,7 @@ namespace GeometryViewer.Algorithms.Importing
                             for (int i = 0; i < 3; i++)
                             {
                                 var vertex = loadResult.Vertices[face[i].VertexIndex - 1];
-                                var normal = loadResult.Normals[face[i].NormalIndex - 1];
+                                var normal = face[i].NormalIndex > 0 ? loadResult.Normals[face[i].NormalIndex - 1] : default(Normal);
                                 var key = (face[i].VertexIndex, face[i].NormalIndex);
 
                                 if (!vertexMap.ContainsKey(key))
@@ -107,7 +108,7 @@ namespace GeometryViewer.Algorithms.Importing
                                 // a b c and c d a.
                                 int index = (i + 2) % 4;
                                 var vertex = loadResult.Vertices[face[index].VertexIndex - 1];
-                                var normal = loadResult.Normals[face[index].NormalIndex - 1];
+                                var normal = face[index].NormalIndex > 0 ? loadResult.Normals[face[index].NormalIndex - 1] : default(Normal);
                                 var key = (face[index].VertexIndex, face[index].NormalIndex);
 
                                 if (!vertexMap.ContainsKey(key))
