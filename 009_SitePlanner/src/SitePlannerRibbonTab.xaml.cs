@@ -30,6 +30,11 @@ namespace SitePlanner
             // tracks popup state and the selected building.
             DataContextChanged += (sender, e) =>
             {
+                if (e.OldValue is SitePlannerVM oldVM)
+                {
+                    oldVM.PropertyChanged -= VM_PropertyChanged;
+                    oldVM.ViewportVM.PropertyChanged -= ViewportVM_PropertyChanged;
+                }
                 if (VM != null)
                 {
                     VM.PropertyChanged += VM_PropertyChanged;
@@ -41,11 +46,6 @@ namespace SitePlanner
                         PART_BuildingSearchBox.FontStyle = FontStyles.Italic;
                         VM.BuildingSearchText = SIMULTAN.Lang.SP_SEARCHBOX_EMPTY;
                     }
-                }
-                else if (e.OldValue is SitePlannerVM oldVM)
-                {
-                    oldVM.PropertyChanged -= VM_PropertyChanged;
-                    oldVM.ViewportVM.PropertyChanged -= ViewportVM_PropertyChanged;
                 }
             };
         }
