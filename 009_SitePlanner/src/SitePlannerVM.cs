@@ -186,6 +186,8 @@ namespace SitePlanner
 
                 SitePlannerProject.SitePlannerFile.PropertyChanged -= SitePlannerFile_PropertyChanged;
                 SitePlannerProject.Buildings.CollectionChanged -= SitePlannerBuildings_CollectionChanged;
+                SitePlannerCommunicator.BuildingAssociationChanged -= SitePlannerCommunicator_BuildingAssociationChanged;
+                SitePlannerCommunicator.BuildingComponentParamaterChanged -= SitePlannerCommunicator_BuildingComponentParamaterChanged;
 
                 // The project is closed after the event handlers are detached, so events raised
                 // while closing no longer reach this view model.
