@@ -162,6 +162,9 @@ namespace SitePlanner
             // Scales the bounds to half their size before zooming; for example, a 100 wide box is
             // treated as 50 wide, so the camera frames tighter than the extents.
             double margin = 0.5;
+            bounds.X += bounds.SizeX * (1 - margin) / 2;
+            bounds.Y += bounds.SizeY * (1 - margin) / 2;
+            bounds.Z += bounds.SizeZ * (1 - margin) / 2;
             bounds.SizeX *= margin;
             bounds.SizeY *= margin;
             bounds.SizeZ *= margin;
@@ -275,9 +278,11 @@ namespace SitePlanner
                     // delta measures motion from the new cursor position instead of the full
                     // screen width.
                     previousPoint = new Point((int)mouseDpiScreenPos.X, (int)mouseDpiScreenPos.Y);
-                    // SetCursorPos takes integer screen coordinates, so the wrapped position is
-                    // truncated to match the previous point exactly.
-                    User32.SetCursorPos((int)mouseDpiScreenPos.X, (int)mouseDpiScreenPos.Y);
+                    // SetCursorPos takes integer device pixel screen coordinates, so the wrapped
+                    // position is scaled back to device pixels and truncated.
+                    PresentationSource source = PresentationSource.FromVisual(ViewportControl);
+                    User32.SetCursorPos((int)(mouseDpiScreenPos.X * source.CompositionTarget.TransformToDevice.M11),
+                                        (int)(mouseDpiScreenPos.Y * source.CompositionTarget.TransformToDevice.M22));
                 }
                 else
                 {
