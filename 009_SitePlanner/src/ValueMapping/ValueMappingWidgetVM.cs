@@ -140,6 +140,7 @@ namespace SitePlanner.ValueMapping
                         && ValueMap.ActiveParametersAssociation.Parameters.ValuePreFilter != value.ValuePreFilter)
                     {
                         ValueMap.ActiveParametersAssociation.Parameters.ValuePreFilter = value.ValuePreFilter;
+                        SetTimelineRange(ValueMap.ActiveParametersAssociation.Parameters);
                     }
 
                     NotifyPropertyChanged();
@@ -266,6 +267,11 @@ namespace SitePlanner.ValueMapping
         /// </summary>
         private void OnLoadTableCommand()
         {
+            if (ValueMap is null)
+            {
+                return;
+            }
+
             var tableService = ServiceProvider.GetService<IValueFieldSelectionService>();
             var selectedTable = tableService.SelectValueField(new ValueFieldTypeFilter
                     (new List<MultiValueType>() { MultiValueType.BIGTABLE}), null) as SimMultiValueBigTable;
@@ -287,6 +293,11 @@ namespace SitePlanner.ValueMapping
 
         private void OnDeleteAssociationCommand()
         {
+            if (ValueMap is null)
+            {
+                return;
+            }
+
             // Removal is mirrored into ParametersAssociations by the CollectionChanged handler
             // before the count check runs.
             ValueMap.ParametersAssociations.Remove(ValueMap.ActiveParametersAssociation);
