@@ -17,6 +17,10 @@ namespace HelixToolkit.Wpf.SharpDX.Core
             return true;
         }
 
+        protected virtual void OnDetach()
+        {
+        }
+
         /// <summary>
         /// Draws the node for one frame. Nothing is drawn by the stand-in.
         /// </summary>

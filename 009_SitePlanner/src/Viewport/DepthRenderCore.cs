@@ -67,15 +67,38 @@ namespace SitePlanner.Viewport
         {
             return base.OnAttach(technique);
         }
+
+        protected override void OnDetach()
+        {
+            DisposeBuffers();
+            base.OnDetach();
+        }
+
+        private void DisposeBuffers()
+        {
+            SharpDX.Utilities.Dispose(ref resultAccessView);
+            SharpDX.Utilities.Dispose(ref depthResourceView);
+            SharpDX.Utilities.Dispose(ref stagingBuffer);
+            SharpDX.Utilities.Dispose(ref resultBuffer);
+            SharpDX.Utilities.Dispose(ref constantsBuffer);
+            SharpDX.Utilities.Dispose(ref copyDepth);
+            SharpDX.Utilities.Dispose(ref computeShader);
+            buffersInitialized = false;
+        }
         protected override void OnRender(RenderContext context, HelixToolkit.Wpf.SharpDX.Render.DeviceContextProxy deviceContext)
         {
             if (SamplePointNextFrame)
             {
                 Texture2D depthBuffer = context.RenderHost.RenderBuffer.DepthStencilBuffer.Resource.QueryInterface<Texture2D>();
 
-                // Resources are created only on the first sampled frame, because sizeChanged is
-                // never passed, so a later resize keeps the first width, height and sample layout.
-                SetupDX11Buffers(Device, depthBuffer.Description.Width, depthBuffer.Description.Height, depthBuffer.Description.SampleDescription);
+                // Resources are created on the first sampled frame and again whenever the depth
+                // buffer's width, height or sample layout no longer matches the copy texture.
+                bool sizeChanged = copyDepth != null
+                    && (copyDepth.Description.Width != depthBuffer.Description.Width
+                        || copyDepth.Description.Height != depthBuffer.Description.Height
+                        || copyDepth.Description.SampleDescription.Count != depthBuffer.Description.SampleDescription.Count
+                        || copyDepth.Description.SampleDescription.Quality != depthBuffer.Description.SampleDescription.Quality);
+                SetupDX11Buffers(Device, depthBuffer.Description.Width, depthBuffer.Description.Height, depthBuffer.Description.SampleDescription, sizeChanged);
 
                 Device device = this.Device;
 
@@ -154,6 +177,7 @@ namespace SitePlanner.Viewport
             // with ||.
             if (!buffersInitialized | sizeChanged)
             {
+                DisposeBuffers();
                 //create the compute shader, which samples the point
                 computeShader = new ComputeShader(device, ShaderHelper.LoadShaderCode("SitePlanner.Viewport.Materials.Shader.csSampleDepth.cso"));
 
