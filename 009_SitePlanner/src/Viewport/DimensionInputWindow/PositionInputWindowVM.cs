@@ -50,14 +50,14 @@ namespace SitePlanner.Viewport.DimensionInputWindow
             #region Hiding & Coloring the Input fields
 
             // Only the first available mode decides the initial field visibility; for a list whose
-            // first entry is Absolute or Relative, only the first field is shown. An empty list
+            // first entry is Absolute or Relative, all three fields are shown. An empty list
             // throws here.
             switch (availableModes.First())
             {
                 case PositionModeEnum.Absolute:
                 case PositionModeEnum.Relative:
-                    Dimensions.Items.ElementAt(1).Visibility = Visibility.Collapsed;
-                    Dimensions.Items.ElementAt(2).Visibility = Visibility.Collapsed;
+                    Dimensions.Items.ElementAt(1).Visibility = Visibility.Visible;
+                    Dimensions.Items.ElementAt(2).Visibility = Visibility.Visible;
                     break;
                 case PositionModeEnum.RelativeNorth:
                 case PositionModeEnum.RelativeEast:
@@ -92,8 +92,8 @@ namespace SitePlanner.Viewport.DimensionInputWindow
             {
                 case PositionModeEnum.Absolute:
                 case PositionModeEnum.Relative:
-                    Dimensions.Items.ElementAt(1).Visibility = Visibility.Collapsed;
-                    Dimensions.Items.ElementAt(2).Visibility = Visibility.Collapsed;
+                    Dimensions.Items.ElementAt(1).Visibility = Visibility.Visible;
+                    Dimensions.Items.ElementAt(2).Visibility = Visibility.Visible;
                     break;
                 case PositionModeEnum.RelativeNorth:
                 case PositionModeEnum.RelativeEast:
