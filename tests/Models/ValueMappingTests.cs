@@ -66,6 +66,21 @@ namespace Tests.Models
         }
 
         [Fact]
+        public void Widget_SwitchingFromAggregationToTimeline_ShowsTheTimeSteps()
+        {
+            var map = new ValueMap();
+            var parameters = new ValueMappingParameters(Table());
+            parameters.ValuePreFilter = parameters.RegisteredValuePrefilters.First(x => x is AveragePrefilter);
+            map.ParametersAssociations.Add(new ValueMappingAssociation("Demand", parameters));
+            var widget = new ValueMappingWidgetVM(new ServicesProvider(), map);
+
+            var timeline = (TimelinePrefilterVM)widget.Prefilters.Single(x => x is TimelinePrefilterVM);
+            widget.ValuePrefilterVM = timeline;
+            Assert.True(widget.IsTimelineAvailable);
+            Assert.Equal(new[] { "t0", "t1", "t2" }, timeline.Headers);
+        }
+
+        [Fact]
         public void Timeline_NewHeadersKeepAValidTimeStep()
         {
             // the time step combo box clears its selection (Current = -1) while its items are replaced
