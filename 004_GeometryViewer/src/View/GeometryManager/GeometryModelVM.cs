@@ -394,7 +394,8 @@ namespace GeometryViewer.View.GeometryManager
                     }
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
-                    // Reset disposes and clears Layers but leaves ChildElements untouched.
+                    // Reset disposes and clears Layers and removes them from ChildElements.
+                    this.ChildElements.RemoveWhere(x => x is LayerVM);
                     this.Layers.ForEach(x => x.Dispose());
                     this.Layers.Clear();
                     break;
