@@ -17,7 +17,7 @@ namespace GeometryViewer.Algorithms.Importing
             public Stream Open(string materialFilePath)
             {
                 // Throws if the material file does not exist.
-                return File.Open(Path.Combine(absolutePath, materialFilePath), FileMode.Open);
+                return File.Open(Path.Combine(absolutePath, materialFilePath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             }
         }
 
