@@ -171,13 +171,12 @@ namespace ComponentBuilder.ViewNEW.Components.Parameters
         {
             get
             {
-                // An empty or null description is returned unchanged, since First() below needs at
-                // least one entry.
+                // An empty or null description is returned unchanged.
                 if (String.IsNullOrEmpty(this.Parameter.TextValue))
                     return this.Parameter.TextValue;
                 // The split stops after two parts, so only the text up to the first line break is
                 // kept; leading empty lines are skipped by RemoveEmptyEntries.
-                return this.Parameter.TextValue.Split(new string[] { Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).First();
+                return this.Parameter.TextValue.Split(new string[] { Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty;
             }
         }
 
