@@ -171,7 +171,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                 // Splits at most once and drops empty pieces, so the first non-empty line is
                 // returned. Example: "\r\nWall\r\nouter" gives "Wall". Only Environment.NewLine
                 // separates lines, so a lone "\n" does not end the first line.
-                return this.component.Description.Split(new string[] { Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).First();
+                return this.component.Description.Split(new string[] { Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty;
             }
         }
 
