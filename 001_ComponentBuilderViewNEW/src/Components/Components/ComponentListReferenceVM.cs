@@ -168,7 +168,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
             // with RemoveEmptyEntries this gives "A\r\nB", so leading blank lines are skipped but
             // the rest stays whole.
             get => string.IsNullOrEmpty(Reference.Reference.Description) ?
-                      string.Empty : Reference.Reference.Description.Split(new string[] { System.Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).First();
+                      string.Empty : Reference.Reference.Description.Split(new string[] { System.Environment.NewLine }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty;
         }
 
         /// <summary>
