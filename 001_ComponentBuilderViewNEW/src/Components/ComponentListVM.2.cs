@@ -1739,6 +1739,8 @@ namespace ComponentBuilder.ViewNEW.Components
                 foreach (var comp in copiedComponents.Values)
                 {
                     var hierarchy = GetVMHierarchy(comp);
+                    if (hierarchy == null)
+                        continue;
                     for (int i = 0; i < hierarchy.Count - 1; i++)
                         hierarchy[i].IsExpanded = true;
 
