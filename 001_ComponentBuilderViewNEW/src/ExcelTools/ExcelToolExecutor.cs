@@ -208,12 +208,12 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                     {
                         //Create new data
                         List<MultiValueBigTableHeader> columnHeaders = new List<MultiValueBigTableHeader>(data.Item2.Count);
-                        // Data.Item2[0] is read without a count check, so an empty header result
-                        // throws here and is reported by the catch below.
-                        for (int i = 0; i < data.Item2[0].Count; i++)
+                        // A range in the first two rows has no header rows above it, so its
+                        // columns are counted in the values and get default names.
+                        for (int i = 0; i < (data.Item2.Count > 0 ? data.Item2[0].Count : data.Item3.FirstOrDefault()?.Count ?? 0); i++)
                         {
                             string unit = data.Item2.Count >= 2 ? data.Item2[1][i] : SIMULTAN.Lang.CM_MBT_NEW_COLUMN_UNIT;
-                            columnHeaders.Add(new MultiValueBigTableHeader(data.Item2[0][i], unit));
+                            columnHeaders.Add(new MultiValueBigTableHeader(data.Item2.Count > 0 ? data.Item2[0][i] : string.Format(SIMULTAN.Lang.CM_MV_NEW_MVBT_COLUMN_HEADER_FORMAT, i + 1), unit));
                         }
 
                         //Check if we can write into existing data
@@ -242,7 +242,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                         }
 
                         //Create new MV if none existed or if we do not want to overwrite them
-                        if (!usingExistingMV && data.Item2.Count > 0 && data.Item3.Count > 0)
+                        if (!usingExistingMV && data.Item3.Count > 0)
                         {
                             string dynamicName = string.Format(SIMULTAN.Lang.CM_EXCELTOOLS_GENERATED_UNMAPPING_TABLE_FORMAT, tool.Name, data.Item1.NodeName, DateTime.Now);
                             // The table is assigned inside the dispatcher call; Invoke is
