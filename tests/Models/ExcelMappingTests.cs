@@ -159,6 +159,19 @@ namespace Tests.Models
         }
 
         [Fact]
+        public void AClosedEditor_NoLongerFollowsTheToolsRangeRules()
+        {
+            var tool = new ExcelTool("Tool", "Run");
+            var editor = new ExcelToolsEditWidgetVM(tool, new ServicesProvider());
+
+            editor.OnClosing();
+            tool.OutputRangeRules.Add(new KeyValuePair<DataToExcelMapping, Type>(new DataToExcelMapping("Output", 1, 1, 2, 1), typeof(string)));
+            tool.OutputRangeRules.Add(new KeyValuePair<DataToExcelMapping, Type>(new DataToExcelMapping("Output", 1, 2, 2, 3), typeof(double)));
+
+            Assert.Empty(editor.RangeRules);
+        }
+
+        [Fact]
         public void Unmapping_PointsTheTargetParametersAtTheResultCell()
         {
             var building = BuildTree(out var components);
