@@ -12,7 +12,7 @@ namespace GeometryViewer
         /// Clamp limit for ToVector3NoInfOrNan, one tenth of float.MaxValue, so clamped coordinates
         /// stay finite with headroom for later arithmetic.
         /// </summary>
-        private static readonly float FloatMaxValue = 3.4028235E+37f;
+        private static readonly float CoordinateLimit = 3.4028235E+37f;
 
         /// <summary>
         /// Performs a HitTest against the mouse pointer's position and all the geometry's points.
@@ -241,14 +241,14 @@ namespace GeometryViewer
             Vector3 converted = point.ToVector3();
             // Positive infinity and values above the limit are clamped; negative infinity and
             // large negative values pass through unchanged.
-            if (float.IsInfinity(converted.X) || converted.X > FloatMaxValue) converted.X = FloatMaxValue;
+            if (float.IsInfinity(converted.X) || converted.X > CoordinateLimit) converted.X = CoordinateLimit;
             // NaN becomes 0 so later bound and matrix computations stay defined.
             if (float.IsNaN(converted.X)) converted.X = 0;
 
-            if (float.IsInfinity(converted.Y) || converted.Y > FloatMaxValue) converted.Y = FloatMaxValue;
+            if (float.IsInfinity(converted.Y) || converted.Y > CoordinateLimit) converted.Y = CoordinateLimit;
             if (float.IsNaN(converted.Y)) converted.Y = 0;
 
-            if (float.IsInfinity(converted.Z) || converted.Z > FloatMaxValue) converted.Z = FloatMaxValue;
+            if (float.IsInfinity(converted.Z) || converted.Z > CoordinateLimit) converted.Z = CoordinateLimit;
             if (float.IsNaN(converted.Z)) converted.Z = 0;
 
             return converted;
