@@ -239,8 +239,8 @@ namespace GeometryViewer
         public static Vector3 ToVector3NoInfOrNan(this Point3D point)
         {
             Vector3 converted = point.ToVector3();
-            // Positive infinity and values above the limit are clamped; negative infinity and
-            // large negative values pass through unchanged.
+            // Both infinities and values above the limit are set to the (positive) limit; finite
+            // values below it, however negative, pass through unchanged.
             if (float.IsInfinity(converted.X) || converted.X > CoordinateLimit) converted.X = CoordinateLimit;
             // NaN becomes 0 so later bound and matrix computations stay defined.
             if (float.IsNaN(converted.X)) converted.X = 0;
