@@ -227,10 +227,10 @@ namespace ComponentBuilder.ViewNEW.Users
             {
                 // Copied to a list because removing from the manager also removes items from Users
                 // while it is being looped over.
-                var selected_wires = this.Users.Where(x => x.IsSelected).ToList();
+                var selected_users = this.Users.Where(x => x.IsSelected).ToList();
                 bool contains_current_user = false;
 
-                foreach (var user_vm in selected_wires)
+                foreach (var user_vm in selected_users)
                 {
                     // The current user is skipped and reported once afterwards; the other selected
                     // users are still deleted.
