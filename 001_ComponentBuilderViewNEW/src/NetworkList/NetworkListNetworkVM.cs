@@ -103,9 +103,9 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             }
 
             // Property changes of contained networks also refresh this network's state.
-            foreach (var steelnetItem in Network.ContainedFlowNetworks)
+            foreach (var containedNetwork in Network.ContainedFlowNetworks)
             {
-                steelnetItem.Value.PropertyChanged += Value_PropertyChanged;
+                containedNetwork.Value.PropertyChanged += Value_PropertyChanged;
             }
 
             // Elements added after construction are hooked here and unhooked again when deleted.
