@@ -219,10 +219,10 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
 
             if (step.Result.Count > 0)
             {
-                StackPanel itempsa = new StackPanel();
-                itempsa.Orientation = System.Windows.Controls.Orientation.Vertical;
-                itempsa.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                itempsa.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+                StackPanel result_panel = new StackPanel();
+                result_panel.Orientation = System.Windows.Controls.Orientation.Vertical;
+                result_panel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                result_panel.VerticalAlignment = System.Windows.VerticalAlignment.Top;
 
 
 
@@ -249,7 +249,7 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
                         left_buffer_data.Background = (k % 2 == 0) ? new SolidColorBrush((Color)ColorConverter.ConvertFromString("#66ffffff")) : new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00ffffff"));
                         line.Children.Add(left_buffer_data);
                     }
-                    itempsa.Children.Add(line);
+                    result_panel.Children.Add(line);
                 }
 
                 if (step.Result.Count > 10)
@@ -273,11 +273,11 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
                         line.Children.Add(left_buffer_data);
                     }
 
-                    itempsa.Children.Add(line);
+                    result_panel.Children.Add(line);
                 }
 
 
-                this.displayed_StepResult.Children.Add(itempsa);
+                this.displayed_StepResult.Children.Add(result_panel);
             }
         }
     }
