@@ -114,9 +114,9 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
 
                 this.main_grid.RowDefinitions.Add(rd);
             }
-            //white scruple
-            RowDefinition white_scruple_rd = new RowDefinition();
-            this.main_grid.RowDefinitions.Add(white_scruple_rd);
+            //last row, fills the leftover space
+            RowDefinition filler_rd = new RowDefinition();
+            this.main_grid.RowDefinitions.Add(filler_rd);
 
 
             ColumnDefinition steps_cd = new ColumnDefinition();
