@@ -168,14 +168,14 @@ namespace ComponentBuilder.ViewNEW.Components.Calculations
 
                 Button new_step_element = new Button();
                 new_step_element.Style = (Style)new_step_element.TryFindResource("ReliefButtonLeft");
-                (new_step_element as Button).Content = step.ToString();
-                (new_step_element as Button).HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-                (new_step_element as Button).VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
-                (new_step_element as Button).Margin = new System.Windows.Thickness(0, 0, 0, 2);
+                new_step_element.Content = step.ToString();
+                new_step_element.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                new_step_element.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                new_step_element.Margin = new System.Windows.Thickness(0, 0, 0, 2);
 
-                (new_step_element as Button).MouseEnter += this.step_MouseEnter;
-                (new_step_element as Button).MouseLeave += this.step_MouseLeave;
-                (new_step_element as Button).Tag = step;
+                new_step_element.MouseEnter += this.step_MouseEnter;
+                new_step_element.MouseLeave += this.step_MouseLeave;
+                new_step_element.Tag = step;
 
                 Grid.SetColumn(new_step_element, 0);
                 Grid.SetRow(new_step_element, counter);
