@@ -240,11 +240,11 @@ namespace ComponentBuilder.ViewNEW.Parameters
 
                     foreach (Parameter param in e.NewItems)
                     {
-                        var items = new ParameterListParameterVM(param, this, this.mainWindowVM, this.parameterFactory, this.usersManager);
-                        if (items != null)
+                        var item = new ParameterListParameterVM(param, this, this.mainWindowVM, this.parameterFactory, this.usersManager);
+                        if (item != null)
                         {
-                            items.IsSelected = true;
-                            this.AddItem(items);
+                            item.IsSelected = true;
+                            this.AddItem(item);
                         }
                     }
 
