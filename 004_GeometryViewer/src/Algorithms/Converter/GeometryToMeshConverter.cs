@@ -50,7 +50,7 @@ namespace GeometryViewer.Algorithms.Converter
             };
 
 
-            var pbackfaceGeom = new MeshGeometry3D()
+            var faceBackGeom = new MeshGeometry3D()
             {
                 Positions = new Vector3Collection(),
                 Colors = new Color4Collection(),
@@ -60,7 +60,7 @@ namespace GeometryViewer.Algorithms.Converter
             };
             var faceBackModel = new CustomMeshModel3D()
             {
-                Geometry = pbackfaceGeom,
+                Geometry = faceBackGeom,
                 Transform = new TranslateTransform3D(0, 0, 0),
                 Material = new PhongMaterial()
                 {
