@@ -221,10 +221,10 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
                         if (overrideData)
                         {
                             // search in components to see if there already is a value
-                            var frstp = data.Item1.UnmappingTargets(componentFactory).FirstOrDefault(x => x.MultiValuePointer != null && x.MultiValuePointer.ValueField is MultiValueBigTable);
-                            if (frstp != null)
+                            var firstTarget = data.Item1.UnmappingTargets(componentFactory).FirstOrDefault(x => x.MultiValuePointer != null && x.MultiValuePointer.ValueField is MultiValueBigTable);
+                            if (firstTarget != null)
                             {
-                                var existingMV = frstp.MultiValuePointer.ValueField as MultiValueBigTable;
+                                var existingMV = firstTarget.MultiValuePointer.ValueField as MultiValueBigTable;
 
                                 //Change the generated to indicate that update happend
                                 string dynamicName = string.Format(SIMULTAN.Lang.CM_EXCELTOOLS_GENERATED_UNMAPPING_TABLE_FORMAT, tool.Name, data.Item1.NodeName, DateTime.Now);
