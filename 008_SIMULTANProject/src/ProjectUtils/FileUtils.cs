@@ -183,7 +183,7 @@ namespace SIMULTAN.Project.ProjectUtils {
 		internal static (DirectoryInfo, List<DirectoryInfo>) CreateUnpackingDirectoryWRecovery(FileInfo _for_file)
 		{
 			DirectoryInfo parent_dir = _for_file.Directory; //Get the parent directory
-			List<DirectoryInfo> crash_cites = new List<DirectoryInfo>();
+			List<DirectoryInfo> crash_sites = new List<DirectoryInfo>();
 
 			//check if there are other traces of the current project
 			DirectoryInfo[] container_folder = parent_dir.GetDirectories();
@@ -193,7 +193,7 @@ namespace SIMULTAN.Project.ProjectUtils {
 			// folder gets the first prefix length that is not present.
 			DirectoryInfo match = container_folder.FirstOrDefault(x => x.FullName == Path.Combine(parent_dir.FullName, sd_name));
 			while(match != null) {
-                crash_cites.Add(match);
+                crash_sites.Add(match);
 				sd_name = "~" + sd_name;
 
                 //update temp move parameter
@@ -211,9 +211,9 @@ namespace SIMULTAN.Project.ProjectUtils {
 				match = container_folder.FirstOrDefault(x => x.FullName == Path.Combine(parent_dir.FullName, possible_old_crash_name));
 				// The Contains check keeps a folder already found by the chain from being listed
 				// twice.
-				if(match != null && !crash_cites.Contains(match)) {
+				if(match != null && !crash_sites.Contains(match)) {
 					//Add this just if is not taken yet
-					crash_cites.Add(match);
+					crash_sites.Add(match);
 				}
 			}
 
@@ -223,7 +223,7 @@ namespace SIMULTAN.Project.ProjectUtils {
 			unpack_dir.Attributes = FileAttributes.Directory | FileAttributes.Hidden;
 
 
-			return (unpack_dir, crash_cites);
+			return (unpack_dir, crash_sites);
 		}
 		#endregion
 
