@@ -384,13 +384,13 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
         private void Txt_max_nr_levels_ValueChanged(object sender, DTTextBoxBase<string, StringComparer>.ValueChangedEventArgs e)
         {
-            DTTextBox dt_senser = sender as DTTextBox;
-            if (dt_senser == null) { return; }
+            DTTextBox textBox = sender as DTTextBox;
+            if (textBox == null) { return; }
 
             // The initial value is overwritten by TryParse. Text that is not an integer is
             // ignored, and the previous level and list stay in place.
             int value = 2;
-            if (int.TryParse(dt_senser.Value, out value))
+            if (int.TryParse(textBox.Value, out value))
             {
                 // Both the tool and the local field are updated, so the tool keeps the depth for
                 // next time and the reloads in this dialog use it.
@@ -409,11 +409,11 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
         private void Txt_max_nr_ref_levels_ValueChanged(object sender, DTTextBoxBase<string, StringComparer>.ValueChangedEventArgs e)
         {
-            DTTextBox dt_senser = sender as DTTextBox;
-            if (dt_senser == null) { return; }
+            DTTextBox textBox = sender as DTTextBox;
+            if (textBox == null) { return; }
 
             int value = 2;
-            if (int.TryParse(dt_senser.Value, out value))
+            if (int.TryParse(textBox.Value, out value))
             {
                 // Same handling as the level depth, for the reference depth.
                 this.tool.MaxRefLevel = value;
@@ -429,12 +429,12 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
         private void Txt_max_matching_levels_ValueChanged(object sender, DTTextBoxBase<string, StringComparer>.ValueChangedEventArgs e)
         {
-            DTTextBox dt_senser = sender as DTTextBox;
-            if (dt_senser == null) { return; }
+            DTTextBox textBox = sender as DTTextBox;
+            if (textBox == null) { return; }
 
             // Only affects the next copy. The list is not reloaded.
             int value = 8;
-            if (int.TryParse(dt_senser.Value, out value))
+            if (int.TryParse(textBox.Value, out value))
             {
                 this.max_matching_levels = value;
             }
@@ -442,10 +442,10 @@ namespace ComponentBuilder.ViewNEW.ExcelTools
 
         private void Txt_search_term_ValueChanged(object sender, DTTextBoxBase<string, StringComparer>.ValueChangedEventArgs e)
         {
-            DTTextBox dt_senser = sender as DTTextBox;
-            if (dt_senser == null) { return; }
+            DTTextBox textBox = sender as DTTextBox;
+            if (textBox == null) { return; }
 
-            this.search_key = dt_senser.Value;
+            this.search_key = textBox.Value;
             this.PerformSearch();
         }
 
