@@ -47,9 +47,7 @@ namespace SIMULTAN.Project.ProjectData
             if (_value_factory != null)
                 summ_values = _value_factory.GetCurrentRecord(_component_factory);
 
-            ProjectData container = new ProjectData(comps, nets, summ_params, summ_parents, summ_vis, summ_values);
-
-            return container;
+            return new ProjectData(comps, nets, summ_params, summ_parents, summ_vis, summ_values);
         }
 
         /// <summary>
@@ -139,9 +137,7 @@ namespace SIMULTAN.Project.ProjectData
 
             // The important parameter lists are passed as null here, not as empty lists, so
             // readers of this container must check for null.
-            ProjectData container = new ProjectData(comps, nets, params_all, params_all_parents, params_all_vis, values);
-
-            return container;
+            return new ProjectData(comps, nets, params_all, params_all_parents, params_all_vis, values);
         }
 
         /// <summary>
