@@ -635,7 +635,7 @@ namespace ComponentBuilder.ViewNEW.Components
             var current = target;
             while (current.Parent != null)
             {
-                var parent = (Component)current.Parent;
+                var parent = current.Parent;
                 result.Add(parent);
 
                 current = parent;
@@ -1364,7 +1364,7 @@ namespace ComponentBuilder.ViewNEW.Components
                 && SelectedComponents.Count > 0
                 && SelectedComponents.All(comp => comp.Component.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write)
                 && comp.Component.Parent != null
-                && ((Component)comp.Component.Parent).HasAccess(usersManager.CurrentUser, ComponentAccessType.Write));
+                && comp.Component.Parent.HasAccess(usersManager.CurrentUser, ComponentAccessType.Write));
         }
 
         #endregion
@@ -1616,7 +1616,7 @@ namespace ComponentBuilder.ViewNEW.Components
             if (data.GetDataPresent(typeof(List<Component>)))
             {
                 if (((List<Component>)data.GetData(typeof(List<Component>))).All(x => x.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Write)
-                    && (x.Parent == null || ((Component)x.Parent).HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Write))))
+                    && (x.Parent == null || x.Parent.HasAccess(this.usersManager.CurrentUser, ComponentAccessType.Write))))
                     return (DragDropEffects.Copy | DragDropEffects.Move, null);
             }
 
