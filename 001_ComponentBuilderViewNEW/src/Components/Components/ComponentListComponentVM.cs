@@ -226,7 +226,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                 {
                     // The cast assumes that a non-null parent is always a Component; any other
                     // parent type yields null and throws on the next line.
-                    var parent = this.Component.Parent as Component;
+                    var parent = this.Component.Parent;
                     if (parent.SortingType == ComponentContentSorting.Order)
                     {
                         return LocalizedSlot;
@@ -1081,7 +1081,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                         {
                             // Moving detaches a component from its old parent, so that parent
                             // needs write access too; root components have no parent to check.
-                            if (c.Parent == null || ((Component)c.Parent).AccessLocal[this.usersManager.CurrentUser].HasAccess(ComponentAccessType.Write))
+                            if (c.Parent == null || c.Parent.AccessLocal[this.usersManager.CurrentUser].HasAccess(ComponentAccessType.Write))
                             {
                                 return ComponentManagement.HasAccessOnSubtree(c, this.usersManager.CurrentUser, ComponentAccessType.Write) &&
                                        !c.IsAutomaticallyGenerated &&
@@ -1305,7 +1305,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                 {
                     // Removing a subcomponent changes its parent, so the parent must be writable
                     // as well.
-                    if (((Component)this.Component.Parent).HasAccess(user, ComponentAccessType.Write))
+                    if (this.Component.Parent.HasAccess(user, ComponentAccessType.Write))
                     {
                         if (this.Component.IsAutomaticallyGenerated)
                             return !this.Component.GeometryInstances.Any(x => x.State.IsRealized && x.State.ConnectionState == GeometryConnectionState.Connected);
@@ -1330,7 +1330,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                 // Subcomponents are removed from their parent, while root components are removed
                 // from the factory.
                 if (this.Component.Parent != null)
-                    ComponentManagement.RemoveSubComponent(((Component)this.Component.Parent), this.Component, true, this.usersManager.CurrentUser.Role, false, true);
+                    ComponentManagement.RemoveSubComponent(this.Component.Parent, this.Component, true, this.usersManager.CurrentUser.Role, false, true);
                 else
                     ComponentFactoryManagement.RemoveComponent(this.Component.Factory, this.Component, true, true);
             }
