@@ -104,7 +104,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                     // rename looks the entry up by the old slot name.
                     if (this.component.Parent != null)
                         ParameterStructure.Algorithms.Component.ComponentManagement.RenameSubComponentSlot_Level0(
-                            (Component)this.component.Parent, this.component.CurrentSlot, 
+                            this.component.Parent, this.component.CurrentSlot, 
                             slot, this.usersManager.CurrentUser.Role);
                     this.component.CurrentSlot = slot;
                 }
@@ -121,7 +121,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                         newSlotName = slot + $"{i}";
                     }
 
-                    if (this.component.Parent != null) ParameterStructure.Algorithms.Component.ComponentManagement.RenameSubComponentSlot_Level0((Component)this.component.Parent, this.component.CurrentSlot, newSlotName, this.usersManager.CurrentUser.Role);
+                    if (this.component.Parent != null) ParameterStructure.Algorithms.Component.ComponentManagement.RenameSubComponentSlot_Level0(this.component.Parent, this.component.CurrentSlot, newSlotName, this.usersManager.CurrentUser.Role);
 
                     this.component.CurrentSlot = newSlotName;
                 }
@@ -164,7 +164,7 @@ namespace ComponentBuilder.ViewNEW.Components.Components
                         // keeps the old value.
                         if (this.IsSlotValid(newSlot))
                         {
-                            ParameterStructure.Algorithms.Component.ComponentManagement.RenameSubComponentSlot_Level0((Component)this.component.Parent, this.component.CurrentSlot, newSlot, this.usersManager.CurrentUser.Role);
+                            ParameterStructure.Algorithms.Component.ComponentManagement.RenameSubComponentSlot_Level0(this.component.Parent, this.component.CurrentSlot, newSlot, this.usersManager.CurrentUser.Role);
                             this.component.CurrentSlot = newSlot;
                         }
                     }
@@ -197,8 +197,8 @@ namespace ComponentBuilder.ViewNEW.Components.Components
         [EditorTemplate("EditorTemplate_String_Multiline")]
         public string Description
         {
-            get { return ((Component)component).Description; }
-            set { ((Component)component).Description = value; }
+            get { return component.Description; }
+            set { component.Description = value; }
         }
 
         [DisplayName("CM_PROP_COMPONENT_COLOR")]
