@@ -57,7 +57,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Preview
                     if (selectedRule != null)
                     {
                         selectedRule.PropertyChanged -= SelectedRule_PropertyChanged;
-                        ((ObservableCollection<(string, object)>)selectedRule.PatternsToMatchInProperty).CollectionChanged -= PatternsToMatchInProperty_CollectionChanged;
+                        selectedRule.PatternsToMatchInProperty.CollectionChanged -= PatternsToMatchInProperty_CollectionChanged;
                         selectedRule.Properties.CollectionChanged -= PatternsToMatchInProperty_CollectionChanged;
                     }
 
@@ -66,7 +66,7 @@ namespace ComponentBuilder.ViewNEW.ExcelTools.Preview
                     if (selectedRule != null)
                     {
                         selectedRule.PropertyChanged += SelectedRule_PropertyChanged;
-                        ((ObservableCollection<(string, object)>)selectedRule.PatternsToMatchInProperty).CollectionChanged += PatternsToMatchInProperty_CollectionChanged;
+                        selectedRule.PatternsToMatchInProperty.CollectionChanged += PatternsToMatchInProperty_CollectionChanged;
                         selectedRule.Properties.CollectionChanged += PatternsToMatchInProperty_CollectionChanged;
                     }
                     NotifyPropertyChanged(nameof(SelectedRule));
