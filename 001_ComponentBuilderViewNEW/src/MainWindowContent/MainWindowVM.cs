@@ -250,7 +250,7 @@ namespace ComponentBuilder.ViewNEW.MainWindowContent
 
             foreach (var item in Anchorables)
             {
-                ((ViewModelBase)((BaseDockWidgetVM)item)).PropertyChanged += Anchorable_PropertyChanged;
+                ((BaseDockWidgetVM)item).PropertyChanged += Anchorable_PropertyChanged;
             }
 
             #endregion
