@@ -397,7 +397,7 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             // The parent folder is selected first so that the resource is visible in the tree
             // before it is selected.
             if (resourceEntry.Parent != null)
-                mainWindowVM.ProjectExplorerVM.SelectTree((ResourceDirectoryEntry)resourceEntry.Parent, true);
+                mainWindowVM.ProjectExplorerVM.SelectTree(resourceEntry.Parent, true);
 
             mainWindowVM.ProjectExplorerVM.SelectResource(resourceEntry, true);
         }
