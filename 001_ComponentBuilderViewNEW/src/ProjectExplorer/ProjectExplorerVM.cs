@@ -316,7 +316,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
                                                     SIMULTAN.Lang.CM_WARNING, SIMULTAN.UI.Services.MessageType.Question);
             if (result == MessageBoxResult.Yes)
             {
-                var (found, deleted) = mainWindowVM.CurrentProject.DeleteResource((ResourceEntry)(SelectedFolder as ProjectTreeFolderVM).Resource);
+                var (found, deleted) = mainWindowVM.CurrentProject.DeleteResource((SelectedFolder as ProjectTreeFolderVM).Resource);
                 OnRemoveCommand_Feedback(found, deleted);
             }
         }
