@@ -58,7 +58,7 @@ namespace ComponentBuilder.ViewNEW.Services
             // Only the first selected entry is used. Entries that are not ComponentListComponentVM
             // yield null.
             if (dialogResult == true && dialogVM.ComponentListVM.SelectedComponents.FirstOrDefault() is ComponentListComponentVM)
-                return ((ComponentListComponentVM)dialogVM.ComponentListVM.SelectedComponents.FirstOrDefault()).Component;
+                return dialogVM.ComponentListVM.SelectedComponents.FirstOrDefault().Component;
 
             return null;
         }
@@ -86,7 +86,7 @@ namespace ComponentBuilder.ViewNEW.Services
             // Only the first selected parameter is returned. Anything else, or a cancelled dialog,
             // gives null.
             if (dialogResult == true && dialogVM.ComponentListVM.SelectedParameters.FirstOrDefault() is ComponentListParameterVM)
-                return ((ComponentListParameterVM)dialogVM.ComponentListVM.SelectedParameters.FirstOrDefault()).Parameter;
+                return dialogVM.ComponentListVM.SelectedParameters.FirstOrDefault().Parameter;
 
             return null;
         }
