@@ -39,7 +39,7 @@ namespace ComponentBuilder.ViewNEW.Services
             if (owner != null)
                 dialog.Owner = owner;
             else
-                dialog.Owner = (Window)mainWindowVM.Window;
+                dialog.Owner = mainWindowVM.Window;
 
             var result = dialog.ShowWindowDialog();
             if (result == true)
@@ -65,7 +65,7 @@ namespace ComponentBuilder.ViewNEW.Services
             if (owner != null)
                 dialog.Owner = owner;
             else
-                dialog.Owner = (Window)mainWindowVM.Window;
+                dialog.Owner = mainWindowVM.Window;
 
             var result = dialog.ShowWindowDialog();
             if (result == true)
@@ -114,7 +114,7 @@ namespace ComponentBuilder.ViewNEW.Services
             if (owner != null)
                 dialog.Owner = owner;
             else
-                dialog.Owner = (Window)mainWindowVM.Window;
+                dialog.Owner = mainWindowVM.Window;
 
             var result = dialog.ShowWindowDialog();
             if (result == true)
