@@ -555,7 +555,7 @@ namespace ComponentBuilder.ViewNEW.AutoUpdate
         /// <param name="plugin">The internal plugin name as used by the update service</param>
         /// <param name="updateService">Update Service instance</param>
         /// <returns></returns>
-        public static Version PluginLatestVersion(string plugin, UpdateService updateService) { return PluginLatestVersion(plugin, updateService, (Version)null); }
+        public static Version PluginLatestVersion(string plugin, UpdateService updateService) { return PluginLatestVersion(plugin, updateService, null); }
 
         /// <summary>
         /// Query the update service for the latest available version of a plugin
