@@ -634,9 +634,9 @@ namespace GeometryViewer.View.GeometryManager
 
                 // The file is registered as a resource before the duplicate check, so it is added
                 // even when linking is then refused.
-                if (!(parentVM.ComponentManager as ILoaderGeometryExchange).ResourceFileExists(linkedFile))
+                if (!parentVM.ComponentManager.ResourceFileExists(linkedFile))
                 {
-                    (parentVM.ComponentManager as ILoaderGeometryExchange).AddResourceFile(linkedFile);
+                    parentVM.ComponentManager.AddResourceFile(linkedFile);
                 }
                 
                 // Each file path can be linked only once among the loaded models.
