@@ -310,7 +310,7 @@ namespace GeometryViewer.View
             this.GeometryService.ImporterWarning += GeometryService_ImporterWarning;
 
             //get file from resource 
-            var modelFile = ((ILoaderGeometryExchange)instance.ComponentGeometryExchange).GetFileFromResourceIndex(instance.ResourceKey);
+            var modelFile = instance.ComponentGeometryExchange.GetFileFromResourceIndex(instance.ResourceKey);
 
             // The component manager must be set before a new model is built below, because the
             // empty model data takes it as its offset query source.
@@ -343,7 +343,7 @@ namespace GeometryViewer.View
             }
             else
             {
-                var geometryData = new GeometryModelData((IOffsetQueryable)this.ComponentManager);
+                var geometryData = new GeometryModelData(this.ComponentManager);
                 // A model created from scratch starts with one white layer named "0", so the
                 // active layer set below is never null for a new file.
                 geometryData.Layers.Add(new Layer(geometryData, "0") { Color = new DerivedColor(System.Windows.Media.Colors.White) });
@@ -830,7 +830,7 @@ namespace GeometryViewer.View
 
             // The instance keys models by their resource file index, and unregistering removes
             // them by the same key.
-            this.Instance.AddModel(((ILoaderGeometryExchange)this.ComponentManager).GetResourceFileIndex(model.File), model);
+            this.Instance.AddModel(this.ComponentManager.GetResourceFileIndex(model.File), model);
 
             // The check avoids a second Add, because Models raises a change and attaches a
             // Replaced handler for each Add.
@@ -848,7 +848,7 @@ namespace GeometryViewer.View
         {
             this.GeometryService.RemoveGeometryModel(model);
 
-            this.Instance.RemoveModel(((ILoaderGeometryExchange)this.ComponentManager).GetResourceFileIndex(model.File));
+            this.Instance.RemoveModel(this.ComponentManager.GetResourceFileIndex(model.File));
 
             if (this.Models.Contains(model))
                 this.Models.Remove(model);
