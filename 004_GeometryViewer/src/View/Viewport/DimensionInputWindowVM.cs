@@ -282,9 +282,9 @@ namespace GeometryViewer.View.Viewport
             string text = item.Input ?? string.Empty;
             string typed = null;
             if (key >= Key.D0 && key <= Key.D9)
-                typed = ((int)(key - Key.D0)).ToString(CultureInfo.InvariantCulture);
+                typed = (key - Key.D0).ToString(CultureInfo.InvariantCulture);
             else if (key >= Key.NumPad0 && key <= Key.NumPad9)
-                typed = ((int)(key - Key.NumPad0)).ToString(CultureInfo.InvariantCulture);
+                typed = (key - Key.NumPad0).ToString(CultureInfo.InvariantCulture);
             else if (key == Key.OemPeriod || key == Key.Decimal || key == Key.OemComma)
                 typed = ".";
             else if (key == Key.OemMinus || key == Key.Subtract)
