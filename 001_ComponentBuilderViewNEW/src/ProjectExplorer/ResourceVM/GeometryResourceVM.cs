@@ -36,7 +36,7 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer.ResourceVM
         /// </summary>
         private void FindManagedFile()
         {
-            this.managedFile = this.Project.ManagedFiles.GeometryEntries.FirstOrDefault(x => ((ManagedFile)x).File.FullName == this.Resource.CurrentFullPath);
+            this.managedFile = this.Project.ManagedFiles.GeometryEntries.FirstOrDefault(x => x.File.FullName == this.Resource.CurrentFullPath);
             if (this.managedFile == null)
             {
                 throw new Exception("Unable to find managed file for Geometry Asset");
