@@ -416,7 +416,7 @@ namespace SIMULTAN.Project
             /// </summary>
             private string FreeName(string name, ResourceDirectoryEntry parent, bool isFolder)
             {
-                var siblings = (parent == null ? (IEnumerable<ResourceEntry>)this.AllProjectDataManagers.AssetManager.Resources : parent.Children)
+                var siblings = (parent == null ? this.AllProjectDataManagers.AssetManager.Resources : parent.Children)
                     .Select(x => x.Name).ToList();
                 var folder = this.FolderOf(parent).FullName;
                 Func<string, bool> taken = n => siblings.Any(x => string.Equals(x, n, StringComparison.InvariantCultureIgnoreCase)) ||
