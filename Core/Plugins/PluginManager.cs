@@ -187,7 +187,7 @@ namespace SIMULTAN.Plugins
             this.pluginAssemblies.Remove(assembly);
         }
 
-        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        public static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
         {
             try
             {

@@ -2,7 +2,6 @@ using SIMULTAN.UI.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using SIMULTAN.Util.Exceptions;
 using static SIMULTAN.Lang;
 using System.Reflection;
@@ -30,7 +29,7 @@ namespace ComponentBuilder.ViewNEW.Services.ElevationProvider
             {
                 // GetTypes throws if a type in the assembly cannot be loaded; only the types that
                 // could be loaded are scanned in that case.
-                foreach(Type t in GetLoadableTypes(a))
+                foreach(Type t in PluginManager.GetLoadableTypes(a))
                 {
                     if (t.GetCustomAttribute<ElevationProviderAttribute>() != null)
                     {
@@ -77,18 +76,6 @@ namespace ComponentBuilder.ViewNEW.Services.ElevationProvider
             
             // Hardcoded provider
             this.elevationProviders.Add(GeolandElevationProvider.Instance);
-        }
-
-        private static IEnumerable<Type> GetLoadableTypes(Assembly a)
-        {
-            try
-            {
-                return a.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null);
-            }
         }
     }
 }
