@@ -219,7 +219,7 @@ namespace ComponentBuilder.ViewNEW
                                 //  there is no (valid) group tab selected
                                 //  or we didn't just close another group
                                 if (newGroup.FirstVisibleAndEnabledItem != null && (activeRibbon == null
-                                    || ((activeRibbon.Group != null && newGroup.FirstVisibleAndEnabledItem != null) || !anyContextualVisible)))
+                                    || activeRibbon.Group != null || !anyContextualVisible))
                                 {
                                     newGroup.FirstVisibleAndEnabledItem.IsSelected = true;
                                 }
