@@ -94,9 +94,9 @@ namespace ComponentBuilder.ViewNEW.NetworkList
             this.MainWindowVM = mainWindowVM;
             this.ComponentAndNetworkManager = mainWindowVM.ProjectData.ComponentAndNetworkManager;
             this.Networks = new BulkObservableCollection<NetworkListNetworkVM>();
-            // Change notifications stay off until a project is open; MainWindowVM_ProjectChanged
+            // Change notifications stay off while no project is open; MainWindowVM_ProjectChanged
             // switches them on or off again.
-            this.Networks.SuppressNotification = true;
+            this.Networks.SuppressNotification = !this.HasProject;
 
             // The existing networks are loaded before the record's CollectionChanged handler is
             // attached, so no network is added twice.
