@@ -580,32 +580,29 @@ namespace ComponentBuilder.ViewNEW.ProjectExplorer
             var validity = ResourceLocationError.None;
             if (chosen_directory != null && chosen_directory.Exists)
             {
+                // The unpack-folder test comes before the link folders, so it also holds when no
+                // link folder is registered. This comparison is case-sensitive, while the link
+                // comparison below ignores case.
+                if (string.Equals(_project.ProjectUnpackFolder.FullName,  chosen_directory.FullName) ||
+                    FileSystemNavigation.IsSubdirectoryOf(_project.ProjectUnpackFolder.FullName, chosen_directory.FullName, true))
+                {
+                    validity |= ResourceLocationError.InOutputFolder;
+                    return (chosen_directory, validity);
+                }
+
                 // The list is walked in order, so the first matching existing link folder decides.
                 // Link paths that no longer exist on disk are skipped.
                 foreach (string link in asset_mgr.PathsToResourceFiles)
                 {
                     if (Directory.Exists(link))
                     {
-                        // The unpack-folder test sits inside the loop. It therefore only runs when
-                        // at least one existing link folder is registered, and with none the
-                        // result is NotUnderLinkedFolder. This comparison is case-sensitive, while
-                        // the link comparison below ignores case.
-                        if (string.Equals(_project.ProjectUnpackFolder.FullName,  chosen_directory.FullName) ||
-                            FileSystemNavigation.IsSubdirectoryOf(_project.ProjectUnpackFolder.FullName, chosen_directory.FullName, true))
+                        if (string.Equals(link, chosen_directory.FullName, StringComparison.InvariantCultureIgnoreCase) ||
+                        FileSystemNavigation.IsSubdirectoryOf(link, chosen_directory.FullName, true))
                         {
-                            validity |= ResourceLocationError.InOutputFolder;
-                            return (chosen_directory, validity);
-                        }
-                        else
-                        {
-                            if (string.Equals(link, chosen_directory.FullName, StringComparison.InvariantCultureIgnoreCase) ||
-                            FileSystemNavigation.IsSubdirectoryOf(link, chosen_directory.FullName, true))
-                            {
-                                // The third argument of IsSubdirectoryOf is true in both calls,
-                                // and an exact match is checked separately, so the folder itself
-                                // and anything below it both count.
-                                return (chosen_directory, validity); //Ok!
-                            }
+                            // The third argument of IsSubdirectoryOf is true in both calls,
+                            // and an exact match is checked separately, so the folder itself
+                            // and anything below it both count.
+                            return (chosen_directory, validity); //Ok!
                         }
                     }
                 }
