@@ -250,6 +250,8 @@ namespace GeometryViewer.View.Viewport
         /// <param name="snapGeometry">The geometry, where the snap occurred</param>
         protected GeometryTransformFinishedEventArgs EndOperation(bool committed, BaseGeometry snapGeometry)
         {
+            // Cleared before the handlers run, so an operation they start stays started.
+            isStarted = false;
             Mode = TransformInteractionModeEnum.None;
             parentVM.OverlayVM.HideSnap();
             parentVM.OverlayVM.Show2DCoordinateSystem = false;
@@ -263,9 +265,6 @@ namespace GeometryViewer.View.Viewport
             // reads those flags from the returned instance.
             var args = new GeometryTransformFinishedEventArgs(committed, snapGeometry, tfVertices.GetAllAffectedGeometries());
             NotifyTransformFinished(args);
-
-            // Cleared only after handlers have run, so they still see the operation as started.
-            isStarted = false;
             return args;
         }
 

@@ -217,19 +217,16 @@ namespace SitePlanner.Viewport.Operations
         /// <returns>The <see cref="GeometryTransformFinishedEventArgs"/>-instance created in this call</returns>
         protected GeometryTransformFinishedEventArgs EndOperation(bool committed, BaseGeometry snapGeometry)
         {
-            // Mode is reset before TransformFinished fires, so handlers already see None and Start
-            // calls made from them are accepted.
+            // Mode and IsStarted are reset before TransformFinished fires, so handlers already see
+            // None and an operation started from them stays started.
             Mode = TransformInteractionModeEnum.None;
+            this.IsStarted = false;
             // This query is deferred: it reads tfModels when enumerated, so a handler that keeps
             // it and enumerates after the next Start sees the new models.
             IEnumerable<GeoReference> affectedReferences = this.tfModels.SelectMany(x => x.GeoReferences);
 
             var finishedEventArgs = new GeometryTransformFinishedEventArgs(committed, affectedReferences);
             NotifyTransformFinished(finishedEventArgs);
-
-            // IsStarted is cleared only after handlers ran, so during TransformFinished the
-            // operation still reports started.
-            this.IsStarted = false;
 
             return finishedEventArgs;
         }
